@@ -1,0 +1,26 @@
+using Android.App;
+using Android.Content;
+using Android.Media;
+using Android.OS;
+using Android.Util;
+using Android.Widget;
+
+
+namespace com.norvirex.mall.Droid
+{
+    //开机广播接收者
+    public class BootReceiver : BroadcastReceiver         
+    {
+        /// <summary>
+        /// Shows a toast, then passes the app's launch intent to StartService; nothing else runs on
+        /// boot.
+        /// </summary>
+        public override void OnReceive(Context context, Intent intent)
+        {
+            Toast.MakeText(context, "接收到开机广播", ToastLength.Long).Show();
+            Intent nextRun = context.PackageManager.GetLaunchIntentForPackage("com.norvirex.mall");
+            
+            context.StartService(nextRun);
+        }
+    }
+}

@@ -1,0 +1,26 @@
+using com.norvirex.mall.Services;
+using Xamarin.Forms;
+
+/// <summary>
+/// 获取当前应用的版本号
+/// </summary>
+namespace com.norvirex.mall.Droid.Services
+{
+    public class GetVersion:iGetVersion
+    {
+		/// <summary>
+		/// 这是获取活动页面
+		/// </summary>
+        public static MainActivity PA;
+
+        /// <summary>
+        /// 获取当前应用的版本号
+        /// </summary>
+        /// <returns></returns>
+        public string GetVersionData()
+        {
+            var info = PA.PackageManager.GetPackageInfo(PA.PackageName, 0);
+            return info.VersionName;
+        }
+    }
+}
