@@ -4,7 +4,6 @@ using com.norvirex.mall.Controls;
 using com.norvirex.mall.Helpers;
 using com.norvirex.mall.Models;
 using com.norvirex.mall.Services;
-using com.norvirex.mall.ViewModels.PersonalCenter;
 using com.norvirex.mall.Views.Category;
 using com.norvirex.mall.Views.ImagePage;
 using com.norvirex.mall.Views.PersonalCenter;

@@ -1,7 +1,6 @@
 using System;
 using System.Collections.Generic;
 using AsNum.XFControls;
-using com.norvirex.mall.Content.CustomLab;
 using com.norvirex.mall.Helpers;
 using com.norvirex.mall.Models;
 using com.norvirex.mall.Services;

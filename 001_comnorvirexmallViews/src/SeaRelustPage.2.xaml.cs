@@ -48,7 +48,7 @@ namespace com.norvirex.mall.Views
             ShopData = null;
             this.list_Data.ItemsSource = null;
             pageIndex = 1;
-            LoadData(pageIndex, conditions, sort);
+            LoadData(pageIndex, conditions, sort, true);
         }
         private async void Tgr_Tapped(object sender, EventArgs e)
         {
@@ -149,7 +149,7 @@ namespace com.norvirex.mall.Views
                     this.lbl_closed.IsVisible = false;
                     this.lbl_fengxian.IsVisible = true;
                     //按关键字查询
-                    LoadData(pageIndex, conditions, sort);
+                    LoadData(pageIndex, conditions, sort, true);
 
                     // b records whether the trimmed query is already in the saved history, so the
                     // same search is not stored twice. The comparison is exact and case-sensitive
@@ -211,7 +211,7 @@ namespace com.norvirex.mall.Views
                 // typing.
                 this.isTapHistory = true;
                 pageIndex = 1;
-                LoadData(pageIndex, conditions, sort);
+                LoadData(pageIndex, conditions, sort, true);
             }
             catch
             {

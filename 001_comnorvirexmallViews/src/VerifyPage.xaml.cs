@@ -12,7 +12,7 @@ namespace com.norvirex.mall.Views
 {
     public partial class VerifyPage : ContentPage
     {
-        public RegisterPage OwnerPage { get; set; }
+        public RegPage OwnerPage { get; set; }
         public string phone=String.Empty;//从上一个页面传过来的手机号码
         public bool flag;//是否是登陆界面过来的 还是注册过来的
         bool ispassword=true;//是否忙

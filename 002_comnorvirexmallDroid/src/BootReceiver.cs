@@ -1,6 +1,5 @@
 using Android.App;
 using Android.Content;
-using Android.Media;
 using Android.OS;
 using Android.Util;
 using Android.Widget;

@@ -5,10 +5,7 @@ using Xamarin.Forms.Xaml;
 using AsNum.XFControls;
 using com.norvirex.mall.Helpers;
 using com.norvirex.mall.Models;
-using com.norvirex.mall.Views.Home;
-using com.norvirex.mall.Views.Discover;
 using com.norvirex.mall.Services;
-using com.norvirex.mall.Views.Cart;
 namespace com.norvirex.mall.Views.Category
 {
 	public partial class CategoryPage : ContentPage

@@ -1,13 +1,11 @@
 using AsNum.XFControls;
 using CarouselView.FormsPlugin.Abstractions;
 using com.norvirex.mall.Controls;
-using com.norvirex.mall.Enums;
 using com.norvirex.mall.Helpers;
 using com.norvirex.mall.Models;
 using com.norvirex.mall.Services;
 using com.norvirex.mall.Views.OrderDetail;
 using com.norvirex.mall.Views.PersonalCenter;
-using com.norvirex.mall.Views.UserCenter;
 using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;
 using System;
@@ -409,7 +407,7 @@ namespace com.norvirex.mall.Views.Category
             if (Convert.ToInt32(LoginClass.Product_Qty) >= 1 &&
                 Convert.ToInt32(LoginClass.Product_Qty) <= Convert.ToInt32(count))
             {
-                ShoppingCart SC = new ShoppingCart();
+                Models.ShoppingCart SC = new Models.ShoppingCart();
                 SC.BuyNumber = Convert.ToInt32(LoginClass.Product_Qty);
                 SC.Name = lbl_ProductName.Text;
                 SC.BuyPrice = Convert.ToDecimal(LoginClass.Product_Price);

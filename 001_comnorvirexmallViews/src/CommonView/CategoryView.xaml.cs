@@ -73,7 +73,7 @@ namespace com.norvirex.mall.Views.CommonView
                         // leaves no title or empty grid.
                         if (dd.Count > 0)
                         {
-                            Label lb = new Label { Text = Name, TextColor=Color.FromHex("#555555"), HorizontalOptions = LayoutOptions.Center, VerticalOptions = LayoutOptions.FillAndExpand,VerticalTextAlignment=TextAlignment.Center,HorizontalTextAlignment=TextAlignment.Center, FontSize = Style.TitleFontSize};
+                            Label lb = new Label { Text = Name, TextColor=Color.FromHex("#555555"), HorizontalOptions = LayoutOptions.Center, VerticalOptions = LayoutOptions.FillAndExpand,VerticalTextAlignment=TextAlignment.Center,HorizontalTextAlignment=TextAlignment.Center, FontSize = Controls.Style.TitleFontSize};
                             Grid gg = new Grid { HorizontalOptions = LayoutOptions.CenterAndExpand, VerticalOptions = LayoutOptions.Fill, RowSpacing = 2, ColumnSpacing = 2 };
                             // column stays 0: each server record fills one whole row with its
                             // three entries in columns 0, 1 and 2. For example, four records give
@@ -86,7 +86,7 @@ namespace com.norvirex.mall.Views.CommonView
                                 // record adds exactly three children to the grid.
                                 if (dd[i].Name1 !=null)
                                 {
-                                    Label lb1 = new Label { Text = dd[i].Name1, BackgroundColor = Color.FromHex("#f2f2f2"), VerticalOptions = LayoutOptions.Fill, HeightRequest = 30, ClassId = dd[i].code1, VerticalTextAlignment = TextAlignment.Center, HorizontalTextAlignment = TextAlignment.Center,TextColor=Color.FromHex("#555555"),FontSize=Style.ThreeFontSize };
+                                    Label lb1 = new Label { Text = dd[i].Name1, BackgroundColor = Color.FromHex("#f2f2f2"), VerticalOptions = LayoutOptions.Fill, HeightRequest = 30, ClassId = dd[i].code1, VerticalTextAlignment = TextAlignment.Center, HorizontalTextAlignment = TextAlignment.Center,TextColor=Color.FromHex("#555555"),FontSize=Controls.Style.ThreeFontSize };
                                     gg.Children.Add(lb1, column, row);
                                     TapGestureRecognizer tap = new TapGestureRecognizer();
                                     // The handler reads the code and title from the tapped label's
@@ -104,12 +104,12 @@ namespace com.norvirex.mall.Views.CommonView
                                 }
                                 else
                                 {
-                                    Label lb1 = new Label { Text = dd[i].Name1, BackgroundColor = Color.FromHex("#9e9e9e"), VerticalOptions = LayoutOptions.Fill, HeightRequest = 30, ClassId = dd[i].code1, VerticalTextAlignment = TextAlignment.Center, HorizontalTextAlignment = TextAlignment.Center, TextColor = Color.FromHex("#555555"), FontSize = Style.FontSize,IsVisible=false };
+                                    Label lb1 = new Label { Text = dd[i].Name1, BackgroundColor = Color.FromHex("#9e9e9e"), VerticalOptions = LayoutOptions.Fill, HeightRequest = 30, ClassId = dd[i].code1, VerticalTextAlignment = TextAlignment.Center, HorizontalTextAlignment = TextAlignment.Center, TextColor = Color.FromHex("#555555"), FontSize = Controls.Style.FontSize,IsVisible=false };
                                     gg.Children.Add(lb1, column, row);
                                 }
                                 if (dd[i].Name2 != null)
                                 {
-                                    Label lb2 = new Label { Text = dd[i].Name2, BackgroundColor = Color.FromHex("#9e9e9e"), VerticalOptions = LayoutOptions.Fill, HeightRequest = 30, ClassId = dd[i].code2, VerticalTextAlignment = TextAlignment.Center, HorizontalTextAlignment = TextAlignment.Center, TextColor = Color.FromHex("#555555"), FontSize = Style.ThreeFontSize };
+                                    Label lb2 = new Label { Text = dd[i].Name2, BackgroundColor = Color.FromHex("#9e9e9e"), VerticalOptions = LayoutOptions.Fill, HeightRequest = 30, ClassId = dd[i].code2, VerticalTextAlignment = TextAlignment.Center, HorizontalTextAlignment = TextAlignment.Center, TextColor = Color.FromHex("#555555"), FontSize = Controls.Style.ThreeFontSize };
                                     gg.Children.Add(lb2, column+1, row);
                                     TapGestureRecognizer tap = new TapGestureRecognizer();
                                     tap.Tapped += (sender, e) =>
@@ -122,12 +122,12 @@ namespace com.norvirex.mall.Views.CommonView
                                 }
                                 else
                                 {
-                                    Label lb2 = new Label { Text = dd[i].Name2, BackgroundColor = Color.FromHex("#9e9e9e"), VerticalOptions = LayoutOptions.Fill, HeightRequest = 30, ClassId = dd[i].code2, VerticalTextAlignment = TextAlignment.Center, HorizontalTextAlignment = TextAlignment.Center, TextColor = Color.FromHex("#555555"), FontSize = Style.FontSize, IsVisible = false };
+                                    Label lb2 = new Label { Text = dd[i].Name2, BackgroundColor = Color.FromHex("#9e9e9e"), VerticalOptions = LayoutOptions.Fill, HeightRequest = 30, ClassId = dd[i].code2, VerticalTextAlignment = TextAlignment.Center, HorizontalTextAlignment = TextAlignment.Center, TextColor = Color.FromHex("#555555"), FontSize = Controls.Style.FontSize, IsVisible = false };
                                     gg.Children.Add(lb2, column+1, row);
                                 }
                                 if (dd[i].Name3 != null)
                                 {
-                                    Label lb3 = new Label { Text = dd[i].Name3, BackgroundColor = Color.FromHex("#9e9e9e"), VerticalOptions = LayoutOptions.Fill, HeightRequest = 30, ClassId = dd[i].code3, VerticalTextAlignment = TextAlignment.Center, HorizontalTextAlignment = TextAlignment.Center, TextColor = Color.FromHex("#555555"), FontSize = Style.ThreeFontSize };
+                                    Label lb3 = new Label { Text = dd[i].Name3, BackgroundColor = Color.FromHex("#9e9e9e"), VerticalOptions = LayoutOptions.Fill, HeightRequest = 30, ClassId = dd[i].code3, VerticalTextAlignment = TextAlignment.Center, HorizontalTextAlignment = TextAlignment.Center, TextColor = Color.FromHex("#555555"), FontSize = Controls.Style.ThreeFontSize };
                                     gg.Children.Add(lb3, column + 2, row);
                                     TapGestureRecognizer tap = new TapGestureRecognizer();
                                     tap.Tapped += (sender, e) =>
@@ -140,7 +140,7 @@ namespace com.norvirex.mall.Views.CommonView
                                 }
                                 else
                                 {
-                                    Label lb3 = new Label { Text = dd[i].Name3, BackgroundColor = Color.FromHex("#9e9e9e"), VerticalOptions = LayoutOptions.Fill, HeightRequest = 30, ClassId = dd[i].code3, VerticalTextAlignment = TextAlignment.Center, HorizontalTextAlignment = TextAlignment.Center, TextColor = Color.FromHex("#555555"), FontSize = Style.ThreeFontSize, IsVisible = false };
+                                    Label lb3 = new Label { Text = dd[i].Name3, BackgroundColor = Color.FromHex("#9e9e9e"), VerticalOptions = LayoutOptions.Fill, HeightRequest = 30, ClassId = dd[i].code3, VerticalTextAlignment = TextAlignment.Center, HorizontalTextAlignment = TextAlignment.Center, TextColor = Color.FromHex("#555555"), FontSize = Controls.Style.ThreeFontSize, IsVisible = false };
                                     gg.Children.Add(lb3, column + 2, row);
                                 }
                                 row++;

@@ -8,7 +8,6 @@ using Newtonsoft.Json;
 using com.norvirex.mall.Controls;
 using System;
 using Xamarin.Forms.Xaml;
-using com.norvirex.mall.Views.Pages;
 
  namespace com.norvirex.mall.Views.CompanyCustomer
 {
@@ -418,7 +417,7 @@ using com.norvirex.mall.Views.Pages;
             }
             else if (sender.Equals(ico_Search))
             {
-                ViewHelper.OpenPage(new Views.Pages.SearchPage(), false, false);
+                ViewHelper.OpenPage(new Views.SearchPage(), false, false);
             }
             else if (sender.Equals(img_CheckAll))
             {

@@ -1,10 +1,8 @@
 using AsNum.XFControls;
-using com.norvirex.mall.Common;
 using com.norvirex.mall.Controls;
 using com.norvirex.mall.Models;
 using com.norvirex.mall.ViewModels;
 using com.norvirex.mall.Views.CompanyCustomer;
-using Models;
 using Newtonsoft.Json.Linq;
 using System;
 using Xamarin.Forms;
@@ -12,18 +10,8 @@ using Xamarin.Forms.Xaml;
 
 namespace com.norvirex.mall.Views.CompanyCustomer
 {
-    [XamlCompilation(XamlCompilationOptions.Compile)]
     public partial class CompanyCartPage : ContentPage
     {
-        public CompanyCartPage()
-        {
-            InitializeComponent();
-            // Back pushes a new MainPage onto the navigation stack instead of popping this page.
-            this.BackButtonTap = async (b) =>
-            {
-                await Navigation.PushAsync(new MainPage());
-            };
-        }
 
         /// <summary>
         /// Each call builds a fresh, independent set of views for one cart line. All values come

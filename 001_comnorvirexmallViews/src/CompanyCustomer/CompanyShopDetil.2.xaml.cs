@@ -14,7 +14,6 @@ using com.norvirex.mall.Views.PersonalCenter;
 
 namespace com.norvirex.mall.Views.CompanyCustomer
 {
-    [XamlCompilation(XamlCompilationOptions.Compile)]
     public partial class CompanyShopDetil : ContentPage
     {
         // 加载商品信息
@@ -218,8 +217,8 @@ namespace com.norvirex.mall.Views.CompanyCustomer
 
             string urls = Common.appDomain + "SpecificationList1226/" + ProductGuid;
             AsyncMsg am = new AsyncMsg();
-            am.Completion += elr;
-            am.Cancel += elv;
+            am.Completion += 产品规格成功回调;
+            am.Cancel += 产品规格失败回调;
             NetHelper.GetStringByUrl(urls, am);
         }
 

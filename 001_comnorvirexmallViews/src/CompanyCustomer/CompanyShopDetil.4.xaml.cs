@@ -1,6 +1,5 @@
 using System;
 using System.Linq;
-using com.norvirex.mall.Views.Order;
 using Xamarin.Forms;
 using Xamarin.Forms.Internals;
 using com.norvirex.mall.Models;
@@ -16,6 +15,9 @@ namespace com.norvirex.mall.Views.CompanyCustomer
     {
         private sealed partial class ua
         {
+            public Specification item1;
+            public ub eni;
+
             //点击产品规格
             internal void SelectSpecification()
             {

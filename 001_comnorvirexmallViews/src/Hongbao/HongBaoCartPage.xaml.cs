@@ -10,7 +10,6 @@ using AsNum.XFControls;
 using com.norvirex.mall.Helpers;
 using com.norvirex.mall.Services;
 using com.norvirex.mall.Models;
-using com.norvirex.mall.Cells;
 using com.norvirex.mall.Controls;
 using com.norvirex.mall.ViewModels;
 

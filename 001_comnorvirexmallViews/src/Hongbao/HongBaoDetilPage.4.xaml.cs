@@ -1,7 +1,5 @@
 using com.norvirex.mall.Helpers;
 using com.norvirex.mall.Models;
-using com.norvirex.mall.Sqlites;
-using com.norvirex.mall.Views.Shopping;
 using Newtonsoft.Json;
 using Plugin.Settings;
 using System;
@@ -26,7 +24,7 @@ namespace com.norvirex.mall.Views.Hongbao
         /// <summary>
         /// 读取产品规格列表
         /// </summary>
-        private void dyp(object JsonData, string Jsonee)
+        private void 单选产品规格默认广播(object JsonData, string Jsonee)
         {
             // The JSON is parsed and the view is built on the main thread, because the callback
             // can arrive from a network thread. Any exception, including a parse failure, is
@@ -360,7 +358,7 @@ namespace com.norvirex.mall.Views.Hongbao
         /// <summary>
         /// Tap handler for an option chip: toggles the chip, rewrites the selection summary, then
         /// runs the price/stock lookup and the selection rules. It has the same logic as the inline
-        /// handler in dyp.
+        /// handler in 单选产品规格默认广播.
         /// </summary>
         private void dyq(object sender, EventArgs e)
         {
@@ -512,7 +510,7 @@ namespace com.norvirex.mall.Views.Hongbao
         /// <summary>
         /// 产品规格获取失败
         /// </summary>
-        private void dyt(object ErrorData, string Error)
+        private void 单选产品默认规格(object ErrorData, string Error)
         {
             // A failed option load only shows a toast. No option chips are built, and the submit
             // button keeps whatever state it had.

@@ -1,10 +1,7 @@
 namespace com.norvirex.mall.Views.Hongbao
 {
-    using com.norvirex.mall.ApiServices.ServerAddress;
     using com.norvirex.mall.Models;
-    using com.norvirex.mall.Models.TaoSite;
     using com.norvirex.mall.ViewModels;
-    using com.norvirex.mall.ViewModels.Interface;
     using CarouselView.FormsPlugin.Abstractions;
     using Newtonsoft.Json;
     using Plugin.Media;

@@ -8,7 +8,6 @@ using Xamarin.Forms.Xaml;
 using com.norvirex.mall.Models;
 using com.norvirex.mall.Helpers;
 using com.norvirex.mall.Services;
-using com.norvirex.mall.Views.Address;
 using com.norvirex.mall.Controls;
 using com.norvirex.mall.Views.OrderDetail;
 

@@ -8,13 +8,11 @@ using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;
 using com.norvirex.mall.Controls;
 using com.norvirex.mall.Models;
-using com.norvirex.mall.Views.Deposit;
 using Plugin.Media.Abstractions;
 using Plugin.Media;
 
 namespace com.norvirex.mall.Views.Hongbao
 {
-    [XamlCompilation(XamlCompilationOptions.Compile)]
     public partial class HongBaoOrderPage : ContentPage
     {
         /// <summary>

@@ -21,7 +21,7 @@ namespace com.norvirex.mall.Views.Hongbao
             /// <summary>
             /// 店码
             /// </summary>
-            public string Shop { get; set; }
+            public string ShopID { get; set; }
             /// <summary>
             /// 快递费
             /// </summary>

@@ -4,12 +4,12 @@ using Xamarin.Forms.Xaml;
 using System.Net.Http;
 using Newtonsoft.Json;
 using System.Net.Http.Headers;
-using com.norvirex.mall.Util;
 using Plugin.Media;
 using Plugin.Media.Abstractions;
 using com.norvirex.mall.Controls;
 public partial class HongbaoAreaPage : ContentPage {
 private sealed partial class qt {
+public HongbaoAreaPage root;
 /// <summary>
 /// Builds one list row that shows two products side by side. Each row object holds both: the left
 /// fields have plain names and the right fields carry a "1" suffix (Name/Name1,

@@ -8,6 +8,8 @@ namespace com.norvirex.mall.Views.Hongbao
     {
         private sealed partial class rk
         {
+            public HongbaoCenter root;
+
             /// <summary>
             /// Builds one list row holding two product cards side by side. Each row's binding
             /// context carries both products: the left card reads State, OriginalImage, Name,
@@ -23,7 +25,7 @@ namespace com.norvirex.mall.Views.Hongbao
                 rootLayout.SetValue (StackLayout.SpacingProperty, 0.0);
                 // The 20-unit bottom padding is the only vertical gap between rows, since the
                 // outer spacing is 0.
-                rootLayout.SetValue (Layout.PaddingProperty, new Thickness (0, 0, 0, 20));
+                rootLayout.SetValue (Xamarin.Forms.Layout.PaddingProperty, new Thickness (0, 0, 0, 20));
 
                 var grid = new Grid ();
                 grid.SetValue (View.HorizontalOptionsProperty, LayoutOptions.FillAndExpand);
@@ -31,7 +33,7 @@ namespace com.norvirex.mall.Views.Hongbao
                 // Sets the grid's own column inside its parent StackLayout. A StackLayout ignores
                 // Grid.Column, so this value has no effect on layout.
                 grid.SetValue (Grid.ColumnProperty, 5);
-                grid.SetValue (Layout.PaddingProperty, new Thickness (0, 0, 0, 0));
+                grid.SetValue (Xamarin.Forms.Layout.PaddingProperty, new Thickness (0, 0, 0, 0));
 
                 var leftColumn = new ColumnDefinition ();
                 // Two star columns split the row width evenly, so each card gets half regardless
@@ -65,7 +67,7 @@ namespace com.norvirex.mall.Views.Hongbao
 
                 var leftContent = new StackLayout ();
                 leftContent.SetValue (StackLayout.SpacingProperty, 5.0);
-                leftContent.SetValue (Layout.PaddingProperty, new Thickness (10, 0, 5, 0));
+                leftContent.SetValue (Xamarin.Forms.Layout.PaddingProperty, new Thickness (10, 0, 5, 0));
 
                 var leftImageGrid = new Grid ();
                 // Square image box sized from imageH on the row object. The grid, the product
@@ -131,7 +133,7 @@ namespace com.norvirex.mall.Views.Hongbao
 
                 var leftHongbaoRow = new StackLayout ();
                 leftHongbaoRow.SetValue (StackLayout.OrientationProperty, StackOrientation.Horizontal);
-                leftHongbaoRow.SetValue (Layout.PaddingProperty, new Thickness (0, 0, 0, 0));
+                leftHongbaoRow.SetValue (Xamarin.Forms.Layout.PaddingProperty, new Thickness (0, 0, 0, 0));
                 // EndAndExpand keeps the caption and amount packed at the right edge. The zero
                 // spacing joins the fixed caption "红包抵" directly to the bound amount.
                 leftHongbaoRow.SetValue (View.HorizontalOptionsProperty, LayoutOptions.EndAndExpand);
@@ -179,7 +181,7 @@ namespace com.norvirex.mall.Views.Hongbao
                 rightContent.SetValue (StackLayout.SpacingProperty, 5.0);
                 // Mirrored padding gives 10 at each outer edge and 5+5 = 10 between the two cards,
                 // so the gaps match.
-                rightContent.SetValue (Layout.PaddingProperty, new Thickness (5, 0, 10, 0));
+                rightContent.SetValue (Xamarin.Forms.Layout.PaddingProperty, new Thickness (5, 0, 10, 0));
 
                 var rightImageGrid = new Grid ();
                 rightImageGrid.SetBinding (VisualElement.HeightRequestProperty, new Binding ("imageH"));
@@ -231,7 +233,7 @@ namespace com.norvirex.mall.Views.Hongbao
 
                 var rightHongbaoRow = new StackLayout ();
                 rightHongbaoRow.SetValue (StackLayout.OrientationProperty, StackOrientation.Horizontal);
-                rightHongbaoRow.SetValue (Layout.PaddingProperty, new Thickness (0, 0, 0, 0));
+                rightHongbaoRow.SetValue (Xamarin.Forms.Layout.PaddingProperty, new Thickness (0, 0, 0, 0));
                 rightHongbaoRow.SetValue (View.HorizontalOptionsProperty, LayoutOptions.EndAndExpand);
                 rightHongbaoRow.SetValue (StackLayout.SpacingProperty, 0.0);
 

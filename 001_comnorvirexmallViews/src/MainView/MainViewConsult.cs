@@ -560,7 +560,7 @@ namespace com.norvirex.mall.Views.MainView
             {
                 Device.BeginInvokeOnMainThread(() =>
                 {
-                    ViewHelper.OpenPage(new com.norvirex.mall.Views.ImagePage.SellingPage());
+                    ViewHelper.OpenPage(new com.norvirex.mall.Views.ImagePage.ImagePageList { type = "60" });
 
                 });
             }

@@ -1,7 +1,5 @@
 using com.norvirex.mall.Helpers;
 using com.norvirex.mall.Models;
-using com.norvirex.mall.Views.CarTab;
-using com.norvirex.mall.Views.Store.Home;
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -130,7 +128,7 @@ namespace com.norvirex.mall.Views.OrderDetail
         void Tap_Reduce(object sender, EventArgs e)
         {
 
-            var st = (ShoppingCart)((StackLayout)sender).BindingContext;
+            var st = (Models.ShoppingCart)((StackLayout)sender).BindingContext;
             // Items are matched by Guid so the change lands on the entry in shopp that the totals
             // are computed from.
             foreach (var item in shopp)
@@ -163,7 +161,7 @@ namespace com.norvirex.mall.Views.OrderDetail
         void Tap_add(object sender, EventArgs e)
         {
 
-            var st = (ShoppingCart)((StackLayout)sender).BindingContext;
+            var st = (Models.ShoppingCart)((StackLayout)sender).BindingContext;
             foreach (var item in shopp)
             {
                 if (st.Guid.Equals(item.Guid))
@@ -192,7 +190,7 @@ namespace com.norvirex.mall.Views.OrderDetail
 
         private void MyEntry_TextChanged(object sender, TextChangedEventArgs e)
         {
-            var st = (ShoppingCart)((MyEntry)sender).BindingContext;
+            var st = (Models.ShoppingCart)((MyEntry)sender).BindingContext;
             foreach (var item in shopp)
             {
                 if (st.Guid.Equals(item.Guid))

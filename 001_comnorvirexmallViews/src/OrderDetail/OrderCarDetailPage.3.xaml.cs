@@ -3,7 +3,6 @@ using AsNum.XFControls;
 using com.norvirex.mall.Controls;
 using com.norvirex.mall.Helpers;
 using com.norvirex.mall.Models;
-using com.norvirex.mall.Models.Cache;
 using com.norvirex.mall.Services;
 using com.norvirex.mall.Views.PersonalCenter.Order;
 using Newtonsoft.Json;

@@ -1,15 +1,10 @@
 using com.norvirex.mall.Controls;
-using com.norvirex.mall.Service.ServiceImpl;
-using com.norvirex.mall.Service.ServiceImterface;
-using com.norvirex.mall.Util;
 using Newtonsoft.Json;
-using org.jalsania.function.Model;
 using Xamarin.Forms;
 using Xamarin.Forms.Xaml;
 
 namespace com.norvirex.mall.Views.OrderDetail
 {
-    [XamlCompilation(XamlCompilationOptions.Compile)]
     public partial class OrderCarDetailPage : ContentPage
     {
         public OrderCarDetailPage()
@@ -17,7 +12,7 @@ namespace com.norvirex.mall.Views.OrderDetail
             InitializeComponent();
             // Each row is a 3-row, 2-column grid: name and mobile share row 0, the address spans
             // both columns in row 1, and row 2 holds the separator.
-            this.lsDevice.ItemTemplate = new DataTemplate(() =>
+            this.listView.ItemTemplate = new DataTemplate(() =>
             {
 
                 var dName = new RowDefinition { Height = (GridLength)new GridLengthTypeConverter().ConvertFromInvariantString("25") };
@@ -103,6 +98,8 @@ namespace com.norvirex.mall.Views.OrderDetail
 
                 return new ViewCell { View = view };
             });
+            this.list_Data.ItemTemplate = new DataTemplate(LoadDataTemplate);
+            this.list_Voucher.ItemTemplate = VoucherTemplate;
         }
 
         /// <summary>

@@ -7,7 +7,6 @@ using Xamarin.Forms;
 using Newtonsoft.Json;
 using com.norvirex.mall.Models;
 using com.norvirex.mall.Helpers;
-using com.norvirex.mall.Classclass;
 
 
 
@@ -15,7 +14,6 @@ using Plugin.Settings;
 using Plugin.Settings.Abstractions;
 using Plugin.Media;
 using com.norvirex.mall.Views.OrderDetail;
-using com.norvirex.mall.APIService;
 using Newtonsoft.Json.Linq;
 
 namespace com.norvirex.mall.Views.OrderDetail
@@ -173,7 +171,7 @@ namespace com.norvirex.mall.Views.OrderDetail
             {
                 string p = PlicingExpress(strList[i], shopp, out tAmount);
 
-                List<ShoppingCart> cart = shopp.Where(t => t.ShopID == strList[i]).ToList();
+                List<Models.ShoppingCart> cart = shopp.Where(t => t.ShopID == strList[i]).ToList();
                 strBuilder.Append(cart[0].ShopID + "," + tAmount + ",");
                 strBuilder.Append(p + "|");
             }
@@ -270,10 +268,10 @@ namespace com.norvirex.mall.Views.OrderDetail
         /// <param name="cart"></param>
         /// <param name="tAmount"></param>
         /// <returns></returns>
-        public string PlicingExpress(string ShopID1, List<ShoppingCart> cart, out decimal tAmount)
+        public string PlicingExpress(string ShopID1, List<Models.ShoppingCart> cart, out decimal tAmount)
         {
             StringBuilder strBuilder = new StringBuilder();
-            List<ShoppingCart> strn = cart.Where(t => t.ShopID == ShopID1).ToList();
+            List<Models.ShoppingCart> strn = cart.Where(t => t.ShopID == ShopID1).ToList();
             string strbd = string.Empty;
             decimal sumtm = 0;
             for (int i = 0; i < strn.Count; i++)

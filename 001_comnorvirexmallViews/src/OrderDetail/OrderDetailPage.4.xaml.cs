@@ -2,7 +2,6 @@ using AsNum.XFControls;
 using com.norvirex.mall.Controls;
 using com.norvirex.mall.Helpers;
 using com.norvirex.mall.Models;
-using com.norvirex.mall.Mvp;
 using com.norvirex.mall.Services;
 using com.norvirex.mall.Views.OrderDetail;
 using CarouselView.FormsPlugin.Abstractions;
@@ -18,7 +17,6 @@ using Xamarin.Forms.Xaml;
 
 namespace com.norvirex.mall.Views.OrderDetail
 {
-    [XamlCompilation(XamlCompilationOptions.Compile)]
     public partial class OrderDetailPage : ContentPage
     {
         /// <summary>
@@ -159,7 +157,7 @@ namespace com.norvirex.mall.Views.OrderDetail
                         // Matches by Guid and writes the note into the matching entry in shopp, so
                         // the note lands on the list entry even if it isn't the same object as the
                         // bound item.
-                        var leirong = ((MyEntry)sendersd).BindingContext as ShoppingCart;
+                        var leirong = ((MyEntry)sendersd).BindingContext as Models.ShoppingCart;
                         var newText = e.NewTextValue;
                         foreach (var items in shopp)
                         {

@@ -39,7 +39,7 @@ namespace com.norvirex.mall.Views.OrderDetail
                     // totalMoney is passed by ref and refilled by PlicingExpress for this shop;
                     // its value after the call is what goes into the shop's entry.
                     string str = PlicingExpress(strList[i], shopp, ref totalMoney);
-                    List<ShoppingCart> spp = shopp.Where(t => t.ShopID == strList[i]).ToList();
+                    List<Models.ShoppingCart> spp = shopp.Where(t => t.ShopID == strList[i]).ToList();
                     // Each entry is "shopID,totalMoney," followed by PlicingExpress's text and a
                     // "|" separator.
                     sb.Append(spp[0].ShopID + "," + totalMoney + ",");

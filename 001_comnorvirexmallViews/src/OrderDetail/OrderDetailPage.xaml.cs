@@ -26,15 +26,15 @@ namespace com.norvirex.mall.Views.OrderDetail
         public string ProductName { get; set; }
         public string VoucherGuid { get; set; }
 
-        private List<ShoppingCart> _shopp;
-        public List<ShoppingCart> shopp
+        private List<Models.ShoppingCart> _shopp;
+        public List<Models.ShoppingCart> shopp
         {
             get
             {
                 // The getter creates the list on first read, so callers never see null.
                 if (_shopp == null)
                 {
-                    _shopp = new List<ShoppingCart>();
+                    _shopp = new List<Models.ShoppingCart>();
                 }
                 return _shopp;
             }

@@ -3,11 +3,9 @@ using System.Linq;
 using com.norvirex.mall.Models;
 using com.norvirex.mall.Helpers;
 using com.norvirex.mall.Services;
-using com.norvirex.mall.DB;
 using Newtonsoft.Json;
 using Xamarin.Forms;
 using com.norvirex.mall.Views.Pay;
-using com.norvirex.mall.Cells;
 
 namespace com.norvirex.mall.Views.OrderDetail
 {
@@ -115,7 +113,7 @@ namespace com.norvirex.mall.Views.OrderDetail
                             {
                                 Device.BeginInvokeOnMainThread(new Action(() =>
                                 {
-                                    Views.Pay.WXPayPage mm = new WXPayPage() { OrderNo = orderNo, Amount = Convert.ToDecimal(lbl_sum.Text) };
+                                    WXPayPage mm = new WXPayPage() { OrderNo = orderNo, Amount = Convert.ToDecimal(lbl_sum.Text) };
                                     ViewHelper.OpenPage(mm);
                                     // This page is removed so it does not stay on the stack
                                     // beneath the payment page.

@@ -1,9 +1,5 @@
 using com.norvirex.mall.Controls;
-using com.norvirex.mall.Model;
 using com.norvirex.mall.Services;
-using com.norvirex.mall.Views.Common;
-using com.norvirex.mall.Views.ProductSearch;
-using com.norvirex.mall.Views.Shopping;
 using CarouselView.FormsPlugin.Abstractions;
 using Newtonsoft.Json;
 using Xamarin.Forms;
@@ -19,7 +15,7 @@ namespace com.norvirex.mall.Views.OrderDetail
             InitializeComponent();
             // The factory runs once per cell, so each row gets its own labels and no view is
             // shared between rows.
-            lstView.ItemTemplate= new DataTemplate(() =>
+            listView.ItemTemplate= new DataTemplate(() =>
             {
                 var descLabel = new Label
                 {

@@ -11,9 +11,6 @@ using com.norvirex.mall.Helpers;
 using CarouselView.FormsPlugin.Abstractions;
 using com.norvirex.mall.Views.PersonalCenter.Order;
 using com.norvirex.mall.Views.PersonalCenter;
-using com.norvirex.mall.Views.Shopping;
-using com.norvirex.mall.Views.WFXWebPage;
-using com.norvirex.mall.Views.Chess.View;
 
 namespace com.norvirex.mall.Views.Pay
 {

@@ -2,15 +2,12 @@ using Xamarin.Forms;
 using Xamarin.Forms.Xaml;
 using com.norvirex.mall.Services;
 using com.norvirex.mall.Controls;
-using com.norvirex.mall.Views.ShpoCart;
 using com.norvirex.mall.Models;
-using com.norvirex.mall.WebServices;
 using Newtonsoft.Json;
 using AsNum.XFControls;
 
 namespace com.norvirex.mall.Views.PersonalCenter
 {
-    [XamlCompilation(XamlCompilationOptions.Compile)]
     public partial class CenterFreeNaPage : ContentPage
     {
         private FontIcon img_Close;
@@ -32,12 +29,6 @@ namespace com.norvirex.mall.Views.PersonalCenter
         private WebView Web_name;
         private Image img_closeimg;
 
-        public CenterFreeNaPage()
-        {
-            InitializeComponent();
-            
-        }
-        
         public CenterFreeNaPage(string classId)
         {
             InitializeComponent();

@@ -2,7 +2,6 @@ using com.norvirex.mall.Helpers;
 using com.norvirex.mall.Models;
 using com.norvirex.mall.Services;
 using com.norvirex.mall.Views.ImagePage;
-using com.norvirex.mall.Views.PersonalCenter.ActivityShop;
 using com.norvirex.mall.Views.PersonalCenter.AddressManage;
 using Newtonsoft.Json.Linq;
 using System;

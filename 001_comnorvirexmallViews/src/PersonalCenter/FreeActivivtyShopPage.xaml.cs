@@ -5,10 +5,8 @@ using Xamarin.Forms.Xaml;
 using com.norvirex.mall.Helpers;
 using com.norvirex.mall.Services;
 using com.norvirex.mall.Models;
-using com.norvirex.mall.Converters;
 using com.norvirex.mall.Views;
 using System.Collections.ObjectModel;
-using com.norvirex.mall.Models.Menu;
 
 namespace com.norvirex.mall.Views.PersonalCenter
 {

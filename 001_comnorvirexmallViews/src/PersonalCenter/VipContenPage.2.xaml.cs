@@ -1,7 +1,4 @@
-using com.norvirex.mall.Common;
 using com.norvirex.mall.Controls;
-using com.norvirex.mall.Model;
-using com.norvirex.mall.ViewModels.PersonalCenter;
 using Xamarin.Forms;
 using Xamarin.Forms.Xaml;
 

@@ -4,22 +4,18 @@ using System.Collections.Generic;
 using System.Collections.ObjectModel;
 using System.Linq;
 using Xamarin.Forms;
-using Fclass;
 using com.norvirex.mall.Services;
 using com.norvirex.mall.Models;
 using com.norvirex.mall.Helpers;
-using com.norvirex.mall.ViewModels.Order;
 using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;
 using Xamarin.Forms.PlatformConfiguration;
 using Xamarin.Forms.PlatformConfiguration.iOSSpecific;
-using com.norvirex.mall.CreateUI;
+using NavigationPage = Xamarin.Forms.NavigationPage;
 using com.norvirex.mall.Views.Category;
-using com.norvirex.mall.Views.PushPage;
 using Xamarin.Forms.PlatformConfiguration.AndroidSpecific;
 using AsNum.XFControls;
 using com.norvirex.mall.Views.Pay;
-using com.norvirex.mall.Views.Surround;
 using com.norvirex.mall.Controls;
 
 namespace com.norvirex.mall.Views.PersonalCenter

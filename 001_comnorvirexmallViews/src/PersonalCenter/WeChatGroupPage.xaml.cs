@@ -8,6 +8,7 @@ using com.norvirex.mall.Helpers;
 using com.norvirex.mall.Models;
 using Xamarin.Forms.PlatformConfiguration;
 using Xamarin.Forms.PlatformConfiguration.iOSSpecific;
+using NavigationPage = Xamarin.Forms.NavigationPage;
 
 namespace com.norvirex.mall.Views.PersonalCenter
 {

@@ -3,7 +3,6 @@ using com.norvirex.mall.Models;
 using com.norvirex.mall.Services;
 using com.norvirex.mall.Views.PersonalCenter.AddressManage;
 using com.norvirex.mall.Views.PersonalCenter.Order;
-using com.norvirex.mall.NorvirexMobileAppService;
 using System;
 using Xamarin.Forms;
 using Xamarin.Forms.Xaml;

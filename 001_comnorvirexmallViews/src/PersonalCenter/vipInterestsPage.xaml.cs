@@ -4,7 +4,6 @@ using Xamarin.Forms;
 using Xamarin.Forms.Xaml;
 using com.norvirex.mall.Services;
 using com.norvirex.mall.Models;
-using com.norvirex.mall.Views.Login;
 using com.norvirex.mall.Helpers;
 namespace com.norvirex.mall.Views.PersonalCenter
 {

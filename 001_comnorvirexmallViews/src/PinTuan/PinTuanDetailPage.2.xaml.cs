@@ -1,11 +1,8 @@
 using AsNum.XFControls;
 using CarouselView.FormsPlugin.Abstractions;
 using com.norvirex.mall.Controls;
-using com.norvirex.mall.Helper.Constant;
 using com.norvirex.mall.Helpers;
-using com.norvirex.mall.Helpers.AsyncMsg;
 using com.norvirex.mall.Models;
-using com.norvirex.mall.Service;
 using Newtonsoft.Json;
 using System;
 using System.Linq;
@@ -14,7 +11,6 @@ using Xamarin.Forms.Xaml;
 
 namespace com.norvirex.mall.Views.PinTuan
 {
-    [XamlCompilation(XamlCompilationOptions.Compile)]
     public partial class PinTuanDetailPage : ContentPage
     {
         /// <summary>
@@ -163,7 +159,7 @@ namespace com.norvirex.mall.Views.PinTuan
         /// <summary>
         /// When the options fail to load, a toast is shown on the UI thread.
         /// </summary>
-        private void Json_ErrorEvent(object ErrorData, string Error)
+        private void ErrSp(object ErrorData, string Error)
         {
             Device.BeginInvokeOnMainThread(new Action(delegate ()
             {

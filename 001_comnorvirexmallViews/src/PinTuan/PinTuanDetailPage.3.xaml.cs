@@ -1,9 +1,6 @@
 using AsNum.XFControls;
 using com.norvirex.mall.Helpers;
 using com.norvirex.mall.Models;
-using com.norvirex.mall.Service;
-using com.norvirex.mall.UserControls;
-using com.norvirex.mall.Views.Login;
 using Newtonsoft.Json;
 using System;
 using System.Collections.Generic;

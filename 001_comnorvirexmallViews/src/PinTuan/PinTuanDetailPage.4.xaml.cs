@@ -2,8 +2,6 @@ using Xamarin.Forms;
 using AsNum.XFControls;
 using com.norvirex.mall.Models;
 using com.norvirex.mall.Services;
-using com.norvirex.mall.Common;
-using com.norvirex.mall.Views.Home.Search;
 
 namespace com.norvirex.mall.Views.PinTuan
 {
@@ -13,6 +11,14 @@ namespace com.norvirex.mall.Views.PinTuan
 		{
 			InitializeComponent ();
 		}
+
+        /// <summary>
+        /// Opens the detail page of one group item; its id is the product key.
+        /// </summary>
+        public PinTuanDetailPage(int GroupItemId) : this()
+        {
+            ProductGuid = GroupItemId.ToString();
+        }
 
         /// <summary>
         /// Builds one group-buy row: avatar, name with group size, countdown, and join button, with

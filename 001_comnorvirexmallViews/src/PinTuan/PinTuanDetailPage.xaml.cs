@@ -16,6 +16,89 @@ namespace com.norvirex.mall.Views.PinTuan
     public partial class PinTuanDetailPage : ContentPage
     {
         /// <summary>
+        /// 商品Guid
+        /// </summary>
+        public string ProductGuid = string.Empty;
+        Services.iHUD ihud = DependencyService.Get<Services.iHUD>();
+        /// <summary>
+        /// 成团人数
+        /// </summary>
+        int Number;
+        DateTime EndTime;
+        DateTime StartTimeTime = DateTime.Now;
+        decimal tuanyuanWD;
+        decimal tuanzhangWd;
+        string tadayNum = string.Empty;
+        /// <summary>
+        /// 库存
+        /// </summary>
+        string count = string.Empty;
+        string Orimg = string.Empty;
+        string FXshopprice = string.Empty;
+        /// <summary>
+        /// 图文详情的图片
+        /// </summary>
+        string[] img = new string[0];
+        List<PinTuanTeam> MypintuanData = new List<PinTuanTeam>();
+        string orderSpecnam = string.Empty;
+        string orderSpecvalueData = string.Empty;
+        string orderMoneny = string.Empty;
+        /// <summary>
+        /// 是否拼团购买
+        /// </summary>
+        bool Ispintuan = true;
+        /// <summary>
+        /// 倒计时是否继续
+        /// </summary>
+        bool State = true;
+        bool IsShowWeb = true;
+        string Specvalueid { get; set; }
+        string specname { get; set; }
+
+        private List<SpecificationProudct> _QueryData;
+        public List<SpecificationProudct> QueryData
+        {
+            get
+            {
+                if (_QueryData == null)
+                {
+                    _QueryData = new List<SpecificationProudct>();
+                }
+                return _QueryData;
+            }
+            set
+            {
+                _QueryData = value;
+            }
+        }
+
+        protected override void OnAppearing()
+        {
+            base.OnAppearing();
+            State = true;
+            加载商品信息();
+            正在拼单();
+        }
+
+        protected override void OnDisappearing()
+        {
+            base.OnDisappearing();
+            // Stops the countdown timers started by CountDown.
+            State = false;
+        }
+
+        /// <summary>
+        /// The specification list has arrived; the option buttons are built on the main thread.
+        /// </summary>
+        void Sp(object JsonData, string Json)
+        {
+            Device.BeginInvokeOnMainThread(() =>
+            {
+                createSpec(JsonData);
+            });
+        }
+
+        /// <summary>
         /// Loads product data, fills the labels and LoginClass fields that later price and order
         /// steps read, and starts the carousel load.
         /// </summary>

@@ -545,8 +545,8 @@ namespace com.norvirex.mall.Views.PinTuan
                     specname = x.SpecName,
                     specvalue = x.SpecValueId
                 }).Distinct();
-                var Specification = new List<Specification>();
-                Specification specificationProudct;
+                var Specification = new List<Models.Specification>();
+                Models.Specification specificationProudct;
                 foreach (var item in query)
                 {
                     var specvalue = item.specvalue.Split(',');
@@ -564,7 +564,7 @@ namespace com.norvirex.mall.Views.PinTuan
                             case "颜色":
                                 continue;
                         }
-                        specificationProudct = new Specification();
+                        specificationProudct = new Models.Specification();
                         specificationProudct.SpecName = specname[i];
                         specificationProudct.SpecValueid = specvalue[i];
                         Specification.Add(specificationProudct);
@@ -596,7 +596,7 @@ namespace com.norvirex.mall.Views.PinTuan
                                 default:
                                     if (item3[i].Equals(item.SpecValueName))
                                     {
-                                        specificationProudct = new Specification();
+                                        specificationProudct = new Models.Specification();
                                         specificationProudct.SpecValueName = item3[i];
                                         specificationProudct.SpecName = item3[i];
                                         specificationProudct.SpecValueid = item2[i];

@@ -1,5 +1,4 @@
 using com.norvirex.mall.Models;
-using com.norvirex.mall.Tools;
 using Newtonsoft.Json;
 using System;
 using System.Linq;
@@ -8,11 +7,13 @@ using Xamarin.Forms.Xaml;
 
 namespace com.norvirex.mall.Views.PinTuan
 {
-    [XamlCompilation(XamlCompilationOptions.Compile)]
     public partial class PinTuanLiji : ContentPage
     {
         private sealed partial class ff
         {
+            public fg bek;
+            public Specification item1;
+
             internal void SelectSpecValue()
             {
                 SpecSelection selection = bek.Selection;

@@ -11,7 +11,6 @@ using com.norvirex.mall.Services;
 using com.norvirex.mall.Models;
 using AsNum.XFControls;
 using com.norvirex.mall.Controls;
-using StringHelper = com.norvirex.mall.Helpers.StringHelper;
 namespace com.norvirex.mall.Views.PinTuan
 {
     [XamlCompilation(XamlCompilationOptions.Compile)]

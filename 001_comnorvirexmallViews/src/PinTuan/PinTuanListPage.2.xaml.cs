@@ -42,7 +42,7 @@ namespace com.norvirex.mall.Views.PinTuan
             AsyncMsg msg = new AsyncMsg();
             msg.Completion += (object JsonData, string jsonee) =>
             {
-                List<PinTuan> data = NetHelper.LoadTry<PinTuan>(JsonData, "Data");
+                List<Models.PinTuan> data = NetHelper.LoadTry<Models.PinTuan>(JsonData, "Data");
 
 
                 // An empty first page means there are no offers, so the empty-state panel is
@@ -239,7 +239,7 @@ namespace com.norvirex.mall.Views.PinTuan
                         {
                             try
                             {
-                                var ss = (PinTuan)((Image)sender).BindingContext;
+                                var ss = (Models.PinTuan)((Image)sender).BindingContext;
 
                                 var detail = new PinTuanDetailPage() { ProductGuid = ss.Productguid };
 

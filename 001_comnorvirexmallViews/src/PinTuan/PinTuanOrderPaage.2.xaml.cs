@@ -31,11 +31,6 @@ namespace com.norvirex.mall.Views.PinTuan
 		private Button btnAdd;
 		private Image img_Buy_Close;
 
-		public PinTuanOrderPaage()
-		{
-			InitializeComponent();
-		}
-
 		/// <summary>
 		/// Builds the screen in code. Showing or hiding st_Address also shows or hides its inner
 		/// panel, which is bound to its IsVisible. The panel fills the bottom 250 units.

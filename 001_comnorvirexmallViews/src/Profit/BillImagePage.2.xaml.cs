@@ -6,6 +6,27 @@ namespace com.norvirex.mall.Views.Profit
 {
 	public partial class BillImagePage : ContentPage
 	{
+        private FontIcon img_Close;
+        private Label lbl_Title;
+        private FontIcon lbl_fengxian;
+        private Image img_vip4;
+        private Image img_WX;
+        private Label lbl_QQnum;
+        private Image img_QQ;
+        private StackLayout st_top;
+        private Grid Grid_NewVip;
+        private FontIcon lbl_closeimage;
+        private Image img_Fenxiang;
+        private StackLayout st_black;
+        private StackLayout st_fenxiang;
+        private StackLayout Stack_WXF;
+        private StackLayout Stack_WXQ;
+        private StackLayout Stack_HY;
+        private FontIcon lbl_HY;
+        private StackLayout Stack_KJ;
+        private FontIcon lbl_KJ;
+        private Label img_Share_Close;
+
         /// <summary>
         /// Children are added in z-order, later ones drawn above earlier ones.
         /// </summary>

@@ -1,7 +1,5 @@
 using AsNum.XFControls;
-using com.norvirex.mall.Common;
 using com.norvirex.mall.Controls;
-using com.norvirex.mall.Model;
 using com.norvirex.mall.Models;
 using Newtonsoft.Json;
 using Xamarin.Forms;

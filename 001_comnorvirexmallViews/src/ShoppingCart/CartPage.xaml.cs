@@ -12,7 +12,6 @@ using com.norvirex.mall.Controls;
 using com.norvirex.mall.Views.OrderDetail;
 using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;
-using com.norvirex.mall.Helpers.Common_Class;
 
 
 namespace com.norvirex.mall.Views.ShoppingCart

@@ -3,6 +3,8 @@ using System.Security.Cryptography;
 using System.Text;
 using com.norvirex.mall.Services;
 
+[assembly: Xamarin.Forms.Dependency(typeof(com.norvirex.mall.Droid.Services.CryptProvider))]
+
 namespace com.norvirex.mall.Droid.Services
 {
     public class CryptProvider : iCryptProvider

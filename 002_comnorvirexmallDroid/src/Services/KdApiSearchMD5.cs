@@ -2,6 +2,8 @@ using System;
 using System.Text;
 using com.norvirex.mall.Services;
 
+[assembly: Xamarin.Forms.Dependency(typeof(com.norvirex.mall.Droid.Services.KdApiSearchMD5))]
+
 namespace com.norvirex.mall.Droid.Services
 {
 	public class KdApiSearchMD5 : iKdApiSearchMD5

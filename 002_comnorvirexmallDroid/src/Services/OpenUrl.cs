@@ -3,10 +3,11 @@ using System.Net;
 using Android.Content;
 using Android.Net;
 using Java.Lang;
-using Java.Net;
 using com.norvirex.mall.Models;
 using com.norvirex.mall.Services;
 using Xamarin.Forms;
+
+[assembly: Xamarin.Forms.Dependency(typeof(com.norvirex.mall.Droid.Services.OpenUrl))]
 
 namespace com.norvirex.mall.Droid.Services
 {

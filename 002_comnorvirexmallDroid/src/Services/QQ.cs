@@ -9,6 +9,8 @@ using Org.Json;
 using Android.OS;
 using com.norvirex.mall.Helpers;
 
+[assembly: Xamarin.Forms.Dependency(typeof(com.norvirex.mall.Droid.Services.QQ))]
+
 namespace com.norvirex.mall.Droid.Services
 {
 	public class QQ : iQQ

@@ -4,6 +4,8 @@ using Android.Graphics;
 using com.norvirex.mall.Services;
 using Xamarin.Forms;
 
+[assembly: Xamarin.Forms.Dependency(typeof(com.norvirex.mall.Droid.Services.ReduceImage))]
+
 namespace com.norvirex.mall.Droid.Services
 {
     class ReduceImage:iReduceImage

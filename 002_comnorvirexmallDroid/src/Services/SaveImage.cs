@@ -5,23 +5,21 @@ using Android.App;
 using Android.Content;
 using Android.Content.PM;
 using Android.Graphics;
-using Android.Media;
 using Android.OS;
-using Android.Provider;
 using Android.Runtime;
-using Android.Support.V4.App;
 using Android.Support.V4.Content;
 using Android.Views;
 using Android.Widget;
 using com.norvirex.mall.Services;
 using com.norvirex.mall.Views.Payment;
 using Java.IO;
-using Java.Util;
 using Xamarin.Forms;
 using Environment = System.Environment;
 using File = Java.IO.File;
 using Java.Lang;
 using Net = System.Net;
+
+[assembly: Xamarin.Forms.Dependency(typeof(com.norvirex.mall.Droid.Services.SaveImage))]
 
 namespace com.norvirex.mall.Droid.Services
 {
@@ -111,6 +109,21 @@ namespace com.norvirex.mall.Droid.Services
             catch (System.Exception)
             {
                 iHUD.Show_Toast("保存失败");
+            }
+        }
+
+        //复制到剪贴板
+        public void SaveTest(string text)
+        {
+            try
+            {
+                ClipboardManager clipboard = (ClipboardManager)PA.GetSystemService(Context.ClipboardService);
+                clipboard.PrimaryClip = ClipData.NewPlainText("text", text);
+                cb_success();
+            }
+            catch (System.Exception)
+            {
+                cb_fail();
             }
         }
     }

@@ -7,6 +7,8 @@ using Xamarin.Forms;
 using ZXing.Mobile;
 using static Android.Graphics.ColorFilter;
 
+[assembly: Xamarin.Forms.Dependency(typeof(com.norvirex.mall.Droid.Services.Scanner))]
+
 namespace com.norvirex.mall.Droid.Services
 {
 	public class Scanner : IScanner

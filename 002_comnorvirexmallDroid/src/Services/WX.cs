@@ -10,6 +10,8 @@ using System.Net;
 using Android.Graphics;
 using com.norvirex.mall.Droid;
 
+[assembly: Xamarin.Forms.Dependency(typeof(com.norvirex.mall.Droid.Services.WX))]
+
 namespace com.norvirex.mall.Droid.Services
 {
     /// <summary>

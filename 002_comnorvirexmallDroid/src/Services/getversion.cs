@@ -1,6 +1,8 @@
 using com.norvirex.mall.Services;
 using Xamarin.Forms;
 
+[assembly: Xamarin.Forms.Dependency(typeof(com.norvirex.mall.Droid.Services.GetVersion))]
+
 /// <summary>
 /// 获取当前应用的版本号
 /// </summary>

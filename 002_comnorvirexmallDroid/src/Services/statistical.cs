@@ -4,6 +4,8 @@ using Xamarin.Forms;
 using Com.Umeng.Analytics;
 using com.norvirex.mall.Views;
 
+[assembly: Xamarin.Forms.Dependency(typeof(com.norvirex.mall.Droid.Services.Statistical))]
+
 namespace com.norvirex.mall.Droid.Services
 {
     class Statistical : iStatistical

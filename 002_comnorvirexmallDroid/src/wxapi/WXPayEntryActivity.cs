@@ -2,7 +2,6 @@ using System;
 using System.Linq;
 using System.Net.WebSockets;
 using System.Threading.Tasks;
-using Android.Annotation;
 using Android.App;
 using Android.Content;
 using Android.OS;

@@ -11,6 +11,7 @@ using com.norvirex.mall.Models;
 using com.norvirex.mall.Services;
 using com.norvirex.mall.ViewModels;
 using com.norvirex.mall.Views.ImagePage;
+using Region = com.norvirex.mall.Models.Region;
 
 namespace com.norvirex.mall.Views.PersonalCenter.AddressManage
 {

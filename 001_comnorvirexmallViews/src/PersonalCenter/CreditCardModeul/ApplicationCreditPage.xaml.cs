@@ -4,11 +4,8 @@ using Xamarin.Forms;
 using Xamarin.Forms.Xaml;
 using com.norvirex.mall.Controls;
 using com.norvirex.mall.Helpers;
-using com.norvirex.mall.CallBack;
 using AsNum.XFControls;
 using CarouselView.FormsPlugin.Abstractions;
-using com.norvirex.mall.Converters;
-using com.norvirex.mall.Model;
 using com.norvirex.mall.Services;
 
 namespace com.norvirex.mall.Views.PersonalCenter.CreditCardModeul

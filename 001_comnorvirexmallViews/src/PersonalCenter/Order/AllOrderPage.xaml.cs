@@ -24,63 +24,6 @@ namespace com.norvirex.mall.Views.PersonalCenter.Order
         
         private decimal ShouldPayPrice;
         
-        [global::System.CodeDom.Compiler.GeneratedCodeAttribute("Xamarin.Forms.Build.Tasks.XamlG", "0.0.0.0")]
-        private global::com.norvirex.mall.Controls.FontIcon img_Close;
-        
-        [global::System.CodeDom.Compiler.GeneratedCodeAttribute("Xamarin.Forms.Build.Tasks.XamlG", "0.0.0.0")]
-        private global::Xamarin.Forms.Label lbl_Title;
-        
-        [global::System.CodeDom.Compiler.GeneratedCodeAttribute("Xamarin.Forms.Build.Tasks.XamlG", "0.0.0.0")]
-        private global::Xamarin.Forms.ScrollView ScrollList;
-        
-        [global::System.CodeDom.Compiler.GeneratedCodeAttribute("Xamarin.Forms.Build.Tasks.XamlG", "0.0.0.0")]
-        private global::Xamarin.Forms.StackLayout stackNoResult;
-        
-        [global::System.CodeDom.Compiler.GeneratedCodeAttribute("Xamarin.Forms.Build.Tasks.XamlG", "0.0.0.0")]
-        private global::Xamarin.Forms.Label lblNoResult;
-        
-        [global::System.CodeDom.Compiler.GeneratedCodeAttribute("Xamarin.Forms.Build.Tasks.XamlG", "0.0.0.0")]
-        private global::Xamarin.Forms.StackLayout searchList;
-        
-        [global::System.CodeDom.Compiler.GeneratedCodeAttribute("Xamarin.Forms.Build.Tasks.XamlG", "0.0.0.0")]
-        private global::Xamarin.Forms.StackLayout Stack_Loading;
-        
-        [global::System.CodeDom.Compiler.GeneratedCodeAttribute("Xamarin.Forms.Build.Tasks.XamlG", "0.0.0.0")]
-        private global::Xamarin.Forms.StackLayout img_Noshop;
-        
-        [global::System.CodeDom.Compiler.GeneratedCodeAttribute("Xamarin.Forms.Build.Tasks.XamlG", "0.0.0.0")]
-        private global::Xamarin.Forms.StackLayout st_black;
-        
-        [global::System.CodeDom.Compiler.GeneratedCodeAttribute("Xamarin.Forms.Build.Tasks.XamlG", "0.0.0.0")]
-        private global::Xamarin.Forms.StackLayout st_fenxiang;
-        
-        [global::System.CodeDom.Compiler.GeneratedCodeAttribute("Xamarin.Forms.Build.Tasks.XamlG", "0.0.0.0")]
-        private global::Xamarin.Forms.StackLayout Stack_WX;
-        
-        [global::System.CodeDom.Compiler.GeneratedCodeAttribute("Xamarin.Forms.Build.Tasks.XamlG", "0.0.0.0")]
-        private global::Xamarin.Forms.StackLayout Stack_Alipay;
-        
-        [global::System.CodeDom.Compiler.GeneratedCodeAttribute("Xamarin.Forms.Build.Tasks.XamlG", "0.0.0.0")]
-        private global::Xamarin.Forms.StackLayout Stack_YCk;
-        
-        [global::System.CodeDom.Compiler.GeneratedCodeAttribute("Xamarin.Forms.Build.Tasks.XamlG", "0.0.0.0")]
-        private global::Xamarin.Forms.Label img_Share_Close;
-        
-        [global::System.CodeDom.Compiler.GeneratedCodeAttribute("Xamarin.Forms.Build.Tasks.XamlG", "0.0.0.0")]
-        private global::Xamarin.Forms.Frame Stack_YcAlipay;
-        
-        [global::System.CodeDom.Compiler.GeneratedCodeAttribute("Xamarin.Forms.Build.Tasks.XamlG", "0.0.0.0")]
-        private global::Xamarin.Forms.Label lbl_colse;
-        
-        [global::System.CodeDom.Compiler.GeneratedCodeAttribute("Xamarin.Forms.Build.Tasks.XamlG", "0.0.0.0")]
-        private global::com.norvirex.mall.Controls.MyEntry ety_Pwd;
-        
-        [global::System.CodeDom.Compiler.GeneratedCodeAttribute("Xamarin.Forms.Build.Tasks.XamlG", "0.0.0.0")]
-        private global::Xamarin.Forms.Button Btn_ture;
-        
-        [global::System.CodeDom.Compiler.GeneratedCodeAttribute("Xamarin.Forms.Build.Tasks.XamlG", "0.0.0.0")]
-        private global::Xamarin.Forms.Label lbl_gotPassword;
-        
         public string orderType
         {
             get;
@@ -238,8 +181,8 @@ namespace com.norvirex.mall.Views.PersonalCenter.Order
                             //订单编号
                             S1.Children.Add(new StackLayout { Orientation = StackOrientation.Horizontal, Spacing = 3, Padding = new Thickness(0, 6, 0, 0), HorizontalOptions = LayoutOptions.FillAndExpand, VerticalOptions = LayoutOptions.Fill,
                                 Children = {
-                                            new Label { Text = "订单编号：" + item.OrderNumber ?? "", TextColor = Color.FromHex("#363636"), HorizontalOptions = LayoutOptions.Start,VerticalOptions = LayoutOptions.Fill, HorizontalTextAlignment = TextAlignment.Start, FontSize = Style.FontSize },
-                                            new Label { Text = Type, TextColor = Color.FromHex("#c83015"), HorizontalOptions= LayoutOptions.EndAndExpand, VerticalOptions = LayoutOptions.Fill, HorizontalTextAlignment = TextAlignment.Start, FontSize = Style.FontSize },
+                                            new Label { Text = "订单编号：" + item.OrderNumber ?? "", TextColor = Color.FromHex("#363636"), HorizontalOptions = LayoutOptions.Start,VerticalOptions = LayoutOptions.Fill, HorizontalTextAlignment = TextAlignment.Start, FontSize = Controls.Style.FontSize },
+                                            new Label { Text = Type, TextColor = Color.FromHex("#c83015"), HorizontalOptions= LayoutOptions.EndAndExpand, VerticalOptions = LayoutOptions.Fill, HorizontalTextAlignment = TextAlignment.Start, FontSize = Controls.Style.FontSize },
                                 }
                             });
                             S1.Children.Add(new Label { HeightRequest = 1, BackgroundColor = Color.FromHex("#e4e4e4") });
@@ -282,7 +225,7 @@ namespace com.norvirex.mall.Views.PersonalCenter.Order
                                         new StackLayout{ HorizontalOptions = LayoutOptions.FillAndExpand, Children = {
                                                 new Label { Text = item1.ProductName, LineBreakMode = LineBreakMode.WordWrap, TextColor= Color.FromHex("#363636") },
                                                 new StackLayout{ Orientation = StackOrientation.Horizontal, Spacing = 10, HorizontalOptions = LayoutOptions.FillAndExpand, Children = {
-                                                        new Label { Text = Name   , TextColor = Color.FromHex("#bebebe"), HorizontalOptions = LayoutOptions.FillAndExpand, VerticalOptions = LayoutOptions.Fill, HorizontalTextAlignment = TextAlignment.Start, FontSize = Style.TwoFontSize }
+                                                        new Label { Text = Name   , TextColor = Color.FromHex("#bebebe"), HorizontalOptions = LayoutOptions.FillAndExpand, VerticalOptions = LayoutOptions.Fill, HorizontalTextAlignment = TextAlignment.Start, FontSize = Controls.Style.TwoFontSize }
                                                     }
                                                 }
                                             }
@@ -311,7 +254,7 @@ namespace com.norvirex.mall.Views.PersonalCenter.Order
                                 BorderRadius = 18,
                                 HeightRequest = App.ScreenWidth / 10,
                                 WidthRequest = App.ScreenWidth / 4,
-                                FontSize = Style.ThreeFontSize,
+                                FontSize = Controls.Style.ThreeFontSize,
                                 IsVisible = false,
                                 BindingContext = item
                             };
@@ -327,8 +270,8 @@ namespace com.norvirex.mall.Views.PersonalCenter.Order
                                 btnsfk.Text = "确认收货";
                             }
                             S1.Children.Add(new StackLayout { Orientation = StackOrientation.Horizontal, Spacing = 10, Children = {
-                                new Label { Text = "RMB:" + item.ShouldPayPrice, TextColor= Color.FromHex("#c83015"), FontSize = Style.TwoFontSize, FontAttributes = FontAttributes.Bold , HorizontalOptions = LayoutOptions.StartAndExpand, VerticalOptions = LayoutOptions.Fill, HorizontalTextAlignment = TextAlignment.Start,  VerticalTextAlignment = TextAlignment.Center},
-                                new Label { Text = "x"+ item.SumNum, TextColor= Color.FromHex("#9e9e9e"), FontSize = Style.TwoFontSize, HorizontalOptions = LayoutOptions.StartAndExpand, VerticalOptions = LayoutOptions.Fill, HorizontalTextAlignment = TextAlignment.Start,  VerticalTextAlignment = TextAlignment.Center},
+                                new Label { Text = "RMB:" + item.ShouldPayPrice, TextColor= Color.FromHex("#c83015"), FontSize = Controls.Style.TwoFontSize, FontAttributes = FontAttributes.Bold , HorizontalOptions = LayoutOptions.StartAndExpand, VerticalOptions = LayoutOptions.Fill, HorizontalTextAlignment = TextAlignment.Start,  VerticalTextAlignment = TextAlignment.Center},
+                                new Label { Text = "x"+ item.SumNum, TextColor= Color.FromHex("#9e9e9e"), FontSize = Controls.Style.TwoFontSize, HorizontalOptions = LayoutOptions.StartAndExpand, VerticalOptions = LayoutOptions.Fill, HorizontalTextAlignment = TextAlignment.Start,  VerticalTextAlignment = TextAlignment.Center},
                                 btnsfk
                                 }
                             });

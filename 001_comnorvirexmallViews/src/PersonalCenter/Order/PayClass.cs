@@ -1,7 +1,5 @@
 using com.norvirex.mall.Models;
 using com.norvirex.mall.Services;
-using com.norvirex.mall.Views.PersonalCenter.OrderCenter;
-using com.norvirex.mall.Views.ProductCategory;
 using Newtonsoft.Json;
 using Xamarin.Forms;
 

@@ -274,7 +274,7 @@ namespace com.norvirex.mall.Views.PersonalCenter.Order
                                         HorizontalOptions = LayoutOptions.Start,
                                         VerticalOptions = LayoutOptions.Fill,
                                         HorizontalTextAlignment = TextAlignment.Start,
-                                        FontSize = Style.FontSize
+                                        FontSize = Controls.Style.FontSize
                                     },new Label
                                     {
                                         Text = Type,
@@ -282,7 +282,7 @@ namespace com.norvirex.mall.Views.PersonalCenter.Order
                                         HorizontalOptions = LayoutOptions.EndAndExpand,
                                         VerticalOptions = LayoutOptions.Fill,
                                         HorizontalTextAlignment = TextAlignment.Start,
-                                        FontSize = Style.FontSize
+                                        FontSize = Controls.Style.FontSize
                                     }
                                 }
                             });
@@ -400,7 +400,7 @@ namespace com.norvirex.mall.Views.PersonalCenter.Order
                                                             HorizontalOptions = LayoutOptions.FillAndExpand,
                                                             VerticalOptions = LayoutOptions.Fill,
                                                             HorizontalTextAlignment = TextAlignment.Start,
-                                                            FontSize = Style.TwoFontSize
+                                                            FontSize = Controls.Style.TwoFontSize
                                                         }
                                                     }
                                                 }
@@ -446,7 +446,7 @@ namespace com.norvirex.mall.Views.PersonalCenter.Order
                                 HeightRequest = App.ScreenWidth / 10,
                                 WidthRequest = App.ScreenWidth / 4,
                                 BorderRadius = 18,
-                                FontSize = Style.ThreeFontSize,
+                                FontSize = Controls.Style.ThreeFontSize,
                                 IsVisible = false,
                                 BindingContext = item
                             };
@@ -472,7 +472,7 @@ namespace com.norvirex.mall.Views.PersonalCenter.Order
                                     new Label {
                                         Text = "RMB:"+item.ShouldPayPrice,
                                         TextColor = Color.FromHex("#c83015"),
-                                        FontSize = Style.TwoFontSize,
+                                        FontSize = Controls.Style.TwoFontSize,
                                         FontAttributes = FontAttributes.Bold,
                                         HorizontalOptions = LayoutOptions.StartAndExpand,
                                         VerticalOptions = LayoutOptions.Fill,
@@ -481,7 +481,7 @@ namespace com.norvirex.mall.Views.PersonalCenter.Order
                                     new Label {
                                         Text = "x"+item.SumNum,
                                         TextColor = Color.FromHex("#9e9e9e"),
-                                        FontSize = Style.TwoFontSize,
+                                        FontSize = Controls.Style.TwoFontSize,
                                         HorizontalOptions = LayoutOptions.StartAndExpand,
                                         VerticalOptions = LayoutOptions.Fill,
                                         HorizontalTextAlignment = TextAlignment.Start,

@@ -7,7 +7,6 @@ using com.norvirex.mall.Controls;
 using com.norvirex.mall.Models;
 using com.norvirex.mall.Services;
 using com.norvirex.mall.Helpers;
-using com.norvirex.mall.Helpers.Result;
 
 namespace com.norvirex.mall.Views.PersonalCenter.Order
 {
