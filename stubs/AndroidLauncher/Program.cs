@@ -14,7 +14,7 @@ namespace AndroidLauncher
 
         public static int Main(string[] args)
         {
-            var server = Environment.GetEnvironmentVariable("NORVIREX_SERVER");
+            var server = System.Environment.GetEnvironmentVariable("NORVIREX_SERVER");
             Console.WriteLine("server: " + (string.IsNullOrEmpty(server) ? "(NORVIREX_SERVER not set: the app's default)" : server));
 
             FrontPage.Changed += page =>

@@ -142,7 +142,14 @@ namespace Com.Tencent.MM.Sdk.Openapi
                 intent.PutExtra(ExtraPrepayId, pay.PrepayId);
             }
             intent.SetFlags(ActivityFlags.NewTask | ActivityFlags.SingleTop);
-            context.StartActivity(intent);
+            try
+            {
+                context.StartActivity(intent);
+            }
+            catch (ActivityNotFoundException)
+            {
+                // WeChat starts the entry activity from its own process: an app without one gets no answer.
+            }
             return true;
         }
 

@@ -11,7 +11,6 @@ using Android.Support.V4.Content;
 using Android.Views;
 using Android.Widget;
 using com.norvirex.mall.Services;
-using com.norvirex.mall.Views.Payment;
 using Java.IO;
 using Xamarin.Forms;
 using Environment = System.Environment;

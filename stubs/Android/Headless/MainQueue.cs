@@ -17,6 +17,7 @@ namespace Android.Headless
             public long Due;
             public long Seq;
             public Action Action;
+            public bool Periodic;
         }
 
         readonly object gate = new object();
@@ -70,13 +71,27 @@ namespace Android.Headless
 
         public void PostDelayed(Action action, long delayMs)
         {
+            PostDelayed(action, delayMs, false);
+        }
+
+        /// <summary>
+        /// A timer's or an animation's tick: it runs when due like any message, but it does not keep the app
+        /// from counting as idle (the app's timers may tick for as long as a page is open).
+        /// </summary>
+        internal void PostTimerTick(Action action, long delayMs)
+        {
+            PostDelayed(action, delayMs, true);
+        }
+
+        void PostDelayed(Action action, long delayMs, bool periodic)
+        {
             if (action == null)
             {
                 throw new ArgumentNullException(nameof(action));
             }
             lock (gate)
             {
-                var message = new Message { Due = NowMs + Math.Max(0, delayMs), Seq = seq++, Action = action };
+                var message = new Message { Due = NowMs + Math.Max(0, delayMs), Seq = seq++, Action = action, Periodic = periodic };
                 int i = messages.Count;
                 while (i > 0 && (messages[i - 1].Due > message.Due))
                 {
@@ -99,16 +114,23 @@ namespace Android.Headless
 
         bool TryTakeDue(out Action action)
         {
+            return TryTakeDue(out action, out _);
+        }
+
+        bool TryTakeDue(out Action action, out bool periodic)
+        {
             lock (gate)
             {
                 if (messages.Count > 0 && messages[0].Due <= NowMs)
                 {
                     action = messages[0].Action;
+                    periodic = messages[0].Periodic;
                     messages.RemoveAt(0);
                     return true;
                 }
             }
             action = null;
+            periodic = false;
             return false;
         }
 
@@ -197,7 +219,8 @@ namespace Android.Headless
         }
 
         /// <summary>
-        /// Runs messages until the app is idle: nothing due and no HTTP request in flight, and that for <paramref name="quiet"/> on end. Messages due later than that (timers) wait.
+        /// Runs messages until the app is idle: no message but timer ticks run and no HTTP request in flight,
+        /// and that for <paramref name="quiet"/> on end. Messages due later (timers) wait.
         /// Returns false when <paramref name="max"/> passed first.
         /// </summary>
         public bool RunUntilIdle(TimeSpan quiet, TimeSpan max)
@@ -213,10 +236,13 @@ namespace Android.Headless
                     {
                         return false;
                     }
-                    if (TryTakeDue(out var action))
+                    if (TryTakeDue(out var action, out var periodic))
                     {
                         Run(action);
-                        lastBusy = NowMs;
+                        if (!periodic)
+                        {
+                            lastBusy = NowMs;
+                        }
                         continue;
                     }
                     if (HttpActivity.InFlight > 0)

@@ -137,10 +137,10 @@ namespace Xamarin.Forms.Platform.Android
             {
                 if (callback())
                 {
-                    HeadlessHost.Queue.PostDelayed(tick, ms);
+                    HeadlessHost.Queue.PostTimerTick(tick, ms);
                 }
             };
-            HeadlessHost.Queue.PostDelayed(tick, ms);
+            HeadlessHost.Queue.PostTimerTick(tick, ms);
         }
 
         public void QuitApplication()
@@ -173,10 +173,10 @@ namespace Xamarin.Forms.Platform.Android
                 SendSignals();
                 if (mine == generation)
                 {
-                    HeadlessHost.Queue.PostDelayed(tick, 16);
+                    HeadlessHost.Queue.PostTimerTick(tick, 16);
                 }
             };
-            HeadlessHost.Queue.PostDelayed(tick, 16);
+            HeadlessHost.Queue.PostTimerTick(tick, 16);
         }
 
         protected override void DisableTimer()
