@@ -96,6 +96,11 @@ namespace MallServer
             RoutesCatalogue.Map(app);
             RoutesOrder.Map(app);
             RoutesService.Map(app);
+            RoutesVip.Map(app);
+            RoutesDistribution.Map(app);
+            RoutesHongbao.Map(app);
+            RoutesPinTuan.Map(app);
+            RoutesCompany.Map(app);
             return app;
         }
     }

@@ -10,7 +10,7 @@ namespace MallServer
     /// lists need no locks of their own; a test reading the store between requests sees a settled
     /// state.
     /// </summary>
-    public class Store
+    public partial class Store
     {
         public List<Category> Categories { get; set; } = new List<Category>();
         public List<Product> Products { get; set; } = new List<Product>();

@@ -4,6 +4,7 @@ using System.Net;
 using System.Net.Sockets;
 using Android.Headless;
 using MallServer;
+using Member = MallServer.Member;
 using Xamarin.Forms;
 using Xamarin.Forms.Platform.Android;
 
@@ -43,8 +44,29 @@ namespace MallTests
 
         static void Launch()
         {
+            FreshProcess();
             HeadlessHost.Launch(typeof(com.norvirex.mall.Droid.MainActivity).Assembly);
             HeadlessHost.RunUntilIdle();
+        }
+
+        /// <summary>
+        /// A launch on a phone starts a new process: the app's static state (the logged-in member,
+        /// the kept pages) starts over, and the tests' settings are cleared.
+        /// </summary>
+        static void FreshProcess()
+        {
+            foreach (var type in new[] { typeof(com.norvirex.mall.Models.LoginClass), typeof(com.norvirex.mall.Helpers.ViewHelper) })
+            {
+                foreach (var field in type.GetFields(System.Reflection.BindingFlags.Static | System.Reflection.BindingFlags.Public | System.Reflection.BindingFlags.NonPublic))
+                {
+                    if (!field.IsLiteral && !field.IsInitOnly)
+                    {
+                        field.SetValue(null, field.FieldType.IsValueType ? Activator.CreateInstance(field.FieldType) : null);
+                    }
+                }
+                type.TypeInitializer?.Invoke(null, null);
+            }
+            Plugin.Settings.CrossSettings.Current.Clear();
         }
 
         static int FreePort()
@@ -83,6 +105,35 @@ namespace MallTests
                     tap.SendTapped(view);
                 }
             });
+        }
+
+        /// <summary>A member kept by the server, made as registration makes one (test setup only).</summary>
+        public Member AddMember(string loginId, string password, string mobile)
+        {
+            var member = new Member
+            {
+                Guid = System.Guid.NewGuid().ToString(),
+                MemLoginID = loginId,
+                Pwd = Store.HashPassword(password),
+                Mobile = mobile,
+                RegDate = DateTime.Now
+            };
+            Server.Store.Members.Add(member);
+            return member;
+        }
+
+        /// <summary>Logs in through the footer's "我的" tab and the login page, as a person does.</summary>
+        public static void LogIn(string account, string password)
+        {
+            var home = (com.norvirex.mall.Views.MainPage)((NavigationPage)Application.Current.MainPage).RootPage;
+            Tap(Find<View>(home, "btn_Footer_center"));
+            var login = (com.norvirex.mall.Views.LoginPage)Front;
+            OnMain(() =>
+            {
+                Find<Entry>(login, "ety_Account").Text = account;
+                Find<Entry>(login, "ety_Password").Text = password;
+            });
+            Tap(Find<View>(login, "Btn_login"));
         }
 
         public void Dispose()
