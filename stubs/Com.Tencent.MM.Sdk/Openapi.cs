@@ -32,6 +32,8 @@ namespace Com.Tencent.MM.Sdk.Openapi
 
         public static IWXAPI CreateWXAPI(Context context, string appId, bool checkSignature)
         {
+            // WeChat Pay's server stand-in joins the phone's HTTP stack with the SDK.
+            Xamarin.Forms.DependencyService.Register<System.Net.Http.HttpMessageHandler, WeChatPayServer>();
             return new WXApi(context, appId);
         }
     }

@@ -91,6 +91,9 @@ namespace MallServer
                 }
             });
 
+            // Routing after the clean-up above, so the cleaned path is the one matched.
+            app.UseRouting();
+
             RoutesHome.Map(app);
             RoutesAccount.Map(app);
             RoutesCatalogue.Map(app);

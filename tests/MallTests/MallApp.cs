@@ -57,17 +57,22 @@ namespace MallTests
         {
             foreach (var type in new[] { typeof(com.norvirex.mall.Models.LoginClass), typeof(com.norvirex.mall.Helpers.ViewHelper) })
             {
-                foreach (var field in type.GetFields(System.Reflection.BindingFlags.Static | System.Reflection.BindingFlags.Public | System.Reflection.BindingFlags.NonPublic))
+                var fields = type.GetFields(System.Reflection.BindingFlags.Static | System.Reflection.BindingFlags.Public | System.Reflection.BindingFlags.NonPublic)
+                    .Where(f => !f.IsLiteral && !f.IsInitOnly);
+                foreach (var field in fields)
                 {
-                    if (!field.IsLiteral && !field.IsInitOnly)
+                    if (!firstValues.ContainsKey(field))
                     {
-                        field.SetValue(null, field.FieldType.IsValueType ? Activator.CreateInstance(field.FieldType) : null);
+                        firstValues[field] = field.GetValue(null);
                     }
+                    field.SetValue(null, firstValues[field]);
                 }
-                type.TypeInitializer?.Invoke(null, null);
             }
             Plugin.Settings.CrossSettings.Current.Clear();
         }
+
+        /// <summary>Each static field's value before the first launch of this test run.</summary>
+        static readonly System.Collections.Generic.Dictionary<System.Reflection.FieldInfo, object> firstValues = new System.Collections.Generic.Dictionary<System.Reflection.FieldInfo, object>();
 
         static int FreePort()
         {

@@ -38,7 +38,13 @@ namespace com.norvirex.mall.Helpers
         /// </summary>
         public static string s = string.Empty;
 
-        static readonly HttpClient client = new HttpClient { Timeout = TimeSpan.FromSeconds(30) };
+        /// <summary>
+        /// The platform may supply the phone's HTTP stack (a HttpMessageHandler through DependencyService).
+        /// </summary>
+        static readonly HttpClient client = new HttpClient(Xamarin.Forms.DependencyService.Get<HttpMessageHandler>() ?? new HttpClientHandler())
+        {
+            Timeout = TimeSpan.FromSeconds(30)
+        };
 
         public static Task<string> GetStringByUrl(string url)
         {
