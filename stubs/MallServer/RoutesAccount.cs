@@ -28,13 +28,14 @@ namespace MallServer
                 { "CartCount", store.Cart.Where(c => c.MemLoginID == m.MemLoginID).Sum(c => c.BuyNumber).ToString() },
                 { "CollectProductCount", store.Collects.Count(c => c.MemLoginID == m.MemLoginID).ToString() },
                 { "RecommendCount", referred },
-                // Membership features this stand-in has no data for: plain "off" values.
-                { "IsLine", "0" },
-                { "IsComfirmMoney", 0m },
-                { "NoComfirmMoney", 0m },
-                { "IsComfirmVip", "0" },
-                { "IsPayVip", "0" },
-                { "Ispartner", "0" },
+                // A company customer (Store.Company.cs).
+                { "IsLine", store.IsCompanyCustomer(m.MemLoginID) ? "1" : "0" },
+                // The VIP gift allowance (Store.Vip.cs) and the agent level (Store.Distribution.cs).
+                { "IsComfirmMoney", store.Vip(m.MemLoginID).IsComfirmMoney },
+                { "NoComfirmMoney", store.Vip(m.MemLoginID).NoComfirmMoney },
+                { "IsComfirmVip", store.Vip(m.MemLoginID).IsComfirmVip },
+                { "IsPayVip", store.AgentLevel(m.MemLoginID) > 0 ? "1" : "0" },
+                { "Ispartner", store.AgentLevel(m.MemLoginID) == 3 ? "1" : "0" },
                 { "IsRecieve", "0" },
                 { "IsHideVipSend", 1 },
                 { "IsHideTrip", 1 },
@@ -42,7 +43,7 @@ namespace MallServer
                 { "LoginImg", "" },
                 { "VipSendMoney", 0m },
                 { "BackGround", "" },
-                { "isWDStore", 0 }
+                { "isWDStore", store.AgentLevel(m.MemLoginID) > 0 ? 1 : 0 }
             };
         }
 

@@ -1,10 +1,294 @@
+using System.Text.Json.Nodes;
+
 namespace MallServer
 {
-    /// <summary>The paths of the app's Hongbao pages.</summary>
+    /// <summary>The paths of the app's Hongbao pages: the red-envelope balance, cart and orders.</summary>
     public static class RoutesHongbao
     {
+        private static IResult Result(string code, params (string, object)[] more)
+        {
+            Dictionary<string, object> reply = new Dictionary<string, object> { { "result", code } };
+            foreach ((string key, object value) in more)
+            {
+                reply[key] = value;
+            }
+            return Req.Json(reply);
+        }
+
+        private static string Text(JsonNode node, string name)
+        {
+            JsonNode value = node == null ? null : node[name];
+            return value == null ? "" : value.ToString().Trim();
+        }
+
+        private static decimal Money(JsonNode node, string name)
+        {
+            decimal value;
+            return decimal.TryParse(Text(node, name), System.Globalization.NumberStyles.Any, System.Globalization.CultureInfo.InvariantCulture, out value) ? value : 0m;
+        }
+
+        /// <summary>A red-envelope cart line as the app's HongBaoCart model reads it.</summary>
+        private static Dictionary<string, object> CartJson(HttpContext ctx, Store store, CartItem c)
+        {
+            Product p = store.FindProduct(c.ProductGuid);
+            Sku sku = p == null ? null : p.Skus.FirstOrDefault(s => s.Guid == c.SkuGuid);
+            decimal price = sku == null ? 0m : sku.Price;
+            return new Dictionary<string, object>
+            {
+                { "Guid", c.Guid },
+                { "ProductGuid", c.ProductGuid },
+                { "Name", p == null ? "" : p.Name },
+                { "OriginalImage", ctx.Image(p == null ? "" : p.OriginalImage) },
+                { "SpecificationName", Specs.Describe(sku) },
+                { "SpecificationValue", c.Detail ?? "" },
+                { "ShopMemloginid", p == null ? "" : p.ShopID },
+                { "ShopPrice", price },
+                { "BuyPrice", price },
+                { "FavourableHongBao", store.HongbaoFor(p) },
+                { "RepertoryCount", sku == null ? 0 : sku.Stock },
+                { "BuyNumber", c.BuyNumber }
+            };
+        }
+
+        /// <summary>
+        /// Makes the red-envelope orders (one per shop entry) with the store's prices, shipping and stock; each takes the
+        /// red envelope it asks for, at most FavourableHongBao per item, from the member's balance. Null and a reason when
+        /// a line cannot be bought or the red envelope asked for is more than the balance; then nothing is changed.
+        /// </summary>
+        private static List<Order> PlaceOrders(Store store, List<(JsonNode, decimal)> entries, out string reason)
+        {
+            reason = "";
+            List<Order> orders = new List<Order>();
+            Dictionary<Sku, int> wanted = new Dictionary<Sku, int>();
+            Dictionary<Order, decimal> used = new Dictionary<Order, decimal>();
+            HongbaoAccount account = null;
+            foreach ((JsonNode entry, decimal hongbao) in entries)
+            {
+                account = store.HongbaoOf(Text(entry, "MemLoginID"));
+                if (account == null)
+                {
+                    reason = "会员不存在";
+                    return null;
+                }
+                if (Text(entry, "Name").Length == 0 || Text(entry, "Mobile").Length == 0 || Text(entry, "Address").Length == 0)
+                {
+                    reason = "收货地址不完整";
+                    return null;
+                }
+                Order order = new Order
+                {
+                    Guid = Guid.NewGuid().ToString(),
+                    MemLoginID = account.MemLoginID,
+                    TradeID = Text(entry, "TradeID"),
+                    Name = Text(entry, "Name"),
+                    Mobile = Text(entry, "Mobile"),
+                    Address = Text(entry, "Address"),
+                    ClientToSellerMsg = Text(entry, "ClientToSellerMsg"),
+                    CreateTime = DateTime.Now
+                };
+                string number = Text(entry, "OrderNumber");
+                order.OrderNumber = number.Length >= 8 && !store.Orders.Any(o => o.OrderNumber == number) ? number : store.NewOrderNumber();
+                if (order.TradeID.Length == 0)
+                {
+                    order.TradeID = order.OrderNumber;
+                }
+                decimal most = 0m;
+                foreach (JsonNode line in entry["ProductList"] as JsonArray ?? new JsonArray())
+                {
+                    Product p = store.FindProduct(Text(line, "ProductGuid"));
+                    string detail = Text(line, "SpecificationValue");
+                    Sku sku = p == null ? null : Specs.Find(p, detail.Length > 0 ? detail : Text(line, "SpecificationName"));
+                    int count;
+                    if (sku == null || !int.TryParse(Text(line, "BuyNumber"), out count) || count < 1)
+                    {
+                        reason = "商品或规格不存在";
+                        return null;
+                    }
+                    int already;
+                    wanted.TryGetValue(sku, out already);
+                    wanted[sku] = already + count;
+                    if (wanted[sku] > sku.Stock)
+                    {
+                        reason = "库存不足";
+                        return null;
+                    }
+                    most += store.HongbaoFor(p) * count;
+                    order.ShopID = p.ShopID;
+                    order.ShopName = p.ShopName;
+                    order.Lines.Add(new OrderLine
+                    {
+                        Guid = Guid.NewGuid().ToString(),
+                        ProductGuid = p.Guid,
+                        SkuGuid = sku.Guid,
+                        Name = p.Name,
+                        Spec = Specs.Describe(sku),
+                        Image = p.OriginalImage,
+                        Price = sku.Price,
+                        MarketPrice = p.MarketPrice,
+                        BuyNumber = count
+                    });
+                }
+                if (order.Lines.Count == 0)
+                {
+                    reason = "没有商品";
+                    return null;
+                }
+                order.ProductPrice = order.Lines.Sum(l => l.Price * l.BuyNumber);
+                order.DispatchPrice = store.Dispatch(order.ProductPrice);
+                used[order] = Math.Min(Math.Max(hongbao, 0m), most);
+                order.ShouldPayPrice = Math.Max(0, order.ProductPrice + order.DispatchPrice - used[order]);
+                orders.Add(order);
+            }
+            if (orders.Count == 0)
+            {
+                reason = "没有订单";
+                return null;
+            }
+            if (used.Values.Sum() > account.Surplus)
+            {
+                reason = "红包余额不足";
+                return null;
+            }
+            foreach (Order order in orders)
+            {
+                foreach (OrderLine line in order.Lines)
+                {
+                    Product p = store.FindProduct(line.ProductGuid);
+                    p.Skus.First(s => s.Guid == line.SkuGuid).Stock -= line.BuyNumber;
+                    p.SaleNumber += line.BuyNumber;
+                    store.HongbaoCart.RemoveAll(c => c.MemLoginID == order.MemLoginID && c.SkuGuid == line.SkuGuid);
+                }
+                account.Surplus -= used[order];
+                store.HongbaoOrders[order.Guid] = used[order];
+                store.Orders.Add(order);
+                Console.WriteLine("Red-envelope order " + order.OrderNumber + " for " + order.MemLoginID + ": " + Req.Money(order.ShouldPayPrice) + " after red envelope " + Req.Money(used[order]));
+            }
+            return orders;
+        }
+
+        private static JsonNode Parse(string text)
+        {
+            try
+            {
+                return JsonNode.Parse(text);
+            }
+            catch (Exception)
+            {
+                return null;
+            }
+        }
+
         public static void Map(WebApplication app)
         {
+            // The red-envelope balance: {"result":"200","Data":"{\"Surplus\":..,\"Cmoney\":..,\"HongBaoPwd\":..}"}.
+            // RoutesOrder maps the same path (a balance of 0); the lower order makes this one answer. The callers write
+            // "GetHongBaoByMemloginID//?memloginid=": the tail takes the empty segments.
+            app.MapGet("/GetHongBaoByMemloginID/{**tail}", (HttpContext ctx, Store store) =>
+            {
+                HongbaoAccount account = store.HongbaoOf(ctx.Get("memloginid"));
+                if (account == null)
+                {
+                    return Result("404", ("Message", "请先登录"));
+                }
+                string data = System.Text.Json.JsonSerializer.Serialize(new Dictionary<string, object>
+                {
+                    { "Surplus", account.Surplus },
+                    { "Cmoney", account.Cmoney },
+                    { "HongBaoPwd", account.HongBaoPwd }
+                }, Server.JsonOptions);
+                return Result("200", ("Data", data));
+            }).WithOrder(-1);
+
+            // Where the member stands with withdrawing: "400" nothing left (spend it on goods), "202" a share comes
+            // before withdrawing, "500" and a Message for an unknown member.
+            app.MapGet("/GetHongBaoShareByMemloginid0511", (HttpContext ctx, Store store) =>
+            {
+                HongbaoAccount account = store.HongbaoOf(ctx.Get("memloginid"));
+                if (account == null)
+                {
+                    return Result("500", ("Message", "请先登录"));
+                }
+                return Result(account.Surplus > 0 ? "202" : "400", ("Message", ""));
+            });
+
+            // POST ProductGuid, BuyNumber, MemLoginID, SpecificationValue ("name,valueId|..."), ...: {"return":"200"} added,
+            // "202" and a Message when refused (unknown product or specification, more than the stock). Prices are the store's.
+            app.MapPost("/AddHongBaoCart", (HttpContext ctx, Store store) =>
+            {
+                Member m = store.FindMember(ctx.Get("MemLoginID"));
+                Product p = store.FindProduct(ctx.Get("ProductGuid"));
+                string detail = ctx.Get("SpecificationValue");
+                Sku sku = p == null ? null : Specs.Find(p, detail.Length > 0 ? detail : ctx.Get("SpecificationName"));
+                int number = ctx.GetInt("BuyNumber", 0);
+                if (m == null || sku == null || number < 1)
+                {
+                    return Req.Json(new Dictionary<string, object> { { "return", "202" }, { "Message", "商品或规格不存在" } });
+                }
+                CartItem line = store.HongbaoCart.FirstOrDefault(c => c.MemLoginID == m.MemLoginID && c.SkuGuid == sku.Guid);
+                if ((line == null ? 0 : line.BuyNumber) + number > sku.Stock)
+                {
+                    return Req.Json(new Dictionary<string, object> { { "return", "202" }, { "Message", "库存不足" } });
+                }
+                if (line == null)
+                {
+                    line = new CartItem { Guid = Guid.NewGuid().ToString(), MemLoginID = m.MemLoginID, ProductGuid = p.Guid, SkuGuid = sku.Guid, Detail = detail, Added = DateTime.Now };
+                    store.HongbaoCart.Add(line);
+                }
+                line.BuyNumber += number;
+                return Req.Json(new Dictionary<string, object> { { "return", "200" }, { "Message", "已加入红包袋" } });
+            });
+
+            // The member's red-envelope cart, newest first, paged: {"HongBaoCart":[HongBaoCart]}.
+            app.MapGet("/GetHongBaoCartByMember", (HttpContext ctx, Store store) =>
+            {
+                string member = ctx.Get("memloginid");
+                List<Dictionary<string, object>> lines = Req.Page(store.HongbaoCart.Where(c => string.Equals(c.MemLoginID, member, StringComparison.OrdinalIgnoreCase)).OrderByDescending(c => c.Added),
+                    ctx.GetInt("pageIndex", 1), ctx.GetInt("pageCount", 10)).Select(c => CartJson(ctx, store, c)).ToList();
+                return Req.Json(new Dictionary<string, object> { { "result", "200" }, { "HongBaoCart", lines } });
+            });
+
+            // ?guid&BuyNum: the line's count, "200"; "500" for an unknown line, a count below 1 or above the stock.
+            app.MapGet("/UpdateHongBaoCartCount", (HttpContext ctx, Store store) =>
+            {
+                CartItem line = store.HongbaoCart.FirstOrDefault(c => string.Equals(c.Guid, ctx.Get("guid"), StringComparison.OrdinalIgnoreCase));
+                Sku sku = line == null ? null : store.FindSku(line.SkuGuid).Item2;
+                int number = ctx.GetInt("BuyNum", 0);
+                if (sku == null || number < 1 || number > sku.Stock)
+                {
+                    return Result("500", ("Message", "数量不对"));
+                }
+                line.BuyNumber = number;
+                return Result("200");
+            });
+
+            // ?guid=a,b: removes the lines, "200"; "202" and a Message when none was there.
+            app.MapGet("/DeleteHongBaoCartCount", (HttpContext ctx, Store store) =>
+            {
+                HashSet<string> guids = new HashSet<string>(ctx.Get("guid").Split(',', StringSplitOptions.RemoveEmptyEntries | StringSplitOptions.TrimEntries), StringComparer.OrdinalIgnoreCase);
+                int removed = store.HongbaoCart.RemoveAll(c => guids.Contains(c.Guid));
+                return removed > 0 ? Result("200") : Result("202", ("Message", "红包袋里没有这些商品"));
+            });
+
+            // POST {"JsonData":[one order per shop, each with its FavourableHongBao]}: {"result":"200"} made (the lines leave
+            // the red-envelope cart, the red envelope leaves the balance); "500" and a Message when refused.
+            app.MapPost("/AddHongBaoOrderByCart", (HttpContext ctx, Store store) =>
+            {
+                JsonArray list = Parse(ctx.Body())?["JsonData"] as JsonArray;
+                List<(JsonNode, decimal)> entries = (list ?? new JsonArray()).Select(e => (e, Money(e, "FavourableHongBao"))).ToList();
+                string reason;
+                return PlaceOrders(store, entries, out reason) == null ? Result("500", ("Message", reason)) : Result("200");
+            });
+
+            // POST model={one order, FavourableHongBao at its top}: {"result":"200"} made; "500" and a Message when refused.
+            // (The page reads any "202" in the answer as a refusal, so a made order answers nothing more than its code.)
+            app.MapPost("/AddHongBaoOrder", (HttpContext ctx, Store store) =>
+            {
+                string body = ctx.Body();
+                JsonNode model = Parse(body.StartsWith("model=") ? body.Substring(6) : body) ?? Parse(ctx.Get("model"));
+                List<(JsonNode, decimal)> entries = model == null ? new List<(JsonNode, decimal)>() : new List<(JsonNode, decimal)> { (model, Money(model, "FavourableHongBao")) };
+                string reason;
+                return PlaceOrders(store, entries, out reason) == null ? Result("500", ("Message", reason)) : Result("200");
+            });
         }
     }
 }

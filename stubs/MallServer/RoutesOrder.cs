@@ -71,6 +71,7 @@ namespace MallServer
                 { "Address", a.Street },
                 { "AddressCode", a.AddressCode },
                 { "AddressValue", a.AddressValue },
+                { "AddressDesc", ((a.AddressValue ?? "") + " " + (a.Street ?? "")).Trim() },
                 { "IsDefault", a.IsDefault }
             };
         }
@@ -545,10 +546,11 @@ namespace MallServer
             {
                 JsonNode body = ParseModel(ctx.Body());
                 JsonArray entries = body == null ? null : body["JsonData"] as JsonArray;
-                string reason;
+                string reason = "";
                 List<Order> orders = entries == null ? null : PlaceOrders(store, entries, out reason);
                 if (orders == null)
                 {
+                    Console.WriteLine("Order refused: " + (entries == null ? "not a JsonData list" : reason));
                     return Return("400");
                 }
                 return Return("200", ("count", orders.Count));
@@ -559,8 +561,12 @@ namespace MallServer
             app.MapPost("/ordernew20171211", (HttpContext ctx, Store store) =>
             {
                 JsonNode model = ParseModel(ctx.Body());
-                string reason;
+                string reason = "";
                 List<Order> orders = model == null ? null : PlaceOrders(store, new[] { model }, out reason);
+                if (orders == null)
+                {
+                    Console.WriteLine("Order refused: " + (model == null ? "not an order" : reason));
+                }
                 return Return(orders == null ? "202" : "200");
             });
 

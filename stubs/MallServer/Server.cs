@@ -104,6 +104,7 @@ namespace MallServer
             RoutesHongbao.Map(app);
             RoutesPinTuan.Map(app);
             RoutesCompany.Map(app);
+            RoutesMyOrders.Map(app);
             return app;
         }
     }

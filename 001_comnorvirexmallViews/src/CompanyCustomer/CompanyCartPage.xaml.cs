@@ -45,6 +45,7 @@ namespace com.norvirex.mall.Views.CompanyCustomer
         public CompanyCartPage()
         {
             InitializeComponent();
+            listView.ItemTemplate = new DataTemplate(CreateCartItemCell);
             if (Common.IsIphoneX())
             {
                 Padding = new Thickness(0, 35, 0, 15);

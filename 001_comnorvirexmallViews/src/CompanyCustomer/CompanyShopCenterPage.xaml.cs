@@ -57,7 +57,6 @@ namespace com.norvirex.mall.Views.CompanyCustomer
           
 
             NavigationPage.SetHasNavigationBar(this, false);
-            InitializeComponent();
             tap.Tapped += Tap_Tapped;
 
 

@@ -94,11 +94,11 @@ namespace com.norvirex.mall.Helpers
         }
 
         /// <summary>
-        /// 从栈中移出页面
+        /// 从栈中移出页面：在主线程当前的工作之后进行，所以紧接着的 ClosePage 先关闭最前的页面
         /// </summary>
         public static void RemovePage(Page page)
         {
-            OnMainThread(() =>
+            Device.BeginInvokeOnMainThread(() =>
             {
                 var navigation = AppNavigationPage.Navigation;
                 if (page == null || !navigation.NavigationStack.Contains(page) || navigation.NavigationStack.First() == page)
