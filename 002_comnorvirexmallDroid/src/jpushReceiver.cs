@@ -179,6 +179,7 @@ namespace com.norvirex.mall.Droid
                 }
                 else if (type.ToLower() == "free")
                 {
+                    i = new Intent(context, typeof(FreePageActivity));
                 }
                 else if (type.ToLower().Equals("vipproduct"))
                 {

@@ -12,6 +12,7 @@ using Xamarin.Forms.Xaml;
 
 namespace com.norvirex.mall.Views.Category
 {
+    [XamlCompilation(XamlCompilationOptions.Compile)]
     public partial class CategoryListPage : ContentPage
     {
         #region 成员

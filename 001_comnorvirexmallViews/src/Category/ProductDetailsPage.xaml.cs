@@ -14,6 +14,7 @@ using System.Linq;
 using System.Threading.Tasks;
 using Xamarin.Forms;
 using Xamarin.Forms.Xaml;
+using Zoo = com.norvirex.mall.Views.PinTuan.Zoo;
 
 namespace com.norvirex.mall.Views.Category
 {
@@ -1886,11 +1887,6 @@ namespace com.norvirex.mall.Views.Category
             }
         }
 
-        public class Zoo
-        {
-            public string ImageUrl { get; set; }
-            public string Name { get; set; }
-        }
         #endregion
 
         private async void TapGestureRecognizer_Tapped(object sender, EventArgs e)

@@ -11,6 +11,7 @@ using Xamarin.Forms.Xaml;
 using System.Threading.Tasks;
 using com.norvirex.mall.Views.OrderDetail;
 using com.norvirex.mall.Views.PersonalCenter;
+using Zoo = com.norvirex.mall.Views.PinTuan.Zoo;
 
 namespace com.norvirex.mall.Views.CompanyCustomer
 {

@@ -13,11 +13,6 @@ namespace com.norvirex.mall.Views.CompanyCustomer
 {
     public partial class CompanyShopDetil : ContentPage
     {
-        public class Zoo
-        {
-            public string ImageUrl { get; set; }
-            public string Name { get; set; }
-        }
         /// <summary>
         /// Success callback for the product-spec request. It runs on the main thread because it
         /// builds controls. For each spec group it adds a heading label, then one or more

@@ -46,9 +46,9 @@ namespace com.norvirex.mall.Helpers
             Timeout = TimeSpan.FromSeconds(30)
         };
 
-        public static Task<string> GetStringByUrl(string url)
+        public static async Task<string> GetStringByUrl(string url)
         {
-            return client.GetStringAsync(url);
+            return await client.GetStringAsync(url);
         }
 
         public static void GetStringByUrl(string url, AsyncMsg msg)

@@ -14,6 +14,7 @@ namespace com.norvirex.mall.Views.Hongbao
     using Newtonsoft.Json.Linq;
     using Plugin.Settings;
     using com.norvirex.mall.Views;
+    using Zoo = com.norvirex.mall.Views.PinTuan.Zoo;
 
     public partial class HongBaoDetilPage : ContentPage
     {

@@ -13,6 +13,7 @@ using System.Threading.Tasks;
 
 using Xamarin.Forms;
 using Xamarin.Forms.Xaml;
+using Zoo = com.norvirex.mall.Views.PinTuan.Zoo;
 
 namespace com.norvirex.mall.Views.Hongbao
 {

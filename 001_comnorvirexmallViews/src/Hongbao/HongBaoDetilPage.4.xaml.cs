@@ -12,14 +12,6 @@ namespace com.norvirex.mall.Views.Hongbao
 {
     public partial class HongBaoDetilPage : ContentPage
     {
-        /// <summary>
-        /// 轮播图
-        /// </summary>
-        public class Zoo
-        {
-            public string ImageUrl { get; set; }
-            public string Name { get; set; }
-        }
      
         /// <summary>
         /// 读取产品规格列表

@@ -14,6 +14,7 @@ using System.Text.RegularExpressions;
 using System.Threading.Tasks;
 using Xamarin.Forms;
 using Xamarin.Forms.Xaml;
+using Zoo = com.norvirex.mall.Views.PinTuan.Zoo;
 
 namespace com.norvirex.mall.Views.PersonalCenter
 {
@@ -605,15 +606,6 @@ namespace com.norvirex.mall.Views.PersonalCenter
                 });
             };
             NetHelper.GetStringByUrl(url, am);
-        }
-        /// <summary>
-        /// This is one carousel slide. Name is always empty here.
-        /// </summary>
-        public class Zoo
-        {
-            public string ImageUrl { get; set; }
-            public string Name { get; set; }
-
         }
         #region 描述tag
         private void Web_Details_Navigated(object sender, WebNavigatedEventArgs e)

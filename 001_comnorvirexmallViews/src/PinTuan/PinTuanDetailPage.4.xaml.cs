@@ -10,15 +10,8 @@ namespace com.norvirex.mall.Views.PinTuan
         public PinTuanDetailPage ()
 		{
 			InitializeComponent ();
+			listView_pintuan.ItemTemplate = new DataTemplate(LoadGroupItemTemplate);
 		}
-
-        /// <summary>
-        /// Opens the detail page of one group item; its id is the product key.
-        /// </summary>
-        public PinTuanDetailPage(int GroupItemId) : this()
-        {
-            ProductGuid = GroupItemId.ToString();
-        }
 
         /// <summary>
         /// Builds one group-buy row: avatar, name with group size, countdown, and join button, with

@@ -77,7 +77,6 @@ namespace com.norvirex.mall.Views.PinTuan
             base.OnAppearing();
             State = true;
             加载商品信息();
-            正在拼单();
         }
 
         protected override void OnDisappearing()
@@ -151,6 +150,8 @@ namespace com.norvirex.mall.Views.PinTuan
                      LoginClass.EndTime = product.EndTime;
                      LoginClass.Number = product.Number;//成团人数
                      Number = product.Number;
+                     // The open teams count their missing members against Number, so they load once it is set.
+                     正在拼单();
                      EndTime = product.EndTime;
                      tuanyuanWD = product.tuanyuanWD;
                      tuanzhangWd = product.tuanzhangWD;

@@ -403,11 +403,11 @@ namespace com.norvirex.mall.Views.PinTuan
                             {
                                 item.img1 = imgsstr[0] + "_300x300.jpg";
                             }
-                            if (imgsstr[1].Length > 0)
+                            if (imgsstr.Length > 1 && imgsstr[1].Length > 0)
                             {
                                 item.img2 = imgsstr[1] + "_300x300.jpg";
                             }
-                            if (imgsstr[2].Length > 0)
+                            if (imgsstr.Length > 2 && imgsstr[2].Length > 0)
                             {
                                 item.img3 = imgsstr[2] + "_300x300.jpg";
                             }

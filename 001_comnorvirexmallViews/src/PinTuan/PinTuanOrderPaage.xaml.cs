@@ -29,6 +29,7 @@ namespace com.norvirex.mall.Views.PinTuan
         public PinTuanOrderPaage()
         {
             InitializeComponent();
+            listView.ItemTemplate = CreateAddressTemplate();
 
             if (Common.IsIphoneX())
             {

@@ -21,10 +21,10 @@ namespace com.norvirex.mall.Droid.PageActivity
 
             var NavPage = new NavigationPage(new MainPage());
 
-            // PageSource "S" with LevelName taken from App.Release, so App.Release must be set
+            // PageSource "S" with SearchName taken from App.Release, so App.Release must be set
             // before this activity starts.
             var communityActivityPage = new CategoryListPage();//传入要打开的页面
-            communityActivityPage.LevelName = App.Release;
+            communityActivityPage.SearchName = App.Release;
             communityActivityPage.PageSource = "S";
             NavPage.PushAsync(communityActivityPage);
 

@@ -199,6 +199,7 @@ namespace Android.Headless
         public static void Reset()
         {
             Queue.Clear();
+            HeadlessTicker.QueueCleared();
             ActivityManager.Reset();
             FrontPage.Reset();
             IsKilled = false;

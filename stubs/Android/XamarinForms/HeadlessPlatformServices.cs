@@ -159,9 +159,22 @@ namespace Xamarin.Forms.Platform.Android
     public class HeadlessTicker : Ticker
     {
         int generation;
+        bool running;
+        static HeadlessTicker current;
+
+        /// <summary>A cleared queue dropped the next tick: a running ticker posts it again.</summary>
+        internal static void QueueCleared()
+        {
+            if (current != null && current.running)
+            {
+                current.EnableTimer();
+            }
+        }
 
         protected override void EnableTimer()
         {
+            current = this;
+            running = true;
             var mine = ++generation;
             Action tick = null;
             tick = () =>
@@ -181,6 +194,7 @@ namespace Xamarin.Forms.Platform.Android
 
         protected override void DisableTimer()
         {
+            running = false;
             generation++;
         }
     }
