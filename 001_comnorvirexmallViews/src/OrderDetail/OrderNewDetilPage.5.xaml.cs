@@ -91,6 +91,12 @@ namespace com.norvirex.mall.Views.OrderDetail
         private void LoData()
         {
             ShopID = shopData.ShopID;
+            // The product page hands over the chosen price as BuyPrice; it is the shop price the
+            // other modes go back to.
+            if (shopData.ShopPrice == 0)
+            {
+                shopData.ShopPrice = shopData.BuyPrice;
+            }
             if (isuehongbao.Equals(2))
             {
                 shopData.BuyPrice = shopData.VipProduct;

@@ -1,0 +1,411 @@
+using System;
+using System.Collections;
+using System.Collections.Generic;
+using System.Linq;
+using System.Reflection;
+using Android.Headless;
+using com.norvirex.mall.Helpers;
+using com.norvirex.mall.Models;
+using com.norvirex.mall.Views;
+using com.norvirex.mall.Views.Category;
+using com.norvirex.mall.Views.OrderDetail;
+using com.norvirex.mall.Views.PersonalCenter;
+using com.norvirex.mall.Views.PersonalCenter.AddressManage;
+using com.norvirex.mall.Views.PersonalCenter.MyVoucher;
+using com.norvirex.mall.Views.PersonalCenter.Order;
+using com.norvirex.mall.Views.ShoppingCart;
+using Xamarin.Forms;
+using Xunit;
+using ServerAddress = MallServer.Address;
+using ServerCartItem = MallServer.CartItem;
+using ServerProduct = MallServer.Product;
+using ServerVoucher = MallServer.Voucher;
+
+namespace MallTests
+{
+    public class CheckoutTests
+    {
+        const string Member = "lisi";
+        const string Password = "abc12345";
+
+        static MainPage Home()
+        {
+            return (MainPage)((NavigationPage)Application.Current.MainPage).RootPage;
+        }
+
+        static IEnumerable<Element> Descendants(Element root)
+        {
+            foreach (var child in root.LogicalChildren)
+            {
+                yield return child;
+                foreach (var below in Descendants(child))
+                {
+                    yield return below;
+                }
+            }
+        }
+
+        static bool HasTapHandler(View view, string handler)
+        {
+            var field = typeof(TapGestureRecognizer).GetField("Tapped", BindingFlags.Instance | BindingFlags.NonPublic);
+            return view.GestureRecognizers.OfType<TapGestureRecognizer>()
+                .Any(t => ((Delegate)field.GetValue(t))?.GetInvocationList().Any(d => d.Method.Name == handler) == true);
+        }
+
+        /// <summary>A row as the platform shows it: its cell made from the list's template for that item.</summary>
+        static ViewCell Row(ListView list, object item)
+        {
+            var cell = (ViewCell)list.ItemTemplate.CreateContent();
+            cell.BindingContext = item;
+            cell.Parent = list;
+            return cell;
+        }
+
+        /// <summary>Taps the view of the row whose tap recognizer runs the named handler.</summary>
+        static void TapInRow(ListView list, object item, string handler)
+        {
+            var cell = Row(list, item);
+            var view = Descendants(cell.View).OfType<View>().Prepend(cell.View).First(v => HasTapHandler(v, handler));
+            MallApp.Tap(view);
+        }
+
+        static List<T> Items<T>(ListView list)
+        {
+            return ((IEnumerable)list.ItemsSource ?? new List<T>()).Cast<T>().ToList();
+        }
+
+        /// <summary>The address page closes after its success toast has shown for a moment.</summary>
+        static void BackOn(Page page)
+        {
+            HeadlessHost.RunUntil(() => MallApp.Front == page);
+            HeadlessHost.RunUntilIdle();
+            Assert.Same(page, MallApp.Front);
+        }
+
+        static string LastToast()
+        {
+            return HeadlessHost.Toasts.LastOrDefault();
+        }
+
+        static ServerCartItem PutInCart(MallServer.Store store, ServerProduct p, int sku, int number)
+        {
+            // Test setup: the product page's "add to cart" is the catalogue issue's job.
+            var line = new ServerCartItem
+            {
+                Guid = Guid.NewGuid().ToString(),
+                MemLoginID = Member,
+                ProductGuid = p.Guid,
+                SkuGuid = p.Skus[sku].Guid,
+                Detail = p.Skus[sku].Spec,
+                BuyNumber = number,
+                Added = DateTime.Now.AddSeconds(store.Cart.Count)
+            };
+            store.Cart.Add(line);
+            return line;
+        }
+
+        static ServerVoucher GiveVoucher(MallServer.Store store, decimal condition, decimal value)
+        {
+            var v = new ServerVoucher
+            {
+                Guid = Guid.NewGuid().ToString(),
+                MemLoginID = Member,
+                Name = "新人专享",
+                ConditionsMoney = condition,
+                ParValue = value,
+                StartTime = DateTime.Now.Date,
+                EndTime = DateTime.Now.Date.AddDays(30)
+            };
+            store.Vouchers.Add(v);
+            return v;
+        }
+
+        static void GiveAddress(MallServer.Store store, string name)
+        {
+            store.Addresses.Add(new ServerAddress
+            {
+                Guid = Guid.NewGuid().ToString(),
+                MemLoginID = Member,
+                NAME = name,
+                Mobile = "13900000002",
+                Street = "人民路1号",
+                AddressCode = "110101",
+                AddressValue = "北京,北京市,东城区",
+                IsDefault = 1
+            });
+        }
+
+        /// <summary>A guest taps the footer's cart, is sent to log in, and lands on the cart.</summary>
+        static CartPage OpenCartAsGuest()
+        {
+            MallApp.Tap(MallApp.Find<View>(Home(), "btn_Footer_cart"));
+            var login = Assert.IsType<LoginPage>(MallApp.Front);
+            MallApp.OnMain(() =>
+            {
+                MallApp.Find<Entry>(login, "ety_Account").Text = Member;
+                MallApp.Find<Entry>(login, "ety_Password").Text = Password;
+            });
+            MallApp.Tap(MallApp.Find<View>(login, "Btn_login"));
+            return Assert.IsType<CartPage>(MallApp.Front);
+        }
+
+        [Fact]
+        public void CartListsChangesQuantitySelectsAndDeletes()
+        {
+            using (var app = MallApp.Start())
+            {
+                var store = app.Server.Store;
+                app.AddMember(Member, Password, "13900000001");
+                var nuts = store.Products[0];
+                var tea = store.Products[3];
+                nuts.Skus[0].Stock = 2;
+                PutInCart(store, nuts, 0, 1);
+                PutInCart(store, tea, 0, 1);
+
+                var cart = OpenCartAsGuest();
+                var list = MallApp.Find<ListView>(cart, "listView");
+                var rows = Items<ShoppingCart>(list);
+                Assert.Equal(new[] { tea.Name, nuts.Name }, rows.Select(r => r.Name));
+
+                // Quantity: not below 1, not above the stock.
+                var nutsRow = rows[1];
+                TapInRow(list, nutsRow, "Tap_Reduce");
+                Assert.Equal("亲，不能在减咯。", LastToast());
+                TapInRow(list, nutsRow, "Tap_add");
+                Assert.Equal(2, nutsRow.BuyNumber);
+                TapInRow(list, nutsRow, "Tap_add");
+                Assert.Equal("亲，不能在加满咯。", LastToast());
+                Assert.Equal(2, nutsRow.BuyNumber);
+
+                // Selecting a line totals it.
+                TapInRow(list, nutsRow, "tap_Check");
+                Assert.Equal("合计 ¥" + (nuts.Skus[0].Price * 2), MallApp.Find<Label>(cart, "lbl_Total").Text);
+                Assert.Equal("结算(1)", MallApp.Find<Button>(cart, "btn_Settlement").Text);
+
+                // Delete the selected line, then everything.
+                MallApp.OnMain(() => MallApp.Find<Button>(cart, "btn_Edit").SendClicked());
+                MallApp.OnMain(() => MallApp.Find<Button>(cart, "btn_Delete").SendClicked());
+                Assert.Equal(new[] { tea.Guid }, store.Cart.Select(c => c.ProductGuid));
+                Assert.Equal(new[] { tea.Name }, Items<ShoppingCart>(list).Select(r => r.Name));
+
+                MallApp.Tap(MallApp.Find<View>(cart, "img_CheckAll"));
+                MallApp.OnMain(() => MallApp.Find<Button>(cart, "btn_Delete").SendClicked());
+                Assert.Empty(store.Cart);
+                Assert.True(MallApp.Find<ScrollView>(cart, "Stack_NoResult").IsVisible);
+                Assert.Empty(HeadlessHost.Crashes);
+            }
+        }
+
+        [Fact]
+        public void CheckoutFromTheCartThenPayFromTheBalance()
+        {
+            using (var app = MallApp.Start())
+            {
+                var store = app.Server.Store;
+                var member = app.AddMember(Member, Password, "13900000001");
+                member.PayPwd = MallServer.Store.HashPassword("654321");
+                member.AdvancePayment = 500;
+                GiveAddress(store, "李四");
+                var voucher = GiveVoucher(store, 50, 5);
+                var nuts = store.Products[0];
+                int stock = nuts.Skus[0].Stock;
+                PutInCart(store, nuts, 0, 1);
+
+                var cart = OpenCartAsGuest();
+                var list = MallApp.Find<ListView>(cart, "listView");
+                TapInRow(list, Items<ShoppingCart>(list)[0], "tap_Check");
+                MallApp.OnMain(() => MallApp.Find<Button>(cart, "btn_Settlement").SendClicked());
+
+                // The order page: default address, freight (under 99 pays 10), the usable voucher, the total.
+                var order = Assert.IsType<OrderCarDetailPage>(MallApp.Front);
+                Assert.Equal("李四", MallApp.Find<Label>(order, "lbl_UserName").Text);
+                decimal freight = store.Dispatch(nuts.Skus[0].Price);
+                Assert.Equal(10m, freight);
+                Assert.Equal("+" + freight + "元", MallApp.Find<Label>(order, "lbl_EmsMomoney").Text);
+                Assert.Equal("满" + voucher.ConditionsMoney + "减" + voucher.ParValue, MallApp.Find<Label>(order, "lbl_Favorable").Text);
+                decimal total = nuts.Skus[0].Price + freight - voucher.ParValue;
+                Assert.Equal(total, decimal.Parse(MallApp.Find<Label>(order, "lbl_sum").Text));
+
+                // Pay from the balance: submitting makes the order and asks for the pay password.
+                MallApp.Tap(MallApp.Find<View>(order, "Stack_ye"));
+                MallApp.OnMain(() => MallApp.Find<Button>(order, "btn_Submit").SendClicked());
+                var made = Assert.Single(store.Orders);
+                Assert.Equal(total, made.ShouldPayPrice);
+                Assert.Equal(voucher.Guid, made.VoucherGuid);
+                Assert.Equal(stock - 1, nuts.Skus[0].Stock);
+                Assert.Empty(store.Cart);
+                Assert.True(MallApp.Find<View>(order, "Stack_YcAlipay").IsVisible);
+
+                var pwd = MallApp.Find<Entry>(order, "ety_Pwd");
+                var pay = Descendants(MallApp.Find<View>(order, "Stack_YcAlipay")).OfType<Button>().Single();
+                MallApp.OnMain(() => pwd.Text = "111111");
+                MallApp.OnMain(() => pay.SendClicked());
+                Assert.Equal("密码错误", LastToast());
+                Assert.Equal(0, made.PaymentStatus);
+
+                MallApp.OnMain(() => pwd.Text = "654321");
+                MallApp.OnMain(() => pay.SendClicked());
+                Assert.Equal("支付成功", LastToast());
+                Assert.Equal(2, made.PaymentStatus);
+                Assert.Equal(500 - total, member.AdvancePayment);
+                Assert.IsType<AllOrderPage>(MallApp.Front);
+                Assert.Empty(HeadlessHost.Crashes);
+            }
+        }
+
+        [Fact]
+        public void BuyAtOnceFromProductDetailsThenWeChatLeavesItUnpaid()
+        {
+            using (var app = MallApp.Start())
+            {
+                var store = app.Server.Store;
+                app.AddMember(Member, Password, "13900000001");
+                GiveAddress(store, "李四");
+                MallApp.LogIn(Member, Password);
+                MallApp.Tap(MallApp.Find<View>(MallApp.Front, "btn_Footer_home"));
+
+                // The home's first product: its details, 立即购买, its first specification.
+                var homeList = MallApp.Find<ListView>(ViewHelper.mainview, "list_Data");
+                var tile = Items<Product>(homeList)[0];
+                var product = store.FindProduct(tile.Guid.ToString());
+                var sku = product.Skus[0];
+                int stock = sku.Stock;
+                TapInRow(homeList, tile, "TapGestureRecognizer_r");
+                var details = Assert.IsType<ProductDetailsPage>(MallApp.Front);
+                MallApp.OnMain(() => Descendants(details).OfType<Button>().First(b => b.Text == "立即购买").SendClicked());
+                foreach (var value in sku.Spec.Split(','))
+                {
+                    MallApp.Tap(Descendants(MallApp.Find<StackLayout>(details, "Stack_Spec")).OfType<Label>()
+                        .First(l => (l.BindingContext as Specification)?.SpecValueName == value));
+                }
+                MallApp.OnMain(() => MallApp.Find<Button>(details, "btn_Submit").SendClicked());
+
+                var order = Assert.IsType<OrderNewDetilPage>(MallApp.Front);
+                Assert.Equal("李四", MallApp.Find<Label>(order, "lbl_UserName").Text);
+                decimal freight = store.Dispatch(sku.Price);
+                Assert.Equal("+" + freight + "元", MallApp.Find<Label>(order, "lbl_EmsMomoney").Text);
+                Assert.Equal(sku.Price + freight, decimal.Parse(MallApp.Find<Label>(order, "lbl_sum").Text));
+
+                // WeChat is the preselected way to pay: the order is made and the WeChat pay page shows it.
+                MallApp.OnMain(() => MallApp.Find<Button>(order, "btn_Submit").SendClicked());
+                var made = Assert.Single(store.Orders);
+                Assert.Equal(stock - 1, sku.Stock);
+                var wx = Assert.IsType<WXPayPage>(MallApp.Front);
+                Assert.Equal(made.OrderNumber, MallApp.Find<Label>(wx, "lbl_OrderNo").Text);
+                Assert.Equal(made.ShouldPayPrice, decimal.Parse(MallApp.Find<Label>(wx, "lbl_OrderAmount").Text));
+                Assert.Equal(0, made.PaymentStatus);
+
+                // WeChat answers unpaid: the app says so and the order stays unpaid.
+                MallApp.OnMain(() => MallApp.Find<Button>(wx, "btn_Submit").SendClicked());
+                Assert.Equal("您已取消支付", LastToast());
+                Assert.Equal(0, made.PaymentStatus);
+                Assert.Empty(HeadlessHost.Crashes);
+            }
+        }
+
+        [Fact]
+        public void AddressesAddEditSetDefaultAndDelete()
+        {
+            using (var app = MallApp.Start())
+            {
+                var store = app.Server.Store;
+                app.AddMember(Member, Password, "13900000001");
+                MallApp.LogIn(Member, Password);
+                var center = Assert.IsType<PersonalPage>(MallApp.Front);
+                MallApp.Tap(MallApp.Find<View>(center, "lbl_Set"));
+                var setup = Assert.IsType<setupPage>(MallApp.Front);
+                MallApp.Tap(MallApp.Find<View>(setup, "Stack_shouhuo"));
+                var page = Assert.IsType<AddressPage>(MallApp.Front);
+                var list = MallApp.Find<ListView>(page, "listView");
+
+                // Add: the code's own checks first.
+                MallApp.OnMain(() => MallApp.Find<Button>(page, "btn_AddAddress").SendClicked());
+                var add = Assert.IsType<OperationPage>(MallApp.Front);
+                var save = MallApp.Find<Button>(add, "btn_Submit");
+                MallApp.OnMain(() =>
+                {
+                    MallApp.Find<Entry>(add, "ety_Phone").Text = "13900000002";
+                    MallApp.Find<Entry>(add, "ety_Address").Text = "人民路1号";
+                });
+                MallApp.OnMain(() => save.SendClicked());
+                Assert.Equal("请输入收货人、手机号、详细地址！", LastToast());
+                MallApp.OnMain(() =>
+                {
+                    MallApp.Find<Entry>(add, "ety_Name").Text = "李四";
+                    MallApp.Find<Entry>(add, "ety_Phone").Text = "12345";
+                });
+                MallApp.OnMain(() => save.SendClicked());
+                Assert.Equal("手机格式错误，请重新输入！", LastToast());
+                Assert.Empty(store.Addresses);
+                MallApp.OnMain(() => MallApp.Find<Entry>(add, "ety_Phone").Text = "13900000002");
+                MallApp.OnMain(() => save.SendClicked());
+                BackOn(page);
+                var first = Assert.Single(store.Addresses);
+                Assert.Equal(1, first.IsDefault);
+
+                // A second address.
+                MallApp.OnMain(() => MallApp.Find<Button>(page, "btn_AddAddress").SendClicked());
+                add = Assert.IsType<OperationPage>(MallApp.Front);
+                MallApp.OnMain(() =>
+                {
+                    MallApp.Find<Entry>(add, "ety_Name").Text = "王五";
+                    MallApp.Find<Entry>(add, "ety_Phone").Text = "13900000003";
+                    MallApp.Find<Entry>(add, "ety_Address").Text = "解放路2号";
+                });
+                MallApp.OnMain(() => MallApp.Find<Button>(add, "btn_Submit").SendClicked());
+                BackOn(page);
+                Assert.Equal(2, Items<MemberAddress>(list).Count);
+
+                // A new address becomes the default.
+                var second = store.Addresses.Single(a => a.NAME == "王五");
+                Assert.Equal(new[] { 0, 1 }, new[] { first.IsDefault, second.IsDefault });
+
+                // Edit the first one: a new name, and the default again.
+                var firstRow = Items<MemberAddress>(list).Single(a => a.NAME == "李四");
+                MallApp.OnMain(() => Descendants(Row(list, firstRow).View).OfType<Button>().Single(b => b.Text == "编辑").SendClicked());
+                var edit = Assert.IsType<OperationPage>(MallApp.Front);
+                Assert.Equal("李四", MallApp.Find<Entry>(edit, "ety_Name").Text);
+                MallApp.OnMain(() => MallApp.Find<Entry>(edit, "ety_Name").Text = "李四娘");
+                MallApp.Tap(MallApp.Find<View>(edit, "Stack_Default"));
+                MallApp.OnMain(() => MallApp.Find<Button>(edit, "btn_Submit").SendClicked());
+                BackOn(page);
+                Assert.Equal("李四娘", first.NAME);
+                Assert.Equal(new[] { 1, 0 }, new[] { first.IsDefault, second.IsDefault });
+                Assert.Contains(Items<MemberAddress>(list), a => a.NAME == "李四娘");
+
+                // Delete the second one.
+                var secondRow = Items<MemberAddress>(list).Single(a => a.NAME == "王五");
+                MallApp.OnMain(() => Descendants(Row(list, secondRow).View).OfType<Button>().Single(b => b.Text == "删除").SendClicked());
+                Assert.Equal("删除收货地址成功！", LastToast());
+                Assert.Equal(new[] { "李四娘" }, store.Addresses.Select(a => a.NAME));
+                Assert.Equal(new[] { "李四娘" }, Items<MemberAddress>(list).Select(a => a.NAME));
+                Assert.Empty(HeadlessHost.Crashes);
+            }
+        }
+
+        [Fact]
+        public void VouchersListTheMembersUnusedOnesAndOpenOne()
+        {
+            using (var app = MallApp.Start())
+            {
+                var store = app.Server.Store;
+                app.AddMember(Member, Password, "13900000001");
+                var voucher = GiveVoucher(store, 100, 10);
+                GiveVoucher(store, 50, 5).Used = true;
+                MallApp.LogIn(Member, Password);
+                var center = Assert.IsType<PersonalPage>(MallApp.Front);
+                MallApp.Tap(MallApp.Find<View>(center, "stack_Voucher"));
+                var page = Assert.IsType<MyVoucherPage>(MallApp.Front);
+                var list = MallApp.Find<ListView>(page, "listView");
+                var unused = Assert.Single(Items<MemberVoucher>(list));
+                Assert.Equal(10m, unused.ParValue);
+
+                MallApp.OnMain(() => list.NotifyRowTapped(0, Row(list, unused)));
+                var details = Assert.IsType<VoucherDetails>(MallApp.Front);
+                Assert.Equal("满" + voucher.ConditionsMoney + "减" + voucher.ParValue + "元优惠券", MallApp.Find<Label>(details, "lbl_VouchmoneyCondition").Text);
+                Assert.Equal("平台优惠券", MallApp.Find<Label>(details, "lbl_VouchmoneyProduct").Text);
+                Assert.Empty(HeadlessHost.Crashes);
+            }
+        }
+    }
+}
