@@ -22,7 +22,7 @@ namespace MallServer
             json["MemLoginID"] = p.ShopID;
             json["IsSell"] = 1;
             json["ShopInfoModel"] = new Dictionary<string, object> { { "ShopID", p.ShopID }, { "ShopName", p.ShopName }, { "IsClose", 0 } };
-            json["FavourableHongBao"] = 0m;
+            json["FavourableHongBao"] = store.HongbaoFor(p);
             json["SuiFei"] = "";
             json["BuyCount"] = p.SaleNumber;
             json["FeeDesc"] = "满" + Req.Money(store.ShippingFee.FreeAbove) + "包邮，否则运费" + Req.Money(store.ShippingFee.Fee);

@@ -181,9 +181,8 @@ namespace MallServer
         public static void Map(WebApplication app)
         {
             // The red-envelope balance: {"result":"200","Data":"{\"Surplus\":..,\"Cmoney\":..,\"HongBaoPwd\":..}"}.
-            // RoutesOrder maps the same path (a balance of 0); the lower order makes this one answer. The callers write
-            // "GetHongBaoByMemloginID//?memloginid=": the tail takes the empty segments.
-            app.MapGet("/GetHongBaoByMemloginID/{**tail}", (HttpContext ctx, Store store) =>
+            // RoutesOrder maps the same path (a balance of 0); the lower order makes this one answer.
+            app.MapGet("/GetHongBaoByMemloginID", (HttpContext ctx, Store store) =>
             {
                 HongbaoAccount account = store.HongbaoOf(ctx.Get("memloginid"));
                 if (account == null)

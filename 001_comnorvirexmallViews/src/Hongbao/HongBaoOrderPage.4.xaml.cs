@@ -116,7 +116,7 @@ namespace com.norvirex.mall.Views.Hongbao
                         YucunkuangState = true;
                         return;
                     }
-                    if (Convert.ToInt32(jo["result"].ToString()) > 1)
+                    if (Convert.ToInt32(jo["result"].ToString()) >= 1)
                     {
                         Device.BeginInvokeOnMainThread(() =>
                         {

@@ -49,6 +49,8 @@ namespace com.norvirex.mall.Views.Hongbao
         public HongbaoAreaPage()
         {
             InitializeComponent();
+            // The rows (two products each) are built by the qt part of this page.
+            list_Data.ItemTemplate = new DataTemplate(new qt { root = this }.LoadDataTemplate);
             NavigationPage.SetHasNavigationBar(this, false);
 
             if (Common.IsIphoneX())
@@ -87,9 +89,11 @@ namespace com.norvirex.mall.Views.Hongbao
             // back from a detail page does not reset the list or the paging.
             if (isIndex)
             {
-                // This assumes LoginClass.text already holds at least one entry by the time the
-                // page first appears.
-                lbl_official.Text = LoginClass.text[0];
+                // The first server-provided promo line is used when there is one.
+                if (LoginClass.text != null)
+                {
+                    lbl_official.Text = LoginClass.text[0];
+                }
 
                 LoadData();
                 LoDataNavigation();

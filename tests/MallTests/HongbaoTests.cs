@@ -1,0 +1,298 @@
+using System.Collections.Generic;
+using System.Linq;
+using Android.Headless;
+using Com.Tencent.MM.Sdk.Modelmsg;
+using com.norvirex.mall.Models;
+using com.norvirex.mall.Views.Hongbao;
+using Xamarin.Forms;
+using Xunit;
+
+namespace MallTests
+{
+    public class HongbaoTests
+    {
+        const string Member = "zhangsan";
+        // 悦颜糖果 27号 (first in the red-envelope area; 10 of red envelope per item) and 百味餐具 15号 (59.00, 5 per item).
+        const string Candy = "5eed0000-0000-4000-8000-00000000001b";
+        const string Tableware = "5eed0000-0000-4000-8000-00000000000f";
+
+        /// <summary>A member with a red-envelope balance, a pay password, money and a default address, logged in.</summary>
+        static MallApp StartLoggedIn(decimal hongbao, decimal money)
+        {
+            var app = MallApp.Start();
+            var member = app.AddMember(Member, "abc12345", "13800000001");
+            member.PayPwd = MallServer.Store.HashPassword("123456");
+            member.AdvancePayment = money;
+            app.Server.Store.HongbaoOf(Member).Surplus = hongbao;
+            app.Server.Store.Addresses.Add(new MallServer.Address { Guid = System.Guid.NewGuid().ToString(), MemLoginID = Member, NAME = "张三", Mobile = "13800000001", AddressCode = "440106", AddressValue = "广东省,广州市,天河区", Street = "天河路1号", IsDefault = 1 });
+            MallApp.LogIn(Member, "abc12345");
+            return app;
+        }
+
+        /// <summary>The personal centre's red-envelope icon, its "开" and "查看" buttons open the centre.</summary>
+        static HongbaoCenter OpenCentre()
+        {
+            var personal = MallApp.Front;
+            MallApp.Tap(MallApp.Find<View>(personal, "Stack_HBicon"));
+            MallApp.OnMain(() => MallApp.Find<Button>(personal, "btn_true").SendClicked());
+            MallApp.OnMain(() => MallApp.Find<Button>(personal, "btn_look").SendClicked());
+            return (HongbaoCenter)MallApp.Front;
+        }
+
+        static HongbaoAreaPage OpenArea()
+        {
+            MallApp.Tap(MallApp.Find<View>(OpenCentre(), "lbl_gengduo"));
+            return (HongbaoAreaPage)MallApp.Front;
+        }
+
+        static List<T> Items<T>(Page page, string list)
+        {
+            return ((IEnumerable<T>)MallApp.Find<ListView>(page, list).ItemsSource ?? new List<T>()).ToList();
+        }
+
+        /// <summary>The row's cell as the platform makes it; its views that take taps, in order.</summary>
+        static List<View> RowTaps(Page page, string list, object row)
+        {
+            var cell = (ViewCell)MallApp.Find<ListView>(page, list).ItemTemplate.CreateContent();
+            MallApp.OnMain(() => cell.BindingContext = row);
+            return Tappable(cell.View);
+        }
+
+        static List<View> Tappable(View root)
+        {
+            var found = new List<View>();
+            if (root.GestureRecognizers.OfType<TapGestureRecognizer>().Any())
+            {
+                found.Add(root);
+            }
+            foreach (var child in root.LogicalChildren.OfType<View>())
+            {
+                found.AddRange(Tappable(child));
+            }
+            return found;
+        }
+
+        /// <summary>The first product of the area (its left card) opened.</summary>
+        static HongBaoDetilPage OpenFirstProduct()
+        {
+            var area = OpenArea();
+            MallApp.Tap(RowTaps(area, "list_Data", Items<Product>(area, "list_Data")[0])[0]);
+            return (HongBaoDetilPage)MallApp.Front;
+        }
+
+        /// <summary>Puts lines in the member's red-envelope cart (test setup) and opens the cart from product details.</summary>
+        static HongBaoCartPage OpenCart(MallApp app, params (string, int)[] lines)
+        {
+            foreach ((string guid, int count) in lines)
+            {
+                var product = app.Server.Store.FindProduct(guid);
+                app.Server.Store.HongbaoCart.Add(new MallServer.CartItem { Guid = System.Guid.NewGuid().ToString(), MemLoginID = Member, ProductGuid = guid, SkuGuid = product.Skus[0].Guid, Detail = product.Skus[0].Spec, BuyNumber = count, Added = System.DateTime.Now.AddSeconds(-lines.Length + app.Server.Store.HongbaoCart.Count) });
+            }
+            MallApp.Tap(MallApp.Find<View>(OpenFirstProduct(), "img_Car"));
+            return (HongBaoCartPage)MallApp.Front;
+        }
+
+        /// <summary>Ticks every line of the cart and settles: the red-envelope order page.</summary>
+        static HongBaoOrderPage Settle(HongBaoCartPage cart)
+        {
+            foreach (var line in Items<HongBaoCart>(cart, "listView"))
+            {
+                MallApp.Tap(RowTaps(cart, "listView", line)[0]);
+            }
+            MallApp.OnMain(() => MallApp.Find<Button>(cart, "btn_Settlement").SendClicked());
+            return (HongBaoOrderPage)MallApp.Front;
+        }
+
+        static void PayFromBalance(HongBaoOrderPage order, string password)
+        {
+            MallApp.Tap(MallApp.Find<View>(order, "Stack_ye"));
+            MallApp.OnMain(() => MallApp.Find<Button>(order, "btn_Submit").SendClicked());
+            Assert.True(MallApp.Find<View>(order, "Stack_YcAlipay").IsVisible);
+            MallApp.OnMain(() => MallApp.Find<Entry>(order, "ety_Pwd").Text = password);
+            MallApp.OnMain(() => MallApp.Find<StackLayout>(order, "Stack_YcAlipay").Children.OfType<Button>().Single().SendClicked());
+        }
+
+        [Fact]
+        public void CentreShowsMyBalanceAndRecordAndOffersTheShare()
+        {
+            using (var app = StartLoggedIn(30, 0))
+            {
+                app.Server.Store.HongbaoOf(Member).Cmoney = 50;
+                var centre = OpenCentre();
+                Assert.Equal("¥30", MallApp.Find<Label>(centre, "lbl_hongbao").Text);
+                Assert.Equal("已赚50元", MallApp.Find<Label>(centre, "lbl_zhuanqiang").Text);
+
+                MallApp.OnMain(() => ((Button)MallApp.Find<AsNum.XFControls.Border>(centre, "xf_bro2").Content).SendClicked());
+                // The code's share picture (http://app.shop.example/...) is on a host that is not here: WX.cs
+                // cannot fetch the thumbnail and shows its own answer instead of sending.
+                MallApp.Tap(MallApp.Find<View>(centre, "Stack_WXQ"));
+                Assert.Contains("微信分享异常，请稍候重试", HeadlessHost.Toasts);
+                Assert.Empty(HeadlessHost.Crashes);
+            }
+        }
+
+        [Fact]
+        public void AreaListsItsProductsPageByPage()
+        {
+            using (var app = StartLoggedIn(0, 0))
+            {
+                var area = OpenArea();
+                int products = app.Server.Store.Products.Count(p => p.WdgradeCashbackP1 > 0);
+                Assert.Equal(9, Items<Product>(area, "list_Data").Count);
+                for (int i = 0; i < 3; i++)
+                {
+                    var rows = Items<Product>(area, "list_Data");
+                    var cell = (Cell)MallApp.Find<ListView>(area, "list_Data").ItemTemplate.CreateContent();
+                    MallApp.OnMain(() =>
+                    {
+                        cell.BindingContext = rows[rows.Count - 3];
+                        MallApp.Find<ListView>(area, "list_Data").SendCellAppearing(cell);
+                    });
+                }
+                Assert.Equal((products + 1) / 2, Items<Product>(area, "list_Data").Count);
+                Assert.True(MallApp.Find<View>(area, "img_Noshop").IsVisible);
+            }
+        }
+
+        [Fact]
+        public void DetailsShareChooseASpecificationCollectAndAddToTheRedEnvelopeCart()
+        {
+            using (var app = StartLoggedIn(0, 0))
+            {
+                var detail = OpenFirstProduct();
+                var product = app.Server.Store.FindProduct(Candy);
+                Assert.Equal(product.Name, MallApp.Find<Label>(detail, "lbl_ProductName").Text);
+
+                MallApp.Tap(MallApp.Find<View>(detail, "Stack_Collect"));
+                Assert.Equal("已收藏", MallApp.Find<Label>(detail, "lbl_Collect").Text);
+                Assert.Contains(app.Server.Store.Collects, c => c.ProductGuid == Candy);
+                MallApp.Tap(MallApp.Find<View>(detail, "Stack_Collect"));
+                Assert.Equal("收藏", MallApp.Find<Label>(detail, "lbl_Collect").Text);
+                Assert.Empty(app.Server.Store.Collects);
+
+                // Shared to WeChat friends and to QQ: the product's page with the member as CommendPeople.
+                string page = com.norvirex.mall.Helpers.Common.wfxDomain + "ProductDetail.aspx?id=" + Candy + "&CommendPeople=" + Member;
+                MallApp.Tap(MallApp.Find<View>(detail, "Stack_WXF"));
+                var share = (SendMessageToWX.Req)Com.Tencent.MM.Sdk.Openapi.WXStandIn.Requests.Last();
+                Assert.Equal(page, ((WXWebpageObject)share.Message.MyMediaObject).WebpageUrl);
+                MallApp.Tap(MallApp.Find<View>(detail, "Stack_HY"));
+                Assert.Contains(Com.Tencent.Tauth.Tencent.Shares, b => b.GetString("targetUrl") == page);
+
+                MallApp.OnMain(() => MallApp.Find<Button>(detail, "btn_Cart").SendClicked());
+                var chip = (Label)MallApp.Find<StackLayout>(detail, "Stack_Spec").Children.OfType<StackLayout>()
+                    .SelectMany(s => s.Children.OfType<AsNum.XFControls.Border>()).Last().Content;
+                MallApp.Tap(chip);
+                var sku = product.Skus[1];
+                Assert.Equal("库存" + sku.Stock + "件", MallApp.Find<Label>(detail, "lbl_Stock").Text);
+                MallApp.Tap(MallApp.Find<View>(detail, "img_addnumber"));
+                MallApp.OnMain(() => MallApp.Find<Button>(detail, "btn_Submit").SendClicked());
+
+                var line = app.Server.Store.HongbaoCart.Single();
+                Assert.Equal(sku.Guid, line.SkuGuid);
+                Assert.Equal(2, line.BuyNumber);
+                Assert.Contains("已加入红包袋", HeadlessHost.Toasts);
+            }
+        }
+
+        [Fact]
+        public void CartChangesACountAndDeletesALine()
+        {
+            using (var app = StartLoggedIn(0, 0))
+            {
+                var cart = OpenCart(app, (Candy, 1), (Tableware, 2));
+                var lines = Items<HongBaoCart>(cart, "listView");
+                Assert.Equal(2, lines.Count);
+
+                var candy = lines.Single(l => l.ProductGuid.ToString() == Candy);
+                MallApp.Tap(RowTaps(cart, "listView", candy)[4]);
+                Assert.Equal(2, candy.BuyNumber);
+                Assert.Equal(2, app.Server.Store.HongbaoCart.Single(c => c.ProductGuid == Candy).BuyNumber);
+
+                MallApp.Tap(RowTaps(cart, "listView", lines.Single(l => l != candy))[0]);
+                MallApp.OnMain(() => MallApp.Find<Button>(cart, "btn_Delete").SendClicked());
+                Assert.Equal(Candy, app.Server.Store.HongbaoCart.Single().ProductGuid);
+                Assert.Single(Items<HongBaoCart>(cart, "listView"));
+            }
+        }
+
+        [Fact]
+        public void RedEnvelopeOrderIsPaidFromTheBalanceAndTheRedEnvelopeTakenDown()
+        {
+            using (var app = StartLoggedIn(30, 500))
+            {
+                // 59.00 goods, 10.00 freight (under 99.00), 5.00 of red envelope.
+                var order = Settle(OpenCart(app, (Tableware, 1)));
+                Assert.Equal("张三", MallApp.Find<Label>(order, "lbl_UserName").Text);
+                Assert.Equal("¥5.0", MallApp.Find<Label>(order, "lbl_Hongbao").Text);
+                Assert.Equal(64m, decimal.Parse(MallApp.Find<Label>(order, "lbl_sum").Text));
+
+                PayFromBalance(order, "123456");
+                var placed = app.Server.Store.Orders.Single();
+                Assert.Equal(64m, placed.ShouldPayPrice);
+                Assert.Equal(2, placed.PaymentStatus);
+                Assert.Equal(436m, app.Server.Store.FindMember(Member).AdvancePayment);
+                Assert.Equal(25m, app.Server.Store.HongbaoOf(Member).Surplus);
+                Assert.Empty(app.Server.Store.HongbaoCart);
+                Assert.Contains("支付成功", HeadlessHost.Toasts);
+
+                // Back to the centre: it shows the balance that is left.
+                while (!(MallApp.Front is HongbaoCenter))
+                {
+                    MallApp.OnMain(() => MallApp.Front.Navigation.PopAsync(false));
+                }
+                Assert.Equal("¥25", MallApp.Find<Label>(MallApp.Front, "lbl_hongbao").Text);
+            }
+        }
+
+        [Fact]
+        public void WeChatPaymentLeavesTheOrderUnpaid()
+        {
+            using (var app = StartLoggedIn(30, 0))
+            {
+                var order = Settle(OpenCart(app, (Tableware, 1)));
+                MallApp.OnMain(() => MallApp.Find<Button>(order, "btn_Submit").SendClicked());
+                Assert.IsType<com.norvirex.mall.Views.OrderDetail.WXPayPage>(MallApp.Front);
+                Assert.Equal(0, app.Server.Store.Orders.Single().PaymentStatus);
+            }
+        }
+
+        [Fact]
+        public void PayingMoreThanTheBalanceIsRefused()
+        {
+            using (var app = StartLoggedIn(30, 20))
+            {
+                PayFromBalance(Settle(OpenCart(app, (Tableware, 1))), "123456");
+                Assert.Contains("账户余额不足", HeadlessHost.Toasts);
+                Assert.Equal(0, app.Server.Store.Orders.Single().PaymentStatus);
+                Assert.Equal(20m, app.Server.Store.FindMember(Member).AdvancePayment);
+            }
+        }
+
+        [Fact]
+        public void MoreRedEnvelopeThanIsLeftIsRefused()
+        {
+            using (var app = StartLoggedIn(30, 0))
+            {
+                var order = Settle(OpenCart(app, (Tableware, 1)));
+                // Spent elsewhere after the order page counted it.
+                app.Server.Store.HongbaoOf(Member).Surplus = 2;
+                MallApp.OnMain(() => MallApp.Find<Button>(order, "btn_Submit").SendClicked());
+                Assert.Contains("订单创建失败！", HeadlessHost.Toasts);
+                Assert.Empty(app.Server.Store.Orders);
+                Assert.Equal(2m, app.Server.Store.HongbaoOf(Member).Surplus);
+                Assert.Single(app.Server.Store.HongbaoCart);
+            }
+        }
+
+        [Fact]
+        public void RulePageShowsItsRulesAddress()
+        {
+            using (var app = StartLoggedIn(0, 0))
+            {
+                MallApp.Tap(MallApp.Find<View>(OpenCentre(), "lbl_Rule"));
+                var rule = (HongbaoRulePage)MallApp.Front;
+                Assert.Equal("https://promo.example/hongbao.html", ((UrlWebViewSource)MallApp.Find<WebView>(rule, "web_source").Source).Url);
+            }
+        }
+    }
+}
