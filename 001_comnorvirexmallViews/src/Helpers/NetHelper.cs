@@ -100,6 +100,8 @@ namespace com.norvirex.mall.Helpers
         static async void Send(Task<string> request, AsyncMsg msg)
         {
             string result;
+            // The answer comes after the caller's own work, however fast the server is.
+            await Task.Yield();
             try
             {
                 result = await request;

@@ -192,6 +192,28 @@ namespace Xamarin.Forms.Platform.Android
             HeadlessHost.Queue.PostTimerTick(tick, 16);
         }
 
+        /// <summary>
+        /// A finished animation's clean-up: on a device it is part of the frame, so it goes with the ticks and does
+        /// not count as the app's own work (repeating animations would otherwise keep the app from ever being idle).
+        /// </summary>
+        public override void Remove(int handle)
+        {
+            HeadlessHost.Queue.PostTimerTick(() => base.Remove(handle, new InlineDispatcher()), 0);
+        }
+
+        sealed class InlineDispatcher : IDispatcher
+        {
+            public bool IsInvokeRequired
+            {
+                get { return false; }
+            }
+
+            public void BeginInvokeOnMainThread(Action action)
+            {
+                action();
+            }
+        }
+
         protected override void DisableTimer()
         {
             running = false;

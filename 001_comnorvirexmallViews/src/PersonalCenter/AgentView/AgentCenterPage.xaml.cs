@@ -14,8 +14,8 @@ namespace com.norvirex.mall.Views.PersonalCenter.AgentView
     public partial class AgentCenterPage : ContentPage
     {
         /// <summary>
-        /// Created lazily, so the getter never returns null. Both order lists add to and bind this
-        /// one collection.
+        /// Created lazily, so the getter never returns null. The agent's own orders; the team
+        /// orders are kept in TeamData.
         /// </summary>
         ObservableCollection<DaiLiOrder> _ShopData;
         ObservableCollection<DaiLiOrder> ShopData
@@ -33,6 +33,8 @@ namespace com.norvirex.mall.Views.PersonalCenter.AgentView
                 _ShopData = value;
             }
         }
+
+        ObservableCollection<DaiLiOrder> TeamData = new ObservableCollection<DaiLiOrder>();
 
         iHUD ihud = Xamarin.Forms.DependencyService.Get<iHUD>();
         private int PageIndex = 1;
@@ -153,12 +155,12 @@ namespace com.norvirex.mall.Views.PersonalCenter.AgentView
         }
 
         /// <summary>
-        /// When the last item of ShopData appears, the next team-order page is requested with
+        /// When the last item of TeamData appears, the next team-order page is requested with
         /// Orderindex.
         /// </summary>
         private void ListView_Team_ItemAppearing(object sender, Xamarin.Forms.ItemVisibilityEventArgs e)
         {
-            if (e.Item as DaiLiOrder == ShopData.Last())
+            if (e.Item as DaiLiOrder == TeamData.Last())
             {
                 LoadTemaOrder();
             }
@@ -579,12 +581,12 @@ namespace com.norvirex.mall.Views.PersonalCenter.AgentView
                         }
                         Device.BeginInvokeOnMainThread(() =>
                         {
-                            ShopData.Add(dd);
+                            TeamData.Add(dd);
                         });
                     }
                     Device.BeginInvokeOnMainThread(() =>
                     {
-                        listView_Team.ItemsSource = ShopData;
+                        listView_Team.ItemsSource = TeamData;
                     });
 
                     Orderindex++;

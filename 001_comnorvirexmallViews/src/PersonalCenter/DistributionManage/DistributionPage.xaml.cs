@@ -175,7 +175,7 @@ namespace com.norvirex.mall.Views.PersonalCenter.DistributionManage
                 // it.
                 st.Children.Clear();
                 PageIndex = 1;
-                var strJunior = await NetHelper.GetStringByUrl(Common.appDomain + "GetJuniorUsers/" + LoginClass.Login_MemLoginID + "pageid=" + PageIndex + "&pagecount=10");
+                var strJunior = await NetHelper.GetStringByUrl(Common.appDomain + "GetJuniorUsers/" + LoginClass.Login_MemLoginID + "?pageid=" + PageIndex + "&pagecount=10");
                 // The response is a bare JSON array. Wrapping it as {"T": …} lets LoadTryTwo
                 // return a JObject, and the array is then read back out of "T". An empty array
                 // gives an empty list.
