@@ -1,24 +1,20 @@
 // The mall server's stand-in (see PLAN.md and README.md beside this file).
 // Start: dotnet run --project stubs/MallServer [--urls http://127.0.0.1:5080]
-// Served (details and query fields in README.md):
-//   home:      ShopGGlist/{id}, product/IndexProduct, product/LikeProduct20171101, product/JianHuoProduct, product/LikeProduct
-//   account:   account/login/, account/userexist/{id}, account/{id}, account/Regist20171102, AddAppIPShopid/{id}, imms/checkmobile,
-//              imms/CheckCode, imms/CheckCodeNew, imms/DateTime, updateloginpwdnew, updatepaypwd, existmobile, account/mobile,
-//              account/MobielAccountBind, AddBindMember, account/email, GetBanklist, bank/get/{id}, account/addBank|updateBank|deleteBank,
-//              member/GetByCommendPeople/{id}
-//   catalogue: productcatagory/{id}, ActionProductListType, productcatagorynew/{id}, product/GetPinPai, product/newlist1201/{code},
-//              Productsearch, productsearchbiaozhun, QueryHistory/GetList, shop/productlist(1201), product/getProductByAddress,
-//              member/ProductList, product0626/{guid}, product/{guid}, IsLine, OpenProduct, SpecificationList1226/{guid},
-//              SpecificationList/{guid}, Specification/{guid}, GetGoodsStockByGuid, collectcheck, collect, mycollect/delete,
-//              CollectList, ShopCollectList, Shopcollect/delete
-//   cart:      shoppingcart20180626 (POST add, GET /{id}), shoppingcart/deleteAll, newcollectAll
-//   address:   address/{id}, address/del/{guid}, addressnew, getmemberaddressisdefault(20171019), getaddressinfonew
-//   orders:    product/feetemplate, product/shopfeetemplate/{shop}, GetFreefreightVoucher, IsKJGShop, IDCardBind,
-//              account/GetMemberVoucher/{id}, membervoucher/{id}, account/AddMallVoucher/{kind}, ordernew20171208, ordernew20171211,
-//              order/BuyAdvancePayment/{id}, GetOrderState, order/member/OrderList, order/member/OrderListCount, order/OrderUpdate/{guid},
-//              order/UpdateShipmentStatus/{guid}/{id}, order/Returnofgoods/{guid}/{id}, member/MemberCalculator, GetHongBaoByMemloginID
-//   service:   getrefundreason, newreturnofgoods0522, ProductComment/Add|ImgSave|RefundImgSave|WiXinQRcodeImgSave, upload/{name},
-//              GetAPPRevision20171108, AddHongBao; images/{name}, ImgUpload/...
+// Served, by route file (paths, methods and answers in README.md):
+//   RoutesHome:         adverts (ShopGGlist), home strips, placeholder images
+//   RoutesAccount:      login, register, SMS codes, passwords, mobile/e-mail binding, bank accounts, invitees
+//   RoutesCatalogue:    categories, brands, product lists and search, product details, specifications, collection
+//   RoutesOrder:        cart, addresses and regions, shipping, vouchers, orders, balance payment, order lists
+//   RoutesMyOrders:     kuaidi100 parcel tracking (query)
+//   RoutesService:      refunds, comments, picture uploads, app version
+//   RoutesHongbao:      red-envelope balance, cart and orders
+//   RoutesPinTuan:      group-buy offers, teams and orders
+//   RoutesVip:          VIP gift list, bag, address and confirmation; free-take
+//   RoutesCompany:      holiday gift packages for company customers
+//   RoutesDistribution: distribution shop, commissions, agent centre and membership, withdrawals, profit, bills, posters
+// Not served (404): AddHongBaoShare, AddHongBaoCash, AddHongBaoOrderByCart20180620, getLuxuryBrand,
+//   GetluxuryProductListByCode, GetMemberVoucherInfo, pintuan/GetfictitiousUser, wxpay/WeiXinNotifyUrl.aspx, WebView pages.
+// WeChat Pay's server stand-in: stubs/Com.Tencent.MM.Sdk/WeChatPayServer.cs.
 namespace MallServer
 {
     public class Program

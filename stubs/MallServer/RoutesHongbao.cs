@@ -181,7 +181,6 @@ namespace MallServer
         public static void Map(WebApplication app)
         {
             // The red-envelope balance: {"result":"200","Data":"{\"Surplus\":..,\"Cmoney\":..,\"HongBaoPwd\":..}"}.
-            // RoutesOrder maps the same path (a balance of 0); the lower order makes this one answer.
             app.MapGet("/GetHongBaoByMemloginID", (HttpContext ctx, Store store) =>
             {
                 HongbaoAccount account = store.HongbaoOf(ctx.Get("memloginid"));
@@ -196,7 +195,7 @@ namespace MallServer
                     { "HongBaoPwd", account.HongBaoPwd }
                 }, Server.JsonOptions);
                 return Result("200", ("Data", data));
-            }).WithOrder(-1);
+            });
 
             // Where the member stands with withdrawing: "400" nothing left (spend it on goods), "202" a share comes
             // before withdrawing, "500" and a Message for an unknown member.

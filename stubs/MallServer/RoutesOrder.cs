@@ -78,6 +78,8 @@ namespace MallServer
 
         public static Dictionary<string, object> OrderJson(HttpContext ctx, Order o)
         {
+            // The parcel of a shipped order (Store.MyOrders.cs); the order pages follow it with the tracking service.
+            Shipment parcel = ctx.RequestServices.GetRequiredService<Store>().ShipmentOf(o);
             return new Dictionary<string, object>
             {
                 { "Guid", o.Guid },
@@ -105,6 +107,8 @@ namespace MallServer
                 { "CreateTime", o.CreateTime.ToString("yyyy-MM-dd HH:mm:ss") },
                 { "PayTime", o.PayTime.HasValue ? o.PayTime.Value.ToString("yyyy-MM-dd HH:mm:ss") : "" },
                 { "SumNum", o.Lines.Sum(l => l.BuyNumber) },
+                { "ShipmentNumber", parcel == null ? "" : parcel.Number },
+                { "LogisticsCompanyCode", parcel == null ? "" : parcel.CompanyCode },
                 { "ProductList", o.Lines.Select(l => new Dictionary<string, object>
                     {
                         { "Guid", l.Guid },
@@ -117,7 +121,10 @@ namespace MallServer
                         { "MarketPrice", l.MarketPrice },
                         { "ShopPrice", l.Price },
                         { "ShopID", o.ShopID },
-                        { "OrderInfoGuid", o.Guid }
+                        { "OrderInfoGuid", o.Guid },
+                        { "PShipmentNumber", parcel == null ? "" : parcel.Number },
+                        { "PShipmentType", parcel == null ? "" : parcel.CompanyCode },
+                        { "PShipmentTypeName", parcel == null ? "" : parcel.CompanyName }
                     }).ToList() }
             };
         }
@@ -615,14 +622,15 @@ namespace MallServer
                 return Result(orders.All(o => o.PaymentStatus == 2) ? "200" : "300");
             });
 
-            // ?pageIndex&pageCount&memLoginID&t: the member's orders of one tab, newest first: {"Data":[Order]}.
+            // ?pageIndex&pageCount&memLoginID&t: the member's orders of one tab, newest first: {"Count" (all pages),"Data":[Order]}.
             app.MapGet("/order/member/OrderList", (HttpContext ctx, Store store) =>
             {
                 string member = ctx.Get("memLoginID");
                 string t = ctx.Get("t");
                 List<Dictionary<string, object>> data = Req.Page(store.Orders.Where(o => Same(o.MemLoginID, member) && InTab(o, t)).OrderByDescending(o => o.CreateTime).ThenByDescending(o => store.Orders.IndexOf(o)),
                     ctx.GetInt("pageIndex", 1), ctx.GetInt("pageCount", 5)).Select(o => OrderJson(ctx, o)).ToList();
-                return Req.Json(new Dictionary<string, object> { { "return", "200" }, { "Data", data } });
+                string count = store.Orders.Count(o => Same(o.MemLoginID, member) && InTab(o, t)).ToString();
+                return Req.Json(new Dictionary<string, object> { { "return", "200" }, { "Count", count }, { "Data", data } });
             });
 
             // The personal centre's counters.
@@ -722,17 +730,6 @@ namespace MallServer
                             { "dingzhi", "0.00" }
                         } }
                 });
-            });
-
-            // The red-packet balance (none are given out here): {"result":"200","Data":"{\"Surplus\":0}"}.
-            app.MapGet("/GetHongBaoByMemloginID", (HttpContext ctx, Store store) =>
-            {
-                Member m = store.FindMember(ctx.Get("memloginid"));
-                if (m == null)
-                {
-                    return Result("404");
-                }
-                return Result("200", ("Data", "{\"Surplus\":0}"));
             });
         }
 
