@@ -53,6 +53,51 @@ namespace MallServer
             return groups;
         }
 
+        /// <summary>
+        /// The older SpecificationProudctList (PinTuanLiji): one row per SKU, its group names, value names and value ids
+        /// as parallel comma lists. The first place is the colour ("颜色" group, empty when the product has none), then
+        /// the other groups; at least two places. No rows for a product without specifications.
+        /// </summary>
+        public static List<Dictionary<string, object>> SpecificationRows(HttpContext ctx, Product p)
+        {
+            List<Dictionary<string, object>> rows = new List<Dictionary<string, object>>();
+            if (p.Specifications.Count == 0)
+            {
+                return rows;
+            }
+            List<int> places = Enumerable.Range(0, p.Specifications.Count).ToList();
+            if (p.Specifications[0].Name != "颜色")
+            {
+                places.Insert(0, -1);
+            }
+            while (places.Count < 2)
+            {
+                places.Add(-1);
+            }
+            foreach (Sku sku in p.Skus)
+            {
+                string[] values = Specs.Values(sku);
+                List<string> groupNames = new List<string>(), valueNames = new List<string>(), ids = new List<string>();
+                foreach (int g in places)
+                {
+                    bool has = g >= 0 && g < values.Length;
+                    groupNames.Add(g >= 0 ? p.Specifications[g].Name : "");
+                    valueNames.Add(has ? values[g] : "");
+                    ids.Add(has ? Specs.ValueId(g, p.Specifications[g].Values.IndexOf(values[g])).ToString() : "");
+                }
+                rows.Add(new Dictionary<string, object>
+                {
+                    { "ProductGuid", p.Guid },
+                    { "SpecName", string.Join(",", groupNames) },
+                    { "SpecValue", string.Join(",", valueNames) },
+                    { "SpecValueId", string.Join(",", ids) },
+                    { "GoodsImage", ctx.Image(p.SmallImage) },
+                    { "GoodsPrice", sku.Price }
+                });
+            }
+            return rows;
+        }
+
         private static Dictionary<string, object> SpecValue(Product p, int g, int v, int stock)
         {
             return new Dictionary<string, object>
@@ -228,11 +273,14 @@ namespace MallServer
                 return Return("200");
             });
 
-            // A product's specification groups and values with their stock: {"SpecificationProudct":[...]}.
+            // A product's specification groups and values with their stock: {"SpecificationProudct":[...]}, and the same
+            // as one row per SKU: {"SpecificationProudctList":[{SpecName,SpecValue,SpecValueId,...}]}.
             Func<HttpContext, Store, string, IResult> specList = (ctx, store, guid) =>
             {
                 Product p = store.FindProduct(guid);
-                return Req.Json(List("SpecificationProudct", p == null ? new List<Dictionary<string, object>>() : SpecificationGroups(ctx, p)));
+                Dictionary<string, object> json = List("SpecificationProudct", p == null ? new List<Dictionary<string, object>>() : SpecificationGroups(ctx, p));
+                json["SpecificationProudctList"] = p == null ? new List<Dictionary<string, object>>() : SpecificationRows(ctx, p);
+                return Req.Json(json);
             };
             app.MapGet("/SpecificationList1226/{guid}", specList);
             app.MapGet("/SpecificationList/{guid}", specList);

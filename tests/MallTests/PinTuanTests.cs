@@ -229,6 +229,30 @@ namespace MallTests
         }
 
         [Fact]
+        public void AJoinerChoosesASpecification()
+        {
+            using (var app = MallApp.Start())
+            {
+                TeamOf(app, "lisi");
+                app.AddMember("zhaoliu", "abc12345", "13800000002");
+                AddAddress(app, "zhaoliu", "赵六");
+                MallApp.LogIn("zhaoliu", "abc12345");
+                TapRow(MallApp.Find<StackLayout>(OpenList(), "Stack_PintaunlistData"), 0);
+                MallApp.Tap(Named<View>("img_mashangpin1"));
+                MallApp.Tap(Named<View>("img_zt"));
+                MallApp.Tap(Descendants(Named<StackLayout>("Stack_Spec")).OfType<Label>().Single(l => l.Text == " 大包 "));
+                Assert.Equal("¥83.70", Named<Label>("lbl_Price").Text);
+                MallApp.OnMain(() => Named<Button>("btn_Submit").SendClicked());
+                MallApp.Tap(Named<View>("Stack_zfb"));
+                Confirm();
+
+                var order = app.Server.Store.Orders.Single(o => o.MemLoginID == "zhaoliu");
+                Assert.Equal("大包", order.Lines.Single().Spec);
+                Assert.Equal(83.70m, order.ShouldPayPrice);
+            }
+        }
+
+        [Fact]
         public void AJoinIsRefusedOnceTheTeamIsComplete()
         {
             using (var app = MallApp.Start())

@@ -455,6 +455,9 @@ namespace com.norvirex.mall.Views.PinTuan
             }
             var url = Common.appDomain + "SpecificationList1226/" + ProductGuid;
             var asynMsg = new AsyncMsg();
+            // The option chips are built from the same reply ("SpecificationProudct") in OnSpecLoaded.
+            asynMsg.Completion += OnSpecLoaded;
+            asynMsg.Cancel += OnSpecLoadFailed;
             asynMsg.Completion += (JsonData, ee) => {
                 JObject JsonData1 = NetHelper.LoadTryTwo(JsonData.ToString());
                 var product = JsonConvert.DeserializeObject<List<SpecificationProudct>>(JsonData1["SpecificationProudctList"].ToString());
