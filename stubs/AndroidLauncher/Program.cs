@@ -16,6 +16,8 @@ namespace AndroidLauncher
         {
             var server = System.Environment.GetEnvironmentVariable("NORVIREX_SERVER");
             Console.WriteLine("server: " + (string.IsNullOrEmpty(server) ? "(NORVIREX_SERVER not set: the app's default)" : server));
+            // The parcel-tracking service's stand-in is part of the mall server's stand-in (its /query path).
+            DeviceNetwork.Hosts["www.kuaidi100.com"] = new Uri(string.IsNullOrEmpty(server) ? "http://127.0.0.1:5080/" : server);
 
             FrontPage.Changed += page =>
             {

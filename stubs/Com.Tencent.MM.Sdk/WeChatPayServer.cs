@@ -14,13 +14,13 @@ namespace Com.Tencent.MM.Sdk.Openapi
 {
     /// <summary>
     /// The phone's HTTP stack as the app gets it through DependencyService: WeChat Pay's host is answered here,
-    /// every other request goes to the network as usual.
+    /// every other request goes to the phone's network.
     /// </summary>
     public class WeChatPayServer : DelegatingHandler
     {
         public const string Host = "api.mch.weixin.qq.com";
 
-        public WeChatPayServer() : base(new HttpClientHandler())
+        public WeChatPayServer() : base(new Android.Headless.DeviceNetwork())
         {
         }
 

@@ -174,6 +174,7 @@ namespace MallServer
             }
             order.OderStatus = 2;
             order.ShipmentStatus = 1;
+            StartShipment(order);
             return true;
         }
 

@@ -16,21 +16,11 @@ namespace MallTests
 {
     public class AccountTests
     {
-        static MainPage Home()
-        {
-            return (MainPage)((NavigationPage)Xamarin.Forms.Application.Current.MainPage).RootPage;
-        }
-
         /// <summary>The login page, opened from the home's footer "我的" tab.</summary>
         static LoginPage OpenLogin()
         {
-            MallApp.Tap(MallApp.Find<View>(Home(), "btn_Footer_center"));
+            MallApp.Tap(MallApp.Find<View>(MallApp.Home(), "btn_Footer_center"));
             return Assert.IsType<LoginPage>(MallApp.Front);
-        }
-
-        static void Type(Element page, string entry, string text)
-        {
-            MallApp.OnMain(() => MallApp.Find<Entry>(page, entry).Text = text);
         }
 
         static void Click(Element page, string button)
@@ -41,16 +31,7 @@ namespace MallTests
         /// <summary>An element the XAML leaves unnamed, found as a person finds it: by its type and what it shows.</summary>
         static T Unnamed<T>(Element root, Func<T, bool> match) where T : Element
         {
-            return ((IElementController)root).LogicalChildren.SelectMany(Unfold).OfType<T>().First(match);
-        }
-
-        static IEnumerable<Element> Unfold(Element element)
-        {
-            yield return element;
-            foreach (var child in ((IElementController)element).LogicalChildren.SelectMany(Unfold))
-            {
-                yield return child;
-            }
+            return MallApp.Descendants(root).OfType<T>().First(match);
         }
 
         static void ClickText(Element page, string text)
@@ -85,7 +66,7 @@ namespace MallTests
         {
             var verify = Assert.IsType<UpdataBindingMobilePage>(MallApp.Front);
             Click(verify, "btnGetCode");
-            Type(verify, "ety_SMS", Code(app, mobile));
+            MallApp.Type(verify, "ety_SMS", Code(app, mobile));
             Click(verify, "btn_Submit");
         }
 
@@ -98,12 +79,12 @@ namespace MallTests
                 MallApp.Tap(MallApp.Find<View>(login, "lbl_More"));
                 MallApp.Tap(MallApp.Find<View>(login, "lbl_Reg"));
                 var reg = Assert.IsType<RegPage>(MallApp.Front);
-                Type(reg, "Ety_Phone", "13900000002");
-                Type(reg, "Ety_password", "abc12345");
-                Type(reg, "Ety_newpassword", "abc12345");
+                MallApp.Type(reg, "Ety_Phone", "13900000002");
+                MallApp.Type(reg, "Ety_password", "abc12345");
+                MallApp.Type(reg, "Ety_newpassword", "abc12345");
                 MallApp.Tap(MallApp.Find<View>(reg, "lbl_message"));
                 Assert.Equal("60s", MallApp.Find<Label>(reg, "lbl_message").Text);
-                Type(reg, "Ety_code", Code(app, "13900000002"));
+                MallApp.Type(reg, "Ety_code", Code(app, "13900000002"));
                 MallApp.Tap(Unnamed<Image>(reg, i => i.GestureRecognizers.Count > 0));
 
                 Member member = app.Server.Store.FindMember("13900000002");
@@ -126,17 +107,17 @@ namespace MallTests
                 MallApp.Tap(MallApp.Find<View>(login, "lbl_More"));
                 MallApp.Tap(MallApp.Find<View>(login, "lbl_Reg"));
                 var reg = Assert.IsType<RegPage>(MallApp.Front);
-                Type(reg, "Ety_Phone", "13800000003");
-                Type(reg, "Ety_password", "abc12345");
-                Type(reg, "Ety_newpassword", "abc12345");
+                MallApp.Type(reg, "Ety_Phone", "13800000003");
+                MallApp.Type(reg, "Ety_password", "abc12345");
+                MallApp.Type(reg, "Ety_newpassword", "abc12345");
                 MallApp.Tap(MallApp.Find<View>(reg, "lbl_message"));
                 Assert.True(Toasted("您已经是我的会员了，快去登录吧"));
                 Assert.False(app.Server.Store.SmsCodes.ContainsKey("13800000003"));
 
-                Type(reg, "Ety_Phone", "13900000004");
+                MallApp.Type(reg, "Ety_Phone", "13900000004");
                 MallApp.Tap(MallApp.Find<View>(reg, "lbl_message"));
                 string wrong = Code(app, "13900000004") == "111111" ? "222222" : "111111";
-                Type(reg, "Ety_code", wrong);
+                MallApp.Type(reg, "Ety_code", wrong);
                 MallApp.Tap(Unnamed<Image>(reg, i => i.GestureRecognizers.Count > 0));
                 Assert.True(Toasted("对不起，验证失败。请检查验证码是否正确"));
                 Assert.Null(app.Server.Store.FindMember("13900000004"));
@@ -171,8 +152,8 @@ namespace MallTests
                 MallApp.Tap(MallApp.Find<View>(login, "Btn_login"));
                 Assert.True(Toasted("请输入账户名和密码！"));
 
-                Type(login, "ety_Account", "zhangsan");
-                Type(login, "ety_Password", "wrong999");
+                MallApp.Type(login, "ety_Account", "zhangsan");
+                MallApp.Type(login, "ety_Password", "wrong999");
                 MallApp.Tap(MallApp.Find<View>(login, "Btn_login"));
                 Assert.True(Toasted("账号密码不正确！"));
                 Assert.False(LoginClass.IsLogin);
@@ -189,9 +170,9 @@ namespace MallTests
                 app.AddMember("wangwu", "abc12345", "13800000005");
                 var login = OpenLogin();
                 MallApp.Tap(MallApp.Find<View>(login, "lbl_LoginType"));
-                Type(login, "ety_Account", "13800000005");
+                MallApp.Type(login, "ety_Account", "13800000005");
                 MallApp.Tap(MallApp.Find<View>(login, "lbl_message"));
-                Type(login, "Ety_code", Code(app, "13800000005"));
+                MallApp.Type(login, "Ety_code", Code(app, "13800000005"));
                 MallApp.Tap(MallApp.Find<View>(login, "Btn_login"));
                 Assert.True(LoginClass.IsLogin);
                 Assert.Equal("wangwu", LoginClass.Login_MemLoginID);
@@ -210,23 +191,23 @@ namespace MallTests
                 MallApp.Tap(MallApp.Find<View>(login, "lbl_More"));
                 MallApp.Tap(MallApp.Find<View>(login, "lbl_Retrieve"));
                 var retrieve = Assert.IsType<RetrievePwdPage>(MallApp.Front);
-                Type(retrieve, "ety_Account", "zhaoliu");
+                MallApp.Type(retrieve, "ety_Account", "zhaoliu");
                 MallApp.Tap(MallApp.Find<View>(retrieve, "Btn_login"));
                 var verify = Assert.IsType<RetrievePwdVerifyPage>(MallApp.Front);
                 Assert.Equal("13800000006", MallApp.Find<Label>(verify, "lbl_Phone").Text);
-                Type(verify, "ety_VerifyCode", Code(app, "13800000006"));
-                Type(verify, "ety_PassWord", "new12345");
-                Type(verify, "ety_PassWords", "new12345");
+                MallApp.Type(verify, "ety_VerifyCode", Code(app, "13800000006"));
+                MallApp.Type(verify, "ety_PassWord", "new12345");
+                MallApp.Type(verify, "ety_PassWords", "new12345");
                 ClickText(verify, "确定");
                 Assert.True(Toasted("修改密码成功！"));
                 Assert.Equal(Store.HashPassword("new12345"), app.Server.Store.FindMember("zhaoliu").Pwd);
 
                 var again = Assert.IsType<LoginPage>(MallApp.Front);
-                Type(again, "ety_Account", "zhaoliu");
-                Type(again, "ety_Password", "old12345");
+                MallApp.Type(again, "ety_Account", "zhaoliu");
+                MallApp.Type(again, "ety_Password", "old12345");
                 MallApp.Tap(MallApp.Find<View>(again, "Btn_login"));
                 Assert.True(Toasted("账号密码不正确！"));
-                Type(again, "ety_Password", "new12345");
+                MallApp.Type(again, "ety_Password", "new12345");
                 MallApp.Tap(MallApp.Find<View>(again, "Btn_login"));
                 Assert.True(LoginClass.IsLogin);
                 Assert.Equal("zhaoliu", LoginClass.Login_MemLoginID);
@@ -284,9 +265,9 @@ namespace MallTests
                 MallApp.LogIn("sunba", "abc12345");
                 var bind = Assert.IsType<BindingMobilePage>(MallApp.Front);
                 Assert.False(LoginClass.IsLogin);
-                Type(bind, "ety_Mobile", "13800000008");
+                MallApp.Type(bind, "ety_Mobile", "13800000008");
                 Click(bind, "btnGetCode");
-                Type(bind, "ety_SMS", Code(app, "13800000008"));
+                MallApp.Type(bind, "ety_SMS", Code(app, "13800000008"));
                 Click(bind, "btn_Submit");
                 Assert.Equal("13800000008", app.Server.Store.FindMember("sunba").Mobile);
                 Assert.True(LoginClass.IsLogin);
@@ -307,9 +288,9 @@ namespace MallTests
                 ClickText(manage, "绑定手机号");
                 VerifyBoundMobile(app, "13800000001");
                 var bind = Assert.IsType<BindingMobilePage>(MallApp.Front);
-                Type(bind, "ety_Mobile", "13800000009");
+                MallApp.Type(bind, "ety_Mobile", "13800000009");
                 Click(bind, "btnGetCode");
-                Type(bind, "ety_SMS", Code(app, "13800000009"));
+                MallApp.Type(bind, "ety_SMS", Code(app, "13800000009"));
                 Click(bind, "btn_Submit");
                 Assert.True(Toasted("手机号码绑定成功！"));
                 Assert.Equal("13800000009", app.Server.Store.FindMember("zhangsan").Mobile);
@@ -328,10 +309,10 @@ namespace MallTests
                 var manage = OpenAccountManage("zhangsan", "abc12345");
                 ClickText(manage, "绑定邮箱");
                 var email = Assert.IsType<BindingEmailPage>(MallApp.Front);
-                Type(email, "ety_Email", "not-an-address");
+                MallApp.Type(email, "ety_Email", "not-an-address");
                 Click(email, "btn_Submit");
                 Assert.True(Toasted("请填写正确的邮箱地址！"));
-                Type(email, "ety_Email", "zhangsan@example.com");
+                MallApp.Type(email, "ety_Email", "zhangsan@example.com");
                 Click(email, "btn_Submit");
                 Assert.True(Toasted("邮箱绑定成功！"));
                 Assert.Equal("zhangsan@example.com", app.Server.Store.FindMember("zhangsan").Email);
@@ -350,8 +331,8 @@ namespace MallTests
                 ClickText(manage, "登录密码");
                 VerifyBoundMobile(app, "13800000001");
                 var change = Assert.IsType<ReLoginPassPage>(MallApp.Front);
-                Type(change, "ety_NewPass", "new12345");
-                Type(change, "ety_NewPass1", "new12345");
+                MallApp.Type(change, "ety_NewPass", "new12345");
+                MallApp.Type(change, "ety_NewPass1", "new12345");
                 Click(change, "btn_Submit");
                 Assert.True(Toasted("修改登录密码成功！"));
                 Assert.False(LoginClass.IsLogin);
@@ -375,8 +356,8 @@ namespace MallTests
                 ClickText(manage, "支付密码");
                 VerifyBoundMobile(app, "13800000001");
                 var change = Assert.IsType<RePayPassPage>(MallApp.Front);
-                Type(change, "ety_NewPay", "pay111");
-                Type(change, "ety_NewPay1", "pay111");
+                MallApp.Type(change, "ety_NewPay", "pay111");
+                MallApp.Type(change, "ety_NewPay1", "pay111");
                 Click(change, "btn_Submit");
                 Assert.True(Toasted("修改支付密码成功！"));
                 Assert.Equal(Store.HashPassword("pay111"), app.Server.Store.FindMember("zhangsan").PayPwd);
@@ -400,8 +381,8 @@ namespace MallTests
                 var bank = ((IEnumerable<Bank>)banks.ItemsSource).First();
                 MallApp.OnMain(() => banks.NotifyRowTapped(0, null));
                 Assert.Equal(bank.BankName, MallApp.Find<Label>(add, "lbl_Bank").Text);
-                Type(add, "ety_Name", "张三");
-                Type(add, "ety_Account", "6222020000000001");
+                MallApp.Type(add, "ety_Name", "张三");
+                MallApp.Type(add, "ety_Account", "6222020000000001");
                 Click(add, "btn_Submit");
                 Assert.True(Toasted("添加提现账户成功！"));
 

@@ -14,42 +14,9 @@ namespace MallTests
 {
     public class CatalogueTests
     {
-        static MainPage Home()
-        {
-            return (MainPage)((NavigationPage)Application.Current.MainPage).RootPage;
-        }
-
-        static IEnumerable<Element> Descendants(Element root)
-        {
-            foreach (var child in root.LogicalChildren)
-            {
-                yield return child;
-                foreach (var below in Descendants(child))
-                {
-                    yield return below;
-                }
-            }
-        }
-
         static Label LabelWithText(Element root, string text)
         {
-            return Descendants(root).OfType<Label>().FirstOrDefault(l => l.Text == text);
-        }
-
-        static List<Product> Rows(ListView list)
-        {
-            return ((IEnumerable<Product>)list.ItemsSource ?? new List<Product>()).ToList();
-        }
-
-        /// <summary>The platform shows the row: its cell is made from the template and appears.</summary>
-        static void Scroll(ListView list, Product row)
-        {
-            MallApp.OnMain(() =>
-            {
-                var cell = (Cell)list.ItemTemplate.CreateContent();
-                cell.BindingContext = row;
-                list.SendCellAppearing(cell);
-            });
+            return MallApp.Descendants(root).OfType<Label>().FirstOrDefault(l => l.Text == text);
         }
 
         /// <summary>A tap on the left (0) or right (1) product of a two-product row.</summary>
@@ -94,7 +61,7 @@ namespace MallTests
         static ProductDetailsPage OpenFromHome(string guid)
         {
             var list = MallApp.Find<ListView>(com.norvirex.mall.Helpers.ViewHelper.mainview, "list_Data");
-            var row = Rows(list).First(r => r.Guid.ToString() == guid || r.Guid1.ToString() == guid);
+            var row = MallApp.Items<Product>(list).First(r => r.Guid.ToString() == guid || r.Guid1.ToString() == guid);
             TapProduct(list, row, row.Guid.ToString() == guid ? 0 : 1);
             return Assert.IsType<ProductDetailsPage>(MallApp.Front);
         }
@@ -102,7 +69,7 @@ namespace MallTests
         /// <summary>A seeded product on the home's first page with two specification groups and a sold-out combination.</summary>
         static ServerProduct TwoGroupProductOnHome(MallServer.Store store)
         {
-            var home = Rows(MallApp.Find<ListView>(com.norvirex.mall.Helpers.ViewHelper.mainview, "list_Data"));
+            var home = MallApp.Items<Product>(MallApp.Find<ListView>(com.norvirex.mall.Helpers.ViewHelper.mainview, "list_Data"));
             var shown = home.SelectMany(r => new[] { r.Guid.ToString(), r.Guid1.ToString() }).ToList();
             return store.Products.First(p => shown.Contains(p.Guid) && p.Specifications.Count == 2 && p.Skus.Any(s => s.Stock == 0));
         }
@@ -110,13 +77,8 @@ namespace MallTests
         /// <summary>The chip of a specification value in the buy panel.</summary>
         static Label Chip(ProductDetailsPage page, string value)
         {
-            return Descendants(MallApp.Find<StackLayout>(page, "Stack_Spec")).OfType<Label>()
+            return MallApp.Descendants(MallApp.Find<StackLayout>(page, "Stack_Spec")).OfType<Label>()
                 .First(l => l.BindingContext is Specification s && s.SpecValueName == value);
-        }
-
-        static Button ButtonWithText(Element root, string text)
-        {
-            return Descendants(root).OfType<Button>().First(b => b.Text == text);
         }
 
         static void LogInAndGoHome(MallApp app)
@@ -136,35 +98,35 @@ namespace MallTests
                 AddProducts(store, "001001001", 25);
                 var nuts = store.Products.Where(p => p.ProductCategoryCode == "001001001").ToList();
 
-                MallApp.Tap(MallApp.Find<View>(Home(), "btn_Footer_cate"));
+                MallApp.Tap(MallApp.Find<View>(MallApp.Home(), "btn_Footer_cate"));
                 var catePage = Assert.IsType<CategoryPage>(MallApp.Front);
                 // The first top category is chosen: its sub-categories are tiles carrying their codes.
-                var tile = Descendants(MallApp.Find<StackLayout>(catePage, "Stack_contents")).OfType<View>()
+                var tile = MallApp.Descendants(MallApp.Find<StackLayout>(catePage, "Stack_contents")).OfType<View>()
                     .First(v => v.ClassId == "001001001" && v.GestureRecognizers.Count > 0);
                 MallApp.Tap(tile);
 
                 var listPage = Assert.IsType<CategoryListPage>(MallApp.Front);
                 var list = MallApp.Find<ListView>(listPage, "list_Data");
                 // Newest first, 20 a page, two to a row.
-                var rows = Rows(list);
+                var rows = MallApp.Items<Product>(list);
                 Assert.Equal(10, rows.Count);
                 Assert.Equal(nuts.Last().Name, rows[0].Name);
 
                 // Price, high to low.
                 MallApp.OnMain(() => MallApp.Find<Button>(listPage, "btn_shopprice").SendClicked());
-                rows = Rows(list);
+                rows = MallApp.Items<Product>(list);
                 var byPrice = nuts.OrderByDescending(p => p.ShopPrice).ToList();
                 Assert.Equal(byPrice[0].Name, rows[0].Name);
                 Assert.Equal(byPrice[1].Name, rows[0].Name1);
                 Assert.Equal(byPrice[0].ShopPrice, rows[0].ShopPrice);
 
                 // Scrolling near the end loads the next page, then the server has no more.
-                Scroll(list, rows[rows.Count - 3]);
-                rows = Rows(list);
+                MallApp.ShowRow(list, rows[rows.Count - 3]);
+                rows = MallApp.Items<Product>(list);
                 Assert.Equal((nuts.Count + 1) / 2, rows.Count);
                 Assert.Equal(byPrice.Last().Name, rows.Last().Name1 ?? rows.Last().Name);
-                Scroll(list, rows[rows.Count - 3]);
-                Assert.Equal((nuts.Count + 1) / 2, Rows(list).Count);
+                MallApp.ShowRow(list, rows[rows.Count - 3]);
+                Assert.Equal((nuts.Count + 1) / 2, MallApp.Items<Product>(list).Count);
                 Assert.True(MallApp.Find<Image>(listPage, "img_Noshop").IsVisible);
 
                 // A product of the list opens its details.
@@ -180,7 +142,7 @@ namespace MallTests
         {
             using (var app = MallApp.Start())
             {
-                MallApp.Tap(MallApp.Find<View>(Home(), "btn_Footer_cate"));
+                MallApp.Tap(MallApp.Find<View>(MallApp.Home(), "btn_Footer_cate"));
                 var searchBar = (View)LabelWithText(MallApp.Front, "搜索商品").Parent;
                 MallApp.Tap(searchBar);
                 var search = Assert.IsType<SeaRelustPage>(MallApp.Front);
@@ -192,7 +154,7 @@ namespace MallTests
 
                 MallApp.OnMain(() => entry.Text = "坚果");
                 MallApp.OnMain(() => entry.SendCompleted());
-                var rows = Rows(MallApp.Find<ListView>(search, "list_Data"));
+                var rows = MallApp.Items<Product>(MallApp.Find<ListView>(search, "list_Data"));
                 var expected = MallServer.Catalogue.Search(app.Server.Store, "坚果").ToList();
                 Assert.Equal((expected.Count + 1) / 2, rows.Count);
                 Assert.All(rows, r => Assert.Contains("坚果", r.Name));
@@ -209,7 +171,7 @@ namespace MallTests
                 var chip = LabelWithText(MallApp.Find<StackLayout>(again, "Stack_History"), " 坚果 ");
                 Assert.NotNull(chip);
                 MallApp.Tap(chip);
-                Assert.Equal(rows.Count, Rows(MallApp.Find<ListView>(again, "list_Data")).Count);
+                Assert.Equal(rows.Count, MallApp.Items<Product>(MallApp.Find<ListView>(again, "list_Data")).Count);
                 MallApp.Tap(MallApp.Find<View>(again, "lbl_CloseHistory"));
                 Assert.Empty(App.Database.GetItemsAsync().Result);
                 Assert.False(MallApp.Find<StackLayout>(again, "Stack_History").IsVisible);
@@ -227,7 +189,7 @@ namespace MallTests
                 Assert.Equal(product.Name, MallApp.Find<Label>(page, "lbl_ProductName").Text);
                 Assert.Equal("库存" + product.Stock + "件", MallApp.Find<Label>(page, "lbl_Stock").Text);
 
-                MallApp.OnMain(() => ButtonWithText(page, "加入购物车").SendClicked());
+                MallApp.OnMain(() => MallApp.ButtonWithText(page, "加入购物车").SendClicked());
                 Assert.True(MallApp.Find<StackLayout>(page, "Stack_Buy").IsVisible);
 
                 // Choosing a first value greys the second values that are sold out with it.
@@ -262,7 +224,7 @@ namespace MallTests
                 var store = app.Server.Store;
                 var product = TwoGroupProductOnHome(store);
                 var page = OpenFromHome(product.Guid);
-                MallApp.OnMain(() => ButtonWithText(page, "加入购物车").SendClicked());
+                MallApp.OnMain(() => MallApp.ButtonWithText(page, "加入购物车").SendClicked());
                 MallApp.OnMain(() => MallApp.Find<Button>(page, "btn_Submit").SendClicked());
                 var login = Assert.IsType<LoginPage>(MallApp.Front);
                 Assert.Same(page, login.JumpPage);
@@ -276,7 +238,7 @@ namespace MallTests
                 });
                 MallApp.Tap(MallApp.Find<View>(login, "Btn_login"));
                 Assert.Same(page, MallApp.Front);
-                MallApp.OnMain(() => ButtonWithText(page, "加入购物车").SendClicked());
+                MallApp.OnMain(() => MallApp.ButtonWithText(page, "加入购物车").SendClicked());
                 MallApp.Tap(Chip(page, product.Specifications[0].Values[0]));
                 MallApp.OnMain(() => MallApp.Find<Button>(page, "btn_Submit").SendClicked());
                 Assert.Contains("亲，你还有规格没选哦", HeadlessHost.Toasts);
@@ -345,15 +307,15 @@ namespace MallTests
                 var page = Assert.IsType<com.norvirex.mall.Views.ImagePage.ImagePageList>(MallApp.Front);
                 Assert.Equal("海外直邮", MallApp.Find<Label>(page, "lbl_Title").Text);
                 var ads = app.Server.Store.Ads["60"];
-                var images = Descendants(MallApp.Find<StackLayout>(page, "stack_image")).OfType<Image>().ToList();
+                var images = MallApp.Descendants(MallApp.Find<StackLayout>(page, "stack_image")).OfType<Image>().ToList();
                 Assert.Equal(ads.Count, images.Count);
                 Assert.EndsWith("/images/" + ads[0]["Value"], ((UriImageSource)images[0].Source).Uri.ToString());
 
                 // An entry with a key opens the search for it.
-                var entry = Descendants(page).OfType<StackLayout>().First(l => l.BindingContext is ADimg ad && ad.key == ads[0]["key"] && l.GestureRecognizers.Count > 0);
+                var entry = MallApp.Descendants(page).OfType<StackLayout>().First(l => l.BindingContext is ADimg ad && ad.key == ads[0]["key"] && l.GestureRecognizers.Count > 0);
                 MallApp.Tap(entry);
                 var list = Assert.IsType<CategoryListPage>(MallApp.Front);
-                var rows = Rows(MallApp.Find<ListView>(list, "list_Data"));
+                var rows = MallApp.Items<Product>(MallApp.Find<ListView>(list, "list_Data"));
                 Assert.NotEmpty(rows);
                 Assert.All(rows, r => Assert.Contains(ads[0]["key"], r.Name));
             }
@@ -432,7 +394,7 @@ namespace MallTests
                     var expectedProducts = type == "key" ? MallServer.Catalogue.Search(store, value)
                         : type == "code" ? MallServer.Catalogue.InCategory(store, value)
                         : store.Products.Where(p => p.ShopID == value);
-                    var rows = Rows(MallApp.Find<ListView>(MallApp.Front, "list_Data"));
+                    var rows = MallApp.Items<Product>(MallApp.Find<ListView>(MallApp.Front, "list_Data"));
                     Assert.Equal((expectedProducts.Count() + 1) / 2, rows.Count);
                 }
                 if (type == "url")
@@ -463,12 +425,12 @@ namespace MallTests
                 MallApp.LogIn("lisi", "abc12345");
                 MallApp.Tap(MallApp.Find<View>(com.norvirex.mall.Helpers.ViewHelper.CenterPage, "Stack_QZQ"));
                 var posters = Assert.IsType<com.norvirex.mall.Views.Profit.BillImagePage>(MallApp.Front);
-                MallApp.Tap(Descendants(posters).OfType<Image>().First(i => i.Source is UriImageSource u && u.Uri.ToString().EndsWith("img_vip03.jpg")));
+                MallApp.Tap(MallApp.Descendants(posters).OfType<Image>().First(i => i.Source is UriImageSource u && u.Uri.ToString().EndsWith("img_vip03.jpg")));
                 var page = Assert.IsType<ActivityPage>(MallApp.Front);
 
                 var photos = Android.OS.Environment.GetExternalStoragePublicDirectory(Android.OS.Environment.DirectoryDcim).AbsolutePath;
                 var before = System.IO.Directory.GetFiles(photos, "Vip*.jpg");
-                MallApp.OnMain(() => ButtonWithText(page, "保存图片").SendClicked());
+                MallApp.OnMain(() => MallApp.ButtonWithText(page, "保存图片").SendClicked());
                 Assert.True(HeadlessHost.RunUntil(() => HeadlessHost.Toasts.Contains("保存成功"), TimeSpan.FromSeconds(10)));
                 var saved = Assert.Single(System.IO.Directory.GetFiles(photos, "Vip*.jpg").Except(before));
                 // The poster the server made for this member.

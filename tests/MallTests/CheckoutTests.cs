@@ -1,6 +1,4 @@
 using System;
-using System.Collections;
-using System.Collections.Generic;
 using System.Linq;
 using System.Reflection;
 using Android.Headless;
@@ -28,23 +26,6 @@ namespace MallTests
         const string Member = "lisi";
         const string Password = "abc12345";
 
-        static MainPage Home()
-        {
-            return (MainPage)((NavigationPage)Application.Current.MainPage).RootPage;
-        }
-
-        static IEnumerable<Element> Descendants(Element root)
-        {
-            foreach (var child in root.LogicalChildren)
-            {
-                yield return child;
-                foreach (var below in Descendants(child))
-                {
-                    yield return below;
-                }
-            }
-        }
-
         static bool HasTapHandler(View view, string handler)
         {
             var field = typeof(TapGestureRecognizer).GetField("Tapped", BindingFlags.Instance | BindingFlags.NonPublic);
@@ -52,26 +33,12 @@ namespace MallTests
                 .Any(t => ((Delegate)field.GetValue(t))?.GetInvocationList().Any(d => d.Method.Name == handler) == true);
         }
 
-        /// <summary>A row as the platform shows it: its cell made from the list's template for that item.</summary>
-        static ViewCell Row(ListView list, object item)
-        {
-            var cell = (ViewCell)list.ItemTemplate.CreateContent();
-            cell.BindingContext = item;
-            cell.Parent = list;
-            return cell;
-        }
-
         /// <summary>Taps the view of the row whose tap recognizer runs the named handler.</summary>
         static void TapInRow(ListView list, object item, string handler)
         {
-            var cell = Row(list, item);
-            var view = Descendants(cell.View).OfType<View>().Prepend(cell.View).First(v => HasTapHandler(v, handler));
+            var cell = MallApp.Row(list, item);
+            var view = MallApp.Descendants(cell.View).OfType<View>().Prepend(cell.View).First(v => HasTapHandler(v, handler));
             MallApp.Tap(view);
-        }
-
-        static List<T> Items<T>(ListView list)
-        {
-            return ((IEnumerable)list.ItemsSource ?? new List<T>()).Cast<T>().ToList();
         }
 
         /// <summary>The address page closes after its success toast has shown for a moment.</summary>
@@ -80,11 +47,6 @@ namespace MallTests
             HeadlessHost.RunUntil(() => MallApp.Front == page);
             HeadlessHost.RunUntilIdle();
             Assert.Same(page, MallApp.Front);
-        }
-
-        static string LastToast()
-        {
-            return HeadlessHost.Toasts.LastOrDefault();
         }
 
         static ServerCartItem PutInCart(MallServer.Store store, ServerProduct p, int sku, int number)
@@ -138,7 +100,7 @@ namespace MallTests
         /// <summary>A guest taps the footer's cart, is sent to log in, and lands on the cart.</summary>
         static CartPage OpenCartAsGuest()
         {
-            MallApp.Tap(MallApp.Find<View>(Home(), "btn_Footer_cart"));
+            MallApp.Tap(MallApp.Find<View>(MallApp.Home(), "btn_Footer_cart"));
             var login = Assert.IsType<LoginPage>(MallApp.Front);
             MallApp.OnMain(() =>
             {
@@ -164,17 +126,17 @@ namespace MallTests
 
                 var cart = OpenCartAsGuest();
                 var list = MallApp.Find<ListView>(cart, "listView");
-                var rows = Items<ShoppingCart>(list);
+                var rows = MallApp.Items<ShoppingCart>(list);
                 Assert.Equal(new[] { tea.Name, nuts.Name }, rows.Select(r => r.Name));
 
                 // Quantity: not below 1, not above the stock.
                 var nutsRow = rows[1];
                 TapInRow(list, nutsRow, "Tap_Reduce");
-                Assert.Equal("亲，不能在减咯。", LastToast());
+                Assert.Equal("亲，不能在减咯。", MallApp.LastToast());
                 TapInRow(list, nutsRow, "Tap_add");
                 Assert.Equal(2, nutsRow.BuyNumber);
                 TapInRow(list, nutsRow, "Tap_add");
-                Assert.Equal("亲，不能在加满咯。", LastToast());
+                Assert.Equal("亲，不能在加满咯。", MallApp.LastToast());
                 Assert.Equal(2, nutsRow.BuyNumber);
 
                 // Selecting a line totals it.
@@ -186,7 +148,7 @@ namespace MallTests
                 MallApp.OnMain(() => MallApp.Find<Button>(cart, "btn_Edit").SendClicked());
                 MallApp.OnMain(() => MallApp.Find<Button>(cart, "btn_Delete").SendClicked());
                 Assert.Equal(new[] { tea.Guid }, store.Cart.Select(c => c.ProductGuid));
-                Assert.Equal(new[] { tea.Name }, Items<ShoppingCart>(list).Select(r => r.Name));
+                Assert.Equal(new[] { tea.Name }, MallApp.Items<ShoppingCart>(list).Select(r => r.Name));
 
                 MallApp.Tap(MallApp.Find<View>(cart, "img_CheckAll"));
                 MallApp.OnMain(() => MallApp.Find<Button>(cart, "btn_Delete").SendClicked());
@@ -213,7 +175,7 @@ namespace MallTests
 
                 var cart = OpenCartAsGuest();
                 var list = MallApp.Find<ListView>(cart, "listView");
-                TapInRow(list, Items<ShoppingCart>(list)[0], "tap_Check");
+                TapInRow(list, MallApp.Items<ShoppingCart>(list)[0], "tap_Check");
                 MallApp.OnMain(() => MallApp.Find<Button>(cart, "btn_Settlement").SendClicked());
 
                 // The order page: default address, freight (under 99 pays 10), the usable voucher, the total.
@@ -237,15 +199,15 @@ namespace MallTests
                 Assert.True(MallApp.Find<View>(order, "Stack_YcAlipay").IsVisible);
 
                 var pwd = MallApp.Find<Entry>(order, "ety_Pwd");
-                var pay = Descendants(MallApp.Find<View>(order, "Stack_YcAlipay")).OfType<Button>().Single();
+                var pay = MallApp.Descendants(MallApp.Find<View>(order, "Stack_YcAlipay")).OfType<Button>().Single();
                 MallApp.OnMain(() => pwd.Text = "111111");
                 MallApp.OnMain(() => pay.SendClicked());
-                Assert.Equal("密码错误", LastToast());
+                Assert.Equal("密码错误", MallApp.LastToast());
                 Assert.Equal(0, made.PaymentStatus);
 
                 MallApp.OnMain(() => pwd.Text = "654321");
                 MallApp.OnMain(() => pay.SendClicked());
-                Assert.Equal("支付成功", LastToast());
+                Assert.Equal("支付成功", MallApp.LastToast());
                 Assert.Equal(2, made.PaymentStatus);
                 Assert.Equal(500 - total, member.AdvancePayment);
                 Assert.IsType<AllOrderPage>(MallApp.Front);
@@ -266,16 +228,16 @@ namespace MallTests
 
                 // The home's first product: its details, 立即购买, its first specification.
                 var homeList = MallApp.Find<ListView>(ViewHelper.mainview, "list_Data");
-                var tile = Items<Product>(homeList)[0];
+                var tile = MallApp.Items<Product>(homeList)[0];
                 var product = store.FindProduct(tile.Guid.ToString());
                 var sku = product.Skus[0];
                 int stock = sku.Stock;
                 TapInRow(homeList, tile, "TapGestureRecognizer_r");
                 var details = Assert.IsType<ProductDetailsPage>(MallApp.Front);
-                MallApp.OnMain(() => Descendants(details).OfType<Button>().First(b => b.Text == "立即购买").SendClicked());
+                MallApp.OnMain(() => MallApp.Descendants(details).OfType<Button>().First(b => b.Text == "立即购买").SendClicked());
                 foreach (var value in sku.Spec.Split(','))
                 {
-                    MallApp.Tap(Descendants(MallApp.Find<StackLayout>(details, "Stack_Spec")).OfType<Label>()
+                    MallApp.Tap(MallApp.Descendants(MallApp.Find<StackLayout>(details, "Stack_Spec")).OfType<Label>()
                         .First(l => (l.BindingContext as Specification)?.SpecValueName == value));
                 }
                 MallApp.OnMain(() => MallApp.Find<Button>(details, "btn_Submit").SendClicked());
@@ -297,7 +259,7 @@ namespace MallTests
 
                 // WeChat answers unpaid: the app says so and the order stays unpaid.
                 MallApp.OnMain(() => MallApp.Find<Button>(wx, "btn_Submit").SendClicked());
-                Assert.Equal("您已取消支付", LastToast());
+                Assert.Equal("您已取消支付", MallApp.LastToast());
                 Assert.Equal(0, made.PaymentStatus);
                 Assert.Empty(HeadlessHost.Crashes);
             }
@@ -328,14 +290,14 @@ namespace MallTests
                     MallApp.Find<Entry>(add, "ety_Address").Text = "人民路1号";
                 });
                 MallApp.OnMain(() => save.SendClicked());
-                Assert.Equal("请输入收货人、手机号、详细地址！", LastToast());
+                Assert.Equal("请输入收货人、手机号、详细地址！", MallApp.LastToast());
                 MallApp.OnMain(() =>
                 {
                     MallApp.Find<Entry>(add, "ety_Name").Text = "李四";
                     MallApp.Find<Entry>(add, "ety_Phone").Text = "12345";
                 });
                 MallApp.OnMain(() => save.SendClicked());
-                Assert.Equal("手机格式错误，请重新输入！", LastToast());
+                Assert.Equal("手机格式错误，请重新输入！", MallApp.LastToast());
                 Assert.Empty(store.Addresses);
                 MallApp.OnMain(() => MallApp.Find<Entry>(add, "ety_Phone").Text = "13900000002");
                 MallApp.OnMain(() => save.SendClicked());
@@ -354,15 +316,15 @@ namespace MallTests
                 });
                 MallApp.OnMain(() => MallApp.Find<Button>(add, "btn_Submit").SendClicked());
                 BackOn(page);
-                Assert.Equal(2, Items<MemberAddress>(list).Count);
+                Assert.Equal(2, MallApp.Items<MemberAddress>(list).Count);
 
                 // A new address becomes the default.
                 var second = store.Addresses.Single(a => a.NAME == "王五");
                 Assert.Equal(new[] { 0, 1 }, new[] { first.IsDefault, second.IsDefault });
 
                 // Edit the first one: a new name, and the default again.
-                var firstRow = Items<MemberAddress>(list).Single(a => a.NAME == "李四");
-                MallApp.OnMain(() => Descendants(Row(list, firstRow).View).OfType<Button>().Single(b => b.Text == "编辑").SendClicked());
+                var firstRow = MallApp.Items<MemberAddress>(list).Single(a => a.NAME == "李四");
+                MallApp.OnMain(() => MallApp.Descendants(MallApp.Row(list, firstRow).View).OfType<Button>().Single(b => b.Text == "编辑").SendClicked());
                 var edit = Assert.IsType<OperationPage>(MallApp.Front);
                 Assert.Equal("李四", MallApp.Find<Entry>(edit, "ety_Name").Text);
                 MallApp.OnMain(() => MallApp.Find<Entry>(edit, "ety_Name").Text = "李四娘");
@@ -371,14 +333,14 @@ namespace MallTests
                 BackOn(page);
                 Assert.Equal("李四娘", first.NAME);
                 Assert.Equal(new[] { 1, 0 }, new[] { first.IsDefault, second.IsDefault });
-                Assert.Contains(Items<MemberAddress>(list), a => a.NAME == "李四娘");
+                Assert.Contains(MallApp.Items<MemberAddress>(list), a => a.NAME == "李四娘");
 
                 // Delete the second one.
-                var secondRow = Items<MemberAddress>(list).Single(a => a.NAME == "王五");
-                MallApp.OnMain(() => Descendants(Row(list, secondRow).View).OfType<Button>().Single(b => b.Text == "删除").SendClicked());
-                Assert.Equal("删除收货地址成功！", LastToast());
+                var secondRow = MallApp.Items<MemberAddress>(list).Single(a => a.NAME == "王五");
+                MallApp.OnMain(() => MallApp.Descendants(MallApp.Row(list, secondRow).View).OfType<Button>().Single(b => b.Text == "删除").SendClicked());
+                Assert.Equal("删除收货地址成功！", MallApp.LastToast());
                 Assert.Equal(new[] { "李四娘" }, store.Addresses.Select(a => a.NAME));
-                Assert.Equal(new[] { "李四娘" }, Items<MemberAddress>(list).Select(a => a.NAME));
+                Assert.Equal(new[] { "李四娘" }, MallApp.Items<MemberAddress>(list).Select(a => a.NAME));
                 Assert.Empty(HeadlessHost.Crashes);
             }
         }
@@ -397,10 +359,10 @@ namespace MallTests
                 MallApp.Tap(MallApp.Find<View>(center, "stack_Voucher"));
                 var page = Assert.IsType<MyVoucherPage>(MallApp.Front);
                 var list = MallApp.Find<ListView>(page, "listView");
-                var unused = Assert.Single(Items<MemberVoucher>(list));
+                var unused = Assert.Single(MallApp.Items<MemberVoucher>(list));
                 Assert.Equal(10m, unused.ParValue);
 
-                MallApp.OnMain(() => list.NotifyRowTapped(0, Row(list, unused)));
+                MallApp.OnMain(() => list.NotifyRowTapped(0, MallApp.Row(list, unused)));
                 var details = Assert.IsType<VoucherDetails>(MallApp.Front);
                 Assert.Equal("满" + voucher.ConditionsMoney + "减" + voucher.ParValue + "元优惠券", MallApp.Find<Label>(details, "lbl_VouchmoneyCondition").Text);
                 Assert.Equal("平台优惠券", MallApp.Find<Label>(details, "lbl_VouchmoneyProduct").Text);

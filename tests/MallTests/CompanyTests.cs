@@ -19,13 +19,6 @@ namespace MallTests
         const string Tea = "5eed0000-0000-4000-8000-000000000004";
         const string Coffee = "5eed0000-0000-4000-8000-000000000005";
 
-        static T Open<T>(T page) where T : Page
-        {
-            MallApp.OnMain(() => ViewHelper.OpenPage(page, false, false));
-            Assert.Same(page, MallApp.Front);
-            return page;
-        }
-
         static void CompanyMemberLoggedIn(MallApp app)
         {
             app.AddMember("qiye01", "abc12345", "13800000011");
@@ -71,7 +64,7 @@ namespace MallTests
                 app.AddMember("qiye01", "abc12345", "13800000011");
                 CompanyMemberIsVip(app);
                 MallApp.LogIn("qiye01", "abc12345");
-                var page = Open(new CompanyShopDetil { ProductGuid = Tea });
+                var page = MallApp.Open(new CompanyShopDetil { ProductGuid = Tea });
                 Assert.Equal("数码星茶叶 04号", MallApp.Find<Label>(page, "lbl_ProductName").Text);
                 Assert.Equal("库存29件", MallApp.Find<Label>(page, "lbl_Stock").Text);
 
@@ -92,29 +85,24 @@ namespace MallTests
             }
         }
 
-        static Product[] Rows(ListView list)
-        {
-            return ((System.Collections.IEnumerable)list.ItemsSource).Cast<Product>().ToArray();
-        }
-
         [Fact]
         public void ShopCentreListsProductsWithPaging()
         {
             using (var app = MallApp.Start())
             {
-                var page = Open(new CompanyShopCenterPage());
+                var page = MallApp.Open(new CompanyShopCenterPage());
                 var list = MallApp.Find<ListView>(page, "List_vip");
-                Assert.Equal(5, Rows(list).Length);
-                Assert.Equal(("清源坚果 01号", "数码星茶叶 04号"), (Rows(list)[0].Name, Rows(list)[0].Name1));
+                Assert.Equal(5, MallApp.Items<Product>(list).Count);
+                Assert.Equal(("清源坚果 01号", "数码星茶叶 04号"), (MallApp.Items<Product>(list)[0].Name, MallApp.Items<Product>(list)[0].Name1));
 
                 MallApp.OnMain(() =>
                 {
                     var cell = (Cell)list.ItemTemplate.CreateContent();
-                    cell.BindingContext = Rows(list)[2];
+                    cell.BindingContext = MallApp.Items<Product>(list)[2];
                     list.SendCellAppearing(cell);
                 });
-                Assert.Equal(6, Rows(list).Length);
-                Assert.Equal(("居然茶叶 28号", "数码星口红 34号"), (Rows(list)[5].Name, Rows(list)[5].Name1));
+                Assert.Equal(6, MallApp.Items<Product>(list).Count);
+                Assert.Equal(("居然茶叶 28号", "数码星口红 34号"), (MallApp.Items<Product>(list)[5].Name, MallApp.Items<Product>(list)[5].Name1));
             }
         }
 
@@ -158,7 +146,7 @@ namespace MallTests
                 VipWithAllowance(app, 300m);
                 var nuts = BagLine(app, "5eed0000-0000-4000-8000-000000000001", "小包", 1);
                 var juice = BagLine(app, "5eed0000-0000-4000-8000-000000000006", "小包", 1);
-                var page = Open(new CompanyCartPage());
+                var page = MallApp.Open(new CompanyCartPage());
                 Assert.True(MallApp.Find<StackLayout>(page, "Stack_NoAddress").IsVisible);
 
                 // Count: the row's plus icon.
@@ -210,7 +198,7 @@ namespace MallTests
                     Image = "p04.jpg", Price = 104m, BuyNumber = 2, OrderNumber = "", ReceiverName = "王五", WuLiName = "shunfeng", WuLiNum = "SF1001"
                 });
                 MallApp.LogIn("qiye01", "abc12345");
-                var page = Open(new CompanyReceiveList());
+                var page = MallApp.Open(new CompanyReceiveList());
 
                 var row = Assert.Single(((System.Collections.IEnumerable)MallApp.Find<ListView>(page, "list_shop").ItemsSource).Cast<VipCartModel>());
                 Assert.Equal(("数码星茶叶 04号", "大包", "¥208.00", "数量：2"), (row.Name, row.SpecificationName, row.shopmoneny, row.CnBuyNumber));
@@ -229,7 +217,7 @@ namespace MallTests
             {
                 app.AddMember("geren01", "abc12345", "13800000021");
                 MallApp.LogIn("geren01", "abc12345");
-                var list = Open(new HolidayGiftsPage());
+                var list = MallApp.Open(new HolidayGiftsPage());
                 var overlay = MallApp.Find<StackLayout>(list, "Sctack_Context").Children.OfType<StackLayout>()
                     .SelectMany(s => s.Children.OfType<Grid>()).SelectMany(g => g.Children.OfType<StackLayout>()).First();
                 Assert.True(overlay.IsVisible);
@@ -247,7 +235,7 @@ namespace MallTests
             using (var app = MallApp.Start())
             {
                 CompanyMemberLoggedIn(app);
-                var list = Open(new HolidayGiftsPage());
+                var list = MallApp.Open(new HolidayGiftsPage());
                 Assert.Equal(5, GiftImages(list).Length);
 
                 var detail = OpenGift(list, Tea);

@@ -43,36 +43,15 @@ namespace MallTests
             return order;
         }
 
-        /// <summary>Opens a page the way the app opens every page (for the pages nothing in the app opens).</summary>
-        static T Open<T>(T page) where T : Page
-        {
-            MallApp.OnMain(() => ViewHelper.OpenPage(page, false, false));
-            Assert.Same(page, MallApp.Front);
-            return page;
-        }
-
         static string Text(Page page, string name)
         {
             return MallApp.Find<Label>(page, name).Text;
         }
 
-        /// <summary>The elements inside a page or view, depth first.</summary>
-        static IEnumerable<Element> Inside(Element root)
-        {
-            foreach (Element child in ((IElementController)root).LogicalChildren)
-            {
-                yield return child;
-                foreach (Element e in Inside(child))
-                {
-                    yield return e;
-                }
-            }
-        }
-
         /// <summary>A button without a name, by its text.</summary>
         static Button ButtonOf(Element root, string text)
         {
-            return Inside(root).OfType<Button>().Single(b => b.Text == text);
+            return MallApp.Descendants(root).OfType<Button>().Single(b => b.Text == text);
         }
 
         static void Click(Element root, string text)
@@ -80,15 +59,10 @@ namespace MallTests
             MallApp.OnMain(() => ButtonOf(root, text).SendClicked());
         }
 
-        static void Enter(Page page, string entry, string text)
-        {
-            MallApp.OnMain(() => MallApp.Find<Entry>(page, entry).Text = text);
-        }
-
         /// <summary>The texts of the labels inside a view, in order.</summary>
         static List<string> Texts(Element root)
         {
-            return Inside(root).OfType<Label>().Select(l => l.Text).Where(t => t != null).ToList();
+            return MallApp.Descendants(root).OfType<Label>().Select(l => l.Text).Where(t => t != null).ToList();
         }
 
         /// <summary>alice, with bob (who bought) and carol brought in by her.</summary>
@@ -111,14 +85,14 @@ namespace MallTests
             {
                 app.AddMember("alice", "abc12345", "13800000001");
                 MallApp.LogIn("alice", "abc12345");
-                var apply = Open(new NoDistributionPage());
+                var apply = MallApp.Open(new NoDistributionPage());
 
-                Enter(apply, "ety_Name", "Alice");
+                MallApp.Type(apply, "ety_Name", "Alice");
                 Click(apply, "提交申请");
                 Assert.Equal("请输入联系人、手机号码！", HeadlessHost.Toasts.Last());
                 Assert.Empty(app.Server.Store.WDStores);
 
-                Enter(apply, "ety_Phone", "13800000001");
+                MallApp.Type(apply, "ety_Phone", "13800000001");
                 Click(apply, "提交申请");
                 Assert.Equal("申请分销商成功！", HeadlessHost.Toasts.Last());
                 Assert.IsType<DistributionPage>(MallApp.Front);
@@ -139,7 +113,7 @@ namespace MallTests
                 carol.CommendPeople = "dave";
                 app.Server.Store.MakeAgent("alice", 1);
                 MallApp.LogIn("alice", "abc12345");
-                var shop = Open(new DistributionPage());
+                var shop = MallApp.Open(new DistributionPage());
                 Click(shop, "推广二维码");
                 var qr = (QRCodePage)MallApp.Front;
                 Assert.Equal(app.Server.Url + "QrCode.aspx?CommendPeople=alice", ((UriImageSource)MallApp.Find<Image>(qr, "Img_QR").Source).Uri.ToString());
@@ -147,21 +121,21 @@ namespace MallTests
                 var add = (AddDistributionPage)MallApp.Front;
 
                 // Someone else's junior is refused before a code is sent.
-                Enter(add, "ety_Mobile", "13800000003");
-                Enter(add, "ety_VerifyCode", Text(add, "lbl_RandomCode"));
+                MallApp.Type(add, "ety_Mobile", "13800000003");
+                MallApp.Type(add, "ety_VerifyCode", Text(add, "lbl_RandomCode"));
                 MallApp.OnMain(() => MallApp.Find<Button>(add, "btnGetCode").SendClicked());
                 Assert.Equal("对不起，他已经是别人的下级会员了", HeadlessHost.Toasts.Last());
                 Assert.False(app.Server.Store.SmsCodes.ContainsKey("13800000003"));
 
-                Enter(add, "ety_Mobile", "13800000002");
+                MallApp.Type(add, "ety_Mobile", "13800000002");
                 MallApp.OnMain(() => MallApp.Find<Button>(add, "btnGetCode").SendClicked());
                 string code = app.Server.Store.SmsCodes["13800000002"].Code;
-                Enter(add, "ety_SMS", code == "111111" ? "222222" : "111111");
+                MallApp.Type(add, "ety_SMS", code == "111111" ? "222222" : "111111");
                 Click(add, "确定");
                 Assert.Equal("验证码输入错误，请重新输入", HeadlessHost.Toasts.Last());
                 Assert.Null(bob.CommendPeople);
 
-                Enter(add, "ety_SMS", code);
+                MallApp.Type(add, "ety_SMS", code);
                 Click(add, "确定");
                 Assert.Equal("添加成功", HeadlessHost.Toasts.Last());
                 Assert.Equal("alice", bob.CommendPeople);
@@ -191,41 +165,36 @@ namespace MallTests
                 store.Withdrawals.Add(new Withdrawal { MemLoginID = "alice", Kind = "yongjin", Amount = 10m, BankName = "工商银行", Created = DateTime.Now.AddDays(-1) });
                 store.BankAccounts.Add(new MemberBankAccount { ID = 7, MemLoginID = "alice", BankName = "招商银行", BankCardID = "6225880011112222", RealName = "Alice", IsDefault = 1 });
                 MallApp.LogIn("alice", "abc12345");
-                var shop = Open(new DistributionPage());
+                var shop = MallApp.Open(new DistributionPage());
                 Assert.Equal("¥59.70", Text(shop, "lbl_YuYingLi"));
                 Assert.Equal("¥29.85", Text(shop, "lbl_YiYingLi"));
                 Assert.Equal("¥19.85", Text(shop, "lbl_KeTiXian"));
 
                 Click(shop, "提现");
                 var withdraw = (WithdrawalsPage)MallApp.Front;
-                var card = Inside(MallApp.Find<StackLayout>(withdraw, "Stack_BankContent")).OfType<StackLayout>().First(s => s.GestureRecognizers.Count > 0);
+                var card = MallApp.Descendants(MallApp.Find<StackLayout>(withdraw, "Stack_BankContent")).OfType<StackLayout>().First(s => s.GestureRecognizers.Count > 0);
                 Assert.Contains("招商银行*2222", Texts(card));
                 MallApp.Tap(card);
 
-                Enter(withdraw, "En_ketixin", "20");
+                MallApp.Type(withdraw, "En_ketixin", "20");
                 Click(withdraw, "确认提现");
                 Assert.Equal("可提现金额不足", HeadlessHost.Toasts.Last());
                 Assert.Single(store.Withdrawals);
 
-                Enter(withdraw, "En_ketixin", "15");
+                MallApp.Type(withdraw, "En_ketixin", "15");
                 Click(withdraw, "确认提现");
                 Assert.Equal("申请提现成功", HeadlessHost.Toasts.Last());
                 var taken = store.Withdrawals.Last();
                 Assert.Equal((15m, "6225880011112222", "Alice"), (taken.Amount, taken.BankNumber, taken.OwnerName));
                 Assert.Equal(4.85m, store.WithdrawableCommission("alice"));
 
-                var record = Open(new com.norvirex.mall.Views.PersonalCenter.PresentationRecordPage());
+                var record = MallApp.Open(new com.norvirex.mall.Views.PersonalCenter.PresentationRecordPage());
                 var listed = ((IEnumerable<com.norvirex.mall.Models.TiXianModel>)MallApp.Find<ListView>(record, "listView").ItemsSource).ToList();
                 Assert.Equal(new[] { 15m, 10m }, listed.Select(t => t.WithdrawPrice));
                 Assert.Equal("招商银行", listed[0].BankName);
                 Assert.Empty(HeadlessHost.Crashes);
             }
         }
-            static List<T> Items<T>(Page page, string list)
-        {
-            return ((IEnumerable<T>)MallApp.Find<ListView>(page, list).ItemsSource ?? new List<T>()).ToList();
-        }
-
         [Fact]
         public void AgentCentreTeamAndTodaysOrders()
         {
@@ -242,25 +211,25 @@ namespace MallTests
                 teamOrder.RefundStatus = 1;
                 MallApp.LogIn("alice", "abc12345");
 
-                var centre = Open(new com.norvirex.mall.Views.PersonalCenter.AgentView.AgentCenterPage());
+                var centre = MallApp.Open(new com.norvirex.mall.Views.PersonalCenter.AgentView.AgentCenterPage());
                 Assert.Equal(("alice", "普通代理", "¥89.55", "¥59.70", "¥29.85"), (Text(centre, "lbl_MelogName"), Text(centre, "lbl_Vip"), Text(centre, "lbl_SumMeony"), Text(centre, "lbl_TadayFR"), Text(centre, "lbl_YesTadayFR")));
                 Assert.Equal(("2", "1", "3"), (Text(centre, "lbl_WDDD"), Text(centre, "lbl_TTDD"), Text(centre, "lbl_WDTD")));
-                var mine = Items<com.norvirex.mall.Models.DaiLiOrder>(centre, "listView");
+                var mine = MallApp.Items<com.norvirex.mall.Models.DaiLiOrder>(centre, "listView");
                 Assert.Equal(new[] { "收益：¥59.70", "收益：¥29.85" }, mine.Select(o => o.FlPrice));
                 Assert.Equal(new[] { "已付款", "已完成" }, mine.Select(o => o.OrderStatu));
-                var team = Items<com.norvirex.mall.Models.DaiLiOrder>(centre, "listView_Team").Single();
+                var team = MallApp.Items<com.norvirex.mall.Models.DaiLiOrder>(centre, "listView_Team").Single();
                 Assert.Equal(("erin", "已退款", "收益：¥0.00"), (team.MemloginidName, team.OrderStatu, team.FlPrice));
 
                 MallApp.Tap(MallApp.Find<View>(centre, "btn_WDTD"));
                 Assert.True(MallApp.Find<ListView>(centre, "listView_Vip").IsVisible);
-                var members = Items<com.norvirex.mall.Models.DaiLiTeam>(centre, "listView_Vip");
+                var members = MallApp.Items<com.norvirex.mall.Models.DaiLiTeam>(centre, "listView_Vip");
                 Assert.Equal(new[] { "bob", "carol", "erin" }, members.Select(m => m.memloginid).OrderBy(m => m));
                 var bobRow = members.Single(m => m.memloginid == "bob");
                 Assert.Equal(("合伙人", "0", "1"), (bobRow.LVName, bobRow.Sum, bobRow.Users));
 
-                var today = Open(new com.norvirex.mall.Views.PersonalCenter.AgentView.TadayFRPage());
+                var today = MallApp.Open(new com.norvirex.mall.Views.PersonalCenter.AgentView.TadayFRPage());
                 Assert.Equal("¥59.70", Text(today, "lbl_TadayFR"));
-                Assert.Equal("¥398.00", Items<com.norvirex.mall.Models.DaiLiOrder>(today, "listView").Single().OrderPrice);
+                Assert.Equal("¥398.00", MallApp.Items<com.norvirex.mall.Models.DaiLiOrder>(today, "listView").Single().OrderPrice);
                 Assert.Empty(HeadlessHost.Crashes);
             }
         }
@@ -281,18 +250,18 @@ namespace MallTests
                 Assert.Equal(("VIP会员", "¥399.00", "合伙人", "¥3999.00开通合伙人"), (Text(buy, "lbl_ShopName"), Text(buy, "lbl_ShopPrice"), Text(buy, "lbl_ShopName1"), MallApp.Find<Span>(buy, "Span_Money").Text));
 
                 // A VIP's voucher code lowers the partner price.
-                Enter(buy, "ety_daijin", RoutesDistribution.DaiJinCode(dave));
+                MallApp.Type(buy, "ety_daijin", RoutesDistribution.DaiJinCode(dave));
                 Assert.Equal("¥2999.00开通合伙人", MallApp.Find<Span>(buy, "Span_Money").Text);
 
                 MallApp.Tap(MallApp.Find<View>(buy, "Stack_Ycalipy"));
                 MallApp.Tap(MallApp.Find<View>(buy, "Grid_Submit"));
                 Assert.True(MallApp.Find<View>(buy, "Stack_YcAlipay").IsVisible);
-                Enter(buy, "ety_Pwd", "000000");
+                MallApp.Type(buy, "ety_Pwd", "000000");
                 Click(buy, "确定");
                 Assert.Equal("密码错误", HeadlessHost.Toasts.Last());
                 Assert.Equal(0, app.Server.Store.AgentLevel("alice"));
 
-                Enter(buy, "ety_Pwd", "135790");
+                MallApp.Type(buy, "ety_Pwd", "135790");
                 Click(buy, "确定");
                 Assert.Equal(3, app.Server.Store.AgentLevel("alice"));
                 Assert.Equal(2001m, alice.AdvancePayment);
@@ -319,24 +288,24 @@ namespace MallTests
 
                 // The members she brought in, carol with the VIP badge.
                 MallApp.Tap(MallApp.Find<Label>(profit, "lbl_TuiGuangNum"));
-                var juniors = Items<com.norvirex.mall.Models.AccoutInfo>(profit, "listView_Vip");
+                var juniors = MallApp.Items<com.norvirex.mall.Models.AccoutInfo>(profit, "listView_Vip");
                 Assert.Equal("icon_tvip.png", juniors.Single(j => j.MemLoginID == "carol").Grade);
 
-                MallApp.Tap(Inside(profit).OfType<Label>().Single(l => l.Text == "账单明细"));
+                MallApp.Tap(MallApp.Descendants(profit).OfType<Label>().Single(l => l.Text == "账单明细"));
                 var bill = (com.norvirex.mall.Views.Profit.BillDetailedPage)MallApp.Front;
-                Assert.Equal(new[] { "-10元", "59.7元" }, Items<com.norvirex.mall.Models.BillClass>(bill, "list_Data").Select(b => b.moneny));
+                Assert.Equal(new[] { "-10元", "59.7元" }, MallApp.Items<com.norvirex.mall.Models.BillClass>(bill, "list_Data").Select(b => b.moneny));
                 MallApp.Tap(MallApp.Find<Label>(bill, "lbl_pay"));
-                Assert.Equal("佣金提现 招商银行", Items<com.norvirex.mall.Models.BillClass>(bill, "list_Data").Single().Memo);
+                Assert.Equal("佣金提现 招商银行", MallApp.Items<com.norvirex.mall.Models.BillClass>(bill, "list_Data").Single().Memo);
                 MallApp.Tap(MallApp.Find<View>(bill, "img_Close"));
 
                 MallApp.Tap(MallApp.Find<View>(profit, "xf_ZQ"));
                 var posters = (com.norvirex.mall.Views.Profit.BillImagePage)MallApp.Front;
                 // The page builds itself in code (no names to find): the QQ group line, then the poster the right half opens.
                 Assert.Contains("QQ群:800800800", Texts(posters));
-                var halves = Inside(posters).OfType<StackLayout>().Where(s => s.GestureRecognizers.Count > 0 && s.Children.Count == 0 && s.Parent is Grid).ToList();
+                var halves = MallApp.Descendants(posters).OfType<StackLayout>().Where(s => s.GestureRecognizers.Count > 0 && s.Children.Count == 0 && s.Parent is Grid).ToList();
                 Assert.Equal(2, halves.Count);
                 MallApp.Tap(halves.Last());
-                var shown = Inside(posters).OfType<Image>().Select(i => i.Source).OfType<UriImageSource>().Select(u => u.Uri.ToString());
+                var shown = MallApp.Descendants(posters).OfType<Image>().Select(i => i.Source).OfType<UriImageSource>().Select(u => u.Uri.ToString());
                 Assert.True(shown.Contains(app.Server.Url + "images/bill0_alice.png"), string.Join(" ", shown));
                 Assert.Empty(HeadlessHost.Crashes);
             }
@@ -350,7 +319,7 @@ namespace MallTests
                 var alice = app.AddMember("alice", "abc12345", "13800000001");
                 alice.AdvancePayment = 100m;
                 MallApp.LogIn("alice", "abc12345");
-                var spread = Open(new com.norvirex.mall.Views.PersonalCenter.MySpreadPage());
+                var spread = MallApp.Open(new com.norvirex.mall.Views.PersonalCenter.MySpreadPage());
                 Assert.Equal(app.Server.Url + "TuiGuang.aspx?memloginid=alice", ((UrlWebViewSource)MallApp.Find<WebView>(spread, "web_Server").Source).Url);
                 Assert.Equal(app.Server.Url + "QrCodeNew.aspx?CommendPeople=alice", ((UriImageSource)MallApp.Find<Image>(spread, "Img_Sperad").Source).Uri.ToString());
                 MallApp.Tap(MallApp.Find<View>(spread, "img_Close"));
@@ -359,19 +328,19 @@ namespace MallTests
                 MallApp.Tap(MallApp.Find<View>(ViewHelper.CenterPage, "Stack_TX"));
                 var post = (com.norvirex.mall.Views.PersonalCenter.AgentView.AgentPostlPage)MallApp.Front;
                 Assert.Equal("100", Text(post, "lbl_sum"));
-                Enter(post, "ety_Number", "150");
-                Enter(post, "ety_AlipayNumber", "alice@example.com");
-                Enter(post, "ety_AlipayName", "Alice");
+                MallApp.Type(post, "ety_Number", "150");
+                MallApp.Type(post, "ety_AlipayNumber", "alice@example.com");
+                MallApp.Type(post, "ety_AlipayName", "Alice");
                 MallApp.Tap(MallApp.Find<View>(post, "Grid_Submit"));
                 Assert.Equal("对不起，您输入的金额超出可提现金额", HeadlessHost.Toasts.Last());
-                Enter(post, "ety_Number", "60");
+                MallApp.Type(post, "ety_Number", "60");
                 MallApp.Tap(MallApp.Find<View>(post, "Grid_Submit"));
                 Assert.Equal("提交成功，请等待提现成功", HeadlessHost.Toasts.Last());
                 Assert.Equal(40m, alice.AdvancePayment);
 
-                var record = Open(new com.norvirex.mall.Views.PersonalCenter.PresentationRecordPage());
+                var record = MallApp.Open(new com.norvirex.mall.Views.PersonalCenter.PresentationRecordPage());
                 Click(record, "预存款提现");
-                var row = Items<com.norvirex.mall.Models.TiXianModel>(record, "listView").Single();
+                var row = MallApp.Items<com.norvirex.mall.Models.TiXianModel>(record, "listView").Single();
                 MallApp.OnMain(() => MallApp.Find<ListView>(record, "listView").NotifyRowTapped(0, null));
                 var detail = (com.norvirex.mall.Views.PersonalCenter.TixianListPage)MallApp.Front;
                 Assert.Equal(("预存款提现", "¥60", "支付宝", "alice@example.com", "未处理"), (Text(detail, "lbl_xingshi"), Text(detail, "lbl_WithdrawPrice"), Text(detail, "lbl_BankName"), Text(detail, "lbl_BankNumber"), Text(detail, "lbl_Status")));
@@ -388,7 +357,7 @@ namespace MallTests
                 MallApp.Tap(MallApp.Find<View>(home, "btn_Footer_tip"));
                 Assert.IsType<com.norvirex.mall.Views.Category.AgentListPage>(MallApp.Front);
 
-                var noAgent = Open(new com.norvirex.mall.Views.MainView.NoAgentPage());
+                var noAgent = MallApp.Open(new com.norvirex.mall.Views.MainView.NoAgentPage());
                 Assert.Equal(app.Server.Url + "ImgUpload/daili.jpg", ((UriImageSource)MallApp.Find<Image>(noAgent, "Img_Sperad").Source).Uri.ToString());
                 Click(noAgent, "立即成为代理");
                 var login = (com.norvirex.mall.Views.LoginPage)MallApp.Front;

@@ -18,19 +18,7 @@ namespace MallTests
 
         static List<Product> Rows()
         {
-            return ((IEnumerable<Product>)HomeList().ItemsSource ?? new List<Product>()).ToList();
-        }
-
-        /// <summary>The platform shows the row: its cell is made from the template and appears.</summary>
-        static void Scroll(Product row)
-        {
-            MallApp.OnMain(() =>
-            {
-                var list = HomeList();
-                var cell = (Cell)list.ItemTemplate.CreateContent();
-                cell.BindingContext = row;
-                list.SendCellAppearing(cell);
-            });
+            return MallApp.Items<Product>(HomeList());
         }
 
         [Fact]
@@ -59,13 +47,13 @@ namespace MallTests
                 for (int i = 0; i < 10 && Rows().Count < expectedRows; i++)
                 {
                     var rows = Rows();
-                    Scroll(rows[rows.Count - 3]);
+                    MallApp.ShowRow(HomeList(), rows[rows.Count - 3]);
                 }
                 Assert.Equal(expectedRows, Rows().Count);
 
                 // Past the end the server sends an empty page: the list stays and the "no more" image shows.
                 var last = Rows();
-                Scroll(last[last.Count - 3]);
+                MallApp.ShowRow(HomeList(), last[last.Count - 3]);
                 Assert.Equal(expectedRows, Rows().Count);
                 Assert.True(MallApp.Find<Image>(ViewHelper.mainview, "img_Noshop").IsVisible);
             }

@@ -45,11 +45,6 @@ namespace MallTests
             return (HongbaoAreaPage)MallApp.Front;
         }
 
-        static List<T> Items<T>(Page page, string list)
-        {
-            return ((IEnumerable<T>)MallApp.Find<ListView>(page, list).ItemsSource ?? new List<T>()).ToList();
-        }
-
         /// <summary>The row's cell as the platform makes it; its views that take taps, in order.</summary>
         static List<View> RowTaps(Page page, string list, object row)
         {
@@ -76,7 +71,7 @@ namespace MallTests
         static HongBaoDetilPage OpenFirstProduct()
         {
             var area = OpenArea();
-            MallApp.Tap(RowTaps(area, "list_Data", Items<Product>(area, "list_Data")[0])[0]);
+            MallApp.Tap(RowTaps(area, "list_Data", MallApp.Items<Product>(area, "list_Data")[0])[0]);
             return (HongBaoDetilPage)MallApp.Front;
         }
 
@@ -95,7 +90,7 @@ namespace MallTests
         /// <summary>Ticks every line of the cart and settles: the red-envelope order page.</summary>
         static HongBaoOrderPage Settle(HongBaoCartPage cart)
         {
-            foreach (var line in Items<HongBaoCart>(cart, "listView"))
+            foreach (var line in MallApp.Items<HongBaoCart>(cart, "listView"))
             {
                 MallApp.Tap(RowTaps(cart, "listView", line)[0]);
             }
@@ -138,10 +133,10 @@ namespace MallTests
             {
                 var area = OpenArea();
                 int products = app.Server.Store.Products.Count(p => p.WdgradeCashbackP1 > 0);
-                Assert.Equal(9, Items<Product>(area, "list_Data").Count);
+                Assert.Equal(9, MallApp.Items<Product>(area, "list_Data").Count);
                 for (int i = 0; i < 3; i++)
                 {
-                    var rows = Items<Product>(area, "list_Data");
+                    var rows = MallApp.Items<Product>(area, "list_Data");
                     var cell = (Cell)MallApp.Find<ListView>(area, "list_Data").ItemTemplate.CreateContent();
                     MallApp.OnMain(() =>
                     {
@@ -149,7 +144,7 @@ namespace MallTests
                         MallApp.Find<ListView>(area, "list_Data").SendCellAppearing(cell);
                     });
                 }
-                Assert.Equal((products + 1) / 2, Items<Product>(area, "list_Data").Count);
+                Assert.Equal((products + 1) / 2, MallApp.Items<Product>(area, "list_Data").Count);
                 Assert.True(MallApp.Find<View>(area, "img_Noshop").IsVisible);
             }
         }
@@ -200,7 +195,7 @@ namespace MallTests
             using (var app = StartLoggedIn(0, 0))
             {
                 var cart = OpenCart(app, (Candy, 1), (Tableware, 2));
-                var lines = Items<HongBaoCart>(cart, "listView");
+                var lines = MallApp.Items<HongBaoCart>(cart, "listView");
                 Assert.Equal(2, lines.Count);
 
                 var candy = lines.Single(l => l.ProductGuid.ToString() == Candy);
@@ -211,7 +206,7 @@ namespace MallTests
                 MallApp.Tap(RowTaps(cart, "listView", lines.Single(l => l != candy))[0]);
                 MallApp.OnMain(() => MallApp.Find<Button>(cart, "btn_Delete").SendClicked());
                 Assert.Equal(Candy, app.Server.Store.HongbaoCart.Single().ProductGuid);
-                Assert.Single(Items<HongBaoCart>(cart, "listView"));
+                Assert.Single(MallApp.Items<HongBaoCart>(cart, "listView"));
             }
         }
 

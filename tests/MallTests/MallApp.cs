@@ -7,6 +7,7 @@ using MallServer;
 using Member = MallServer.Member;
 using Xamarin.Forms;
 using Xamarin.Forms.Platform.Android;
+using Xunit;
 
 [assembly: Xunit.CollectionBehavior(DisableTestParallelization = true)]
 
@@ -30,6 +31,8 @@ namespace MallTests
         {
             var server = MallServer.Server.Start("http://127.0.0.1:0");
             Environment.SetEnvironmentVariable("NORVIREX_SERVER", server.Url);
+            // The parcel-tracking service's stand-in is part of the server's (as the launcher sets it).
+            DeviceNetwork.Hosts["www.kuaidi100.com"] = new Uri(server.Url);
             var app = new MallApp(server);
             Launch();
             return app;
@@ -112,6 +115,92 @@ namespace MallTests
             });
         }
 
+        /// <summary>The home (MainPage), the root of the app's NavigationPage.</summary>
+        public static com.norvirex.mall.Views.MainPage Home()
+        {
+            return (com.norvirex.mall.Views.MainPage)((NavigationPage)Application.Current.MainPage).RootPage;
+        }
+
+        /// <summary>Opens a page the way the app opens every page (for the pages nothing in the app opens).</summary>
+        public static T Open<T>(T page) where T : Page
+        {
+            OnMain(() => com.norvirex.mall.Helpers.ViewHelper.OpenPage(page, false, false));
+            Assert.Same(page, Front);
+            return page;
+        }
+
+        /// <summary>The elements inside a page or view (not the root itself), depth first.</summary>
+        public static System.Collections.Generic.IEnumerable<Element> Descendants(Element root)
+        {
+            foreach (var child in ((IElementController)root).LogicalChildren)
+            {
+                yield return child;
+                foreach (var below in Descendants(child))
+                {
+                    yield return below;
+                }
+            }
+        }
+
+        /// <summary>The first button inside the root showing that text (for buttons the XAML leaves unnamed).</summary>
+        public static Button ButtonWithText(Element root, string text)
+        {
+            return Descendants(root).OfType<Button>().First(b => b.Text == text);
+        }
+
+        /// <summary>Clicks the button on the main thread, as a tap on it does.</summary>
+        public static void Click(Button button)
+        {
+            OnMain(() => button.SendClicked());
+        }
+
+        /// <summary>Types the text into the named Entry of the page, on the main thread.</summary>
+        public static void Type(Element page, string entry, string text)
+        {
+            OnMain(() => Find<Entry>(page, entry).Text = text);
+        }
+
+        /// <summary>The items the list shows (none while it has no ItemsSource).</summary>
+        public static System.Collections.Generic.List<T> Items<T>(ListView list)
+        {
+            return ((System.Collections.IEnumerable)list.ItemsSource ?? new System.Collections.Generic.List<T>()).Cast<T>().ToList();
+        }
+
+        /// <summary>The items the page's named ListView shows.</summary>
+        public static System.Collections.Generic.List<T> Items<T>(Page page, string list)
+        {
+            return Items<T>(Find<ListView>(page, list));
+        }
+
+        /// <summary>A row as the platform shows it: its cell made from the list's template for that item.</summary>
+        public static ViewCell Row(ListView list, object item)
+        {
+            var cell = (ViewCell)list.ItemTemplate.CreateContent();
+            cell.BindingContext = item;
+            cell.Parent = list;
+            return cell;
+        }
+
+        /// <summary>The platform shows the row (scrolling to it): its cell is made from the template and appears.</summary>
+        public static View ShowRow(ListView list, object item)
+        {
+            View view = null;
+            OnMain(() =>
+            {
+                var cell = (ViewCell)list.ItemTemplate.CreateContent();
+                cell.BindingContext = item;
+                list.SendCellAppearing(cell);
+                view = cell.View;
+            });
+            return view;
+        }
+
+        /// <summary>The last toast shown, or null.</summary>
+        public static string LastToast()
+        {
+            return HeadlessHost.Toasts.LastOrDefault();
+        }
+
         /// <summary>A member kept by the server, made as registration makes one (test setup only).</summary>
         public Member AddMember(string loginId, string password, string mobile)
         {
@@ -130,8 +219,7 @@ namespace MallTests
         /// <summary>Logs in through the footer's "我的" tab and the login page, as a person does.</summary>
         public static void LogIn(string account, string password)
         {
-            var home = (com.norvirex.mall.Views.MainPage)((NavigationPage)Application.Current.MainPage).RootPage;
-            Tap(Find<View>(home, "btn_Footer_center"));
+            Tap(Find<View>(Home(), "btn_Footer_center"));
             var login = (com.norvirex.mall.Views.LoginPage)Front;
             OnMain(() =>
             {

@@ -72,20 +72,8 @@ namespace MallTests
         /// <summary>The order page's "确认" button (built in code, not named).</summary>
         static void Confirm()
         {
-            var button = Descendants(MallApp.Front).OfType<Button>().Single(b => b.Text == "确认");
+            var button = MallApp.Descendants(MallApp.Front).OfType<Button>().Single(b => b.Text == "确认");
             MallApp.OnMain(() => button.SendClicked());
-        }
-
-        static IEnumerable<Element> Descendants(Element root)
-        {
-            foreach (var child in ((IElementController)root).LogicalChildren)
-            {
-                yield return child;
-                foreach (var grand in Descendants(child))
-                {
-                    yield return grand;
-                }
-            }
         }
 
         /// <summary>
@@ -110,7 +98,7 @@ namespace MallTests
             TapRow(MallApp.Find<StackLayout>(list, "Stack_PintaunlistData"), 0);
             Assert.IsType<PinTuanDetailPage>(MallApp.Front);
             MallApp.OnMain(() => Named<Button>("btn_Buy").SendClicked());
-            var big = Descendants(Named<StackLayout>("Stack_Spec")).OfType<Label>().Single(l => l.Text == " 大包 ");
+            var big = MallApp.Descendants(Named<StackLayout>("Stack_Spec")).OfType<Label>().Single(l => l.Text == " 大包 ");
             MallApp.Tap(big);
             Assert.Equal("¥74.40", Named<Label>("lbl_Price").Text);
             MallApp.OnMain(() => Named<Button>("btn_Submit").SendClicked());
@@ -240,7 +228,7 @@ namespace MallTests
                 TapRow(MallApp.Find<StackLayout>(OpenList(), "Stack_PintaunlistData"), 0);
                 MallApp.Tap(Named<View>("img_mashangpin1"));
                 MallApp.Tap(Named<View>("img_zt"));
-                MallApp.Tap(Descendants(Named<StackLayout>("Stack_Spec")).OfType<Label>().Single(l => l.Text == " 大包 "));
+                MallApp.Tap(MallApp.Descendants(Named<StackLayout>("Stack_Spec")).OfType<Label>().Single(l => l.Text == " 大包 "));
                 Assert.Equal("¥83.70", Named<Label>("lbl_Price").Text);
                 MallApp.OnMain(() => Named<Button>("btn_Submit").SendClicked());
                 MallApp.Tap(Named<View>("Stack_zfb"));

@@ -1,4 +1,3 @@
-using System.Collections.Generic;
 using System.Linq;
 using Android.Headless;
 using com.norvirex.mall.Helpers;
@@ -25,62 +24,16 @@ namespace MallTests
         const string Tea = "5eed0000-0000-4000-8000-000000000004";
         const string Charger = "5eed0000-0000-4000-8000-000000000013";
 
-        static T Find<T>(Element root, string name) where T : class
-        {
-            return MallApp.Find<T>(root, name);
-        }
-
         /// <summary>A view of a page that builds itself in code (no XAML names): its field.</summary>
         static T Field<T>(Page page, string name)
         {
             return (T)page.GetType().GetField(name, System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.NonPublic).GetValue(page);
         }
 
-        static IEnumerable<Element> Descendants(Element root)
-        {
-            foreach (var child in ((IElementController)root).LogicalChildren)
-            {
-                yield return child;
-                foreach (var below in Descendants(child))
-                {
-                    yield return below;
-                }
-            }
-        }
-
-        static Button ButtonNamed(Element root, string text)
-        {
-            return Descendants(root).OfType<Button>().First(b => b.Text == text);
-        }
-
-        static void Click(Button button)
-        {
-            MallApp.OnMain(() => button.SendClicked());
-        }
-
-        static List<T> Rows<T>(ListView list)
-        {
-            return ((IEnumerable<object>)list.ItemsSource ?? new List<object>()).OfType<T>().ToList();
-        }
-
-        /// <summary>The platform shows the row: its cell is made from the template and appears.</summary>
-        static View ShowRow(ListView list, object row)
-        {
-            View view = null;
-            MallApp.OnMain(() =>
-            {
-                var cell = (ViewCell)list.ItemTemplate.CreateContent();
-                cell.BindingContext = row;
-                list.SendCellAppearing(cell);
-                view = cell.View;
-            });
-            return view;
-        }
-
         /// <summary>The tappable view inside a row whose recognizer calls the given handler.</summary>
         static View Tappable(View row, System.Func<View, bool> which)
         {
-            return Descendants(row).OfType<View>().Where(v => v.GestureRecognizers.OfType<TapGestureRecognizer>().Any()).First(which);
+            return MallApp.Descendants(row).OfType<View>().Where(v => v.GestureRecognizers.OfType<TapGestureRecognizer>().Any()).First(which);
         }
 
         static void VipLoggedIn(MallApp app, string id, decimal allowance)
@@ -96,15 +49,14 @@ namespace MallTests
         {
             if (!(MallApp.Front is PersonalPage))
             {
-                var home = ((NavigationPage)Application.Current.MainPage).RootPage;
-                MallApp.Tap(Find<View>(home, "btn_Footer_center"));
+                MallApp.Tap(MallApp.Find<View>(MallApp.Home(), "btn_Footer_center"));
             }
             return Assert.IsType<PersonalPage>(MallApp.Front);
         }
 
         static VipTaskPage GiftList()
         {
-            MallApp.Tap(Find<View>(PersonalCentre(), "Stack_ZPD"));
+            MallApp.Tap(MallApp.Find<View>(PersonalCentre(), "Stack_ZPD"));
             return Assert.IsType<VipTaskPage>(MallApp.Front);
         }
 
@@ -116,7 +68,7 @@ namespace MallTests
 
         static VipGiftBag OpenBag()
         {
-            Click(Field<Button>(GiftList(), "Btn_Car"));
+            MallApp.Click(Field<Button>(GiftList(), "Btn_Car"));
             return Assert.IsType<VipGiftBag>(MallApp.Front);
         }
 
@@ -125,19 +77,19 @@ namespace MallTests
         {
             using (var app = MallApp.Start())
             {
-                MallApp.Tap(Find<View>(ViewHelper.mainview, "img_Agent"));
+                MallApp.Tap(MallApp.Find<View>(ViewHelper.mainview, "img_Agent"));
                 var page = Assert.IsType<VipListPage>(MallApp.Front);
-                var list = Find<ListView>(page, "List_vip");
+                var list = MallApp.Find<ListView>(page, "List_vip");
                 var vip = app.Server.Store.Products.Where(p => p.WdgradeCashbackP1 > 0).Reverse().ToList();
                 // 18 a page, newest first, two to a row; the member price takes off the discount.
-                Assert.Equal(9, Rows<Product>(list).Count);
-                var first = Rows<Product>(list)[0];
+                Assert.Equal(9, MallApp.Items<Product>(list).Count);
+                var first = MallApp.Items<Product>(list)[0];
                 Assert.Equal((vip[0].Name, vip[1].Name), (first.Name, first.Name1));
                 Assert.Equal("¥" + ((double)vip[0].ShopPrice * (1 - (double)vip[0].WdgradeCashbackP1 / 100)).ToString("0.00"), first.vipMoneny);
 
-                var rows = Rows<Product>(list);
-                ShowRow(list, rows[rows.Count - 3]);
-                Assert.Equal((vip.Count + 1) / 2, Rows<Product>(list).Count);
+                var rows = MallApp.Items<Product>(list);
+                MallApp.ShowRow(list, rows[rows.Count - 3]);
+                Assert.Equal((vip.Count + 1) / 2, MallApp.Items<Product>(list).Count);
                 Assert.Empty(HeadlessHost.Crashes);
             }
         }
@@ -152,17 +104,17 @@ namespace MallTests
                 var list = Field<ListView>(page, "List_vip");
                 var gifts = app.Server.Store.VipTakeProducts;
                 // 10 a page, two to a row; the row third from the end brings the next page.
-                Assert.Equal(5, Rows<Product>(list).Count);
-                ShowRow(list, Rows<Product>(list)[2]);
-                Assert.Equal((gifts.Count + 1) / 2, Rows<Product>(list).Count);
-                Assert.Equal(gifts[10], Rows<Product>(list)[5].Guid.ToString());
+                Assert.Equal(5, MallApp.Items<Product>(list).Count);
+                MallApp.ShowRow(list, MallApp.Items<Product>(list)[2]);
+                Assert.Equal((gifts.Count + 1) / 2, MallApp.Items<Product>(list).Count);
+                Assert.Equal(gifts[10], MallApp.Items<Product>(list)[5].Guid.ToString());
                 // The allowance left: 300 less an empty bag.
                 Assert.Equal("¥300.0", Field<Label>(page, "lbl_ShopPrice").Text);
 
-                var row = ShowRow(list, Rows<Product>(list)[0]);
+                var row = MallApp.ShowRow(list, MallApp.Items<Product>(list)[0]);
                 MallApp.Tap(Tappable(row, v => v.IsVisible));
                 var detail = Assert.IsType<VipDetilPage>(MallApp.Front);
-                Assert.Equal("清源坚果 01号", Find<Label>(detail, "lbl_ProductName").Text);
+                Assert.Equal("清源坚果 01号", MallApp.Find<Label>(detail, "lbl_ProductName").Text);
             }
         }
 
@@ -170,16 +122,16 @@ namespace MallTests
         {
             var page = GiftList();
             var list = Field<ListView>(page, "List_vip");
-            var rowItem = Rows<Product>(list).First(r => r.Guid.ToString() == productGuid || r.Guid1.ToString() == productGuid);
-            var row = ShowRow(list, rowItem);
-            var halves = Descendants(row).OfType<StackLayout>().Where(v => v.GestureRecognizers.Any()).ToList();
+            var rowItem = MallApp.Items<Product>(list).First(r => r.Guid.ToString() == productGuid || r.Guid1.ToString() == productGuid);
+            var row = MallApp.ShowRow(list, rowItem);
+            var halves = MallApp.Descendants(row).OfType<StackLayout>().Where(v => v.GestureRecognizers.Any()).ToList();
             MallApp.Tap(rowItem.Guid.ToString() == productGuid ? halves[0] : halves[1]);
             return Assert.IsType<VipDetilPage>(MallApp.Front);
         }
 
         static void ChooseSpec(VipDetilPage detail, string value)
         {
-            var chip = Descendants(Find<StackLayout>(detail, "Stack_Spec")).OfType<Label>().First(l => l.Text == " " + value + " ");
+            var chip = MallApp.Descendants(MallApp.Find<StackLayout>(detail, "Stack_Spec")).OfType<Label>().First(l => l.Text == " " + value + " ");
             MallApp.Tap(chip);
         }
 
@@ -190,25 +142,25 @@ namespace MallTests
             {
                 VipLoggedIn(app, "vip02", 300m);
                 var detail = GiftDetails(Tea);
-                Click(ButtonNamed(detail, "加入赠品袋"));
-                Assert.True(Find<StackLayout>(detail, "Stack_Buy").IsVisible);
+                MallApp.Click(MallApp.ButtonWithText(detail, "加入赠品袋"));
+                Assert.True(MallApp.Find<StackLayout>(detail, "Stack_Buy").IsVisible);
 
                 // Without a specification the page refuses; with one it shows that SKU's price and stock.
-                Click(Find<Button>(detail, "btn_FreeGifts"));
+                MallApp.Click(MallApp.Find<Button>(detail, "btn_FreeGifts"));
                 Assert.Contains("亲，你还有规格没选哦", HeadlessHost.Toasts);
                 ChooseSpec(detail, "大包");
-                Assert.Equal("库存20件", Find<Label>(detail, "lbl_Stock").Text);
-                Assert.Equal("¥104.00", Find<Label>(detail, "lbl_Price").Text);
+                Assert.Equal("库存20件", MallApp.Find<Label>(detail, "lbl_Stock").Text);
+                Assert.Equal("¥104.00", MallApp.Find<Label>(detail, "lbl_Price").Text);
 
-                MallApp.OnMain(() => Find<Entry>(detail, "ety_number").Text = "2");
-                Click(Find<Button>(detail, "btn_FreeGifts"));
+                MallApp.OnMain(() => MallApp.Find<Entry>(detail, "ety_number").Text = "2");
+                MallApp.Click(MallApp.Find<Button>(detail, "btn_FreeGifts"));
                 Assert.Contains("加入赠品袋成功", HeadlessHost.Toasts);
-                Assert.Equal(("208.00", "2"), (Find<Span>(detail, "Span_Buyprice").Text, Find<Span>(detail, "Span_Number").Text));
+                Assert.Equal(("208.00", "2"), (MallApp.Find<Span>(detail, "Span_Buyprice").Text, MallApp.Find<Span>(detail, "Span_Number").Text));
                 var line = app.Server.Store.VipCart.Single();
                 Assert.Equal(("vip02", 2), (line.MemLoginID, line.BuyNumber));
                 Assert.Equal(app.Server.Store.FindProduct(Tea).Skus[1].Guid, line.SkuGuid);
 
-                Click(ButtonNamed(detail, "赠品袋"));
+                MallApp.Click(MallApp.ButtonWithText(detail, "赠品袋"));
                 Assert.IsType<VipGiftBag>(MallApp.Front);
             }
         }
@@ -222,9 +174,9 @@ namespace MallTests
                 MallApp.LogIn("putong", "abc12345");
                 var detail = GiftDetails(Tea);
                 HeadlessHost.AnswerNextAlert(false);
-                Click(ButtonNamed(detail, "加入赠品袋"));
+                MallApp.Click(MallApp.ButtonWithText(detail, "加入赠品袋"));
                 Assert.Contains(HeadlessHost.Dialogs, d => d.Message == "您不满足改活动的条件，是否现在去开通会员");
-                Assert.False(Find<StackLayout>(detail, "Stack_Buy").IsVisible);
+                Assert.False(MallApp.Find<StackLayout>(detail, "Stack_Buy").IsVisible);
                 Assert.Empty(app.Server.Store.VipCart);
             }
         }
@@ -238,42 +190,42 @@ namespace MallTests
                 AddToBag(app, "vip03", Nuts, 0, 1);
                 AddToBag(app, "vip03", Tea, 0, 2);
                 var bag = OpenBag();
-                var list = Find<ListView>(bag, "listView");
-                var rows = Rows<VipCartModel>(list);
+                var list = MallApp.Find<ListView>(bag, "listView");
+                var rows = MallApp.Items<VipCartModel>(list);
                 Assert.Equal(2, rows.Count);
 
                 // Check all: the total of the checked lines, price times number as the page counts it.
-                Click(Find<Button>(bag, "btn_CheckAll"));
-                Assert.Equal("合计 ¥286.0", Find<Label>(bag, "lbl_Total").Text);
-                Assert.Equal("结算(2)", Find<Button>(bag, "btn_Settlement").Text);
+                MallApp.Click(MallApp.Find<Button>(bag, "btn_CheckAll"));
+                Assert.Equal("合计 ¥286.0", MallApp.Find<Label>(bag, "lbl_Total").Text);
+                Assert.Equal("结算(2)", MallApp.Find<Button>(bag, "btn_Settlement").Text);
 
                 // One more nuts: the server keeps it and the line takes the server's sum.
-                var nuts = ShowRow(list, rows[0]);
+                var nuts = MallApp.ShowRow(list, rows[0]);
                 MallApp.Tap(Tappable(nuts, v => v is com.norvirex.mall.Controls.FontIcon f && f.Text == "+"));
                 Assert.Equal(2, app.Server.Store.VipCart.First(c => c.ProductGuid == Nuts).BuyNumber);
-                Assert.Equal("合计 ¥374.00", Find<Label>(bag, "lbl_Total").Text);
+                Assert.Equal("合计 ¥374.00", MallApp.Find<Label>(bag, "lbl_Total").Text);
 
                 // Uncheck the nuts and delete the tea.
                 MallApp.Tap(Tappable(nuts, v => v is com.norvirex.mall.Controls.FontIcon f && f.Text != "+" && f.Text != "-"));
-                Assert.Equal("合计 ¥198.0", Find<Label>(bag, "lbl_Total").Text);
-                Click(Find<Button>(bag, "btn_Edit"));
-                Click(Find<Button>(bag, "btn_Delete"));
-                Click(ButtonNamed(Find<StackLayout>(bag, "Stack_UpData"), "确定"));
+                Assert.Equal("合计 ¥198.0", MallApp.Find<Label>(bag, "lbl_Total").Text);
+                MallApp.Click(MallApp.Find<Button>(bag, "btn_Edit"));
+                MallApp.Click(MallApp.Find<Button>(bag, "btn_Delete"));
+                MallApp.Click(MallApp.ButtonWithText(MallApp.Find<StackLayout>(bag, "Stack_UpData"), "确定"));
                 Assert.Equal(Nuts, app.Server.Store.VipCart.Single().ProductGuid);
-                Assert.Single(Rows<VipCartModel>(Find<ListView>(bag, "listView")));
+                Assert.Single(MallApp.Items<VipCartModel>(MallApp.Find<ListView>(bag, "listView")));
             }
         }
 
         static void EditGiftAddress(VipGiftBag bag, string name, string mobile, string address)
         {
-            MallApp.Tap(Find<View>(bag, "Stack_NoAddress"));
+            MallApp.Tap(MallApp.Find<View>(bag, "Stack_NoAddress"));
             MallApp.OnMain(() =>
             {
-                Find<Entry>(bag, "ety_Name").Text = name;
-                Find<Entry>(bag, "ety_Iphone").Text = mobile;
-                Find<Entry>(bag, "ety_Address").Text = address;
+                MallApp.Find<Entry>(bag, "ety_Name").Text = name;
+                MallApp.Find<Entry>(bag, "ety_Iphone").Text = mobile;
+                MallApp.Find<Entry>(bag, "ety_Address").Text = address;
             });
-            Click(Find<Button>(bag, "btn_true"));
+            MallApp.Click(MallApp.Find<Button>(bag, "btn_true"));
         }
 
         [Fact]
@@ -284,25 +236,25 @@ namespace MallTests
                 VipLoggedIn(app, "vip04", 300m);
                 AddToBag(app, "vip04", Tea, 0, 2);
                 var bag = OpenBag();
-                Click(Find<Button>(bag, "btn_CheckAll"));
+                MallApp.Click(MallApp.Find<Button>(bag, "btn_CheckAll"));
 
                 // Without an address the page asks for one.
-                Click(Find<Button>(bag, "btn_Settlement"));
+                MallApp.Click(MallApp.Find<Button>(bag, "btn_Settlement"));
                 Assert.Contains("亲，请填写您的收货地址哦！", HeadlessHost.Toasts);
 
                 EditGiftAddress(bag, "李四", "13900000004", "上海市浦东新区1号");
-                Assert.Equal("李四", Find<Label>(bag, "lbl_UserName").Text);
+                Assert.Equal("李四", MallApp.Find<Label>(bag, "lbl_UserName").Text);
                 Assert.Equal("上海市浦东新区1号", app.Server.Store.VipAddresses["vip04"].Address);
 
                 HeadlessHost.AnswerNextAlert(true);
-                Click(Find<Button>(bag, "btn_Settlement"));
+                MallApp.Click(MallApp.Find<Button>(bag, "btn_Settlement"));
                 Assert.Contains(HeadlessHost.Dialogs, d => d.Message == "当前选择的商品金额为198.0元，还可以选择102.0元，是否确认提交？");
                 var shop = Assert.IsType<VIPShopList>(MallApp.Front);
                 var gift = app.Server.Store.VipGifts.Single();
                 Assert.Equal((Tea, 2, "", "李四"), (gift.ProductGuid, gift.BuyNumber, gift.OrderNumber, gift.ReceiverName));
                 Assert.Empty(app.Server.Store.VipCart);
                 Assert.Equal("1", app.Server.Store.Vip("vip04").IsComfirmVip);
-                Assert.Equal("¥198.00", Rows<VipCartModel>(Find<ListView>(shop, "list_shop")).Single().shopmoneny);
+                Assert.Equal("¥198.00", MallApp.Items<VipCartModel>(MallApp.Find<ListView>(shop, "list_shop")).Single().shopmoneny);
             }
         }
 
@@ -315,9 +267,9 @@ namespace MallTests
                 AddToBag(app, "vip05", Tea, 0, 2);
                 app.Server.Store.VipAddresses["vip05"] = new MallServer.VipAddress { Name = "王五", Mobile = "13900000005", Address = "北京" };
                 var bag = OpenBag();
-                Click(Find<Button>(bag, "btn_CheckAll"));
+                MallApp.Click(MallApp.Find<Button>(bag, "btn_CheckAll"));
                 HeadlessHost.AnswerNextAlert(true);
-                Click(Find<Button>(bag, "btn_Settlement"));
+                MallApp.Click(MallApp.Find<Button>(bag, "btn_Settlement"));
                 Assert.Contains(HeadlessHost.Dialogs, d => d.Message == "当前选择的商品金额为198.0元，需要支付98.0元，是否确认提交？");
                 var pay = Assert.IsType<VipPay>(MallApp.Front);
                 var gift = app.Server.Store.VipGifts.Single();
@@ -339,12 +291,12 @@ namespace MallTests
                 {
                     MallApp.OnMain(ViewHelper.ClosePage);
                 }
-                MallApp.Tap(Find<View>(ViewHelper.mainview, "lbl_Cald"));
+                MallApp.Tap(MallApp.Find<View>(ViewHelper.mainview, "lbl_Cald"));
                 var page = Assert.IsType<CalPage>(MallApp.Front);
                 string saved = (p.ShopPrice * 2 * 15 / 100).ToString("0.00");
-                Assert.Equal("¥" + saved, Find<Label>(page, "lbl_gouwu").Text);
-                Assert.Equal("¥" + saved, Find<Label>(page, "lbl_Sum").Text);
-                Assert.Equal("Hicalc01", Find<Label>(page, "lbl_username").Text);
+                Assert.Equal("¥" + saved, MallApp.Find<Label>(page, "lbl_gouwu").Text);
+                Assert.Equal("¥" + saved, MallApp.Find<Label>(page, "lbl_Sum").Text);
+                Assert.Equal("Hicalc01", MallApp.Find<Label>(page, "lbl_username").Text);
             }
         }
 
@@ -360,15 +312,15 @@ namespace MallTests
 
         static CenterFreeNaPage FreeTake()
         {
-            MallApp.Tap(Find<View>(PersonalCentre(), "Stack_MFN"));
+            MallApp.Tap(MallApp.Find<View>(PersonalCentre(), "Stack_MFN"));
             return Assert.IsType<CenterFreeNaPage>(MallApp.Front);
         }
 
         static Button TakeButton(CenterFreeNaPage page, string productGuid)
         {
             var list = Field<ListView>(page, "list_Data");
-            var row = ShowRow(list, Rows<FreeNaProduct>(list).First(r => r.ProductGuid == productGuid));
-            return Descendants(row).OfType<Button>().First(b => b.BindingContext is FreeNaProduct f && b.Text == f.BtnName);
+            var row = MallApp.ShowRow(list, MallApp.Items<FreeNaProduct>(list).First(r => r.ProductGuid == productGuid));
+            return MallApp.Descendants(row).OfType<Button>().First(b => b.BindingContext is FreeNaProduct f && b.Text == f.BtnName);
         }
 
         [Fact]
@@ -381,17 +333,17 @@ namespace MallTests
                 MallApp.LogIn("free01", "abc12345");
                 var page = FreeTake();
                 Assert.Equal("助力人数(2/3)", Field<Label>(page, "lbl_FreeNumber").Text);
-                var offers = Rows<FreeNaProduct>(Field<ListView>(page, "list_Data"));
+                var offers = MallApp.Items<FreeNaProduct>(Field<ListView>(page, "list_Data"));
                 Assert.Equal(app.Server.Store.FreeNaProducts.Select(o => o.ProductGuid), offers.Select(o => o.ProductGuid));
                 // Two helpers take the offer that needs two; the one needing five is 40% there.
                 Assert.Equal(("立即领取", "免费拿", 40.0), (offers[0].BtnName, offers[1].BtnName, offers[1].width));
 
                 MallApp.Tap(Field<Label>(page, "lbl_FreeNumber"));
-                var team = Rows<FreeNaProductMember>(Field<ListView>(page, "listView_Vip"));
+                var team = MallApp.Items<FreeNaProductMember>(Field<ListView>(page, "listView_Vip"));
                 Assert.Equal(new[] { "成功助力", "成功助力", "等待助力" }, team.Select(t => t.UserType));
 
                 // Not enough helpers: the page shares the offer instead of claiming it.
-                Click(TakeButton(page, offers[1].ProductGuid));
+                MallApp.Click(TakeButton(page, offers[1].ProductGuid));
                 var share = Assert.IsType<FreeimagePage>(MallApp.Front);
                 Assert.Equal("Free", share.type);
                 Assert.Empty(app.Server.Store.FreeNaClaims);
@@ -408,15 +360,15 @@ namespace MallTests
                 MallApp.LogIn("free02", "abc12345");
                 var page = FreeTake();
                 int stock = app.Server.Store.FindProduct(Charger).Skus[0].Stock;
-                Click(TakeButton(page, Charger));
+                MallApp.Click(TakeButton(page, Charger));
                 var address = Assert.IsType<OperationPage>(MallApp.Front);
                 MallApp.OnMain(() =>
                 {
-                    Find<Entry>(address, "ety_Name").Text = "赵六";
-                    Find<Entry>(address, "ety_Phone").Text = "13900000006";
-                    Find<Entry>(address, "ety_Address").Text = "中山路8号";
+                    MallApp.Find<Entry>(address, "ety_Name").Text = "赵六";
+                    MallApp.Find<Entry>(address, "ety_Phone").Text = "13900000006";
+                    MallApp.Find<Entry>(address, "ety_Address").Text = "中山路8号";
                 });
-                Click(Find<Button>(address, "btn_Submit"));
+                MallApp.Click(MallApp.Find<Button>(address, "btn_Submit"));
                 var done = Assert.IsType<FreeimagePage>(MallApp.Front);
                 Assert.Equal("success", done.type);
                 var claim = app.Server.Store.FreeNaClaims.Single();
@@ -427,7 +379,7 @@ namespace MallTests
                 var centre = Assert.IsType<CenterFreeNaPage>(MallApp.Front);
                 MallApp.Tap(Field<Label>(centre, "lbl_jiang"));
                 var claimed = Assert.IsType<FreeActivivtyShopPage>(MallApp.Front);
-                Assert.Equal(app.Server.Store.FindProduct(Charger).Name, Rows<FreeNaProductReceive>(Find<ListView>(claimed, "list_shop")).Single().ProductName);
+                Assert.Equal(app.Server.Store.FindProduct(Charger).Name, MallApp.Items<FreeNaProductReceive>(MallApp.Find<ListView>(claimed, "list_shop")).Single().ProductName);
             }
         }
 
@@ -440,21 +392,21 @@ namespace MallTests
                 MallApp.LogIn("vip06", "abc12345");
                 var centre = PersonalCentre();
 
-                MallApp.Tap(Find<View>(centre, "Stack_VIPintersts"));
+                MallApp.Tap(MallApp.Find<View>(centre, "Stack_VIPintersts"));
                 var interests = Assert.IsType<vipInterestsPage>(MallApp.Front);
-                Assert.Equal(com.norvirex.mall.App.ScreenWidth * 2.46, Find<Image>(interests, "img_vip1").HeightRequest);
+                Assert.Equal(com.norvirex.mall.App.ScreenWidth * 2.46, MallApp.Find<Image>(interests, "img_vip1").HeightRequest);
                 MallApp.OnMain(ViewHelper.ClosePage);
 
-                MallApp.Tap(Find<View>(PersonalCentre(), "Stack_creditCard"));
+                MallApp.Tap(MallApp.Find<View>(PersonalCentre(), "Stack_creditCard"));
                 var credit = Assert.IsType<ApplicationCreditPage>(MallApp.Front);
-                Assert.Equal("icon_icbcbg.png", ((FileImageSource)Find<Image>(credit, "img_icbc").Source).File);
-                MallApp.Tap(Find<Image>(credit, "img_icbc"));
+                Assert.Equal("icon_icbcbg.png", ((FileImageSource)MallApp.Find<Image>(credit, "img_icbc").Source).File);
+                MallApp.Tap(MallApp.Find<Image>(credit, "img_icbc"));
                 Assert.Contains(HeadlessHost.OpenedUris, u => u.Contains("icbc.com.cn"));
                 MallApp.OnMain(ViewHelper.ClosePage);
 
-                MallApp.Tap(Find<View>(PersonalCentre(), "img_NoVip"));
+                MallApp.Tap(MallApp.Find<View>(PersonalCentre(), "img_NoVip"));
                 var vipCentre = Assert.IsType<VipContenPage>(MallApp.Front);
-                Assert.Equal("vip06", Find<Label>(vipCentre, "lbl_username").Text);
+                Assert.Equal("vip06", MallApp.Find<Label>(vipCentre, "lbl_username").Text);
                 Assert.Empty(HeadlessHost.Crashes);
             }
         }

@@ -516,7 +516,7 @@ namespace com.norvirex.mall.Views.PersonalCenter.Order
                     {
                         PicList = PicList.Substring(0, PicList.Length - 1);
                     }
-                    string imgJson = Convert.ToBase64String(orderproduct[i].Img1Byte).Replace("+", "%2B");
+                    string imgJson = Convert.ToBase64String(orderproduct[i].Img1Byte ?? new byte[0]).Replace("+", "%2B");
                     // The JSON is concatenated by hand. Every string field passes through
                     // JsonText, so quotes and backslashes in the buyer's comment or product data
                     // stay escaped. Numbers and DT are written as they are, and DT uses the
