@@ -410,5 +410,28 @@ namespace MallTests
                 Assert.Empty(HeadlessHost.Crashes);
             }
         }
+
+        [Fact]
+        public void ShopListWeChatGroupAndUpgradePagesOpenWithWhatTheyShow()
+        {
+            using (var app = MallApp.Start())
+            {
+                VipLoggedIn(app, "vip07", 300m);
+                app.Server.Store.VipGifts.Add(new MallServer.VipGift { Guid = System.Guid.NewGuid().ToString(), MemLoginID = "vip07", ProductGuid = Tea, Name = "茶", Spec = "大包", Image = "", Price = 52m, BuyNumber = 2, OrderNumber = "" });
+                MallApp.Click(Field<Button>(GiftList(), "Btn_LQ"));
+                var shop = Assert.IsType<VIPShopList>(MallApp.Front);
+                var taken = MallApp.Items<VipCartModel>(MallApp.Find<ListView>(shop, "list_shop")).Single();
+                Assert.Equal(("茶", "¥104.00", "数量：2"), (taken.Name, taken.shopmoneny, taken.CnBuyNumber));
+                Assert.False(MallApp.Find<StackLayout>(shop, "img_Noshop").IsVisible);
+
+                // Nothing in the app opens these two.
+                var group = MallApp.Open(new WeChatGroupPage());
+                var cells = MallApp.Descendants(MallApp.Find<StackLayout>(group, "Stack_WeChat")).OfType<Label>().Select(l => l.Text);
+                Assert.Equal(new[] { "微信群1", "微信群2", "微信群3" }, cells);
+                var upgrade = MallApp.Open(new com.norvirex.mall.Views.PersonalCenter.AgentView.UpgradeVip());
+                Assert.Null(upgrade.Content);
+                Assert.Empty(HeadlessHost.Crashes);
+            }
+        }
     }
 }
