@@ -70,71 +70,12 @@ namespace MallServer
                     reason = "会员不存在";
                     return null;
                 }
-                if (Text(entry, "Name").Length == 0 || Text(entry, "Mobile").Length == 0 || Text(entry, "Address").Length == 0)
+                Order order = RoutesOrder.MakeOrder(store, entry, account.MemLoginID, Enumerable.Empty<Order>(), wanted, out reason);
+                if (order == null)
                 {
-                    reason = "收货地址不完整";
                     return null;
                 }
-                Order order = new Order
-                {
-                    Guid = Guid.NewGuid().ToString(),
-                    MemLoginID = account.MemLoginID,
-                    TradeID = Text(entry, "TradeID"),
-                    Name = Text(entry, "Name"),
-                    Mobile = Text(entry, "Mobile"),
-                    Address = Text(entry, "Address"),
-                    ClientToSellerMsg = Text(entry, "ClientToSellerMsg"),
-                    CreateTime = DateTime.Now
-                };
-                string number = Text(entry, "OrderNumber");
-                order.OrderNumber = number.Length >= 8 && !store.Orders.Any(o => o.OrderNumber == number) ? number : store.NewOrderNumber();
-                if (order.TradeID.Length == 0)
-                {
-                    order.TradeID = order.OrderNumber;
-                }
-                decimal most = 0m;
-                foreach (JsonNode line in entry["ProductList"] as JsonArray ?? new JsonArray())
-                {
-                    Product p = store.FindProduct(Text(line, "ProductGuid"));
-                    string detail = Text(line, "SpecificationValue");
-                    Sku sku = p == null ? null : Specs.Find(p, detail.Length > 0 ? detail : Text(line, "SpecificationName"));
-                    int count;
-                    if (sku == null || !int.TryParse(Text(line, "BuyNumber"), out count) || count < 1)
-                    {
-                        reason = "商品或规格不存在";
-                        return null;
-                    }
-                    int already;
-                    wanted.TryGetValue(sku, out already);
-                    wanted[sku] = already + count;
-                    if (wanted[sku] > sku.Stock)
-                    {
-                        reason = "库存不足";
-                        return null;
-                    }
-                    most += store.HongbaoFor(p) * count;
-                    order.ShopID = p.ShopID;
-                    order.ShopName = p.ShopName;
-                    order.Lines.Add(new OrderLine
-                    {
-                        Guid = Guid.NewGuid().ToString(),
-                        ProductGuid = p.Guid,
-                        SkuGuid = sku.Guid,
-                        Name = p.Name,
-                        Spec = Specs.Describe(sku),
-                        Image = p.OriginalImage,
-                        Price = sku.Price,
-                        MarketPrice = p.MarketPrice,
-                        BuyNumber = count
-                    });
-                }
-                if (order.Lines.Count == 0)
-                {
-                    reason = "没有商品";
-                    return null;
-                }
-                order.ProductPrice = order.Lines.Sum(l => l.Price * l.BuyNumber);
-                order.DispatchPrice = store.Dispatch(order.ProductPrice);
+                decimal most = order.Lines.Sum(l => store.HongbaoFor(store.FindProduct(l.ProductGuid)) * l.BuyNumber);
                 used[order] = Math.Min(Math.Max(hongbao, 0m), most);
                 order.ShouldPayPrice = Math.Max(0, order.ProductPrice + order.DispatchPrice - used[order]);
                 orders.Add(order);

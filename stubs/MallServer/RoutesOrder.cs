@@ -179,6 +179,82 @@ namespace MallServer
         }
 
         /// <summary>
+        /// Makes one order for the member from an entry the app sends: its address and order number (kept when long enough
+        /// and held neither by the store nor by the earlier orders) and its lines with the store's prices and shipping,
+        /// adding each line to the stock wanted. Null and a reason when the address is incomplete or a line cannot be
+        /// bought. Takes no stock.
+        /// </summary>
+        internal static Order MakeOrder(Store store, JsonNode entry, string memLoginID, IEnumerable<Order> earlier, Dictionary<Sku, int> wanted, out string reason)
+        {
+            reason = "";
+            if (Text(entry, "Name").Length == 0 || Text(entry, "Mobile").Length == 0 || Text(entry, "Address").Length == 0)
+            {
+                reason = "收货地址不完整";
+                return null;
+            }
+            Order order = new Order
+            {
+                Guid = Guid.NewGuid().ToString(),
+                MemLoginID = memLoginID,
+                TradeID = Text(entry, "TradeID"),
+                Name = Text(entry, "Name"),
+                Mobile = Text(entry, "Mobile"),
+                Address = Text(entry, "Address"),
+                ClientToSellerMsg = Text(entry, "ClientToSellerMsg"),
+                CreateTime = DateTime.Now
+            };
+            string number = Text(entry, "OrderNumber");
+            order.OrderNumber = number.Length >= 8 && !store.Orders.Any(o => o.OrderNumber == number) && !earlier.Any(o => o.OrderNumber == number) ? number : store.NewOrderNumber();
+            if (order.TradeID.Length == 0)
+            {
+                order.TradeID = order.OrderNumber;
+            }
+            JsonArray lines = entry["ProductList"] as JsonArray;
+            foreach (JsonNode line in lines ?? new JsonArray())
+            {
+                Product p = store.FindProduct(Text(line, "ProductGuid"));
+                string detail = Text(line, "SpecificationValue");
+                Sku sku = p == null ? null : Specs.Find(p, detail.Length > 0 ? detail : Text(line, "SpecificationName"));
+                int count;
+                if (p == null || sku == null || !int.TryParse(Text(line, "BuyNumber"), out count) || count < 1)
+                {
+                    reason = "商品或规格不存在";
+                    return null;
+                }
+                int already;
+                wanted.TryGetValue(sku, out already);
+                wanted[sku] = already + count;
+                if (wanted[sku] > sku.Stock)
+                {
+                    reason = "库存不足";
+                    return null;
+                }
+                order.ShopID = p.ShopID;
+                order.ShopName = p.ShopName;
+                order.Lines.Add(new OrderLine
+                {
+                    Guid = Guid.NewGuid().ToString(),
+                    ProductGuid = p.Guid,
+                    SkuGuid = sku.Guid,
+                    Name = p.Name,
+                    Spec = Specs.Describe(sku),
+                    Image = p.OriginalImage,
+                    Price = sku.Price,
+                    MarketPrice = p.MarketPrice,
+                    BuyNumber = count
+                });
+            }
+            if (order.Lines.Count == 0)
+            {
+                reason = "没有商品";
+                return null;
+            }
+            order.ProductPrice = order.Lines.Sum(l => l.Price * l.BuyNumber);
+            order.DispatchPrice = store.Dispatch(order.ProductPrice);
+            return order;
+        }
+
+        /// <summary>
         /// Makes the orders the app sends (one per shop), with prices, shipping and voucher from the store, and takes the
         /// stock. Null and a reason when any line cannot be bought; then nothing is changed.
         /// </summary>
@@ -195,70 +271,11 @@ namespace MallServer
                     reason = "会员不存在";
                     return null;
                 }
-                if (Text(entry, "Name").Length == 0 || Text(entry, "Mobile").Length == 0 || Text(entry, "Address").Length == 0)
+                Order order = MakeOrder(store, entry, m.MemLoginID, orders, wanted, out reason);
+                if (order == null)
                 {
-                    reason = "收货地址不完整";
                     return null;
                 }
-                Order order = new Order
-                {
-                    Guid = Guid.NewGuid().ToString(),
-                    MemLoginID = m.MemLoginID,
-                    TradeID = Text(entry, "TradeID"),
-                    Name = Text(entry, "Name"),
-                    Mobile = Text(entry, "Mobile"),
-                    Address = Text(entry, "Address"),
-                    ClientToSellerMsg = Text(entry, "ClientToSellerMsg"),
-                    CreateTime = DateTime.Now
-                };
-                string number = Text(entry, "OrderNumber");
-                order.OrderNumber = number.Length >= 8 && !store.Orders.Any(o => o.OrderNumber == number) && !orders.Any(o => o.OrderNumber == number) ? number : store.NewOrderNumber();
-                if (order.TradeID.Length == 0)
-                {
-                    order.TradeID = order.OrderNumber;
-                }
-                JsonArray lines = entry["ProductList"] as JsonArray;
-                foreach (JsonNode line in lines ?? new JsonArray())
-                {
-                    Product p = store.FindProduct(Text(line, "ProductGuid"));
-                    string detail = Text(line, "SpecificationValue");
-                    Sku sku = p == null ? null : Specs.Find(p, detail.Length > 0 ? detail : Text(line, "SpecificationName"));
-                    int number1;
-                    if (p == null || sku == null || !int.TryParse(Text(line, "BuyNumber"), out number1) || number1 < 1)
-                    {
-                        reason = "商品或规格不存在";
-                        return null;
-                    }
-                    int already;
-                    wanted.TryGetValue(sku, out already);
-                    wanted[sku] = already + number1;
-                    if (wanted[sku] > sku.Stock)
-                    {
-                        reason = "库存不足";
-                        return null;
-                    }
-                    order.ShopID = p.ShopID;
-                    order.ShopName = p.ShopName;
-                    order.Lines.Add(new OrderLine
-                    {
-                        Guid = Guid.NewGuid().ToString(),
-                        ProductGuid = p.Guid,
-                        SkuGuid = sku.Guid,
-                        Name = p.Name,
-                        Spec = Specs.Describe(sku),
-                        Image = p.OriginalImage,
-                        Price = sku.Price,
-                        MarketPrice = p.MarketPrice,
-                        BuyNumber = number1
-                    });
-                }
-                if (order.Lines.Count == 0)
-                {
-                    reason = "没有商品";
-                    return null;
-                }
-                order.ProductPrice = order.Lines.Sum(l => l.Price * l.BuyNumber);
-                order.DispatchPrice = store.Dispatch(order.ProductPrice);
                 Voucher voucher = Usable(store, m.MemLoginID, order.ProductPrice).FirstOrDefault(v => Same(v.Guid, Text(entry, "VoucherGuid")));
                 if (voucher != null && !orders.Any(o => o.VoucherGuid == voucher.Guid))
                 {
