@@ -1,5 +1,4 @@
 using System;
-using System.ComponentModel;
 using Xamarin.Forms;
 
 namespace com.norvirex.mall.Models
@@ -34,7 +33,7 @@ namespace com.norvirex.mall.Models
     /// <summary>
     /// A bank card the member withdraws to. source is the card's radio mark in the pick list.
     /// </summary>
-    public class MemberBank : INotifyPropertyChanged
+    public class MemberBank : NotifyModel
     {
         public int ID { get; set; }
         public string BankName { get; set; }
@@ -50,13 +49,6 @@ namespace com.norvirex.mall.Models
         {
             get { return _source; }
             set { _source = value; OnPropertyChanged("source"); }
-        }
-
-        public event PropertyChangedEventHandler PropertyChanged;
-
-        private void OnPropertyChanged(string propertyName)
-        {
-            PropertyChanged?.Invoke(this, new PropertyChangedEventArgs(propertyName));
         }
     }
 

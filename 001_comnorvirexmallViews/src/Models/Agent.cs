@@ -1,5 +1,4 @@
 using System;
-using System.ComponentModel;
 using Xamarin.Forms;
 
 namespace com.norvirex.mall.Models
@@ -27,7 +26,7 @@ namespace com.norvirex.mall.Models
     /// <summary>
     /// A member of the agent's team. ShowUser opens the member's detail row in the list.
     /// </summary>
-    public class DaiLiTeam : INotifyPropertyChanged
+    public class DaiLiTeam : NotifyModel
     {
         public string memloginid { get; set; }
         public string Headimage { get; set; }
@@ -49,13 +48,6 @@ namespace com.norvirex.mall.Models
         {
             get { return _ShowUser; }
             set { _ShowUser = value; OnPropertyChanged("ShowUser"); }
-        }
-
-        public event PropertyChangedEventHandler PropertyChanged;
-
-        private void OnPropertyChanged(string propertyName)
-        {
-            PropertyChanged?.Invoke(this, new PropertyChangedEventArgs(propertyName));
         }
     }
 }

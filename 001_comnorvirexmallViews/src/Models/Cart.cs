@@ -1,5 +1,4 @@
 using System;
-using System.ComponentModel;
 using Xamarin.Forms;
 
 namespace com.norvirex.mall.Models
@@ -9,7 +8,7 @@ namespace com.norvirex.mall.Models
     /// lines and change quantities in place, so the tick colour, the quantity and the line total
     /// notify their bindings.
     /// </summary>
-    public class ShoppingCart : INotifyPropertyChanged
+    public class ShoppingCart : NotifyModel
     {
         public Guid Guid { get; set; }
         public Guid ProductGuid { get; set; }
@@ -74,19 +73,12 @@ namespace com.norvirex.mall.Models
             get { return _CheckBoxImg; }
             set { _CheckBoxImg = value; OnPropertyChanged("CheckBoxImg"); }
         }
-
-        public event PropertyChangedEventHandler PropertyChanged;
-
-        private void OnPropertyChanged(string propertyName)
-        {
-            PropertyChanged?.Invoke(this, new PropertyChangedEventArgs(propertyName));
-        }
     }
 
     /// <summary>
     /// One line of the red-packet cart.
     /// </summary>
-    public class HongBaoCart : INotifyPropertyChanged
+    public class HongBaoCart : NotifyModel
     {
         public Guid Guid { get; set; }
         public Guid ProductGuid { get; set; }
@@ -139,19 +131,12 @@ namespace com.norvirex.mall.Models
             get { return _CheckBoxImg; }
             set { _CheckBoxImg = value; OnPropertyChanged("CheckBoxImg"); }
         }
-
-        public event PropertyChangedEventHandler PropertyChanged;
-
-        private void OnPropertyChanged(string propertyName)
-        {
-            PropertyChanged?.Invoke(this, new PropertyChangedEventArgs(propertyName));
-        }
     }
 
     /// <summary>
     /// One line of the VIP (company gift) cart, also the received-gift list.
     /// </summary>
-    public class VipCartModel : INotifyPropertyChanged
+    public class VipCartModel : NotifyModel
     {
         public Guid Guid { get; set; }
         public Guid ProductGuId { get; set; }
@@ -197,13 +182,6 @@ namespace com.norvirex.mall.Models
         {
             get { return _CheckBoxImg; }
             set { _CheckBoxImg = value; OnPropertyChanged("CheckBoxImg"); }
-        }
-
-        public event PropertyChangedEventHandler PropertyChanged;
-
-        private void OnPropertyChanged(string propertyName)
-        {
-            PropertyChanged?.Invoke(this, new PropertyChangedEventArgs(propertyName));
         }
     }
 }

@@ -1,5 +1,4 @@
 using System;
-using System.ComponentModel;
 using Xamarin.Forms;
 
 namespace com.norvirex.mall.Models
@@ -8,7 +7,7 @@ namespace com.norvirex.mall.Models
     /// A "free take" product: free once Number helpers have helped. The countdown fields
     /// (Timed, Timeh, Timem, Times) tick every second, so they notify their bindings.
     /// </summary>
-    public class FreeNaProduct : INotifyPropertyChanged
+    public class FreeNaProduct : NotifyModel
     {
         public string ProductGuid { get; set; }
         public string ProductName { get; set; }
@@ -54,13 +53,6 @@ namespace com.norvirex.mall.Models
         {
             get { return _Times; }
             set { _Times = value; OnPropertyChanged("Times"); }
-        }
-
-        public event PropertyChangedEventHandler PropertyChanged;
-
-        private void OnPropertyChanged(string propertyName)
-        {
-            PropertyChanged?.Invoke(this, new PropertyChangedEventArgs(propertyName));
         }
     }
 

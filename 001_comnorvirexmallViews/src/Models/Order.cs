@@ -1,6 +1,5 @@
 using System;
 using System.Collections.Generic;
-using System.ComponentModel;
 using Xamarin.Forms;
 
 namespace com.norvirex.mall.Models
@@ -45,7 +44,7 @@ namespace com.norvirex.mall.Models
     /// One product of an order. The comment page fills the comment fields (rating, text and up
     /// to five pictures) in place, so those notify their bindings.
     /// </summary>
-    public class OrderProduct : INotifyPropertyChanged
+    public class OrderProduct : NotifyModel
     {
         public Guid Guid { get; set; }
         public Guid OrderInfoGuid { get; set; }
@@ -129,13 +128,6 @@ namespace com.norvirex.mall.Models
             get { return _Img5; }
             set { _Img5 = value; OnPropertyChanged("Img5"); }
         }
-
-        public event PropertyChangedEventHandler PropertyChanged;
-
-        private void OnPropertyChanged(string propertyName)
-        {
-            PropertyChanged?.Invoke(this, new PropertyChangedEventArgs(propertyName));
-        }
     }
 
     /// <summary>
@@ -177,7 +169,7 @@ namespace com.norvirex.mall.Models
     /// <summary>
     /// A reason offered for a refund; img is its tick mark.
     /// </summary>
-    public class RefundReason : INotifyPropertyChanged
+    public class RefundReason : NotifyModel
     {
         public string Reason { get; set; }
 
@@ -186,13 +178,6 @@ namespace com.norvirex.mall.Models
         {
             get { return _img; }
             set { _img = value; OnPropertyChanged("img"); }
-        }
-
-        public event PropertyChangedEventHandler PropertyChanged;
-
-        private void OnPropertyChanged(string propertyName)
-        {
-            PropertyChanged?.Invoke(this, new PropertyChangedEventArgs(propertyName));
         }
     }
 

@@ -1,5 +1,4 @@
 using System;
-using System.ComponentModel;
 
 namespace com.norvirex.mall.Models
 {
@@ -8,7 +7,7 @@ namespace com.norvirex.mall.Models
     /// discounts in percent of ShopPrice. img1 is the picture shown; tapping a thumbnail swaps
     /// it, so it notifies its binding.
     /// </summary>
-    public class PinTuan : INotifyPropertyChanged
+    public class PinTuan : NotifyModel
     {
         public string Productguid { get; set; }
         public string name { get; set; }
@@ -39,20 +38,13 @@ namespace com.norvirex.mall.Models
             get { return _img1; }
             set { _img1 = value; OnPropertyChanged("img1"); }
         }
-
-        public event PropertyChangedEventHandler PropertyChanged;
-
-        private void OnPropertyChanged(string propertyName)
-        {
-            PropertyChanged?.Invoke(this, new PropertyChangedEventArgs(propertyName));
-        }
     }
 
     /// <summary>
     /// An open group of a group-buy product (Tid), led by Tmemlogid. The countdown fields tick
     /// every second and img1 swaps on a thumbnail tap, so they notify their bindings.
     /// </summary>
-    public class PinTuanTeam : INotifyPropertyChanged
+    public class PinTuanTeam : NotifyModel
     {
         public int Tid { get; set; }
         public string Productguid { get; set; }
@@ -113,13 +105,6 @@ namespace com.norvirex.mall.Models
         {
             get { return _Times; }
             set { _Times = value; OnPropertyChanged("Times"); }
-        }
-
-        public event PropertyChangedEventHandler PropertyChanged;
-
-        private void OnPropertyChanged(string propertyName)
-        {
-            PropertyChanged?.Invoke(this, new PropertyChangedEventArgs(propertyName));
         }
     }
 

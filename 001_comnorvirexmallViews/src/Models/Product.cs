@@ -1,6 +1,5 @@
 using System;
 using System.Collections.Generic;
-using System.ComponentModel;
 using Xamarin.Forms;
 
 namespace com.norvirex.mall.Models
@@ -77,7 +76,7 @@ namespace com.norvirex.mall.Models
         public int IsClose { get; set; }
     }
 
-    public class ProductCatagory : INotifyPropertyChanged
+    public class ProductCatagory : NotifyModel
     {
         public int ID { get; set; }
         public string Name { get; set; }
@@ -90,13 +89,6 @@ namespace com.norvirex.mall.Models
         {
             get { return _bColor; }
             set { _bColor = value; OnPropertyChanged("bColor"); }
-        }
-
-        public event PropertyChangedEventHandler PropertyChanged;
-
-        private void OnPropertyChanged(string propertyName)
-        {
-            PropertyChanged?.Invoke(this, new PropertyChangedEventArgs(propertyName));
         }
     }
 
@@ -184,7 +176,7 @@ namespace com.norvirex.mall.Models
     /// One value of a specification group (a colour, a size). The pages recolour it as it is
     /// picked or ruled out, so the colours notify their bindings.
     /// </summary>
-    public class Specification : INotifyPropertyChanged
+    public class Specification : NotifyModel
     {
         public string Specid { get; set; }
         public string SpecName { get; set; }
@@ -210,13 +202,6 @@ namespace com.norvirex.mall.Models
         {
             get { return _tColor; }
             set { _tColor = value; OnPropertyChanged("tColor"); }
-        }
-
-        public event PropertyChangedEventHandler PropertyChanged;
-
-        private void OnPropertyChanged(string propertyName)
-        {
-            PropertyChanged?.Invoke(this, new PropertyChangedEventArgs(propertyName));
         }
     }
 
