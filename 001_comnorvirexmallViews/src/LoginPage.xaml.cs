@@ -280,6 +280,7 @@ namespace com.norvirex.mall.Views
                                 }
                                 LoginClass.loginid = jsondata["MemLoginID"].ToString();
                                 LoginClass.loginpwd = loginPassword;
+                                Settings.loginPassword = loginPassword;
                             }
                             isLogin = true;
                         }

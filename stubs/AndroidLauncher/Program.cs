@@ -37,6 +37,20 @@ namespace AndroidLauncher
 
             HeadlessHost.Launch(Assembly.Load(AppAssembly));
             Console.WriteLine("launched " + HeadlessHost.PackageName + " (" + HeadlessHost.LauncherActivity.FullName + "); Ctrl+C ends the run");
+            // The touch screen: a person's commands, read from the console while the main looper runs.
+            Console.WriteLine(Screen.Help);
+            new System.Threading.Thread(() =>
+            {
+                string line;
+                while ((line = Console.ReadLine()) != null)
+                {
+                    if (!Screen.Run(line))
+                    {
+                        Looper.MainLooper.Quit();
+                        return;
+                    }
+                }
+            }) { IsBackground = true }.Start();
             Looper.Loop();
             return HeadlessHost.Crashes.Count == 0 ? 0 : 1;
         }

@@ -27,7 +27,7 @@ namespace MallServer
                 { "RegeDate", m.RegDate.ToString("yyyy-MM-dd HH:mm:ss") },
                 { "CartCount", store.Cart.Where(c => c.MemLoginID == m.MemLoginID).Sum(c => c.BuyNumber).ToString() },
                 { "CollectProductCount", store.Collects.Count(c => c.MemLoginID == m.MemLoginID).ToString() },
-                { "RecommendCount", referred },
+                { "CommendPeopleCount", referred },
                 // A company customer (Store.Company.cs).
                 { "IsLine", store.IsCompanyCustomer(m.MemLoginID) ? "1" : "0" },
                 // The VIP gift allowance (Store.Vip.cs) and the agent level (Store.Distribution.cs).

@@ -92,6 +92,8 @@ namespace MallTests
                 Assert.Equal(Store.HashPassword("abc12345"), member.Pwd);
                 Assert.True(LoginClass.IsLogin);
                 Assert.Equal("13900000002", LoginClass.Login_MemLoginID);
+                // The saved log-in holds the new member, whom the inviter binding then names.
+                Assert.Equal("13900000002", Settings.loginAccount);
                 Assert.IsType<PersonalPage>(MallApp.Front);
                 Assert.Empty(HeadlessHost.Crashes);
             }
@@ -138,6 +140,11 @@ namespace MallTests
                 Assert.Equal("zhangsan", LoginClass.Login_MemLoginID);
                 Assert.True(Toasted("登录成功"));
                 Assert.IsType<PersonalPage>(MallApp.Front);
+
+                // The log-in is saved: the app started again logs in by itself.
+                MallApp.Relaunch();
+                Assert.True(LoginClass.IsLogin);
+                Assert.Equal("zhangsan", LoginClass.Login_MemLoginID);
                 Assert.Empty(HeadlessHost.Crashes);
             }
         }
@@ -236,6 +243,31 @@ namespace MallTests
         }
 
         [Fact]
+        public void ThePersonalCentreCountsAndListsTheMembersBroughtIn()
+        {
+            using (var app = MallApp.Start())
+            {
+                app.AddMember("zhangsan", "abc12345", "13800000001");
+                MallApp.LogIn("zhangsan", "abc12345");
+                var centre = Assert.IsType<PersonalPage>(MallApp.Front);
+                Assert.Equal("0", MallApp.Find<Label>(centre, "lbl_Number").Text);
+                Assert.Equal("抱歉，您没有推荐人数", MallApp.Find<Label>(centre, "lbl_NoData").Text);
+                Assert.False(MallApp.Find<ListView>(centre, "listView_Vip").IsVisible);
+
+                // A member joins under zhangsan; back on the (kept) centre, both the count and the list show him.
+                app.AddMember("lisi", "abc12345", "13800000003").CommendPeople = "zhangsan";
+                MallApp.Tap(MallApp.Find<View>(centre, "lbl_Set"));
+                MallApp.OnMain(() => HeadlessHost.TopActivity.OnBackPressed());
+                Assert.Same(centre, MallApp.Front);
+                Assert.Equal("1", MallApp.Find<Label>(centre, "lbl_Number").Text);
+                Assert.True(MallApp.Find<ListView>(centre, "listView_Vip").IsVisible);
+                Assert.False(MallApp.Find<Label>(centre, "lbl_NoData").IsVisible);
+                Assert.Equal("lisi", Assert.Single(MallApp.Items<AccoutInfo>(centre, "listView_Vip")).MemLoginID);
+                Assert.Empty(HeadlessHost.Crashes);
+            }
+        }
+
+        [Fact]
         public void LogOutFromTheSetUpPage()
         {
             using (var app = MallApp.Start())
@@ -306,9 +338,9 @@ namespace MallTests
             using (var app = MallApp.Start())
             {
                 app.AddMember("zhangsan", "abc12345", "13800000001");
+                // Nothing in the app opens the page (README); it is opened as the app opens every page.
                 var manage = OpenAccountManage("zhangsan", "abc12345");
-                ClickText(manage, "绑定邮箱");
-                var email = Assert.IsType<BindingEmailPage>(MallApp.Front);
+                var email = MallApp.Open(new BindingEmailPage());
                 MallApp.Type(email, "ety_Email", "not-an-address");
                 Click(email, "btn_Submit");
                 Assert.True(Toasted("请填写正确的邮箱地址！"));

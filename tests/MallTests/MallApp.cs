@@ -45,9 +45,15 @@ namespace MallTests
             Launch();
         }
 
-        static void Launch()
+        /// <summary>The app closed and started again as a phone does: a new process, the saved settings kept.</summary>
+        public static void Relaunch()
         {
-            FreshProcess();
+            Launch(keepSettings: true);
+        }
+
+        static void Launch(bool keepSettings = false)
+        {
+            FreshProcess(keepSettings);
             HeadlessHost.Launch(typeof(com.norvirex.mall.Droid.MainActivity).Assembly);
             HeadlessHost.RunUntilIdle();
         }
@@ -56,7 +62,7 @@ namespace MallTests
         /// A launch on a phone starts a new process: the app's static state (the logged-in member,
         /// the kept pages) starts over, and the tests' settings are cleared.
         /// </summary>
-        static void FreshProcess()
+        static void FreshProcess(bool keepSettings)
         {
             foreach (var type in new[] { typeof(com.norvirex.mall.Models.LoginClass), typeof(com.norvirex.mall.Helpers.ViewHelper) })
             {
@@ -71,7 +77,10 @@ namespace MallTests
                     field.SetValue(null, firstValues[field]);
                 }
             }
-            Plugin.Settings.CrossSettings.Current.Clear();
+            if (!keepSettings)
+            {
+                Plugin.Settings.CrossSettings.Current.Clear();
+            }
         }
 
         /// <summary>Each static field's value before the first launch of this test run.</summary>

@@ -97,8 +97,11 @@ namespace com.norvirex.mall.Helpers
             LoginClass.LoginImg = info["LoginImg"].ToString();
             LoginClass.VipSendMoney = Convert.ToDecimal(info["VipSendMoney"].ToString());
             LoginClass.BackGround = info["BackGround"].ToString();
+            LoginClass.Login_GetCommendPeopleCount = Convert.ToInt32(info["CommendPeopleCount"].ToString());
             LoginClass.Login_isWDStore = string.IsNullOrEmpty(info["isWDStore"].ToString()) ? 0 : Convert.ToInt32(info["isWDStore"].ToString());
             LoginClass.Login_State = true;
+            // The saved log-in (RegPage: "LoginClass and Settings hold the new account" after this).
+            Settings.loginAccount = LoginClass.Login_MemLoginID;
         }
 
         public static bool IsTelphone(string text)

@@ -125,16 +125,6 @@ namespace com.norvirex.mall.Views.PersonalCenter
             }
         }
 
-        /// <summary>
-        /// 绑定邮箱 按钮 点击
-        /// </summary>
-        /// <param name="sender"></param>
-        /// <param name="e"></param>
-        void Btn_BindingEmail_Clicked(object sender, EventArgs e)
-        {
-            ViewHelper.OpenPage(new BindingEmailPage());
-        }
-
         protected override void OnAppearing()
         {
             base.OnAppearing();

@@ -167,6 +167,8 @@ namespace com.norvirex.mall.Views.PersonalCenter
 
         Device.BeginInvokeOnMainThread(() => {
           listView_Vip.ItemsSource = NaProductMember;
+          listView_Vip.IsVisible = true;
+          lbl_NoData.IsVisible = false;
           State = true;
         }
      );
