@@ -13,7 +13,8 @@
 //   RoutesCompany:      holiday gift packages for company customers
 //   RoutesDistribution: distribution shop, commissions, agent centre and membership, withdrawals, profit, bills, posters
 // Not served (404): AddHongBaoShare, AddHongBaoCash, AddHongBaoOrderByCart20180620, getLuxuryBrand,
-//   GetluxuryProductListByCode, GetMemberVoucherInfo, pintuan/GetfictitiousUser, wxpay/WeiXinNotifyUrl.aspx, WebView pages.
+//   GetluxuryProductListByCode, GetMemberVoucherInfo, pintuan/GetfictitiousUser, wxpay/WeiXinNotifyUrl.aspx, WebView pages
+//   other than AppPay.aspx (the balance pay page, RoutesOrder).
 // WeChat Pay's server stand-in: stubs/Com.Tencent.MM.Sdk/WeChatPayServer.cs.
 namespace MallServer
 {

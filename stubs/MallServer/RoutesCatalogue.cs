@@ -398,9 +398,33 @@ namespace MallServer
                 return Req.Json(List("Data", data));
             });
 
-            // Shops cannot be collected in this stand-in (no shop pages): an empty list, and nothing to delete.
-            app.MapGet("/ShopCollectList", () => Req.Json(List("Data", new List<object>())));
-            app.MapGet("/Shopcollect/delete", () => Return("404"));
+            // The shops a member collected (seeded by the back office; no page of the app collects a shop), paged:
+            // {"Data":[ShopCollect]}.
+            app.MapGet("/ShopCollectList", (HttpContext ctx, Store store) =>
+            {
+                List<string> shops;
+                store.ShopCollects.TryGetValue(ctx.Get("MemLoginID"), out shops);
+                List<Dictionary<string, object>> data = Req.Page(shops ?? new List<string>(), ctx.GetInt("pageIndex", 1), ctx.GetInt("pageCount", 10)).Select(id =>
+                {
+                    Shop shop = store.Shops.FirstOrDefault(x => x.ShopID == id) ?? new Shop { ShopID = id };
+                    return new Dictionary<string, object>
+                    {
+                        { "ShopID", shop.ShopID },
+                        { "ShopName", shop.ShopName ?? "" },
+                        { "Banner", ctx.Image(shop.Banner) },
+                        { "MainGoods", shop.MainGoods ?? "" },
+                        { "MemLoginID", ctx.Get("MemLoginID") }
+                    };
+                }).ToList();
+                return Req.Json(List("Data", data));
+            });
+
+            // ?shopid&MemLoginID: "200" removed from the member's collected shops, "404" not collected.
+            app.MapGet("/Shopcollect/delete", (HttpContext ctx, Store store) =>
+            {
+                List<string> shops;
+                return Return(store.ShopCollects.TryGetValue(ctx.Get("MemLoginID"), out shops) && shops.Remove(ctx.Get("shopid")) ? "200" : "404");
+            });
         }
     }
 }

@@ -394,7 +394,7 @@ namespace MallServer
             });
 
             // POST memlogid, OrderNumber, Ordertype (1 VIP, 2 partner), PayType, DaiJinPWD: an agent membership order to pay
-            // by Alipay/WeChat (kept unpaid; no payment notice comes here): {"return":"200"}, {"return":"null"} without a
+            // by Alipay/WeChat (kept unpaid until order/weixinpay0204 reports it paid by WeChat): {"return":"200"}, {"return":"null"} without a
             // member. The caller looks for "200" anywhere in the reply, so no other field is sent.
             app.MapPost("/dailiorder0204/three", (HttpContext ctx, Store store) =>
             {

@@ -79,7 +79,8 @@ namespace MallServer
         public static Dictionary<string, object> OrderJson(HttpContext ctx, Order o)
         {
             // The parcel of a shipped order (Store.MyOrders.cs); the order pages follow it with the tracking service.
-            Shipment parcel = ctx.RequestServices.GetRequiredService<Store>().ShipmentOf(o);
+            Store store = ctx.RequestServices.GetRequiredService<Store>();
+            Shipment parcel = store.ShipmentOf(o);
             return new Dictionary<string, object>
             {
                 { "Guid", o.Guid },
@@ -96,7 +97,7 @@ namespace MallServer
                 { "ProductPrice", o.ProductPrice },
                 { "DispatchPrice", o.DispatchPrice },
                 { "VoucherMoney", o.VoucherMoney },
-                { "FavourableHongBao", 0m },
+                { "FavourableHongBao", store.HongbaoUsed(o) },
                 { "ShouldPayPrice", o.ShouldPayPrice },
                 { "AlreadPayPrice", o.AlreadPayPrice },
                 { "PaymentName", o.PaymentName ?? "" },
@@ -144,11 +145,18 @@ namespace MallServer
             }
         }
 
+        /// <summary>The member's unused free-freight vouchers.</summary>
+        private static IEnumerable<Voucher> FreeFreightVouchers(Store store, string member)
+        {
+            DateTime now = DateTime.Now;
+            return store.Vouchers.Where(v => Same(v.MemLoginID, member) && !v.Used && v.FreeFreight && v.StartTime <= now && now <= v.EndTime);
+        }
+
         /// <summary>Vouchers the member can use on goods of this amount.</summary>
         private static IEnumerable<Voucher> Usable(Store store, string member, decimal money)
         {
             DateTime now = DateTime.Now;
-            return store.Vouchers.Where(v => Same(v.MemLoginID, member) && !v.Used && v.ConditionsMoney <= money && v.StartTime <= now && now <= v.EndTime)
+            return store.Vouchers.Where(v => Same(v.MemLoginID, member) && !v.Used && !v.FreeFreight && v.ConditionsMoney <= money && v.StartTime <= now && now <= v.EndTime)
                 .OrderByDescending(v => v.ParValue);
         }
 
@@ -282,7 +290,15 @@ namespace MallServer
                     order.VoucherGuid = voucher.Guid;
                     order.VoucherMoney = voucher.ParValue;
                 }
-                order.ShouldPayPrice = Math.Max(0, order.ProductPrice + order.DispatchPrice - order.VoucherMoney);
+                // The shop's discount, and the shipping paid by a free-freight voucher where the page chose one.
+                order.DownMoney = store.DownMoney(order.ShopID, order.ProductPrice);
+                Voucher free = FreeFreightVouchers(store, m.MemLoginID).FirstOrDefault(v => !orders.Any(o => o.FreeFreightGuid == v.Guid));
+                if (Text(entry, "IsFreefreightVoucher") == "1" && order.DispatchPrice > 0 && free != null)
+                {
+                    order.FreeFreightGuid = free.Guid;
+                    order.DispatchPrice = 0;
+                }
+                order.ShouldPayPrice = Math.Max(0, order.ProductPrice + order.DispatchPrice - order.VoucherMoney - order.DownMoney);
                 orders.Add(order);
             }
             if (orders.Count == 0)
@@ -300,14 +316,53 @@ namespace MallServer
                     p.SaleNumber += line.BuyNumber;
                     store.Cart.RemoveAll(c => Same(c.MemLoginID, order.MemLoginID) && c.SkuGuid == line.SkuGuid);
                 }
-                if (order.VoucherGuid != null)
+                foreach (Voucher v in store.Vouchers.Where(v => v.Guid == order.VoucherGuid || v.Guid == order.FreeFreightGuid))
                 {
-                    store.Vouchers.First(v => v.Guid == order.VoucherGuid).Used = true;
+                    v.Used = true;
                 }
                 store.Orders.Add(order);
                 Console.WriteLine("Order " + order.OrderNumber + " for " + order.MemLoginID + ": " + Req.Money(order.ShouldPayPrice));
             }
             return orders;
+        }
+
+        /// <summary>
+        /// Pays the member's unpaid orders with this number (an order number or the trade id) from the balance: "1" paid,
+        /// "-2" wrong pay password, "-1" balance too small, "0" nothing to pay; the total paid goes out.
+        /// </summary>
+        private static string PayFromBalance(Store store, Member m, string number, string payPwd, out decimal total)
+        {
+            List<Order> orders = m == null ? new List<Order>() : store.Orders.Where(o => o.MemLoginID == m.MemLoginID && o.OderStatus == 0 && (o.OrderNumber == number || o.TradeID == number)).ToList();
+            total = orders.Sum(o => o.ShouldPayPrice);
+            if (orders.Count == 0)
+            {
+                return "0";
+            }
+            if (string.IsNullOrEmpty(m.PayPwd) || m.PayPwd != Store.HashPassword(payPwd))
+            {
+                return "-2";
+            }
+            if (m.AdvancePayment < total)
+            {
+                return "-1";
+            }
+            m.AdvancePayment -= total;
+            foreach (Order o in orders)
+            {
+                o.OderStatus = 1;
+                o.PaymentStatus = 2;
+                o.AlreadPayPrice = o.ShouldPayPrice;
+                o.PaymentName = "余额支付";
+                o.PayTime = DateTime.Now;
+            }
+            m.Score += (int)total;
+            return "1";
+        }
+
+        /// <summary>A plain web page (the pages shown in the app's WebViews).</summary>
+        private static IResult Page(string body)
+        {
+            return Results.Content("<!DOCTYPE html><html><head><meta charset=\"utf-8\"><title>好物商店</title></head><body>" + body + "</body></html>", "text/html; charset=utf-8");
         }
 
         public static void Map(WebApplication app)
@@ -398,15 +453,22 @@ namespace MallServer
                 return Req.Json(new Dictionary<string, object> { { "return", "200" }, { "AddressList", list } });
             });
 
-            // The default address (else the first one): {"Data":MemberAddress|null}.
-            Func<HttpContext, Store, IResult> defaultAddress = (ctx, store) =>
+            // The default address (else the first one): {"Data":MemberAddress|null}. The order pages show AddressValue or
+            // AddressDesc as the whole address, so here both hold it; the address editor's own path
+            // (getmemberaddressisdefault20171019) keeps AddressValue the region alone, as the address list does.
+            Func<HttpContext, Store, bool, IResult> defaultAddress = (ctx, store, forOrder) =>
             {
                 string member = ctx.Get("MemLoginID");
                 Address a = store.Addresses.Where(x => Same(x.MemLoginID, member)).OrderByDescending(x => x.IsDefault).FirstOrDefault();
-                return Req.Json(new Dictionary<string, object> { { "return", a == null ? "404" : "200" }, { "Data", a == null ? null : AddressJson(a) } });
+                Dictionary<string, object> data = a == null ? null : AddressJson(a);
+                if (data != null && forOrder)
+                {
+                    data["AddressValue"] = data["AddressDesc"];
+                }
+                return Req.Json(new Dictionary<string, object> { { "return", a == null ? "404" : "200" }, { "Data", data } });
             };
-            app.MapGet("/getmemberaddressisdefault", defaultAddress);
-            app.MapGet("/getmemberaddressisdefault20171019", defaultAddress);
+            app.MapGet("/getmemberaddressisdefault", (HttpContext ctx, Store store) => defaultAddress(ctx, store, true));
+            app.MapGet("/getmemberaddressisdefault20171019", (HttpContext ctx, Store store) => defaultAddress(ctx, store, false));
 
             // ?id=(-1 or anything not an address guid: new; else that address)&NAME&Address&Mobile&MemLoginID&AddressCode&AddressValue&IsDefault:
             // "201" added, "200" changed, "417" refused.
@@ -488,7 +550,7 @@ namespace MallServer
                         // The posted amount carries the chosen specifications' prices.
                         goods = posted;
                     }
-                    data.Add(new Dictionary<string, object> { { "Shopid", parts[0] }, { "Shop", parts[0] }, { "Express", store.Dispatch(goods) }, { "DownMoney", 0m } });
+                    data.Add(new Dictionary<string, object> { { "Shopid", parts[0] }, { "Shop", parts[0] }, { "Express", store.Dispatch(goods) }, { "DownMoney", store.DownMoney(parts[0], goods) } });
                 }
                 return Req.Json(new Dictionary<string, object> { { "return", "200" }, { "Data", data } });
             });
@@ -502,17 +564,18 @@ namespace MallServer
                 {
                     goods = p.ShopPrice * ctx.GetInt("buynumber", 1);
                 }
-                return Req.Json(new Dictionary<string, object> { { "return", "200" }, { "Express", store.Dispatch(goods) }, { "DownMoney", 0m } });
+                return Req.Json(new Dictionary<string, object> { { "return", "200" }, { "Express", store.Dispatch(goods) }, { "DownMoney", store.DownMoney(shopid, goods) } });
             });
 
-            // Free-shipping vouchers the member holds: {"return":count} (this stand-in gives none out).
-            app.MapGet("/GetFreefreightVoucher", () => Return("0"));
+            // Free-shipping vouchers the member holds: {"return":count}.
+            app.MapGet("/GetFreefreightVoucher", (HttpContext ctx, Store store) => Return(FreeFreightVouchers(store, ctx.Get("memloginid")).Count().ToString()));
 
-            // Cross-border shops among the given ones need the buyer's ID card: {"KJGShopCount","IDCard"}. No seeded shop is one.
+            // Cross-border shops among the given ones (?shopmemloginid, comma separated) need the buyer's ID card: {"KJGShopCount","IDCard"}.
             app.MapGet("/IsKJGShop", (HttpContext ctx, Store store) =>
             {
                 Member m = store.FindMember(ctx.Get("memloginid"));
-                return Req.Json(new Dictionary<string, object> { { "return", "200" }, { "KJGShopCount", "0" }, { "IDCard", m == null ? "" : m.IDCard ?? "" } });
+                int count = ctx.Get("shopmemloginid").Split(',', StringSplitOptions.RemoveEmptyEntries | StringSplitOptions.TrimEntries).Count(shop => store.CrossBorderShops.Any(c => Same(c, shop)));
+                return Req.Json(new Dictionary<string, object> { { "return", "200" }, { "KJGShopCount", count.ToString() }, { "IDCard", m == null ? "" : m.IDCard ?? "" } });
             });
 
             // ?memloginid&IDCard: {"result":"200"} kept, "400" not an ID card number.
@@ -598,33 +661,64 @@ namespace MallServer
             // the balance: {"result":"1"} paid, "-2" wrong pay password, "-1" balance too small, "0" nothing to pay.
             app.MapGet("/order/BuyAdvancePayment/{id}", (HttpContext ctx, Store store, string id) =>
             {
-                Member m = store.FindMember(id);
+                decimal total;
+                string code = PayFromBalance(store, store.FindMember(id), ctx.Get("OrderNumber"), ctx.Get("PayPwd"), out total);
+                return code == "1" ? Result(code, ("money", total)) : Result(code);
+            });
+
+            // The balance pay page that PayPage shows (?memloginid&pwd (the kept password)&ordernumber): the order, its
+            // amount and a pay-password field; its form posts back here and pays as order/BuyAdvancePayment does.
+            Func<HttpContext, Store, IResult> appPay = (HttpContext ctx, Store store) =>
+            {
+                Member m = store.FindMember(ctx.Get("memloginid"));
+                string number = ctx.Get("ordernumber");
+                if (m == null || m.Pwd != ctx.Get("pwd"))
+                {
+                    return Page("账户信息有误，请重新登录");
+                }
+                decimal total;
+                if (HttpMethods.IsPost(ctx.Request.Method))
+                {
+                    string code = PayFromBalance(store, m, number, ctx.Get("PayPwd"), out total);
+                    return Page(code == "1" ? "支付成功，已从余额支付 ¥" + Req.Money(total) : code == "-2" ? "支付密码错误" : code == "-1" ? "余额不足" : "没有待支付的订单");
+                }
+                total = store.Orders.Where(o => o.MemLoginID == m.MemLoginID && o.OderStatus == 0 && (o.OrderNumber == number || o.TradeID == number)).Sum(o => o.ShouldPayPrice);
+                string enc(string v) => System.Net.WebUtility.HtmlEncode(v);
+                return Page(total == 0 ? "没有待支付的订单" : "订单 " + enc(number) + "<br>应付 ¥" + Req.Money(total) + "<br>余额 ¥" + Req.Money(m.AdvancePayment)
+                    + "<form method=\"post\"><input type=\"hidden\" name=\"memloginid\" value=\"" + enc(m.MemLoginID) + "\"><input type=\"hidden\" name=\"pwd\" value=\"" + enc(m.Pwd)
+                    + "\"><input type=\"hidden\" name=\"ordernumber\" value=\"" + enc(number) + "\">支付密码 <input type=\"password\" name=\"PayPwd\"> <button type=\"submit\">确认支付</button></form>");
+            };
+            app.MapGet("/AppPay.aspx", appPay);
+            app.MapPost("/AppPay.aspx", appPay);
+
+            // POST OrderNumber, totalPay: what WXPayEntryActivity reports after WeChat Pay answered paid. The unpaid orders
+            // (or agent membership order) with that number are marked paid by WeChat when the amount is theirs: "OK";
+            // otherwise "nopay".
+            app.MapPost("/order/weixinpay0204", (HttpContext ctx, Store store) =>
+            {
                 string number = ctx.Get("OrderNumber");
-                List<Order> orders = m == null ? new List<Order>() : store.Orders.Where(o => o.MemLoginID == m.MemLoginID && o.OderStatus == 0 && (o.OrderNumber == number || o.TradeID == number)).ToList();
-                if (orders.Count == 0)
+                decimal paid = ctx.GetDecimal("totalPay", -1);
+                List<Order> orders = store.Orders.Where(o => o.OderStatus == 0 && (o.OrderNumber == number || o.TradeID == number)).ToList();
+                AgentOrder agent = store.AgentOrders.FirstOrDefault(a => !a.Paid && a.OrderNumber == number);
+                if (orders.Count > 0 && orders.Sum(o => o.ShouldPayPrice) == paid)
                 {
-                    return Result("0");
+                    foreach (Order o in orders)
+                    {
+                        o.OderStatus = 1;
+                        o.PaymentStatus = 2;
+                        o.AlreadPayPrice = o.ShouldPayPrice;
+                        o.PaymentName = "微信支付";
+                        o.PayTime = DateTime.Now;
+                    }
+                    return Results.Text("OK");
                 }
-                if (string.IsNullOrEmpty(m.PayPwd) || m.PayPwd != Store.HashPassword(ctx.Get("PayPwd")))
+                if (agent != null && agent.Price == paid)
                 {
-                    return Result("-2");
+                    agent.Paid = true;
+                    store.MakeAgent(agent.MemLoginID, agent.Ordertype == 2 ? 3 : 1);
+                    return Results.Text("OK");
                 }
-                decimal total = orders.Sum(o => o.ShouldPayPrice);
-                if (m.AdvancePayment < total)
-                {
-                    return Result("-1");
-                }
-                m.AdvancePayment -= total;
-                foreach (Order o in orders)
-                {
-                    o.OderStatus = 1;
-                    o.PaymentStatus = 2;
-                    o.AlreadPayPrice = o.ShouldPayPrice;
-                    o.PaymentName = "余额支付";
-                    o.PayTime = DateTime.Now;
-                }
-                m.Score += (int)total;
-                return Result("1", ("money", total));
+                return Results.Text("nopay");
             });
 
             // ?ordernumber=: {"result":"200"} paid, "300" not paid, "400" no such order.
@@ -686,13 +780,9 @@ namespace MallServer
                         p.SaleNumber -= line.BuyNumber;
                     }
                 }
-                if (o.VoucherGuid != null)
+                foreach (Voucher v in store.Vouchers.Where(x => x.Guid == o.VoucherGuid || x.Guid == o.FreeFreightGuid))
                 {
-                    Voucher v = store.Vouchers.FirstOrDefault(x => x.Guid == o.VoucherGuid);
-                    if (v != null)
-                    {
-                        v.Used = false;
-                    }
+                    v.Used = false;
                 }
                 return Return("200");
             });

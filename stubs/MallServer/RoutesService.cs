@@ -84,7 +84,8 @@ namespace MallServer
                 return Flag(ok);
             });
 
-            // POST json=[{OrderGuid,ProductGuid,MemLoginID,CommentType,Comment,imgjson,...}]: comments on received orders:
+            // POST json=[{OrderGuid,ProductGuid,MemLoginID,CommentType,Comment,imgjson,...}]: comments on received orders, by their
+            // buyer or anonymous:
             // "200" kept (the order counts as evaluated), "404" none could be kept.
             app.MapPost("/ProductComment/Add", (HttpContext ctx, Store store) =>
             {
@@ -100,7 +101,8 @@ namespace MallServer
                 foreach (JsonNode item in items ?? new JsonArray())
                 {
                     string member = Text(item, "MemLoginID");
-                    Order o = store.Orders.FirstOrDefault(x => string.Equals(x.Guid, Text(item, "OrderGuid"), StringComparison.OrdinalIgnoreCase) && string.Equals(x.MemLoginID, member, StringComparison.OrdinalIgnoreCase));
+                    // An anonymous comment ("匿名买家", ShopCommentPage's other button) is the order's buyer's, under that name.
+                    Order o = store.Orders.FirstOrDefault(x => string.Equals(x.Guid, Text(item, "OrderGuid"), StringComparison.OrdinalIgnoreCase) && (member == "匿名买家" || string.Equals(x.MemLoginID, member, StringComparison.OrdinalIgnoreCase)));
                     if (o == null || o.OderStatus != 3)
                     {
                         continue;
@@ -112,7 +114,7 @@ namespace MallServer
                         Guid = Guid.NewGuid().ToString(),
                         OrderGuid = o.Guid,
                         ProductGuid = Text(item, "ProductGuid"),
-                        MemLoginID = o.MemLoginID,
+                        MemLoginID = member,
                         CommentType = type,
                         Text = Text(item, "Comment"),
                         Images = Text(item, "imgjson"),
@@ -147,11 +149,19 @@ namespace MallServer
                 });
             });
 
-            // Claiming a red packet: this stand-in gives none out, so the answer says there is none to claim.
+            // Claiming the red packet the back office gave the member: {"result":"200","Money"} (it joins the red-envelope
+            // balance), else "400" and a Message.
             app.MapGet("/AddHongBao", (HttpContext ctx, Store store) =>
             {
                 Member m = store.FindMember(ctx.Get("memloginid"));
-                return Req.Json(new Dictionary<string, object> { { "result", "400" }, { "Message", m == null ? "请先登录" : "暂无可领取的红包" } });
+                decimal money;
+                if (m == null || !store.HongbaoToClaim.Remove(m.MemLoginID, out money))
+                {
+                    return Req.Json(new Dictionary<string, object> { { "result", "400" }, { "Message", m == null ? "请先登录" : "暂无可领取的红包" } });
+                }
+                store.HongbaoOf(m.MemLoginID).Surplus += money;
+                store.HongbaoOf(m.MemLoginID).Cmoney += money;
+                return Req.Json(new Dictionary<string, object> { { "result", "200" }, { "Money", Req.Money(money) } });
             });
         }
     }

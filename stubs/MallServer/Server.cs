@@ -30,16 +30,16 @@ namespace MallServer
 
         /// <summary>
         /// Starts the server in-process on the given address ("http://127.0.0.1:0" takes a free
-        /// port) with a store seeded from seed.json; used by the tests.
+        /// port) with a store seeded from seed.json (without its back office part when backOffice is false); used by the tests.
         /// </summary>
-        public static RunningServer Start(string url, string seedPath = null)
+        public static RunningServer Start(string url, string seedPath = null, bool backOffice = true)
         {
-            return StartAsync(url, seedPath).GetAwaiter().GetResult();
+            return StartAsync(url, seedPath, backOffice).GetAwaiter().GetResult();
         }
 
-        public static async Task<RunningServer> StartAsync(string url, string seedPath = null)
+        public static async Task<RunningServer> StartAsync(string url, string seedPath = null, bool backOffice = true)
         {
-            WebApplication app = Build(new string[0], Store.Load(seedPath));
+            WebApplication app = Build(new string[0], Store.Load(seedPath, backOffice));
             app.Urls.Clear();
             app.Urls.Add(url);
             await app.StartAsync();

@@ -47,7 +47,8 @@ namespace MallServer
             return nextId++;
         }
 
-        public static Store Load(string seedPath = null)
+        /// <summary>The store seeded from seed.json (or the given file); without the back office's part when backOffice is false.</summary>
+        public static Store Load(string seedPath = null, bool backOffice = true)
         {
             string text;
             if (seedPath == null)
@@ -69,6 +70,10 @@ namespace MallServer
             }
             Store store = JsonSerializer.Deserialize<Store>(text, new JsonSerializerOptions { PropertyNameCaseInsensitive = true });
             store.nextId = 1000;
+            if (backOffice)
+            {
+                store.OpenBackOffice();
+            }
             return store;
         }
 
@@ -318,6 +323,10 @@ namespace MallServer
         public decimal DispatchPrice { get; set; }
         public decimal VoucherMoney { get; set; }
         public string VoucherGuid { get; set; }
+        /// <summary>The free-freight voucher that paid the shipping, if any.</summary>
+        public string FreeFreightGuid { get; set; }
+        /// <summary>The shop's discount (Store.DownMoney).</summary>
+        public decimal DownMoney { get; set; }
         public decimal ShouldPayPrice { get; set; }
         public decimal AlreadPayPrice { get; set; }
         /// <summary>0 to pay, 1 paid (to ship), 2 shipped (to receive), 3 received, 5 cancelled.</summary>
@@ -372,6 +381,8 @@ namespace MallServer
         public DateTime StartTime { get; set; }
         public DateTime EndTime { get; set; }
         public bool Used { get; set; }
+        /// <summary>A free-freight voucher (包邮券): it pays one shop order's shipping instead of taking ParValue off.</summary>
+        public bool FreeFreight { get; set; }
     }
 
     public class Refund

@@ -178,11 +178,11 @@ namespace MallTests
                 TapInRow(list, MallApp.Items<ShoppingCart>(list)[0], "tap_Check");
                 MallApp.OnMain(() => MallApp.Find<Button>(cart, "btn_Settlement").SendClicked());
 
-                // The order page: default address, freight (under 99 pays 10), the usable voucher, the total.
+                // The order page: default address, freight (under 99 pays 8), the usable voucher, the total.
                 var order = Assert.IsType<OrderCarDetailPage>(MallApp.Front);
                 Assert.Equal("李四", MallApp.Find<Label>(order, "lbl_UserName").Text);
                 decimal freight = store.Dispatch(nuts.Skus[0].Price);
-                Assert.Equal(10m, freight);
+                Assert.Equal(8m, freight);
                 Assert.Equal("+" + freight + "元", MallApp.Find<Label>(order, "lbl_EmsMomoney").Text);
                 Assert.Equal("满" + voucher.ConditionsMoney + "减" + voucher.ParValue, MallApp.Find<Label>(order, "lbl_Favorable").Text);
                 decimal total = nuts.Skus[0].Price + freight - voucher.ParValue;
@@ -216,7 +216,7 @@ namespace MallTests
         }
 
         [Fact]
-        public void BuyAtOnceFromProductDetailsThenWeChatLeavesItUnpaid()
+        public void BuyAtOnceFromProductDetailsThenPayByWeChatUnpaidAndPaid()
         {
             using (var app = MallApp.Start())
             {
@@ -244,6 +244,8 @@ namespace MallTests
 
                 var order = Assert.IsType<OrderNewDetilPage>(MallApp.Front);
                 Assert.Equal("李四", MallApp.Find<Label>(order, "lbl_UserName").Text);
+                // Both of the page's address loaders show the whole address.
+                Assert.Equal("北京,北京市,东城区 人民路1号", MallApp.Find<Label>(order, "lbl_UserAddress").Text);
                 decimal freight = store.Dispatch(sku.Price);
                 Assert.Equal("+" + freight + "元", MallApp.Find<Label>(order, "lbl_EmsMomoney").Text);
                 Assert.Equal(sku.Price + freight, decimal.Parse(MallApp.Find<Label>(order, "lbl_sum").Text));
@@ -261,6 +263,15 @@ namespace MallTests
                 MallApp.OnMain(() => MallApp.Find<Button>(wx, "btn_Submit").SendClicked());
                 Assert.Equal("您已取消支付", MallApp.LastToast());
                 Assert.Equal(0, made.PaymentStatus);
+
+                // Paid (this test's own answer): the app reports it to the mall, which marks the order paid by WeChat.
+                Com.Tencent.MM.Sdk.Openapi.WXStandIn.AnswerNextPay(Com.Tencent.MM.Sdk.Modelbase.ErrCode.ErrOk);
+                MallApp.OnMain(() => MallApp.Find<Button>(wx, "btn_Submit").SendClicked());
+                HeadlessHost.RunUntil(() => made.PaymentStatus == 2);
+                HeadlessHost.RunUntilIdle();
+                Assert.Equal("支付成功", MallApp.LastToast());
+                Assert.Equal("微信支付", made.PaymentName);
+                Assert.IsType<PendingShipmentPage>(MallApp.Front);
                 Assert.Empty(HeadlessHost.Crashes);
             }
         }
@@ -284,6 +295,8 @@ namespace MallTests
                 MallApp.OnMain(() => MallApp.Find<Button>(page, "btn_AddAddress").SendClicked());
                 var add = Assert.IsType<OperationPage>(MallApp.Front);
                 var save = MallApp.Find<Button>(add, "btn_Submit");
+                // The marker shows what a save sends unless tapped: the default.
+                Assert.Equal(Color.FromHex("#e94e46"), MallApp.Find<Label>(add, "img_Default").TextColor);
                 MallApp.OnMain(() =>
                 {
                     MallApp.Find<Entry>(add, "ety_Phone").Text = "13900000002";

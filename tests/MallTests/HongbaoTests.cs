@@ -215,17 +215,17 @@ namespace MallTests
         {
             using (var app = StartLoggedIn(30, 500))
             {
-                // 59.00 goods, 10.00 freight (under 99.00), 5.00 of red envelope.
+                // 59.00 goods, 8.00 freight (under 99.00), 5.00 of red envelope.
                 var order = Settle(OpenCart(app, (Tableware, 1)));
                 Assert.Equal("张三", MallApp.Find<Label>(order, "lbl_UserName").Text);
                 Assert.Equal("¥5.0", MallApp.Find<Label>(order, "lbl_Hongbao").Text);
-                Assert.Equal(64m, decimal.Parse(MallApp.Find<Label>(order, "lbl_sum").Text));
+                Assert.Equal(62m, decimal.Parse(MallApp.Find<Label>(order, "lbl_sum").Text));
 
                 PayFromBalance(order, "123456");
                 var placed = app.Server.Store.Orders.Single();
-                Assert.Equal(64m, placed.ShouldPayPrice);
+                Assert.Equal(62m, placed.ShouldPayPrice);
                 Assert.Equal(2, placed.PaymentStatus);
-                Assert.Equal(436m, app.Server.Store.FindMember(Member).AdvancePayment);
+                Assert.Equal(438m, app.Server.Store.FindMember(Member).AdvancePayment);
                 Assert.Equal(25m, app.Server.Store.HongbaoOf(Member).Surplus);
                 Assert.Empty(app.Server.Store.HongbaoCart);
                 Assert.Contains("支付成功", HeadlessHost.Toasts);

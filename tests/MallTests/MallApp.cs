@@ -26,10 +26,10 @@ namespace MallTests
             Server = server;
         }
 
-        /// <summary>The server running and the app started, idle on its first page.</summary>
+        /// <summary>The server running (without the back office's seeded members: each test makes its own) and the app started, idle on its first page.</summary>
         public static MallApp Start()
         {
-            var server = MallServer.Server.Start("http://127.0.0.1:0");
+            var server = MallServer.Server.Start("http://127.0.0.1:0", backOffice: false);
             Environment.SetEnvironmentVariable("NORVIREX_SERVER", server.Url);
             // The parcel-tracking service's stand-in is part of the server's (as the launcher sets it).
             DeviceNetwork.Hosts["www.kuaidi100.com"] = new Uri(server.Url);

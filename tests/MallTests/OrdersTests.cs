@@ -286,6 +286,50 @@ namespace MallTests
         }
 
         [Fact]
+        public void PayAnUnpaidOrderOnTheBalancePayPage()
+        {
+            using (var app = MallApp.Start())
+            {
+                var store = app.Server.Store;
+                var member = app.AddMember(Member, Password, "13900000009");
+                member.PayPwd = MallServer.Store.HashPassword("654321");
+                member.AdvancePayment = 300;
+                var order = PlaceOrder(store, store.Products[0], 1, 1);
+                var list = Open<PendingPayPage>(LogIn(), "btn_Dfk");
+                MallApp.Tap(Tappable(Card(list, order)));
+                var detail = Assert.IsType<PendingStatusPage>(MallApp.Front);
+                Assert.Equal("账户余额", MallApp.Find<Label>(detail, "lbl_PayType").Text);
+                Click(MallApp.Find<Button>(detail, "btn_Submit"));
+
+                // The pay page shows the server's balance pay page: the order, its amount and a pay-password form.
+                var pay = Assert.IsType<com.norvirex.mall.Views.Pay.PayPage>(MallApp.Front);
+                var address = ((UrlWebViewSource)MallApp.Find<WebView>(pay, "Browser").Source).Url;
+                using (var web = new System.Net.Http.HttpClient())
+                {
+                    var page = web.GetStringAsync(address).Result;
+                    Assert.Contains(order.OrderNumber, page);
+                    Assert.Contains("应付 ¥" + order.ShouldPayPrice.ToString("0.00"), page);
+                    var form = System.Text.RegularExpressions.Regex.Matches(page, "name=\"(\\w+)\" value=\"([^\"]*)\"")
+                        .ToDictionary(m => m.Groups[1].Value, m => System.Net.WebUtility.HtmlDecode(m.Groups[2].Value));
+                    Func<string, string> submit = payPwd => web.PostAsync(address, new System.Net.Http.FormUrlEncodedContent(
+                        new Dictionary<string, string>(form) { ["PayPwd"] = payPwd })).Result.Content.ReadAsStringAsync().Result;
+                    Assert.Contains("支付密码错误", submit("111111"));
+                    Assert.Equal(0, order.PaymentStatus);
+                    Assert.Contains("支付成功", submit("654321"));
+                }
+                Assert.Equal(2, order.PaymentStatus);
+                Assert.Equal("余额支付", order.PaymentName);
+                Assert.Equal(300 - order.ShouldPayPrice, member.AdvancePayment);
+
+                // Closing the pay page shows the orders, this one now to ship.
+                Close(pay);
+                var all = Assert.IsType<AllOrderPage>(MallApp.Front);
+                Assert.Contains("待发货", Texts(Card(all, order)));
+                Assert.Empty(HeadlessHost.Crashes);
+            }
+        }
+
+        [Fact]
         public void ConfirmReceiptOfAShippedOrder()
         {
             using (var app = MallApp.Start())
@@ -314,6 +358,7 @@ namespace MallTests
                 var store = app.Server.Store;
                 app.AddMember(Member, Password, "13900000009");
                 var order = Received(store, PlaceOrder(store, store.Products[0], 1, 1));
+                var other = Received(store, PlaceOrder(store, store.Products[1], 1, 2));
                 var center = LogIn();
                 var list = Open<PendingEvaluatePage>(center, "btn_Dpj");
                 Click(ButtonIn(Card(list, order), "评价"));
@@ -335,6 +380,15 @@ namespace MallTests
                 Assert.Equal(1, order.IsBuyComment);
                 var all = Assert.IsType<AllOrderPage>(MallApp.Front);
                 Assert.Contains("已评价", Texts(Card(all, order)));
+
+                // The other received order, commented on anonymously from its details: kept for the order under the anonymous name.
+                MallApp.Tap(Tappable(Card(all, other)));
+                Click(MallApp.Find<Button>(Assert.IsType<PendingStatusPage>(MallApp.Front), "btn_Submit"));
+                page = Assert.IsType<ShopCommentPage>(MallApp.Front);
+                Click(Descendants(page).OfType<Button>().Single(b => b.Text == "匿名评论"));
+                Assert.Equal("评论成功", LastToast());
+                Assert.Equal("匿名买家", store.Comments.Single(c => c.OrderGuid == other.Guid).MemLoginID);
+                Assert.Equal(1, other.IsBuyComment);
                 Assert.Empty(HeadlessHost.Crashes);
             }
         }

@@ -104,6 +104,7 @@ namespace MallTests
             MallApp.OnMain(() => Named<Button>("btn_Submit").SendClicked());
             Assert.IsType<PinTuanOrderPaage>(MallApp.Front);
             Assert.Equal("王五", Named<Label>("lbl_UserName").Text);
+            Assert.Equal("广东省,广州市,天河区 体育西路1号", Named<Label>("lbl_UserAddress").Text);
             if (alipay)
             {
                 MallApp.Tap(Named<View>("Stack_zfb"));
