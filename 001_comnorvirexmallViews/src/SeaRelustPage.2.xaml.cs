@@ -177,6 +177,7 @@ namespace com.norvirex.mall.Views
                         // The history record is saved after LoadData has been called, so saving
                         // does not hold back the search request.
                         await App.Database.SaveItemAsync(personDemo);
+                        list.Add(personDemo);
                     }
                 }
             }

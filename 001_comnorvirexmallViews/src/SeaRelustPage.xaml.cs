@@ -269,9 +269,9 @@ namespace com.norvirex.mall.Views
                         SeaName = sear.Text.Trim(),
                         RecordTime = DateTime.Now
                     };
-                    // The save is not awaited, and list is not updated, so a term repeated before
-                    // the page rebuilds passes this check again.
+                    // The save is not awaited; the record joins list, so this check and 清除 know it.
                     App.Database.SaveItemAsync(item);//添加此次搜索记录
+                    list.Add(item);
                 }
             }
         }

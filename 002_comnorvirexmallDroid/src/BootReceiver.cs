@@ -8,6 +8,8 @@ using Android.Widget;
 namespace com.norvirex.mall.Droid
 {
     //开机广播接收者
+    [BroadcastReceiver]
+    [IntentFilter(new[] { Intent.ActionBootCompleted })]
     public class BootReceiver : BroadcastReceiver         
     {
         /// <summary>

@@ -14,6 +14,7 @@ using Xamarin.Forms;
 namespace com.norvirex.mall.Droid
 {
     [BroadcastReceiver]
+    [IntentFilter(new[] { JPushInterface.ActionRegistrationId, JPushInterface.ActionMessageReceived, JPushInterface.ActionNotificationReceived, JPushInterface.ActionNotificationOpened, JPushInterface.ActionRichpushCallback, JPushInterface.ActionConnectionChange })]
     public class jpushReceiver : BroadcastReceiver //用户接收SDK消息的BroadcastReceiver
     {
         /// <summary>

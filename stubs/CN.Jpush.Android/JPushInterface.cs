@@ -5,22 +5,23 @@ namespace CN.Jpush.Android.Api
 {
     /// <summary>
     /// The JPush push service. A headless device has no push connection: Init registers nothing, so the
-    /// registration id stays empty (as before the first registration on a device). The broadcast names are JPush's own.
+    /// registration id stays empty (as before the first registration on a device). The broadcast names are JPush's own
+    /// (constants, as the binding makes of the SDK's static final fields); JPushServer hands the app its pushes.
     /// </summary>
     public static class JPushInterface
     {
-        public static readonly string ActionRegistrationId = "cn.jpush.android.intent.REGISTRATION";
-        public static readonly string ExtraRegistrationId = "cn.jpush.android.REGISTRATION_ID";
-        public static readonly string ActionMessageReceived = "cn.jpush.android.intent.MESSAGE_RECEIVED";
-        public static readonly string ActionNotificationReceived = "cn.jpush.android.intent.NOTIFICATION_RECEIVED";
-        public static readonly string ActionNotificationOpened = "cn.jpush.android.intent.NOTIFICATION_OPENED";
-        public static readonly string ActionRichpushCallback = "cn.jpush.android.intent.ACTION_RICHPUSH_CALLBACK";
-        public static readonly string ActionConnectionChange = "cn.jpush.android.intent.CONNECTION";
-        public static readonly string ExtraNotificationId = "cn.jpush.android.NOTIFICATION_ID";
-        public static readonly string ExtraAlert = "cn.jpush.android.ALERT";
-        public static readonly string ExtraExtra = "cn.jpush.android.EXTRA";
-        public static readonly string ExtraNotificationTitle = "cn.jpush.android.NOTIFICATION_CONTENT_TITLE";
-        public static readonly string ExtraConnectionChange = "cn.jpush.android.CONNECTION_CHANGE";
+        public const string ActionRegistrationId = "cn.jpush.android.intent.REGISTRATION";
+        public const string ExtraRegistrationId = "cn.jpush.android.REGISTRATION_ID";
+        public const string ActionMessageReceived = "cn.jpush.android.intent.MESSAGE_RECEIVED";
+        public const string ActionNotificationReceived = "cn.jpush.android.intent.NOTIFICATION_RECEIVED";
+        public const string ActionNotificationOpened = "cn.jpush.android.intent.NOTIFICATION_OPENED";
+        public const string ActionRichpushCallback = "cn.jpush.android.intent.ACTION_RICHPUSH_CALLBACK";
+        public const string ActionConnectionChange = "cn.jpush.android.intent.CONNECTION";
+        public const string ExtraNotificationId = "cn.jpush.android.NOTIFICATION_ID";
+        public const string ExtraAlert = "cn.jpush.android.ALERT";
+        public const string ExtraExtra = "cn.jpush.android.EXTRA";
+        public const string ExtraNotificationTitle = "cn.jpush.android.NOTIFICATION_CONTENT_TITLE";
+        public const string ExtraConnectionChange = "cn.jpush.android.CONNECTION_CHANGE";
 
         public static bool DebugMode { get; private set; }
 

@@ -23,7 +23,8 @@ namespace MallServer
                 { "RepertoryCount", p.Stock },
                 { "Unit", p.Unit },
                 { "Weight", p.Weight },
-                { "Instruction", p.Instruction }
+                { "Instruction", p.Instruction },
+                { "FavourableHongBao", ctx.RequestServices.GetRequiredService<Store>().HongbaoFor(p) }
             };
         }
 

@@ -1,9 +1,9 @@
 // The mall server's stand-in (see PLAN.md and README.md beside this file).
 // Start: dotnet run --project stubs/MallServer [--urls http://127.0.0.1:5080]
 // Served, by route file (paths, methods and answers in README.md):
-//   RoutesHome:         adverts (ShopGGlist), home strips, placeholder images
+//   RoutesHome:         adverts (ShopGGlist), home strips, placeholder pictures
 //   RoutesAccount:      login, register, SMS codes, passwords, mobile/e-mail binding, bank accounts, invitees
-//   RoutesCatalogue:    categories, brands, product lists and search, product details, specifications, collection
+//   RoutesCatalogue:    categories, brands, luxury hall, product lists and search, product details, specifications, collection
 //   RoutesOrder:        cart, addresses and regions, shipping, vouchers, orders, balance payment, order lists
 //   RoutesMyOrders:     kuaidi100 parcel tracking (query)
 //   RoutesService:      refunds, comments, picture uploads, app version
@@ -12,8 +12,8 @@
 //   RoutesVip:          VIP gift list, bag, address and confirmation; free-take
 //   RoutesCompany:      holiday gift packages for company customers
 //   RoutesDistribution: distribution shop, commissions, agent centre and membership, withdrawals, profit, bills, posters
-// Not served (404): AddHongBaoShare, AddHongBaoCash, AddHongBaoOrderByCart20180620, getLuxuryBrand,
-//   GetluxuryProductListByCode, GetMemberVoucherInfo, pintuan/GetfictitiousUser, wxpay/WeiXinNotifyUrl.aspx, WebView pages.
+// Not served (404): AddHongBaoShare, AddHongBaoCash, AddHongBaoOrderByCart20180620, GetMemberVoucherInfo,
+//   pintuan/GetfictitiousUser, wxpay/WeiXinNotifyUrl.aspx, WebView pages.
 // WeChat Pay's server stand-in: stubs/Com.Tencent.MM.Sdk/WeChatPayServer.cs.
 namespace MallServer
 {

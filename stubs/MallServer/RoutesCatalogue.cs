@@ -20,10 +20,10 @@ namespace MallServer
             json["MultiImages"] = string.Join(",", images);
             json["Wap_desc"] = "<p>" + p.Instruction + "</p>" + string.Concat(images.Select(i => "<img src=\"" + i + "\" />"));
             json["MemLoginID"] = p.ShopID;
-            json["IsSell"] = 1;
-            json["ShopInfoModel"] = new Dictionary<string, object> { { "ShopID", p.ShopID }, { "ShopName", p.ShopName }, { "IsClose", 0 } };
-            json["FavourableHongBao"] = store.HongbaoFor(p);
-            json["SuiFei"] = "";
+            json["ProductNum"] = p.ProductNum;
+            json["IsSell"] = p.IsSell;
+            json["ShopInfoModel"] = new Dictionary<string, object> { { "ShopID", p.ShopID }, { "ShopName", p.ShopName }, { "IsClose", store.ClosedShops.Contains(p.ShopID) ? 1 : 0 } };
+            json["SuiFei"] = p.SuiFei;
             json["BuyCount"] = p.SaleNumber;
             json["FeeDesc"] = "满" + Req.Money(store.ShippingFee.FreeAbove) + "包邮，否则运费" + Req.Money(store.ShippingFee.Fee);
             json["Specifications"] = string.Join(";", p.Specifications.Select(s => s.Name + ":" + string.Join(",", s.Values)));
@@ -162,28 +162,44 @@ namespace MallServer
                 return Req.Json(List("productcatagory", rows));
             });
 
-            // Brands: {"DataList":[{"name":"pinpai","data":[Brand]}, {"name":<country>,"data":[Brand]}...]}.
+            // Brands: {"DataList":[{"name":"pinpai","data":[Brand]}, {"name":<country>,"data":[Brand]}...]}; a brand's country is its products'.
             app.MapGet("/product/GetPinPai", (HttpContext ctx, Store store) =>
             {
-                var brands = store.Products.Where(p => !string.IsNullOrEmpty(p.Brand)).GroupBy(p => p.Brand).Select(g => new
+                var brands = store.Brands.Select(b => new
                 {
-                    Name = g.Key,
-                    Country = g.First().Country,
-                    Logo = ctx.Image("brand_" + (store.Products.IndexOf(g.First()) + 1) + ".png")
+                    Brand = b,
+                    Country = store.Products.Where(p => p.Brand == b.Name).Select(p => p.Country).FirstOrDefault()
                 }).ToList();
-                Func<string, string, string, Dictionary<string, object>> brand = (name, logo, country) => new Dictionary<string, object>
+                Func<Brand, string, Dictionary<string, object>> brand = (b, country) => new Dictionary<string, object>
                 {
-                    { "Name", name }, { "Logo", logo }, { "Keywords", name }, { "WebSite", "" }, { "Country", country }
+                    { "Name", b.Name }, { "Logo", ctx.Image(b.Logo) }, { "Keywords", b.Keywords }, { "WebSite", b.WebSite ?? "" }, { "Country", country }
                 };
                 List<Dictionary<string, object>> groups = new List<Dictionary<string, object>>
                 {
-                    new Dictionary<string, object> { { "name", "pinpai" }, { "data", brands.Select(b => brand(b.Name, b.Logo, b.Country)).ToList() } }
+                    new Dictionary<string, object> { { "name", "pinpai" }, { "data", brands.Select(b => brand(b.Brand, b.Country)).ToList() } }
                 };
                 foreach (var byCountry in brands.GroupBy(b => b.Country ?? ""))
                 {
-                    groups.Add(new Dictionary<string, object> { { "name", byCountry.Key }, { "data", byCountry.Select(b => brand(b.Name, b.Logo, b.Country)).ToList() } });
+                    groups.Add(new Dictionary<string, object> { { "name", byCountry.Key }, { "data", byCountry.Select(b => brand(b.Brand, b.Country)).ToList() } });
                 }
                 return Req.Json(List("DataList", groups));
+            });
+
+            // The luxury hall's sections are named by the words of their products (ShopGGlist/50's bewrite, CodeName here).
+            // A section's brands, those with products under its name: {"Data":[{Name,Logo,Keywords}]}, paged by pageid, pagesize.
+            app.MapGet("/getLuxuryBrand", (HttpContext ctx, Store store) =>
+            {
+                List<Product> found = Catalogue.Search(store, ctx.Get("CodeName")).ToList();
+                List<Dictionary<string, object>> data = Req.Page(store.Brands.Where(b => found.Any(p => p.Brand == b.Name)), ctx.GetInt("pageid", 1), ctx.GetInt("pagesize", 4))
+                    .Select(b => new Dictionary<string, object> { { "Name", b.Name }, { "Logo", ctx.Image(b.Logo) }, { "Keywords", b.Keywords } }).ToList();
+                return Req.Json(List("Data", data));
+            });
+
+            // A section's products, best sellers first: {"Data":[Product]}, paged by pageid, pagesize.
+            app.MapGet("/GetluxuryProductListByCode", (HttpContext ctx, Store store) =>
+            {
+                IEnumerable<Product> found = Catalogue.Search(store, ctx.Get("CodeName")).OrderByDescending(p => p.SaleNumber);
+                return Req.Json(Catalogue.DataList(ctx, Req.Page(found, ctx.GetInt("pageid", 1), ctx.GetInt("pagesize", 6))));
             });
 
             // Products of a category code (and its sub-categories): sorts, isASC, pageIndex, pageCount.

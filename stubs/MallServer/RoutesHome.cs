@@ -65,6 +65,11 @@ namespace MallServer
             {
                 return Results.Bytes(Convert.FromBase64String(Png), "image/png");
             });
+            // Any other picture it does not hold (those the code names on the mall's own hosts, e.g. images/vip/...): the same.
+            app.MapGet("/{**picture:regex(\\.(png|jpg|jpeg|gif)$)}", (string picture) =>
+            {
+                return Results.Bytes(Convert.FromBase64String(Png), "image/png");
+            });
         }
 
         private const string Png = "iVBORw0KGgoAAAANSUhEUgAAAAEAAAABCAIAAACQd1PeAAAADElEQVR4nGO4e/cuAAVlAqF9Dtc+AAAAAElFTkSuQmCC";

@@ -15,6 +15,9 @@ namespace MallServer
         public List<Category> Categories { get; set; } = new List<Category>();
         public List<Product> Products { get; set; } = new List<Product>();
         public Dictionary<string, List<Dictionary<string, string>>> Ads { get; set; } = new Dictionary<string, List<Dictionary<string, string>>>();
+        public List<Brand> Brands { get; set; } = new List<Brand>();
+        /// <summary>The ids of the shops that are closed: their products show as removed.</summary>
+        public List<string> ClosedShops { get; set; } = new List<string>();
         public ShippingFee ShippingFee { get; set; } = new ShippingFee();
         public List<string> Banks { get; set; } = new List<string>();
         public List<string> RefundReasons { get; set; } = new List<string>();
@@ -214,6 +217,12 @@ namespace MallServer
     {
         public string Guid { get; set; }
         public string Name { get; set; }
+        /// <summary>The product's number on the price-comparison site (比价).</summary>
+        public string ProductNum { get; set; }
+        /// <summary>0 when the product is off sale.</summary>
+        public int IsSell { get; set; } = 1;
+        /// <summary>The tax on one item, as the app shows it ("" when none).</summary>
+        public string SuiFei { get; set; } = "";
         public string ProductCategoryCode { get; set; }
         public decimal ShopPrice { get; set; }
         public decimal MarketPrice { get; set; }
@@ -240,6 +249,15 @@ namespace MallServer
         {
             get { return Skus.Count > 0 ? Skus.Sum(s => s.Stock) : 0; }
         }
+    }
+
+    /// <summary>A brand: WebSite is the id of its shop, empty when a tap on it searches its Keywords.</summary>
+    public class Brand
+    {
+        public string Name { get; set; }
+        public string Logo { get; set; }
+        public string Keywords { get; set; }
+        public string WebSite { get; set; }
     }
 
     public class ShippingFee

@@ -172,9 +172,17 @@ namespace MallTests
                 Assert.NotNull(chip);
                 MallApp.Tap(chip);
                 Assert.Equal(rows.Count, MallApp.Items<Product>(MallApp.Find<ListView>(again, "list_Data")).Count);
+                // A search made on this visit is cleared with the others.
+                MallApp.OnMain(() => MallApp.Find<Entry>(again, "sear").Text = "咖啡");
+                MallApp.OnMain(() => MallApp.Find<Entry>(again, "sear").SendCompleted());
                 MallApp.Tap(MallApp.Find<View>(again, "lbl_CloseHistory"));
                 Assert.Empty(App.Database.GetItemsAsync().Result);
                 Assert.False(MallApp.Find<StackLayout>(again, "Stack_History").IsVisible);
+                MallApp.Tap(MallApp.Find<View>(again, "img_Close"));
+                MallApp.Tap(searchBar);
+                var history = MallApp.Find<StackLayout>(Assert.IsType<SeaRelustPage>(MallApp.Front), "Stack_History");
+                Assert.Null(LabelWithText(history, " 咖啡 "));
+                Assert.Null(LabelWithText(history, " 坚果 "));
             }
         }
         [Fact]
@@ -213,6 +221,76 @@ namespace MallTests
                 Assert.Equal("lisi", line.MemLoginID);
                 Assert.Equal(sku.Guid, line.SkuGuid);
                 Assert.Equal(2, line.BuyNumber);
+            }
+        }
+
+        [Fact]
+        public void DetailsShowTheTaxTheComparisonAndWhatCannotBeBought()
+        {
+            using (var app = MallApp.Start())
+            {
+                var store = app.Server.Store;
+                var taxed = store.Products.First(p => p.SuiFei != "");
+                var page = OpenFromHome(taxed.Guid);
+                Assert.True(MallApp.Find<Label>(page, "lbl_SuiFei").IsVisible);
+                Assert.Equal("税费¥" + taxed.SuiFei, MallApp.Find<Label>(page, "lbl_SuiFei").Text);
+                Assert.True(MallApp.Find<View>(page, "Grid_buy").IsVisible);
+                // 比价 opens the product on the comparison site by its number.
+                MallApp.Tap(MallApp.Find<View>(page, "Font_VS"));
+                var compare = Assert.IsType<ActivityPage>(MallApp.Front);
+                Assert.Equal("https://detail.tmall.com/item.htm?id=" + taxed.ProductNum, ((UrlWebViewSource)MallApp.Find<WebView>(compare, "Web_view").Source).Url);
+
+                // Off sale, or sold by a closed shop: the buy bar gives way to a notice.
+                foreach (var removed in new[] { store.Products.First(p => p.IsSell == 0), store.Products.First(p => store.ClosedShops.Contains(p.ShopID)) })
+                {
+                    page = OpenFromHome(removed.Guid);
+                    Assert.False(MallApp.Find<View>(page, "Grid_buy").IsVisible);
+                    Assert.Equal("商品已下架", MallApp.Find<Button>(page, "btn_Dali").Text);
+                }
+            }
+        }
+
+        [Fact]
+        public void ABrandOpensItsShop()
+        {
+            using (var app = MallApp.Start())
+            {
+                MallApp.Tap(MallApp.Find<View>(MallApp.Home(), "btn_Footer_cate"));
+                var catePage = Assert.IsType<CategoryPage>(MallApp.Front);
+                var levels = MallApp.Find<ListView>(catePage, "listview_btn");
+                MallApp.OnMain(() => levels.SelectedItem = MallApp.Items<ProductCatagory>(levels).Single(c => c.Name == "品牌"));
+                var brand = app.Server.Store.Brands.First(b => b.WebSite != "");
+                var logo = MallApp.Descendants(MallApp.Find<StackLayout>(catePage, "Stack_Header")).OfType<Image>().Single(i => ((Brand)i.BindingContext).Name == brand.Name);
+                MallApp.Tap(logo);
+                var shop = Assert.IsType<com.norvirex.mall.Views.Shop.ShopDetailsPage>(MallApp.Front);
+                Assert.Equal(brand.WebSite, shop.StoreID);
+                var rows = MallApp.Items<Product>(MallApp.Find<ListView>(shop, "list_Data"));
+                Assert.Equal((app.Server.Store.Products.Count(p => p.ShopID == brand.WebSite) + 1) / 2, rows.Count);
+            }
+        }
+
+        [Fact]
+        public void TheLuxuryHallShowsEachSectionsProductsAndBrands()
+        {
+            using (var app = MallApp.Start())
+            {
+                var store = app.Server.Store;
+                var nav = MallApp.Find<Grid>(com.norvirex.mall.Helpers.ViewHelper.mainview, "Grid_Navigation");
+                MallApp.Tap(nav.Children.OfType<StackLayout>().Single(s => ((ADimg)s.BindingContext).Active == "奢侈品"));
+                var hall = Assert.IsType<com.norvirex.mall.Views.RareFlashlights.LuxuryView>(MallApp.Front);
+                var section = store.Ads["50"][0]["bewrite"];
+                Assert.Equal(section, MallApp.Find<Label>(hall, "lbl_1").Text);
+                var cards = MallApp.Find<StackLayout>(hall, "Stack_Shop1").Children.Select(c => ((Product)c.BindingContext).Name);
+                Assert.Equal(MallServer.Catalogue.Search(store, section).Select(p => p.Name).OrderBy(n => n), cards.OrderBy(n => n));
+                var logos = MallApp.Find<Grid>(hall, "Grid_Brand1").Children.OfType<Image>().ToList();
+                Assert.Equal(4, logos.Count);
+
+                // A brand opens a list of its products.
+                MallApp.Tap(logos[0]);
+                var list = Assert.IsType<com.norvirex.mall.Views.RareFlashlights.LuxuryListPage>(MallApp.Front);
+                var rows = MallApp.Items<Product>(MallApp.Find<ListView>(list, "list_Data"));
+                Assert.Equal((MallServer.Catalogue.Search(store, logos[0].AutomationId).Count() + 1) / 2, rows.Count);
+                Assert.Empty(HeadlessHost.Crashes);
             }
         }
 
@@ -341,14 +419,11 @@ namespace MallTests
             }
         }
 
-        /// <summary>JPush hands an opened notification to the app's receiver, as the system delivers a broadcast.</summary>
+        /// <summary>JPush's server pushes a notification with these extras and the person opens it.</summary>
         static void OpenNotification(string type, string value)
         {
-            var intent = new Android.Content.Intent(CN.Jpush.Android.Api.JPushInterface.ActionNotificationOpened);
-            intent.PutExtra(CN.Jpush.Android.Api.JPushInterface.ExtraAlert, "新消息");
-            intent.PutExtra(CN.Jpush.Android.Api.JPushInterface.ExtraNotificationTitle, "好物购");
-            intent.PutExtra(CN.Jpush.Android.Api.JPushInterface.ExtraExtra, Newtonsoft.Json.JsonConvert.SerializeObject(new { MsgType = type, MsgValue = value }));
-            MallApp.OnMain(() => new com.norvirex.mall.Droid.jpushReceiver().OnReceive(HeadlessHost.Application, intent));
+            CN.Jpush.Android.Api.JPushServer.OpenNotification("好物购", "新消息", new Dictionary<string, string> { { "MsgType", type }, { "MsgValue", value } });
+            HeadlessHost.RunUntilIdle();
         }
 
         static IReadOnlyList<Page> Stack()
@@ -375,7 +450,7 @@ namespace MallTests
         [InlineData("key", "面霜", typeof(CategoryListPage))]
         [InlineData("code", "002001", typeof(CategoryListPage))]
         [InlineData("shopid", "shop3", typeof(com.norvirex.mall.Views.Shop.ShopDetailsPage))]
-        [InlineData("oid", "12,5", typeof(CategoryListPage))]
+        [InlineData("oid", "日本,5", typeof(CategoryListPage))]
         [InlineData("url", "http://127.0.0.1/notice.aspx", typeof(ActivityPage))]
         [InlineData("free", "", typeof(FreeNaPage))]
         [InlineData("vipproduct", "", typeof(VipListPage))]
@@ -388,11 +463,12 @@ namespace MallTests
                 Assert.IsType(expected, MallApp.Front);
                 Assert.IsType<MainPage>(Stack()[0]);
                 Assert.Equal(2, Stack().Count);
-                if (type == "key" || type == "code" || type == "shopid")
+                if (type == "key" || type == "code" || type == "shopid" || type == "oid")
                 {
                     var store = app.Server.Store;
                     var expectedProducts = type == "key" ? MallServer.Catalogue.Search(store, value)
                         : type == "code" ? MallServer.Catalogue.InCategory(store, value)
+                        : type == "oid" ? store.Products.Where(p => p.Country == "日本")
                         : store.Products.Where(p => p.ShopID == value);
                     var rows = MallApp.Items<Product>(MallApp.Find<ListView>(MallApp.Front, "list_Data"));
                     Assert.Equal((expectedProducts.Count() + 1) / 2, rows.Count);
@@ -402,6 +478,18 @@ namespace MallTests
                     Assert.Equal(value, ((UrlWebViewSource)MallApp.Find<WebView>(MallApp.Front, "Web_view").Source).Url);
                 }
                 Assert.Empty(HeadlessHost.Crashes);
+            }
+        }
+
+        [Fact]
+        public void TheBootBroadcastReachesTheBootReceiver()
+        {
+            using (var app = MallApp.Start())
+            {
+                // The system's broadcast once the phone has started.
+                MallApp.OnMain(() => HeadlessHost.Application.SendBroadcast(new Android.Content.Intent(Android.Content.Intent.ActionBootCompleted)));
+                Assert.Equal("接收到开机广播", MallApp.LastToast());
+                Assert.Equal(HeadlessHost.LauncherActivity.FullName, HeadlessHost.Services.Last().Component.ClassName);
             }
         }
 
@@ -430,12 +518,16 @@ namespace MallTests
 
                 var photos = Android.OS.Environment.GetExternalStoragePublicDirectory(Android.OS.Environment.DirectoryDcim).AbsolutePath;
                 var before = System.IO.Directory.GetFiles(photos, "Vip*.jpg");
+                var copy = System.IO.Path.Combine(HeadlessHost.Application.FilesDir.Path, "downloaded.png");
+                System.IO.File.Delete(copy);
                 MallApp.OnMain(() => MallApp.ButtonWithText(page, "保存图片").SendClicked());
                 Assert.True(HeadlessHost.RunUntil(() => HeadlessHost.Toasts.Contains("保存成功"), TimeSpan.FromSeconds(10)));
                 var saved = Assert.Single(System.IO.Directory.GetFiles(photos, "Vip*.jpg").Except(before));
                 // The poster the server made for this member.
                 var served = new System.Net.Http.HttpClient().GetByteArrayAsync(app.Server.Url + "images/jiemi_lisi.png").Result;
                 Assert.Equal(served, System.IO.File.ReadAllBytes(saved));
+                // Its copy in the Personal folder is in the app's own files.
+                Assert.Equal(served, System.IO.File.ReadAllBytes(copy));
             }
         }
     }

@@ -118,10 +118,13 @@ namespace MallTests
                 Assert.Equal("已赚50元", MallApp.Find<Label>(centre, "lbl_zhuanqiang").Text);
 
                 MallApp.OnMain(() => ((Button)MallApp.Find<AsNum.XFControls.Border>(centre, "xf_bro2").Content).SendClicked());
-                // The code's share picture (http://app.shop.example/...) is on a host that is not here: WX.cs
-                // cannot fetch the thumbnail and shows its own answer instead of sending.
+                // The share picture is on the mall's own host, which the phone reaches as the server replacement.
+                int sent = Com.Tencent.MM.Sdk.Openapi.WXStandIn.Requests.Count;
                 MallApp.Tap(MallApp.Find<View>(centre, "Stack_WXQ"));
-                Assert.Contains("微信分享异常，请稍候重试", HeadlessHost.Toasts);
+                var moments = (SendMessageToWX.Req)Com.Tencent.MM.Sdk.Openapi.WXStandIn.Requests.Skip(sent).Single();
+                Assert.Equal(SendMessageToWX.Req.WXSceneTimeline, moments.Scene);
+                Assert.NotEmpty(moments.Message.ThumbData);
+                Assert.DoesNotContain("微信分享异常，请稍候重试", HeadlessHost.Toasts);
                 Assert.Empty(HeadlessHost.Crashes);
             }
         }
@@ -134,6 +137,8 @@ namespace MallTests
                 var area = OpenArea();
                 int products = app.Server.Store.Products.Count(p => p.WdgradeCashbackP1 > 0);
                 Assert.Equal(9, MallApp.Items<Product>(area, "list_Data").Count);
+                // Each card shows its product's red envelope (the candy's 10).
+                Assert.Equal("¥10.00", MallApp.Items<Product>(area, "list_Data")[0].Honbao);
                 for (int i = 0; i < 3; i++)
                 {
                     var rows = MallApp.Items<Product>(area, "list_Data");

@@ -30,9 +30,8 @@ namespace MallTests
         public static MallApp Start()
         {
             var server = MallServer.Server.Start("http://127.0.0.1:0");
+            // The app and the phone's network (the mall's hosts, the parcel-tracking host) find the server here.
             Environment.SetEnvironmentVariable("NORVIREX_SERVER", server.Url);
-            // The parcel-tracking service's stand-in is part of the server's (as the launcher sets it).
-            DeviceNetwork.Hosts["www.kuaidi100.com"] = new Uri(server.Url);
             var app = new MallApp(server);
             Launch();
             return app;

@@ -364,14 +364,10 @@ namespace com.norvirex.mall.Views.Category
             }
             else if (PageSource.Equals("O"))
             {
-                // For the country source the sort bar is hidden. url stays empty unless type is
-                // "Country".
+                // For the country source the sort bar is hidden.
                 stack_isASC.IsVisible = false;
-                if (type.Equals("Country"))
-                {
-                    url = Common.appDomain + "product/getProductByAddress/?oid=" + Ooid
-                                   + "&pageIndex=" + pIndex + "&pageCount=20";
-                }
+                url = Common.appDomain + "product/getProductByAddress/?oid=" + Ooid
+                               + "&pageIndex=" + pIndex + "&pageCount=20";
                 Shareurl = Common.wfxDomain + "GuoJiaGuanProduct.aspx?Country=" + SearchName + "&CommendPeople=" + LoginClass.Login_MemLoginID;
             }
             else if (PageSource.Equals("WH"))

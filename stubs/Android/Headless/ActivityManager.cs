@@ -98,6 +98,26 @@ namespace Android.Headless
             HeadlessHost.Queue.Post(() => Launch(type, intent, caller, requestCode));
         }
 
+        /// <summary>
+        /// Sends the broadcast to each receiver of the installed app that the manifest registers for its action
+        /// (a [BroadcastReceiver] with an [IntentFilter] naming it): a new receiver's OnReceive runs on the main
+        /// queue after the current message, with the application as its context.
+        /// </summary>
+        internal static void Broadcast(Intent intent)
+        {
+            if (HeadlessHost.AppAssembly == null)
+            {
+                return;
+            }
+            var receivers = HeadlessHost.AppAssembly.GetTypes().Where(t => typeof(BroadcastReceiver).IsAssignableFrom(t)
+                && t.GetCustomAttribute<BroadcastReceiverAttribute>() != null
+                && t.GetCustomAttributes<IntentFilterAttribute>().Any(f => f.Actions.Contains(intent.Action)));
+            foreach (var type in receivers)
+            {
+                HeadlessHost.Queue.Post(() => ((BroadcastReceiver)Activator.CreateInstance(type, true)).OnReceive(HeadlessHost.Application, intent));
+            }
+        }
+
         static void Launch(Type type, Intent intent, Activity caller, int requestCode)
         {
             var top = Top;

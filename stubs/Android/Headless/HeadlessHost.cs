@@ -54,6 +54,7 @@ namespace Android.Headless
             };
             Queue.UnhandledException += Crash;
             HttpActivity.Start();
+            DeviceNetwork.Start();
         }
 
         /// <summary>The main thread's queue (Looper.MainLooper's).</summary>
@@ -101,6 +102,9 @@ namespace Android.Headless
         {
             get { return application ?? (application = new Application()); }
         }
+
+        /// <summary>The installed app's code (its assembly), where its manifest's components are found.</summary>
+        internal static Assembly AppAssembly { get; private set; }
 
         /// <summary>The activity marked MainLauncher = true.</summary>
         public static Type LauncherActivity { get; private set; }
@@ -163,8 +167,13 @@ namespace Android.Headless
         public static void Launch(Assembly appAssembly)
         {
             Reset();
+            AppAssembly = appAssembly;
             AppDirectory = Path.GetDirectoryName(appAssembly.Location) ?? AppContext.BaseDirectory;
             Manifest = ReadManifest(Path.Combine(AppDirectory, "AndroidManifest.xml"), appAssembly);
+            // The app's process lives in its sandbox: its home is its data folder, and its Personal folder
+            // (Environment.SpecialFolder.Personal, read through XDG_DOCUMENTS_DIR here) is its files folder, as on Android.
+            Environment.SetEnvironmentVariable("HOME", DataRoot);
+            Environment.SetEnvironmentVariable("XDG_DOCUMENTS_DIR", DataFolder("files").Path);
             LauncherActivity = appAssembly.GetTypes().FirstOrDefault(t =>
                 typeof(Activity).IsAssignableFrom(t) && t.GetCustomAttribute<ActivityAttribute>()?.MainLauncher == true);
             if (LauncherActivity == null)

@@ -30,12 +30,25 @@ namespace Android.App
         public string Name { get; set; }
     }
 
+    /// <summary>The manifest entry of a broadcast receiver; its [IntentFilter]s name the actions it is sent.</summary>
     [AttributeUsage(AttributeTargets.Class, AllowMultiple = false, Inherited = false)]
     public sealed class BroadcastReceiverAttribute : Attribute
     {
         public bool Enabled { get; set; }
         public bool Exported { get; set; }
         public string Name { get; set; }
+    }
+
+    /// <summary>An intent filter of the component's manifest entry: the actions it takes.</summary>
+    [AttributeUsage(AttributeTargets.Class, AllowMultiple = true, Inherited = false)]
+    public sealed class IntentFilterAttribute : Attribute
+    {
+        public IntentFilterAttribute(string[] actions)
+        {
+            Actions = actions;
+        }
+
+        public string[] Actions { get; }
     }
 
     /// <summary>A dialog with a spinner and a message, up until dismissed. Headless: printed as "PROGRESS: message".</summary>

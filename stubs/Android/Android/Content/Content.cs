@@ -57,10 +57,11 @@ namespace Android.Content
             ActivityManager.StartActivity(this, intent, -1);
         }
 
-        /// <summary>Delivers the broadcast to the app's receivers registered for its action (none in a headless run).</summary>
+        /// <summary>Delivers the broadcast to the app's receivers registered for its action, after the current message.</summary>
         public virtual void SendBroadcast(Intent intent)
         {
             HeadlessHost.RecordBroadcast(intent);
+            ActivityManager.Broadcast(intent);
         }
 
         public virtual ComponentName StartService(Intent intent)
