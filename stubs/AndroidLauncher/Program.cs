@@ -16,8 +16,6 @@ namespace AndroidLauncher
         {
             var server = System.Environment.GetEnvironmentVariable("NORVIREX_SERVER");
             Console.WriteLine("server: " + (string.IsNullOrEmpty(server) ? "(NORVIREX_SERVER not set: the app's default)" : server));
-            // The parcel-tracking service's stand-in is part of the mall server's stand-in (its /query path).
-            DeviceNetwork.Hosts["www.kuaidi100.com"] = new Uri(string.IsNullOrEmpty(server) ? "http://127.0.0.1:5080/" : server);
 
             FrontPage.Changed += page =>
             {
@@ -36,6 +34,8 @@ namespace AndroidLauncher
             };
 
             HeadlessHost.Launch(Assembly.Load(AppAssembly));
+            // The app's preferences stay in its data folder from one run to the next, as on the phone.
+            ((Plugin.Settings.MemorySettings)Plugin.Settings.CrossSettings.Current).KeepIn(HeadlessHost.DataFolder("shared_prefs").Path);
             Console.WriteLine("launched " + HeadlessHost.PackageName + " (" + HeadlessHost.LauncherActivity.FullName + "); Ctrl+C ends the run");
             // The touch screen: a person's commands, read from the console while the main looper runs.
             Console.WriteLine(Screen.Help);

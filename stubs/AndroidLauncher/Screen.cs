@@ -13,7 +13,8 @@ namespace AndroidLauncher
     public static class Screen
     {
         public const string Help =
-            "commands: screen | tap N | type N text | done N | row N i | scroll N | back | alert yes|no | sheet text | prompt text | quit\n" +
+            "commands: screen | tap N | type N text | done N | row N i | scroll N | back | alert yes|no | sheet text | prompt text\n" +
+            "  | push key=value ... (a notification pushed and opened: its extras, e.g. MsgType=productguid MsgValue=<guid>) | quit\n" +
             "  (N: a number from the last 'screen', or a view's name; row: the list's i-th item is tapped; scroll: the list's last row comes into view)";
 
         /// <summary>What the last 'screen' showed, by number.</summary>
@@ -40,6 +41,10 @@ namespace AndroidLauncher
                     return true;
                 case "prompt":
                     HeadlessHost.AnswerNextPrompt(string.Join(" ", parts.Skip(1)));
+                    return true;
+                case "push":
+                    var extras = line.Trim().Split(' ').Skip(1).Where(p => p.Contains("=")).ToDictionary(p => p.Substring(0, p.IndexOf('=')), p => p.Substring(p.IndexOf('=') + 1));
+                    CN.Jpush.Android.Api.JPushServer.OpenNotification("好物购", "新消息", extras);
                     return true;
             }
             HeadlessHost.Queue.Post(() =>
@@ -142,38 +147,46 @@ namespace AndroidLauncher
         {
             foreach (var child in ((IElementController)element).LogicalChildren)
             {
-                if (child is VisualElement visual && !visual.IsVisible)
+                PrintOne(child, depth);
+            }
+        }
+
+        /// <summary>One element and what is inside it (a list: its header, then its rows as the platform shows them).</summary>
+        static void PrintOne(Element child, int depth)
+        {
+            if (child is VisualElement visual && !visual.IsVisible)
+            {
+                return;
+            }
+            var line = Describe(child);
+            var next = depth;
+            if (line != null)
+            {
+                Console.WriteLine(new string(' ', depth * 2) + "[" + shown.Count + "] " + line);
+                shown.Add(child);
+                next = depth + 1;
+            }
+            if (!(child is ListView list))
+            {
+                Print(child, next);
+                return;
+            }
+            if (list.Header is View header)
+            {
+                PrintOne(header, next);
+            }
+            var items = Items(list);
+            for (var i = 0; i < items.Count; i++)
+            {
+                Console.WriteLine(new string(' ', next * 2) + "row " + i + ":");
+                var cell = Realize(list, items[i]);
+                if (cell is ViewCell viewCell && viewCell.View != null)
                 {
-                    continue;
+                    Print(viewCell, next + 1);
                 }
-                var line = Describe(child);
-                var next = depth;
-                if (line != null)
+                else if (cell is TextCell textCell)
                 {
-                    Console.WriteLine(new string(' ', depth * 2) + "[" + shown.Count + "] " + line);
-                    shown.Add(child);
-                    next = depth + 1;
-                }
-                if (child is ListView list)
-                {
-                    var items = Items(list);
-                    for (var i = 0; i < items.Count; i++)
-                    {
-                        Console.WriteLine(new string(' ', next * 2) + "row " + i + ":");
-                        var cell = Realize(list, items[i]);
-                        if (cell is ViewCell viewCell && viewCell.View != null)
-                        {
-                            Print(viewCell, next + 1);
-                        }
-                        else if (cell is TextCell textCell)
-                        {
-                            Console.WriteLine(new string(' ', (next + 1) * 2) + textCell.Text + " " + textCell.Detail);
-                        }
-                    }
-                }
-                else
-                {
-                    Print(child, next);
+                    Console.WriteLine(new string(' ', (next + 1) * 2) + textCell.Text + " " + textCell.Detail);
                 }
             }
         }
@@ -247,7 +260,12 @@ namespace AndroidLauncher
 
         static IEnumerable<Element> Descendants(Element root)
         {
-            foreach (var child in ((IElementController)root).LogicalChildren)
+            var children = ((IElementController)root).LogicalChildren.ToList();
+            if (root is ListView list && list.Header is View header)
+            {
+                children.Insert(0, header);
+            }
+            foreach (var child in children)
             {
                 yield return child;
                 foreach (var below in Descendants(child))

@@ -77,7 +77,8 @@ namespace MallServer
                 }
                 decimal most = order.Lines.Sum(l => store.HongbaoFor(store.FindProduct(l.ProductGuid)) * l.BuyNumber);
                 used[order] = Math.Min(Math.Max(hongbao, 0m), most);
-                order.ShouldPayPrice = Math.Max(0, order.ProductPrice + order.DispatchPrice - used[order]);
+                order.DownMoney = store.DownMoney(order.ShopID, order.ProductPrice);
+                order.ShouldPayPrice = Math.Max(0, order.ProductPrice + order.DispatchPrice + order.InvoiceTax - order.DownMoney - used[order]);
                 orders.Add(order);
             }
             if (orders.Count == 0)

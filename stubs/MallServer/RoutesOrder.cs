@@ -56,7 +56,8 @@ namespace MallServer
                 { "ShopName", p == null ? "" : p.ShopName },
                 { "SpecificationName", Specs.Describe(sku) },
                 { "SpecificationValue", c.Detail ?? "" },
-                { "issellshop", false }
+                // Off sale, or its shop closed: the cart shows it sold out and leaves it out of checkout.
+                { "issellshop", p == null || p.IsSell == 0 || store.ClosedShops.Contains(p.ShopID) }
             };
         }
 
@@ -259,6 +260,7 @@ namespace MallServer
             }
             order.ProductPrice = order.Lines.Sum(l => l.Price * l.BuyNumber);
             order.DispatchPrice = store.Dispatch(order.ProductPrice);
+            order.InvoiceTax = order.Lines.Sum(l => store.Tax(store.FindProduct(l.ProductGuid)) * l.BuyNumber);
             return order;
         }
 
@@ -298,7 +300,7 @@ namespace MallServer
                     order.FreeFreightGuid = free.Guid;
                     order.DispatchPrice = 0;
                 }
-                order.ShouldPayPrice = Math.Max(0, order.ProductPrice + order.DispatchPrice - order.VoucherMoney - order.DownMoney);
+                order.ShouldPayPrice = Math.Max(0, order.ProductPrice + order.DispatchPrice + order.InvoiceTax - order.VoucherMoney - order.DownMoney);
                 orders.Add(order);
             }
             if (orders.Count == 0)

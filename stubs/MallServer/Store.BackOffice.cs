@@ -33,6 +33,13 @@ namespace MallServer
             return shopId != null && ShopDiscounts.TryGetValue(shopId, out discount) && goods >= discount.Above ? discount.Off : 0m;
         }
 
+        /// <summary>The tax on one item of the product (its SuiFei; 0 when it has none).</summary>
+        public decimal Tax(Product p)
+        {
+            decimal tax;
+            return p != null && decimal.TryParse(p.SuiFei, System.Globalization.NumberStyles.Any, System.Globalization.CultureInfo.InvariantCulture, out tax) ? tax : 0m;
+        }
+
         /// <summary>Makes the seeded members and all that the back office gave them.</summary>
         private void OpenBackOffice()
         {
@@ -138,7 +145,8 @@ namespace MallServer
             o.ProductPrice = sku.Price * seed.BuyNumber;
             o.DispatchPrice = Dispatch(o.ProductPrice);
             o.DownMoney = DownMoney(o.ShopID, o.ProductPrice);
-            o.ShouldPayPrice = o.ProductPrice + o.DispatchPrice - o.DownMoney;
+            o.InvoiceTax = Tax(p) * seed.BuyNumber;
+            o.ShouldPayPrice = o.ProductPrice + o.DispatchPrice + o.InvoiceTax - o.DownMoney;
             Orders.Add(o);
             if (seed.State == "cancelled")
             {

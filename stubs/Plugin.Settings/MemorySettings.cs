@@ -7,13 +7,52 @@ using Plugin.Settings.Abstractions;
 namespace Plugin.Settings
 {
     /// <summary>
-    /// Settings kept in memory for the life of the process (the platform keeps them in its preferences store).
+    /// Settings kept in memory for the life of the process, and, once the device names the app's preferences folder
+    /// (<see cref="KeepIn"/>), in a file there per settings file too, as the platform keeps them in its preferences store.
     /// Values are stored as invariant text, as the platform's store does, so a value reads back in any of the types.
     /// </summary>
     public class MemorySettings : ISettings
     {
         readonly object locker = new object();
         readonly Dictionary<string, Dictionary<string, string>> files = new Dictionary<string, Dictionary<string, string>>();
+        string folder;
+
+        /// <summary>The device's part: the settings saved in this folder are read back, and each change is saved there.</summary>
+        public void KeepIn(string preferencesFolder)
+        {
+            lock (locker)
+            {
+                folder = preferencesFolder;
+                files.Clear();
+                foreach (var path in System.IO.Directory.GetFiles(folder, "*.prefs"))
+                {
+                    var values = File(Uri.UnescapeDataString(System.IO.Path.GetFileNameWithoutExtension(path).Substring(1)));
+                    foreach (var line in System.IO.File.ReadAllLines(path))
+                    {
+                        var tab = line.IndexOf('\t');
+                        if (tab > 0)
+                        {
+                            values[Uri.UnescapeDataString(line.Substring(0, tab))] = Uri.UnescapeDataString(line.Substring(tab + 1));
+                        }
+                    }
+                }
+            }
+        }
+
+        /// <summary>Writes one settings file to the preferences folder, when there is one ("_" and the file's name, the default file "_.prefs").</summary>
+        void Save(string fileName)
+        {
+            if (folder == null)
+            {
+                return;
+            }
+            var lines = new List<string>();
+            foreach (var pair in File(fileName))
+            {
+                lines.Add(Uri.EscapeDataString(pair.Key) + "\t" + Uri.EscapeDataString(pair.Value));
+            }
+            System.IO.File.WriteAllLines(System.IO.Path.Combine(folder, "_" + Uri.EscapeDataString(fileName ?? string.Empty) + ".prefs"), lines);
+        }
 
         Dictionary<string, string> File(string fileName)
         {
@@ -41,6 +80,7 @@ namespace Plugin.Settings
                 var values = File(fileName);
                 values.TryGetValue(key, out var old);
                 values[key] = value;
+                Save(fileName);
                 return old != value;
             }
         }
@@ -105,6 +145,7 @@ namespace Plugin.Settings
             lock (locker)
             {
                 File(fileName).Remove(key);
+                Save(fileName);
             }
         }
 
@@ -113,6 +154,7 @@ namespace Plugin.Settings
             lock (locker)
             {
                 File(fileName).Clear();
+                Save(fileName);
             }
         }
 
