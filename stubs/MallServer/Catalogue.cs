@@ -1,3 +1,4 @@
+// The mall server's stand-in: how products are shown to the app and listed, and how a specification choice names a SKU.
 namespace MallServer
 {
     /// <summary>How products are shown to the app (the fields of its Product model) and listed.</summary>

@@ -1,3 +1,4 @@
+// The mall server's stand-in: a request's fields (query and form) and the JSON replies.
 using System.Globalization;
 using Microsoft.AspNetCore.WebUtilities;
 

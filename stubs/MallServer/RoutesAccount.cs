@@ -1,3 +1,4 @@
+// The mall server's stand-in: the account paths (log in, register, SMS codes, passwords, bindings, invitees) and the member answer.
 using System.Text.RegularExpressions;
 
 namespace MallServer
@@ -37,11 +38,12 @@ namespace MallServer
                 { "IsPayVip", store.AgentLevel(m.MemLoginID) > 0 ? "1" : "0" },
                 { "Ispartner", store.AgentLevel(m.MemLoginID) == 3 ? "1" : "0" },
                 { "IsRecieve", "0" },
-                { "IsHideVipSend", 1 },
+                // The VIP gift (VipContenPage's img_500) is open to a VIP with a gift allowance; others are told why not.
+                { "IsHideVipSend", store.IsVip(m.MemLoginID) && store.VipGiftMoney(m.MemLoginID) > 0 ? 0 : 1 },
                 { "IsHideTrip", 1 },
-                { "HideVipSendMsg", "" },
+                { "HideVipSendMsg", !store.IsVip(m.MemLoginID) ? "您还不是VIP会员，开通VIP即送任选商品" : store.VipGiftMoney(m.MemLoginID) > 0 ? "" : "您暂无可领取的赠品" },
                 { "LoginImg", "" },
-                { "VipSendMoney", 0m },
+                { "VipSendMoney", store.VipGiftMoney(m.MemLoginID) },
                 { "BackGround", "" },
                 { "isWDStore", store.AgentLevel(m.MemLoginID) > 0 ? 1 : 0 }
             };

@@ -1,3 +1,4 @@
+// The mall server's stand-in: the catalogue paths (categories, product lists, search, details, specifications, collections).
 namespace MallServer
 {
     /// <summary>Categories, product lists, search, product details, specifications, stock, collections.</summary>

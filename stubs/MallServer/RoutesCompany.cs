@@ -1,3 +1,4 @@
+// The mall server's stand-in: the company customers' holiday-gift paths.
 namespace MallServer
 {
     /// <summary>The paths of the app's Company pages: holiday gift packages for company customers (the company shop, cart and receiver list use the VIP paths, RoutesVip).</summary>

@@ -1,3 +1,4 @@
+// The mall server's stand-in: the distribution shop, commission, agent, balance withdrawal and profit paths.
 using System.Globalization;
 
 namespace MallServer

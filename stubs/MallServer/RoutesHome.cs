@@ -1,3 +1,4 @@
+// The mall server's stand-in: the home's paths (adverts, product strips) and the placeholder pictures.
 namespace MallServer
 {
     /// <summary>The home page: advertisement lists and the product strips on it.</summary>

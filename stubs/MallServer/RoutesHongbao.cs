@@ -1,3 +1,4 @@
+// The mall server's stand-in: the red-envelope paths (balance, cart, orders).
 using System.Text.Json.Nodes;
 
 namespace MallServer

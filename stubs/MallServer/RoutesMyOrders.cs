@@ -1,3 +1,4 @@
+// The mall server's stand-in: kuaidi100's parcel-tracking query, which the phone's network sends here for the order pages.
 namespace MallServer
 {
     /// <summary>The paths of the member's order pages (lists, receipt, comments, returns, logistics, collections).</summary>

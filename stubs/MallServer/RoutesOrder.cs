@@ -1,3 +1,4 @@
+// The mall server's stand-in: the cart, address, shipping, voucher, order and balance-payment paths, the savings calculator.
 using System.Globalization;
 using System.Text.Json.Nodes;
 
@@ -724,11 +725,14 @@ namespace MallServer
 
             // ---- personal centre money ----
 
-            // What membership saved: {"Data":{gouwu (member discount on paid goods), tuijianCount (members invited), tuijian, youhui (vouchers used), yunfei, dingzhi}}.
+            // What membership saved, as CalPage's rows describe it: {"Data":{gouwu (member discount on paid goods), tuijianCount
+            // (members invited), tuijian (commission from their orders, Store.Distribution.cs), youhui (vouchers used), yunfei
+            // (shipping paid on up to 5 orders a month: 每月5张免运费券), dingzhi (the VIP gift allowance: goods of one's own choice)}}.
             app.MapGet("/member/MemberCalculator", (HttpContext ctx, Store store) =>
             {
                 Member m = store.FindMember(ctx.Get("memloginid"));
                 List<Order> paid = m == null ? new List<Order>() : store.Orders.Where(o => o.MemLoginID == m.MemLoginID && o.PaymentStatus == 2).ToList();
+                decimal shipping = paid.GroupBy(o => (o.PayTime ?? o.CreateTime).ToString("yyyy-MM")).Sum(month => month.OrderBy(o => o.PayTime ?? o.CreateTime).Take(5).Sum(o => o.DispatchPrice));
                 decimal discount = paid.SelectMany(o => o.Lines).Sum(l =>
                 {
                     Product p = store.FindProduct(l.ProductGuid);
@@ -741,10 +745,10 @@ namespace MallServer
                         {
                             { "gouwu", Req.Money(discount) },
                             { "tuijianCount", m == null ? "0" : store.Members.Count(x => x.CommendPeople == m.MemLoginID).ToString() },
-                            { "tuijian", "0.00" },
+                            { "tuijian", Req.Money(m == null ? 0 : store.ExpectedCommission(m.MemLoginID) + store.EarnedCommission(m.MemLoginID)) },
                             { "youhui", Req.Money(paid.Sum(o => o.VoucherMoney)) },
-                            { "yunfei", "0.00" },
-                            { "dingzhi", "0.00" }
+                            { "yunfei", Req.Money(shipping) },
+                            { "dingzhi", Req.Money(m == null ? 0 : store.VipGiftMoney(m.MemLoginID)) }
                         } }
                 });
             });

@@ -1,3 +1,4 @@
+// The mall server's stand-in: the group-buying paths (offers, teams, team orders).
 namespace MallServer
 {
     /// <summary>The paths of the app's PinTuan pages: the group-buy offers, teams and their orders.</summary>

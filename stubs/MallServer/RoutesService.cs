@@ -1,3 +1,4 @@
+// The mall server's stand-in: after-sale paths (refunds, comments, uploaded pictures), version check, red-envelope claims.
 using System.Text.Json.Nodes;
 
 namespace MallServer

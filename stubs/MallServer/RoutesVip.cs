@@ -1,10 +1,11 @@
+// The mall server's stand-in: the VIP gift, VIP centre and free-take paths.
 using System.Text.RegularExpressions;
 
 namespace MallServer
 {
     /// <summary>
     /// The paths of the app's Vip pages: the VIP gift list, the gift bag (add, list, count, delete,
-    /// confirm), the gift address, the confirmed gifts; and free-take (offers, my team, claims).
+    /// confirm), the gift address, the confirmed gifts; the VIP centre's notes and ticker; and free-take (offers, my team, claims).
     /// </summary>
     public static class RoutesVip
     {
@@ -264,6 +265,26 @@ namespace MallServer
                 return Reply(("return", "200"), ("Data", gifts));
             });
 
+            // ---- the VIP centre (VipContenPage) ----
+
+            // The notes under its perks: {"CommendPeopleCount" (members brought in), "VoucherCount" (vouchers usable now),
+            // "FreefreightVouchercount" (those of them that waive shipping: named 免运费)}.
+            app.MapGet("/GetMemberVoucherInfo", (HttpContext ctx, Store store) =>
+            {
+                string member = ctx.Get("memloginid");
+                List<Voucher> usable = store.Vouchers.Where(v => Same(v.MemLoginID, member) && !v.Used && v.StartTime <= DateTime.Now && DateTime.Now <= v.EndTime).ToList();
+                int freeFreight = usable.Count(v => (v.Name ?? "").Contains("免运费"));
+                return Reply(("CommendPeopleCount", store.Juniors(member).Count.ToString()), ("VoucherCount", (usable.Count - freeFreight).ToString()), ("FreefreightVouchercount", freeFreight.ToString()));
+            });
+
+            // Its ticker "X刚刚赚了¥Y": the newest commission earned in the mall (Store.Distribution.cs): {"name","photo","money"}, "" before any.
+            app.MapGet("/pintuan/GetfictitiousUser", (Store store) =>
+            {
+                Order order = store.PaidOrdersOf(store.Members.Where(m => !string.IsNullOrEmpty(m.CommendPeople))).FirstOrDefault(o => store.Commission(o) > 0);
+                Member earner = order == null ? null : store.FindMember(store.FindMember(order.MemLoginID).CommendPeople);
+                return Reply(("name", earner == null ? "" : earner.MemLoginID), ("photo", earner == null ? "" : earner.Photo ?? ""), ("money", order == null ? "" : Req.Money(store.Commission(order))));
+            });
+
             // ---- free-take ----
 
             // The running offers, paged: {"Data":[FreeNaProduct]}.
@@ -323,13 +344,13 @@ namespace MallServer
                 sku.Stock--;
                 store.FreeNaClaims.Add(new FreeNaClaim
                 {
-                    Guid = Guid.NewGuid().ToString(), MemLoginID = m.MemLoginID, ProductGuid = p.Guid, SkuGuid = sku.Guid, Spec = Specs.Describe(sku),
+                    Guid = Guid.NewGuid().ToString(), MemLoginID = m.MemLoginID, ProductGuid = p.Guid, SkuGuid = sku.Guid, Spec = Specs.Describe(sku), Helpers = store.FreeNaHelpers(m.MemLoginID),
                     ReceiverName = ctx.Get("recivename"), Mobile = ctx.Get("mobile"), Address = ctx.Get("address"), CreateTime = DateTime.Now
                 });
                 return Reply(("Data", "200"));
             });
 
-            // The member's claims, paged: {"Data":[FreeNaProductReceive]}.
+            // The member's claims, paged: {"Data":[FreeNaProductReceive]} (Number: the helpers counted for the claim).
             app.MapGet("/FreenaProduct/FreeNaProductReceive20171019", (HttpContext ctx, Store store) =>
             {
                 string member = ctx.Get("MemLoginID");
@@ -341,7 +362,7 @@ namespace MallServer
                         { "ProductName", p.Name },
                         { "ProductImg", ctx.Image(p.OriginalImage) },
                         { "Productprice", Req.Money(p.ShopPrice) },
-                        { "Number", "1" },
+                        { "Number", c.Helpers.ToString() },
                         { "WuLiName", c.WuLiName },
                         { "WuLiNum", c.WuLiNum }
                     };

@@ -1,3 +1,4 @@
+// The mall server's stand-in: starts the minimal API on a loopback address with its store; one request at a time.
 using System.Text.Encodings.Web;
 using System.Text.Json;
 using Microsoft.AspNetCore.Hosting.Server;

@@ -1,3 +1,4 @@
+// The mall server's stand-in: its store's company customers and holiday gift packages.
 namespace MallServer
 {
     /// <summary>Company customers: who they are, the holiday gift packages offered to them and the package each one chose.</summary>

@@ -1,3 +1,4 @@
+// The mall server's stand-in: its store's agents, commissions, withdrawals and bills.
 namespace MallServer
 {
     /// <summary>

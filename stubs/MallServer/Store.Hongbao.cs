@@ -1,3 +1,4 @@
+// The mall server's stand-in: its store's red-envelope balances, cart and orders.
 namespace MallServer
 {
     /// <summary>

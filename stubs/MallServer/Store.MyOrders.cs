@@ -1,3 +1,4 @@
+// The mall server's stand-in: its store's parcels of shipped orders.
 namespace MallServer
 {
     /// <summary>

@@ -1,3 +1,4 @@
+// The mall server's stand-in: its store's group-buy offers and teams.
 namespace MallServer
 {
     /// <summary>

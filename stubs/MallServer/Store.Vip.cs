@@ -1,3 +1,4 @@
+// The mall server's stand-in: its store's VIP gift allowances, bags and gifts; free-take offers and claims.
 namespace MallServer
 {
     /// <summary>
@@ -45,6 +46,12 @@ namespace MallServer
                 return vip;
             }
             return new VipAllowance();
+        }
+
+        /// <summary>The whole gift allowance, taken or not: the goods membership gives (VipSendMoney).</summary>
+        public decimal VipGiftMoney(string memLoginID)
+        {
+            return Vip(memLoginID).NoComfirmMoney + Vip(memLoginID).IsComfirmMoney;
         }
 
         /// <summary>A VIP may take gifts (the app's isWDStore 1 and IsPayVip "1").</summary>
@@ -143,6 +150,8 @@ namespace MallServer
         public string ProductGuid { get; set; }
         public string SkuGuid { get; set; }
         public string Spec { get; set; }
+        /// <summary>The helpers counted when it was claimed.</summary>
+        public int Helpers { get; set; }
         public string ReceiverName { get; set; }
         public string Mobile { get; set; }
         public string Address { get; set; }

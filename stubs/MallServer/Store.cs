@@ -1,3 +1,4 @@
+// The mall server's stand-in: its in-memory store, seeded from seed.json: catalogue, members, carts, orders, addresses, vouchers.
 using System.Reflection;
 using System.Text.Json;
 

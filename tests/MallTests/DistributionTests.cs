@@ -355,7 +355,12 @@ namespace MallTests
                 app.AddMember("alice", "abc12345", "13800000001");
                 var home = (com.norvirex.mall.Views.MainPage)((NavigationPage)Application.Current.MainPage).RootPage;
                 MallApp.Tap(MallApp.Find<View>(home, "btn_Footer_tip"));
-                Assert.IsType<com.norvirex.mall.Views.Category.AgentListPage>(MallApp.Front);
+                var tab = Assert.IsType<com.norvirex.mall.Views.Category.AgentListPage>(MallApp.Front);
+                // The whole mall's list, best sellers first, 20 a page two to a row.
+                var best = app.Server.Store.Products.OrderByDescending(p => p.SaleNumber).ToList();
+                var rows = MallApp.Items<com.norvirex.mall.Models.Product>(tab, "list_Data");
+                Assert.Equal(("优品汇商城", 10, best[0].Name, best[1].Name), (Text(tab, "lbl_Title"), rows.Count, rows[0].Name, rows[0].Name1));
+                Assert.False(MallApp.Find<StackLayout>(tab, "Stack_Loading").IsVisible);
 
                 var noAgent = MallApp.Open(new com.norvirex.mall.Views.MainView.NoAgentPage());
                 Assert.Equal(app.Server.Url + "ImgUpload/daili.jpg", ((UriImageSource)MallApp.Find<Image>(noAgent, "Img_Sperad").Source).Uri.ToString());

@@ -285,7 +285,24 @@ namespace MallTests
             {
                 app.AddMember("calc01", "abc12345", "13800000073");
                 var p = app.Server.Store.Products.First(x => x.WdgradeCashbackP1 == 15);
-                app.Server.Store.Orders.Add(new MallServer.Order { Guid = System.Guid.NewGuid().ToString(), OrderNumber = "1", MemLoginID = "calc01", PaymentStatus = 2, OderStatus = 1, Lines = { new MallServer.OrderLine { ProductGuid = p.Guid, Price = p.ShopPrice, BuyNumber = 2 } } });
+                System.Func<string, int, decimal, MallServer.Order> paid = (buyer, status, shipping) => new MallServer.Order { Guid = System.Guid.NewGuid().ToString(), OrderNumber = "1", MemLoginID = buyer, PaymentStatus = 2, OderStatus = status, DispatchPrice = shipping, PayTime = System.DateTime.Now };
+                var own = paid("calc01", 1, 10m);
+                own.Lines.Add(new MallServer.OrderLine { ProductGuid = p.Guid, Price = p.ShopPrice, BuyNumber = 2 });
+                app.Server.Store.Orders.Add(own);
+                // Five more shipped orders this month: the free-shipping vouchers cover five a month.
+                for (int i = 0; i < 5; i++)
+                {
+                    app.Server.Store.Orders.Add(paid("calc01", 1, 10m));
+                }
+                // Two members brought in, one order paid and one received: each earns the commission.
+                foreach (var (junior, status) in new[] { ("calc01_a", 1), ("calc01_b", 3) })
+                {
+                    app.AddMember(junior, "abc12345", "1390000007" + status).CommendPeople = "calc01";
+                    var order = paid(junior, status, 0m);
+                    order.Lines.Add(new MallServer.OrderLine { ProductGuid = p.Guid, Price = p.ShopPrice, BuyNumber = 1 });
+                    app.Server.Store.Orders.Add(order);
+                }
+                app.Server.Store.VipAllowances["calc01"] = new MallServer.VipAllowance { NoComfirmMoney = 200m, IsComfirmMoney = 100m };
                 MallApp.LogIn("calc01", "abc12345");
                 if (!(MallApp.Front is MainPage))
                 {
@@ -293,9 +310,12 @@ namespace MallTests
                 }
                 MallApp.Tap(MallApp.Find<View>(ViewHelper.mainview, "lbl_Cald"));
                 var page = Assert.IsType<CalPage>(MallApp.Front);
-                string saved = (p.ShopPrice * 2 * 15 / 100).ToString("0.00");
-                Assert.Equal("¥" + saved, MallApp.Find<Label>(page, "lbl_gouwu").Text);
-                Assert.Equal("¥" + saved, MallApp.Find<Label>(page, "lbl_Sum").Text);
+                decimal saved = System.Math.Round(p.ShopPrice * 2 * 15 / 100, 2);
+                decimal commission = 2 * System.Math.Round(p.ShopPrice * 15 / 100, 2);
+                Assert.Equal("¥" + saved.ToString("0.00"), MallApp.Find<Label>(page, "lbl_gouwu").Text);
+                Assert.Equal("¥" + commission.ToString("0.00"), MallApp.Find<Label>(page, "lbl_tuijian").Text);
+                Assert.Equal(("¥50.00", "¥300.00"), (MallApp.Find<Label>(page, "lbl_yunfei").Text, MallApp.Find<Label>(page, "lbl_dingzhi").Text));
+                Assert.Equal("¥" + (saved + commission + 350m).ToString("0.00"), MallApp.Find<Label>(page, "lbl_Sum").Text);
                 Assert.Equal("Hicalc01", MallApp.Find<Label>(page, "lbl_username").Text);
             }
         }
@@ -375,11 +395,15 @@ namespace MallTests
                 Assert.Equal(("free02", Charger, "赵六"), (claim.MemLoginID, claim.ProductGuid, claim.ReceiverName));
                 Assert.Equal(stock - 1, app.Server.Store.FindProduct(Charger).Skus[0].Stock);
 
+                var late = app.AddMember("free02_late", "abc12345", "13700000009");
+                (late.CommendPeople, late.LastLoginDate) = ("free02", System.DateTime.Now);
                 MallApp.OnMain(ViewHelper.ClosePage);
                 var centre = Assert.IsType<CenterFreeNaPage>(MallApp.Front);
                 MallApp.Tap(Field<Label>(centre, "lbl_jiang"));
                 var claimed = Assert.IsType<FreeActivivtyShopPage>(MallApp.Front);
-                Assert.Equal(app.Server.Store.FindProduct(Charger).Name, MallApp.Items<FreeNaProductReceive>(MallApp.Find<ListView>(claimed, "list_shop")).Single().ProductName);
+                var row = MallApp.Items<FreeNaProductReceive>(MallApp.Find<ListView>(claimed, "list_shop")).Single();
+                // 助力人数: the two helpers counted for the claim, not a helper who came later.
+                Assert.Equal((app.Server.Store.FindProduct(Charger).Name, "2"), (row.ProductName, row.Number));
             }
         }
 
@@ -388,8 +412,8 @@ namespace MallTests
         {
             using (var app = MallApp.Start())
             {
-                app.AddMember("vip06", "abc12345", "13800000076");
-                MallApp.LogIn("vip06", "abc12345");
+                app.AddMember("vip06_a", "abc12345", "13900000076").CommendPeople = "vip06";
+                VipLoggedIn(app, "vip06", 300m);
                 var centre = PersonalCentre();
 
                 MallApp.Tap(MallApp.Find<View>(centre, "Stack_VIPintersts"));
@@ -407,6 +431,10 @@ namespace MallTests
                 MallApp.Tap(MallApp.Find<View>(PersonalCentre(), "img_NoVip"));
                 var vipCentre = Assert.IsType<VipContenPage>(MallApp.Front);
                 Assert.Equal("vip06", MallApp.Find<Label>(vipCentre, "lbl_username").Text);
+                // The VIP's notes, the gift allowance, and the gift image opening the gift list.
+                Assert.Equal(("注:您已推荐1人", "注:您本月还有0张全品类优惠券", "300.0元商品"), (MallApp.Find<Label>(vipCentre, "lbl_tuijianshu").Text, MallApp.Find<Label>(vipCentre, "lbl_youhuishu").Text, MallApp.Find<Label>(vipCentre, "lbl_banmoneny").Text));
+                MallApp.Tap(MallApp.Find<View>(vipCentre, "img_500"));
+                Assert.IsType<VipTaskPage>(MallApp.Front);
                 Assert.Empty(HeadlessHost.Crashes);
             }
         }

@@ -47,7 +47,7 @@ namespace com.norvirex.mall.Helpers
 
         public static AgentListPage AgentListPage
         {
-            get { return agentListPage ?? (agentListPage = new AgentListPage()); }
+            get { return agentListPage ?? (agentListPage = new AgentListPage { PageSource = "GPS" }); }
         }
 
         /// <summary>

@@ -1,3 +1,4 @@
+// Stand-in for the Android host: the phone's network, which reaches this machine only (outside hosts go to their stand-ins).
 using System;
 using System.Collections.Generic;
 using System.Net;
