@@ -12,9 +12,8 @@
 //   RoutesVip:          VIP gift list, bag, address and confirmation; free-take
 //   RoutesCompany:      holiday gift packages for company customers
 //   RoutesDistribution: distribution shop, commissions, agent centre and membership, withdrawals, profit, bills, posters
-// Not served (404): AddHongBaoShare, AddHongBaoCash, AddHongBaoOrderByCart20180620, GetMemberVoucherInfo,
-//   pintuan/GetfictitiousUser, wxpay/WeiXinNotifyUrl.aspx, WebView pages other than AppPay.aspx (the balance pay page,
-//   RoutesOrder).
+// Not served (404): AddHongBaoShare, AddHongBaoCash, AddHongBaoOrderByCart20180620, wxpay/WeiXinNotifyUrl.aspx, WebView
+//   pages other than AppPay.aspx (the balance pay page, RoutesOrder).
 // WeChat Pay's server stand-in: stubs/Com.Tencent.MM.Sdk/WeChatPayServer.cs.
 namespace MallServer
 {

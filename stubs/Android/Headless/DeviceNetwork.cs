@@ -1,4 +1,5 @@
-// Stand-in for the Android host: the phone's network, with hosts entries for the outside services that have a stand-in here.
+// Stand-in for the Android host: the phone's network, which reaches this machine only (the mall's hosts and the outside
+// services that have a stand-in here go to it, as hosts entries would).
 using System;
 using System.Collections.Generic;
 using System.Linq;
