@@ -4,7 +4,7 @@ namespace MallServer
     /// <summary>
     /// The back office's part of the seed ("backOffice"): cross-border shops, shop discounts, and members (their log-ins
     /// are in README.md) with what no page of the app gives (a balance and pay password, vouchers, a red envelope, company-customer status, a VIP gift
-    /// allowance, an agent level, the members they brought in, collected shops) and their orders in each state, the
+    /// allowance, an agent level, the members they brought in, collected shops, a cart) and their orders in each state, the
     /// shipped ones handed to the carrier. The tests start the store without it (Load's backOffice false).
     /// </summary>
     public partial class Store
@@ -103,6 +103,11 @@ namespace MallServer
                     s.Address.MemLoginID = m.MemLoginID;
                     s.Address.IsDefault = 1;
                     Addresses.Add(s.Address);
+                }
+                foreach (string guid in s.Cart)
+                {
+                    Product p = FindProduct(guid);
+                    Cart.Add(new CartItem { Guid = System.Guid.NewGuid().ToString(), MemLoginID = m.MemLoginID, ProductGuid = p.Guid, SkuGuid = p.Skus[0].Guid, Detail = p.Skus[0].Spec, BuyNumber = 1, Added = DateTime.Now.AddMinutes(-Cart.Count) });
                 }
                 int age = s.Orders.Count;
                 foreach (SeedOrder o in s.Orders)
@@ -205,6 +210,8 @@ namespace MallServer
         /// <summary>Vouchers (Name, ConditionsMoney, ParValue, FreeFreight), valid for 30 days from the start.</summary>
         public List<Voucher> Vouchers { get; set; } = new List<Voucher>();
         public List<string> CollectedShops { get; set; } = new List<string>();
+        /// <summary>Products in the cart (their first specification, one each), some since taken off sale.</summary>
+        public List<string> Cart { get; set; } = new List<string>();
         /// <summary>The default address.</summary>
         public Address Address { get; set; }
         public List<SeedOrder> Orders { get; set; } = new List<SeedOrder>();
