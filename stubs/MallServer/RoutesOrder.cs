@@ -241,18 +241,7 @@ namespace MallServer
                 }
                 order.ShopID = p.ShopID;
                 order.ShopName = p.ShopName;
-                order.Lines.Add(new OrderLine
-                {
-                    Guid = Guid.NewGuid().ToString(),
-                    ProductGuid = p.Guid,
-                    SkuGuid = sku.Guid,
-                    Name = p.Name,
-                    Spec = Specs.Describe(sku),
-                    Image = p.OriginalImage,
-                    Price = sku.Price,
-                    MarketPrice = p.MarketPrice,
-                    BuyNumber = count
-                });
+                order.Lines.Add(OrderLine.For(p, sku, sku.Price, count));
             }
             if (order.Lines.Count == 0)
             {
@@ -352,11 +341,7 @@ namespace MallServer
             m.AdvancePayment -= total;
             foreach (Order o in orders)
             {
-                o.OderStatus = 1;
-                o.PaymentStatus = 2;
-                o.AlreadPayPrice = o.ShouldPayPrice;
-                o.PaymentName = "余额支付";
-                o.PayTime = DateTime.Now;
+                o.Pay("余额支付", DateTime.Now);
             }
             m.Score += (int)total;
             return "1";
@@ -707,11 +692,7 @@ namespace MallServer
                 {
                     foreach (Order o in orders)
                     {
-                        o.OderStatus = 1;
-                        o.PaymentStatus = 2;
-                        o.AlreadPayPrice = o.ShouldPayPrice;
-                        o.PaymentName = "微信支付";
-                        o.PayTime = DateTime.Now;
+                        o.Pay("微信支付", DateTime.Now);
                     }
                     return Results.Text("OK");
                 }

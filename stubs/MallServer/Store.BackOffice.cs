@@ -135,18 +135,7 @@ namespace MallServer
                 CreateTime = DateTime.Now.AddDays(-daysAgo)
             };
             o.TradeID = o.OrderNumber;
-            o.Lines.Add(new OrderLine
-            {
-                Guid = System.Guid.NewGuid().ToString(),
-                ProductGuid = p.Guid,
-                SkuGuid = sku.Guid,
-                Name = p.Name,
-                Spec = Specs.Describe(sku),
-                Image = p.OriginalImage,
-                Price = sku.Price,
-                MarketPrice = p.MarketPrice,
-                BuyNumber = seed.BuyNumber
-            });
+            o.Lines.Add(OrderLine.For(p, sku, sku.Price, seed.BuyNumber));
             o.ProductPrice = sku.Price * seed.BuyNumber;
             o.DispatchPrice = Dispatch(o.ProductPrice);
             o.DownMoney = DownMoney(o.ShopID, o.ProductPrice);
@@ -164,11 +153,7 @@ namespace MallServer
             {
                 return;
             }
-            o.OderStatus = 1;
-            o.PaymentStatus = 2;
-            o.AlreadPayPrice = o.ShouldPayPrice;
-            o.PaymentName = "余额支付";
-            o.PayTime = o.CreateTime.AddMinutes(5);
+            o.Pay("余额支付", o.CreateTime.AddMinutes(5));
             if (seed.State == "shipped" || seed.State == "received")
             {
                 Ship(o.OrderNumber);

@@ -100,18 +100,7 @@ namespace MallServer
                 CreateTime = DateTime.Now
             };
             order.TradeID = order.OrderNumber;
-            order.Lines.Add(new OrderLine
-            {
-                Guid = System.Guid.NewGuid().ToString(),
-                ProductGuid = p.Guid,
-                SkuGuid = sku.Guid,
-                Name = p.Name,
-                Spec = Specs.Describe(sku),
-                Image = p.OriginalImage,
-                Price = price,
-                MarketPrice = p.MarketPrice,
-                BuyNumber = 1
-            });
+            order.Lines.Add(OrderLine.For(p, sku, price, 1));
             if (team == null)
             {
                 team = new PinTuanTeam { Tid = NextId(), ProductGuid = p.Guid, Leader = m.MemLoginID, Number = offer.Number, Created = DateTime.Now };

@@ -326,6 +326,23 @@ namespace MallServer
         public decimal Price { get; set; }
         public decimal MarketPrice { get; set; }
         public int BuyNumber { get; set; }
+
+        /// <summary>A line of count items of the product's specification at this price.</summary>
+        public static OrderLine For(Product p, Sku sku, decimal price, int count)
+        {
+            return new OrderLine
+            {
+                Guid = System.Guid.NewGuid().ToString(),
+                ProductGuid = p.Guid,
+                SkuGuid = sku.Guid,
+                Name = p.Name,
+                Spec = Specs.Describe(sku),
+                Image = p.OriginalImage,
+                Price = price,
+                MarketPrice = p.MarketPrice,
+                BuyNumber = count
+            };
+        }
     }
 
     /// <summary>One order per shop; orders submitted together share a TradeID.</summary>
@@ -366,6 +383,16 @@ namespace MallServer
         public string ClientToSellerMsg { get; set; }
         public DateTime CreateTime { get; set; }
         public DateTime? PayTime { get; set; }
+
+        /// <summary>The order paid in full this way: it waits to be shipped.</summary>
+        public void Pay(string paymentName, DateTime when)
+        {
+            OderStatus = 1;
+            PaymentStatus = 2;
+            AlreadPayPrice = ShouldPayPrice;
+            PaymentName = paymentName;
+            PayTime = when;
+        }
     }
 
     public class Address
