@@ -200,6 +200,11 @@ namespace AndroidLauncher
             {
                 case Label l:
                     var text = l.Text ?? string.Concat(l.FormattedText?.Spans.Select(s => s.Text) ?? new string[0]);
+                    if (text.Length > 0 && text.All(c => c >= '\uE000' && c <= '\uF8FF'))
+                    {
+                        // An icon-font glyph: what a person sees of it is its colour.
+                        text = "icon " + l.TextColor.ToHex();
+                    }
                     return string.IsNullOrWhiteSpace(text) && !tappable ? null : label + ": " + text + (tappable ? " (tap)" : "");
                 case Button b:
                     return label + ": " + b.Text + " (tap)";
