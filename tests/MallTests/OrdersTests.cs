@@ -104,6 +104,15 @@ namespace MallTests
             return order;
         }
 
+        /// <summary>Test setup: the member with pay password 654321 and a balance of 300 (the back office's part).</summary>
+        static MallServer.Member Payer(MallApp app)
+        {
+            var member = app.AddMember(Member, Password, "13900000009");
+            member.PayPwd = MallServer.Store.HashPassword("654321");
+            member.AdvancePayment = 300;
+            return member;
+        }
+
         /// <summary>Logs in (landing on the personal centre) with the store set up by the caller.</summary>
         static PersonalPage LogIn()
         {
@@ -237,9 +246,7 @@ namespace MallTests
             using (var app = MallApp.Start())
             {
                 var store = app.Server.Store;
-                var member = app.AddMember(Member, Password, "13900000009");
-                member.PayPwd = MallServer.Store.HashPassword("654321");
-                member.AdvancePayment = 300;
+                var member = Payer(app);
                 var p = store.Products[0];
                 var stock = p.Skus[0].Stock;
                 var first = PlaceOrder(store, p, 1, 2);
@@ -291,9 +298,7 @@ namespace MallTests
             using (var app = MallApp.Start())
             {
                 var store = app.Server.Store;
-                var member = app.AddMember(Member, Password, "13900000009");
-                member.PayPwd = MallServer.Store.HashPassword("654321");
-                member.AdvancePayment = 300;
+                var member = Payer(app);
                 var order = PlaceOrder(store, store.Products[0], 1, 1);
                 var list = Open<PendingPayPage>(LogIn(), "btn_Dfk");
                 MallApp.Tap(Tappable(Card(list, order)));
