@@ -37,7 +37,8 @@ namespace MallServer
                 { "IsComfirmVip", store.Vip(m.MemLoginID).IsComfirmVip },
                 { "IsPayVip", store.AgentLevel(m.MemLoginID) > 0 ? "1" : "0" },
                 { "Ispartner", store.AgentLevel(m.MemLoginID) == 3 ? "1" : "0" },
-                { "IsRecieve", "0" },
+                // "0" while the back office's red packet waits to be claimed (AddHongBao); then the icon opens the centre.
+                { "IsRecieve", store.HongbaoToClaim.ContainsKey(m.MemLoginID) ? "0" : "1" },
                 // The VIP gift (VipContenPage's img_500) is open to a VIP with a gift allowance; others are told why not.
                 { "IsHideVipSend", store.IsVip(m.MemLoginID) && store.VipGiftMoney(m.MemLoginID) > 0 ? 0 : 1 },
                 { "IsHideTrip", 1 },

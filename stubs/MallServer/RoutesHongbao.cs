@@ -71,7 +71,7 @@ namespace MallServer
                     reason = "会员不存在";
                     return null;
                 }
-                Order order = RoutesOrder.MakeOrder(store, entry, account.MemLoginID, Enumerable.Empty<Order>(), wanted, out reason);
+                Order order = RoutesOrder.MakeOrder(store, entry, account.MemLoginID, Enumerable.Empty<Order>(), wanted, false, out reason);
                 if (order == null)
                 {
                     return null;

@@ -46,7 +46,10 @@ namespace MallServer
                 { "Name", p == null ? "" : p.Name },
                 { "BuyNumber", c.BuyNumber },
                 { "BuyPrice", sku == null ? 0m : sku.Price },
-                { "ShopPrice", p == null ? 0m : p.ShopPrice },
+                // The chosen specification's price, its member price and the tax on one item, as the cart checkout prices the line.
+                { "ShopPrice", sku == null ? 0m : sku.Price },
+                { "VipProduct", sku == null ? 0m : store.MemberPrice(p, sku.Price) },
+                { "SuiFei", p == null ? "" : p.SuiFei },
                 { "MarketPrice", p == null ? 0m : p.MarketPrice },
                 { "WdgradeCashbackP1", p == null ? 0m : p.WdgradeCashbackP1 },
                 { "OriginalImage", image },
@@ -190,11 +193,11 @@ namespace MallServer
 
         /// <summary>
         /// Makes one order for the member from an entry the app sends: its address and order number (kept when long enough
-        /// and held neither by the store nor by the earlier orders) and its lines with the store's prices and shipping,
-        /// adding each line to the stock wanted. Null and a reason when the address is incomplete or a line cannot be
-        /// bought. Takes no stock.
+        /// and held neither by the store nor by the earlier orders) and its lines with the store's prices (the member price
+        /// where memberPrice, else the specification's) and shipping, adding each line to the stock wanted. Null and a reason
+        /// when the address is incomplete or a line cannot be bought. Takes no stock.
         /// </summary>
-        internal static Order MakeOrder(Store store, JsonNode entry, string memLoginID, IEnumerable<Order> earlier, Dictionary<Sku, int> wanted, out string reason)
+        internal static Order MakeOrder(Store store, JsonNode entry, string memLoginID, IEnumerable<Order> earlier, Dictionary<Sku, int> wanted, bool memberPrice, out string reason)
         {
             reason = "";
             if (Text(entry, "Name").Length == 0 || Text(entry, "Mobile").Length == 0 || Text(entry, "Address").Length == 0)
@@ -241,7 +244,7 @@ namespace MallServer
                 }
                 order.ShopID = p.ShopID;
                 order.ShopName = p.ShopName;
-                order.Lines.Add(OrderLine.For(p, sku, sku.Price, count));
+                order.Lines.Add(OrderLine.For(p, sku, memberPrice ? store.MemberPrice(p, sku.Price) : sku.Price, count));
             }
             if (order.Lines.Count == 0)
             {
@@ -256,9 +259,11 @@ namespace MallServer
 
         /// <summary>
         /// Makes the orders the app sends (one per shop), with prices, shipping and voucher from the store, and takes the
-        /// stock. Null and a reason when any line cannot be bought; then nothing is changed.
+        /// stock. The member price is charged in the pages' 使用会员价 mode (IsMemberPrice 1), and on buying at once
+        /// (buyNow) to a store member, as the product page prices it. Null and a reason when any line cannot be bought;
+        /// then nothing is changed.
         /// </summary>
-        private static List<Order> PlaceOrders(Store store, IEnumerable<JsonNode> entries, out string reason)
+        private static List<Order> PlaceOrders(Store store, IEnumerable<JsonNode> entries, bool buyNow, out string reason)
         {
             reason = "";
             List<Order> orders = new List<Order>();
@@ -271,7 +276,8 @@ namespace MallServer
                     reason = "会员不存在";
                     return null;
                 }
-                Order order = MakeOrder(store, entry, m.MemLoginID, orders, wanted, out reason);
+                bool memberPrice = Text(entry, "IsMemberPrice") == "1" || (buyNow && store.IsVip(m.MemLoginID));
+                Order order = MakeOrder(store, entry, m.MemLoginID, orders, wanted, memberPrice, out reason);
                 if (order == null)
                 {
                     return null;
@@ -622,7 +628,7 @@ namespace MallServer
                 JsonNode body = ParseModel(ctx.Body());
                 JsonArray entries = body == null ? null : body["JsonData"] as JsonArray;
                 string reason = "";
-                List<Order> orders = entries == null ? null : PlaceOrders(store, entries, out reason);
+                List<Order> orders = entries == null ? null : PlaceOrders(store, entries, false, out reason);
                 if (orders == null)
                 {
                     Console.WriteLine("Order refused: " + (entries == null ? "not a JsonData list" : reason));
@@ -637,7 +643,7 @@ namespace MallServer
             {
                 JsonNode model = ParseModel(ctx.Body());
                 string reason = "";
-                List<Order> orders = model == null ? null : PlaceOrders(store, new[] { model }, out reason);
+                List<Order> orders = model == null ? null : PlaceOrders(store, new[] { model }, true, out reason);
                 if (orders == null)
                 {
                     Console.WriteLine("Order refused: " + (model == null ? "not an order" : reason));

@@ -40,6 +40,12 @@ namespace MallServer
             return p != null && decimal.TryParse(p.SuiFei, System.Globalization.NumberStyles.Any, System.Globalization.CultureInfo.InvariantCulture, out tax) ? tax : 0m;
         }
 
+        /// <summary>The member price of one item at this price: less the product's WdgradeCashbackP1 percent, to the fen, as the product page shows it.</summary>
+        public decimal MemberPrice(Product p, decimal price)
+        {
+            return Math.Round(price * (1 - p.WdgradeCashbackP1 / 100), 2, MidpointRounding.AwayFromZero);
+        }
+
         /// <summary>Makes the seeded members and all that the back office gave them.</summary>
         private void OpenBackOffice()
         {

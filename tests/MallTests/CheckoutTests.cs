@@ -169,32 +169,49 @@ namespace MallTests
                 member.AdvancePayment = 500;
                 GiveAddress(store, "李四");
                 var voucher = GiveVoucher(store, 50, 5);
-                var nuts = store.Products[0];
-                int stock = nuts.Skus[0].Stock;
-                PutInCart(store, nuts, 0, 1);
+                // 百味坚果 25号 大包 (34.00, its product 29.00; member price 10 % off) and 清源保护壳 21号 (99.00, tax 12.00), two shops.
+                var nuts = store.Products.Single(p => p.Name == "百味坚果 25号");
+                var shell = store.Products.Single(p => p.Name == "清源保护壳 21号");
+                int stock = nuts.Skus[1].Stock;
+                PutInCart(store, nuts, 1, 2);
+                PutInCart(store, shell, 0, 1);
 
                 var cart = OpenCartAsGuest();
                 var list = MallApp.Find<ListView>(cart, "listView");
-                TapInRow(list, MallApp.Items<ShoppingCart>(list)[0], "tap_Check");
+                foreach (var row in MallApp.Items<ShoppingCart>(list))
+                {
+                    TapInRow(list, row, "tap_Check");
+                }
                 MallApp.OnMain(() => MallApp.Find<Button>(cart, "btn_Settlement").SendClicked());
 
-                // The order page: default address, freight (under 99 pays 8), the usable voucher, the total.
+                // The order page: default address, the chosen specification's price, the tax, freight (the nuts' shop is
+                // under 99 and pays 8), the usable voucher, the total.
                 var order = Assert.IsType<OrderCarDetailPage>(MallApp.Front);
                 Assert.Equal("李四", MallApp.Find<Label>(order, "lbl_UserName").Text);
-                decimal freight = store.Dispatch(nuts.Skus[0].Price);
-                Assert.Equal(8m, freight);
-                Assert.Equal("+" + freight + "元", MallApp.Find<Label>(order, "lbl_EmsMomoney").Text);
+                Assert.Equal(34m, MallApp.Items<ShoppingCart>(MallApp.Find<ListView>(order, "list_Data")).Single(l => l.Name == nuts.Name).BuyPrice);
+                Assert.Equal("¥12.00", MallApp.Find<Label>(order, "lbl_suifei").Text);
+                Assert.Equal("+8.0元", MallApp.Find<Label>(order, "lbl_EmsMomoney").Text);
                 Assert.Equal("满" + voucher.ConditionsMoney + "减" + voucher.ParValue, MallApp.Find<Label>(order, "lbl_Favorable").Text);
-                decimal total = nuts.Skus[0].Price + freight - voucher.ParValue;
+                Assert.Equal(68m + 99m + 8m - 5m + 12m, decimal.Parse(MallApp.Find<Label>(order, "lbl_sum").Text));
+
+                // 使用会员价: the nuts at 30.60.
+                var panel = MallApp.Find<View>(order, "st_fenxiang");
+                MallApp.Tap(MallApp.Descendants(order).OfType<Label>().First(l => l.Text == "优惠方式"));
+                HeadlessHost.RunUntil(() => panel.IsVisible);
+                MallApp.Tap(MallApp.Find<View>(order, "Stack_VIP"));
+                // The page prices again once its panel has slid away.
+                HeadlessHost.RunUntil(() => !panel.IsVisible);
+                HeadlessHost.RunUntilIdle();
+                decimal total = 61.20m + 99m + 8m - 5m + 12m;
                 Assert.Equal(total, decimal.Parse(MallApp.Find<Label>(order, "lbl_sum").Text));
 
-                // Pay from the balance: submitting makes the order and asks for the pay password.
+                // Pay from the balance: submitting makes the orders at the page's prices and asks for the pay password.
                 MallApp.Tap(MallApp.Find<View>(order, "Stack_ye"));
                 MallApp.OnMain(() => MallApp.Find<Button>(order, "btn_Submit").SendClicked());
-                var made = Assert.Single(store.Orders);
-                Assert.Equal(total, made.ShouldPayPrice);
-                Assert.Equal(voucher.Guid, made.VoucherGuid);
-                Assert.Equal(stock - 1, nuts.Skus[0].Stock);
+                Assert.Equal(2, store.Orders.Count);
+                Assert.Equal(total, store.Orders.Sum(o => o.ShouldPayPrice));
+                Assert.Equal(voucher.Guid, Assert.Single(store.Orders, o => o.VoucherGuid != null).VoucherGuid);
+                Assert.Equal(stock - 2, nuts.Skus[1].Stock);
                 Assert.Empty(store.Cart);
                 Assert.True(MallApp.Find<View>(order, "Stack_YcAlipay").IsVisible);
 
@@ -203,12 +220,12 @@ namespace MallTests
                 MallApp.OnMain(() => pwd.Text = "111111");
                 MallApp.OnMain(() => pay.SendClicked());
                 Assert.Equal("密码错误", MallApp.LastToast());
-                Assert.Equal(0, made.PaymentStatus);
+                Assert.All(store.Orders, o => Assert.Equal(0, o.PaymentStatus));
 
                 MallApp.OnMain(() => pwd.Text = "654321");
                 MallApp.OnMain(() => pay.SendClicked());
                 Assert.Equal("支付成功", MallApp.LastToast());
-                Assert.Equal(2, made.PaymentStatus);
+                Assert.All(store.Orders, o => Assert.Equal(2, o.PaymentStatus));
                 Assert.Equal(500 - total, member.AdvancePayment);
                 Assert.IsType<AllOrderPage>(MallApp.Front);
                 Assert.Empty(HeadlessHost.Crashes);
@@ -222,6 +239,8 @@ namespace MallTests
             {
                 var store = app.Server.Store;
                 app.AddMember(Member, Password, "13900000001");
+                // A store member (isWDStore 1) buys at the member price.
+                store.MakeAgent(Member, 1);
                 GiveAddress(store, "李四");
                 MallApp.LogIn(Member, Password);
                 MallApp.Tap(MallApp.Find<View>(MallApp.Front, "btn_Footer_home"));
@@ -232,6 +251,7 @@ namespace MallTests
                 var product = store.FindProduct(tile.Guid.ToString());
                 var sku = product.Skus[0];
                 int stock = sku.Stock;
+                product.WdgradeCashbackP1 = 15;
                 TapInRow(homeList, tile, "TapGestureRecognizer_r");
                 var details = Assert.IsType<ProductDetailsPage>(MallApp.Front);
                 MallApp.OnMain(() => MallApp.Descendants(details).OfType<Button>().First(b => b.Text == "立即购买").SendClicked());
@@ -246,13 +266,15 @@ namespace MallTests
                 Assert.Equal("李四", MallApp.Find<Label>(order, "lbl_UserName").Text);
                 // Both of the page's address loaders show the whole address.
                 Assert.Equal("北京,北京市,东城区 人民路1号", MallApp.Find<Label>(order, "lbl_UserAddress").Text);
-                decimal freight = store.Dispatch(sku.Price);
-                Assert.Equal("+" + freight + "元", MallApp.Find<Label>(order, "lbl_EmsMomoney").Text);
-                Assert.Equal(sku.Price + freight, decimal.Parse(MallApp.Find<Label>(order, "lbl_sum").Text));
+                decimal price = Math.Round(sku.Price * 0.85m, 2, MidpointRounding.AwayFromZero);
+                decimal freight = store.Dispatch(price);
+                Assert.Equal(freight, decimal.Parse(MallApp.Find<Label>(order, "lbl_EmsMomoney").Text.Trim('+', '元')));
+                Assert.Equal(price + freight, decimal.Parse(MallApp.Find<Label>(order, "lbl_sum").Text));
 
                 // WeChat is the preselected way to pay: the order is made and the WeChat pay page shows it.
                 MallApp.OnMain(() => MallApp.Find<Button>(order, "btn_Submit").SendClicked());
                 var made = Assert.Single(store.Orders);
+                Assert.Equal(price + freight, made.ShouldPayPrice);
                 Assert.Equal(stock - 1, sku.Stock);
                 var wx = Assert.IsType<WXPayPage>(MallApp.Front);
                 Assert.Equal(made.OrderNumber, MallApp.Find<Label>(wx, "lbl_OrderNo").Text);

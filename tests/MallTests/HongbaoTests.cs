@@ -15,27 +15,30 @@ namespace MallTests
         // 悦颜糖果 27号 (first in the red-envelope area; 10 of red envelope per item) and 百味餐具 15号 (59.00, 5 per item).
         const string Candy = "5eed0000-0000-4000-8000-00000000001b";
         const string Tableware = "5eed0000-0000-4000-8000-00000000000f";
+        // 百味耳机 20号 (59.00, 5 per item, shop3).
+        const string Headphones = "5eed0000-0000-4000-8000-000000000014";
 
-        /// <summary>A member with a red-envelope balance, a pay password, money and a default address, logged in.</summary>
-        static MallApp StartLoggedIn(decimal hongbao, decimal money)
+        /// <summary>A member with a red-envelope balance (and one the back office gave, to claim), a pay password, money and a default address, logged in.</summary>
+        static MallApp StartLoggedIn(decimal hongbao, decimal money, decimal toClaim = 0)
         {
             var app = MallApp.Start();
             var member = app.AddMember(Member, "abc12345", "13800000001");
             member.PayPwd = MallServer.Store.HashPassword("123456");
             member.AdvancePayment = money;
             app.Server.Store.HongbaoOf(Member).Surplus = hongbao;
+            if (toClaim > 0)
+            {
+                app.Server.Store.HongbaoToClaim[Member] = toClaim;
+            }
             app.Server.Store.Addresses.Add(new MallServer.Address { Guid = System.Guid.NewGuid().ToString(), MemLoginID = Member, NAME = "张三", Mobile = "13800000001", AddressCode = "440106", AddressValue = "广东省,广州市,天河区", Street = "天河路1号", IsDefault = 1 });
             MallApp.LogIn(Member, "abc12345");
             return app;
         }
 
-        /// <summary>The personal centre's red-envelope icon, its "开" and "查看" buttons open the centre.</summary>
+        /// <summary>The personal centre's red-envelope icon opens the centre when there is none to claim.</summary>
         static HongbaoCenter OpenCentre()
         {
-            var personal = MallApp.Front;
-            MallApp.Tap(MallApp.Find<View>(personal, "Stack_HBicon"));
-            MallApp.OnMain(() => MallApp.Find<Button>(personal, "btn_true").SendClicked());
-            MallApp.OnMain(() => MallApp.Find<Button>(personal, "btn_look").SendClicked());
+            MallApp.Tap(MallApp.Find<View>(MallApp.Front, "Stack_HBicon"));
             return (HongbaoCenter)MallApp.Front;
         }
 
@@ -110,12 +113,17 @@ namespace MallTests
         [Fact]
         public void CentreShowsMyBalanceAndRecordAndOffersTheShare()
         {
-            using (var app = StartLoggedIn(30, 0))
+            using (var app = StartLoggedIn(30, 0, toClaim: 20))
             {
                 app.Server.Store.HongbaoOf(Member).Cmoney = 50;
-                var centre = OpenCentre();
-                Assert.Equal("¥30", MallApp.Find<Label>(centre, "lbl_hongbao").Text);
-                Assert.Equal("已赚50元", MallApp.Find<Label>(centre, "lbl_zhuanqiang").Text);
+                // The back office's red packet: the icon offers it, "开" and "查看" claim it and open the centre.
+                var personal = MallApp.Front;
+                MallApp.Tap(MallApp.Find<View>(personal, "Stack_HBicon"));
+                MallApp.OnMain(() => MallApp.Find<Button>(personal, "btn_true").SendClicked());
+                MallApp.OnMain(() => MallApp.Find<Button>(personal, "btn_look").SendClicked());
+                var centre = (HongbaoCenter)MallApp.Front;
+                Assert.Equal("¥50", MallApp.Find<Label>(centre, "lbl_hongbao").Text);
+                Assert.Equal("已赚70元", MallApp.Find<Label>(centre, "lbl_zhuanqiang").Text);
 
                 MallApp.OnMain(() => ((Button)MallApp.Find<AsNum.XFControls.Border>(centre, "xf_bro2").Content).SendClicked());
                 // The share picture is on the mall's own host, which the phone reaches as the server replacement.
@@ -125,6 +133,11 @@ namespace MallTests
                 Assert.Equal(SendMessageToWX.Req.WXSceneTimeline, moments.Scene);
                 Assert.NotEmpty(moments.Message.ThumbData);
                 Assert.DoesNotContain("微信分享异常，请稍候重试", HeadlessHost.Toasts);
+
+                // Claimed: back on the personal centre, the icon opens the centre at once.
+                MallApp.OnMain(() => centre.Navigation.PopAsync(false));
+                Assert.Same(personal, MallApp.Front);
+                Assert.NotSame(centre, OpenCentre());
                 Assert.Empty(HeadlessHost.Crashes);
             }
         }
@@ -220,18 +233,19 @@ namespace MallTests
         {
             using (var app = StartLoggedIn(30, 500))
             {
-                // 59.00 goods, 8.00 freight (under 99.00), 5.00 of red envelope.
-                var order = Settle(OpenCart(app, (Tableware, 1)));
+                app.Server.Store.ShopDiscounts["shop1"] = new MallServer.ShopDiscount { Above = 150, Off = 20 };
+                // shop3: 59.00 goods, 8.00 freight (under 99.00); shop1: 198.00 goods, 20.00 off; 5.00 + 20.00 of red envelope.
+                var order = Settle(OpenCart(app, (Headphones, 1), (Candy, 2)));
                 Assert.Equal("张三", MallApp.Find<Label>(order, "lbl_UserName").Text);
-                Assert.Equal("¥5.0", MallApp.Find<Label>(order, "lbl_Hongbao").Text);
-                Assert.Equal(62m, decimal.Parse(MallApp.Find<Label>(order, "lbl_sum").Text));
+                Assert.Equal("¥25.0", MallApp.Find<Label>(order, "lbl_Hongbao").Text);
+                Assert.Equal(220m, decimal.Parse(MallApp.Find<Label>(order, "lbl_sum").Text));
 
                 PayFromBalance(order, "123456");
-                var placed = app.Server.Store.Orders.Single();
-                Assert.Equal(62m, placed.ShouldPayPrice);
-                Assert.Equal(2, placed.PaymentStatus);
-                Assert.Equal(438m, app.Server.Store.FindMember(Member).AdvancePayment);
-                Assert.Equal(25m, app.Server.Store.HongbaoOf(Member).Surplus);
+                var placed = app.Server.Store.Orders;
+                Assert.Equal(new[] { 62m, 158m }, placed.Select(o => o.ShouldPayPrice).OrderBy(m => m));
+                Assert.All(placed, o => Assert.Equal(2, o.PaymentStatus));
+                Assert.Equal(280m, app.Server.Store.FindMember(Member).AdvancePayment);
+                Assert.Equal(5m, app.Server.Store.HongbaoOf(Member).Surplus);
                 Assert.Empty(app.Server.Store.HongbaoCart);
                 Assert.Contains("支付成功", HeadlessHost.Toasts);
 
@@ -240,7 +254,7 @@ namespace MallTests
                 {
                     MallApp.OnMain(() => MallApp.Front.Navigation.PopAsync(false));
                 }
-                Assert.Equal("¥25", MallApp.Find<Label>(MallApp.Front, "lbl_hongbao").Text);
+                Assert.Equal("¥5", MallApp.Find<Label>(MallApp.Front, "lbl_hongbao").Text);
             }
         }
 

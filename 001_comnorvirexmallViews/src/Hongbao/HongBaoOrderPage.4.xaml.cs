@@ -323,7 +323,7 @@ namespace com.norvirex.mall.Views.Hongbao
                                 totalDown += item.DownMoney;
                             }
                             lbl_EmsMomoney.Text = "+" + totalExpress + "元";
-                            cAmount = 红包袋商品总价 + totalExpress - Vouchermoeny + SuiFei - 免运费;
+                            cAmount = 红包袋商品总价 + totalExpress - totalDown - Vouchermoeny + SuiFei - 免运费;
                             lbl_sum.Text = cAmount.ToString();
                         }
                         else
