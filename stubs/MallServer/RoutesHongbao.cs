@@ -54,9 +54,10 @@ namespace MallServer
         /// <summary>
         /// Makes the red-envelope orders (one per shop entry) with the store's prices, shipping and stock; each takes the
         /// red envelope it asks for, at most FavourableHongBao per item, from the member's balance. Null and a reason when
-        /// a line cannot be bought or the red envelope asked for is more than the balance; then nothing is changed.
+        /// a line cannot be bought or the red envelope asked for is more than the balance; then nothing is changed. Buying at
+        /// once (buyNow), a store member pays the member price, as the product page prices it.
         /// </summary>
-        private static List<Order> PlaceOrders(Store store, List<(JsonNode, decimal)> entries, out string reason)
+        private static List<Order> PlaceOrders(Store store, List<(JsonNode, decimal)> entries, bool buyNow, out string reason)
         {
             reason = "";
             List<Order> orders = new List<Order>();
@@ -71,7 +72,7 @@ namespace MallServer
                     reason = "会员不存在";
                     return null;
                 }
-                Order order = RoutesOrder.MakeOrder(store, entry, account.MemLoginID, Enumerable.Empty<Order>(), wanted, false, out reason);
+                Order order = RoutesOrder.MakeOrder(store, entry, account.MemLoginID, Enumerable.Empty<Order>(), wanted, buyNow && store.IsVip(account.MemLoginID), out reason);
                 if (order == null)
                 {
                     return null;
@@ -217,7 +218,7 @@ namespace MallServer
                 JsonArray list = Parse(ctx.Body())?["JsonData"] as JsonArray;
                 List<(JsonNode, decimal)> entries = (list ?? new JsonArray()).Select(e => (e, Money(e, "FavourableHongBao"))).ToList();
                 string reason;
-                return PlaceOrders(store, entries, out reason) == null ? Result("500", ("Message", reason)) : Result("200");
+                return PlaceOrders(store, entries, false, out reason) == null ? Result("500", ("Message", reason)) : Result("200");
             });
 
             // POST model={one order, FavourableHongBao at its top}: {"result":"200"} made; "500" and a Message when refused.
@@ -228,7 +229,7 @@ namespace MallServer
                 JsonNode model = Parse(body.StartsWith("model=") ? body.Substring(6) : body) ?? Parse(ctx.Get("model"));
                 List<(JsonNode, decimal)> entries = model == null ? new List<(JsonNode, decimal)>() : new List<(JsonNode, decimal)> { (model, Money(model, "FavourableHongBao")) };
                 string reason;
-                return PlaceOrders(store, entries, out reason) == null ? Result("500", ("Message", reason)) : Result("200");
+                return PlaceOrders(store, entries, true, out reason) == null ? Result("500", ("Message", reason)) : Result("200");
             });
         }
     }

@@ -232,37 +232,47 @@ namespace MallTests
             }
         }
 
+        /// <summary>
+        /// A store member (isWDStore 1) with an address and this red-envelope balance opens the home's first product (15%
+        /// member discount, this red envelope on it), 立即购买, its first specification: the order page.
+        /// </summary>
+        static OrderNewDetilPage BuyAtOnce(MallApp app, decimal hongbao, out MallServer.Sku sku)
+        {
+            var store = app.Server.Store;
+            app.AddMember(Member, Password, "13900000001");
+            store.MakeAgent(Member, 1);
+            store.HongbaoOf(Member).Surplus = hongbao;
+            GiveAddress(store, "李四");
+            MallApp.LogIn(Member, Password);
+            MallApp.Tap(MallApp.Find<View>(MallApp.Front, "btn_Footer_home"));
+
+            var homeList = MallApp.Find<ListView>(ViewHelper.mainview, "list_Data");
+            var tile = MallApp.Items<Product>(homeList)[0];
+            var product = store.FindProduct(tile.Guid.ToString());
+            sku = product.Skus[0];
+            product.WdgradeCashbackP1 = 15;
+            store.HongbaoProducts[product.Guid] = hongbao;
+            TapInRow(homeList, tile, "TapGestureRecognizer_r");
+            var details = Assert.IsType<ProductDetailsPage>(MallApp.Front);
+            MallApp.OnMain(() => MallApp.Descendants(details).OfType<Button>().First(b => b.Text == "立即购买").SendClicked());
+            foreach (var value in sku.Spec.Split(','))
+            {
+                MallApp.Tap(MallApp.Descendants(MallApp.Find<StackLayout>(details, "Stack_Spec")).OfType<Label>()
+                    .First(l => (l.BindingContext as Specification)?.SpecValueName == value));
+            }
+            MallApp.OnMain(() => MallApp.Find<Button>(details, "btn_Submit").SendClicked());
+            return Assert.IsType<OrderNewDetilPage>(MallApp.Front);
+        }
+
         [Fact]
         public void BuyAtOnceFromProductDetailsThenPayByWeChatUnpaidAndPaid()
         {
             using (var app = MallApp.Start())
             {
                 var store = app.Server.Store;
-                app.AddMember(Member, Password, "13900000001");
-                // A store member (isWDStore 1) buys at the member price.
-                store.MakeAgent(Member, 1);
-                GiveAddress(store, "李四");
-                MallApp.LogIn(Member, Password);
-                MallApp.Tap(MallApp.Find<View>(MallApp.Front, "btn_Footer_home"));
-
-                // The home's first product: its details, 立即购买, its first specification.
-                var homeList = MallApp.Find<ListView>(ViewHelper.mainview, "list_Data");
-                var tile = MallApp.Items<Product>(homeList)[0];
-                var product = store.FindProduct(tile.Guid.ToString());
-                var sku = product.Skus[0];
+                // A store member buys at the member price.
+                var order = BuyAtOnce(app, 0, out var sku);
                 int stock = sku.Stock;
-                product.WdgradeCashbackP1 = 15;
-                TapInRow(homeList, tile, "TapGestureRecognizer_r");
-                var details = Assert.IsType<ProductDetailsPage>(MallApp.Front);
-                MallApp.OnMain(() => MallApp.Descendants(details).OfType<Button>().First(b => b.Text == "立即购买").SendClicked());
-                foreach (var value in sku.Spec.Split(','))
-                {
-                    MallApp.Tap(MallApp.Descendants(MallApp.Find<StackLayout>(details, "Stack_Spec")).OfType<Label>()
-                        .First(l => (l.BindingContext as Specification)?.SpecValueName == value));
-                }
-                MallApp.OnMain(() => MallApp.Find<Button>(details, "btn_Submit").SendClicked());
-
-                var order = Assert.IsType<OrderNewDetilPage>(MallApp.Front);
                 Assert.Equal("李四", MallApp.Find<Label>(order, "lbl_UserName").Text);
                 // Both of the page's address loaders show the whole address.
                 Assert.Equal("北京,北京市,东城区 人民路1号", MallApp.Find<Label>(order, "lbl_UserAddress").Text);
@@ -295,6 +305,28 @@ namespace MallTests
                 Assert.Equal("微信支付", made.PaymentName);
                 Assert.IsType<PendingShipmentPage>(MallApp.Front);
                 Assert.Empty(HeadlessHost.Crashes);
+            }
+        }
+
+        [Fact]
+        public void BuyAtOnceWithTheRedEnvelopeChargesWhatThePageShows()
+        {
+            using (var app = MallApp.Start())
+            {
+                var store = app.Server.Store;
+                // 使用红包: a store member's line stays at the member price, and the red envelope comes off.
+                var order = BuyAtOnce(app, 10, out var sku);
+                MallApp.Tap(MallApp.Find<View>(order, "stack_HongbaoDetil"));
+                MallApp.Tap(MallApp.Find<View>(order, "Stack_Hongbao"));
+                decimal price = Math.Round(sku.Price * 0.85m, 2, MidpointRounding.AwayFromZero);
+                decimal hongbao = Math.Min(10, Math.Round(sku.Price * 0.10m, 2, MidpointRounding.AwayFromZero));
+                decimal total = decimal.Parse(MallApp.Find<Label>(order, "lbl_sum").Text);
+                Assert.Equal(price + store.Dispatch(price) - hongbao, total);
+
+                MallApp.OnMain(() => MallApp.Find<Button>(order, "btn_Submit").SendClicked());
+                Assert.IsType<WXPayPage>(MallApp.Front);
+                Assert.Equal(total, Assert.Single(store.Orders).ShouldPayPrice);
+                Assert.Equal(10 - hongbao, store.HongbaoOf(Member).Surplus);
             }
         }
 
