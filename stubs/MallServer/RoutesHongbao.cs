@@ -72,7 +72,7 @@ namespace MallServer
                     reason = "会员不存在";
                     return null;
                 }
-                Order order = RoutesOrder.MakeOrder(store, entry, account.MemLoginID, Enumerable.Empty<Order>(), wanted, buyNow && store.IsVip(account.MemLoginID), out reason);
+                Order order = RoutesOrder.MakeOrder(store, entry, account.MemLoginID, orders, wanted, buyNow && store.IsVip(account.MemLoginID), out reason);
                 if (order == null)
                 {
                     return null;
@@ -101,6 +101,10 @@ namespace MallServer
                     p.Skus.First(s => s.Guid == line.SkuGuid).Stock -= line.BuyNumber;
                     p.SaleNumber += line.BuyNumber;
                     store.HongbaoCart.RemoveAll(c => c.MemLoginID == order.MemLoginID && c.SkuGuid == line.SkuGuid);
+                }
+                foreach (Voucher v in store.Vouchers.Where(v => v.Guid == order.FreeFreightGuid))
+                {
+                    v.Used = true;
                 }
                 account.Surplus -= used[order];
                 store.HongbaoOrders[order.Guid] = used[order];

@@ -194,8 +194,9 @@ namespace MallServer
         /// <summary>
         /// Makes one order for the member from an entry the app sends: its address and order number (kept when long enough
         /// and held neither by the store nor by the earlier orders) and its lines with the store's prices (the member price
-        /// where memberPrice, else the specification's) and shipping, adding each line to the stock wanted. Null and a reason
-        /// when the address is incomplete or a line cannot be bought. Takes no stock.
+        /// where memberPrice, else the specification's) and shipping (paid by a free-freight voucher where the page chose one
+        /// and the earlier orders hold none of them), adding each line to the stock wanted. Null and a reason when the address
+        /// is incomplete or a line cannot be bought. Takes no stock.
         /// </summary>
         internal static Order MakeOrder(Store store, JsonNode entry, string memLoginID, IEnumerable<Order> earlier, Dictionary<Sku, int> wanted, bool memberPrice, out string reason)
         {
@@ -253,6 +254,13 @@ namespace MallServer
             }
             order.ProductPrice = order.Lines.Sum(l => l.Price * l.BuyNumber);
             order.DispatchPrice = store.Dispatch(order.ProductPrice);
+            // The shipping is paid by a free-freight voucher, one an order, where the page chose one.
+            Voucher free = FreeFreightVouchers(store, memLoginID).FirstOrDefault(v => !earlier.Any(o => o.FreeFreightGuid == v.Guid));
+            if (Text(entry, "IsFreefreightVoucher") == "1" && order.DispatchPrice > 0 && free != null)
+            {
+                order.FreeFreightGuid = free.Guid;
+                order.DispatchPrice = 0;
+            }
             order.InvoiceTax = order.Lines.Sum(l => store.Tax(store.FindProduct(l.ProductGuid)) * l.BuyNumber);
             return order;
         }
@@ -288,14 +296,7 @@ namespace MallServer
                     order.VoucherGuid = voucher.Guid;
                     order.VoucherMoney = voucher.ParValue;
                 }
-                // The shop's discount, and the shipping paid by a free-freight voucher where the page chose one.
                 order.DownMoney = store.DownMoney(order.ShopID, order.ProductPrice);
-                Voucher free = FreeFreightVouchers(store, m.MemLoginID).FirstOrDefault(v => !orders.Any(o => o.FreeFreightGuid == v.Guid));
-                if (Text(entry, "IsFreefreightVoucher") == "1" && order.DispatchPrice > 0 && free != null)
-                {
-                    order.FreeFreightGuid = free.Guid;
-                    order.DispatchPrice = 0;
-                }
                 order.ShouldPayPrice = Math.Max(0, order.ProductPrice + order.DispatchPrice + order.InvoiceTax - order.VoucherMoney - order.DownMoney);
                 orders.Add(order);
             }

@@ -314,19 +314,23 @@ namespace MallTests
             using (var app = MallApp.Start())
             {
                 var store = app.Server.Store;
-                // 使用红包: a store member's line stays at the member price, and the red envelope comes off.
+                // 使用红包: a store member's line stays at the member price, the red envelope comes off and a free-freight
+                // voucher pays the shipping.
+                var freeFreight = GiveVoucher(store, 0, 8);
+                freeFreight.FreeFreight = true;
                 var order = BuyAtOnce(app, 10, out var sku);
                 MallApp.Tap(MallApp.Find<View>(order, "stack_HongbaoDetil"));
                 MallApp.Tap(MallApp.Find<View>(order, "Stack_Hongbao"));
                 decimal price = Math.Round(sku.Price * 0.85m, 2, MidpointRounding.AwayFromZero);
                 decimal hongbao = Math.Min(10, Math.Round(sku.Price * 0.10m, 2, MidpointRounding.AwayFromZero));
                 decimal total = decimal.Parse(MallApp.Find<Label>(order, "lbl_sum").Text);
-                Assert.Equal(price + store.Dispatch(price) - hongbao, total);
+                Assert.Equal(price - hongbao, total);
 
                 MallApp.OnMain(() => MallApp.Find<Button>(order, "btn_Submit").SendClicked());
                 Assert.IsType<WXPayPage>(MallApp.Front);
                 Assert.Equal(total, Assert.Single(store.Orders).ShouldPayPrice);
                 Assert.Equal(10 - hongbao, store.HongbaoOf(Member).Surplus);
+                Assert.True(freeFreight.Used);
             }
         }
 
