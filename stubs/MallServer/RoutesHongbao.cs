@@ -28,6 +28,15 @@ namespace MallServer
             return decimal.TryParse(Text(node, name), System.Globalization.NumberStyles.Any, System.Globalization.CultureInfo.InvariantCulture, out value) ? value : 0m;
         }
 
+        /// <summary>Whether the entry's first line is priced at its specification's member price.</summary>
+        private static bool SentMemberPrice(Store store, JsonNode entry)
+        {
+            JsonNode line = (entry["ProductList"] as JsonArray)?.FirstOrDefault();
+            Product p = store.FindProduct(Text(line, "ProductGuid"));
+            Sku sku = p == null ? null : Specs.Find(p, Text(line, "SpecificationValue"));
+            return sku != null && Money(line, "BuyPrice") == store.MemberPrice(p, sku.Price);
+        }
+
         /// <summary>A red-envelope cart line as the app's HongBaoCart model reads it.</summary>
         private static Dictionary<string, object> CartJson(HttpContext ctx, Store store, CartItem c)
         {
@@ -55,7 +64,8 @@ namespace MallServer
         /// Makes the red-envelope orders (one per shop entry) with the store's prices, shipping and stock; each takes the
         /// red envelope it asks for, at most FavourableHongBao per item, from the member's balance. Null and a reason when
         /// a line cannot be bought or the red envelope asked for is more than the balance; then nothing is changed. Buying at
-        /// once (buyNow), a store member pays the member price, as the product page prices it.
+        /// once (buyNow), the product page prices a store member's line at the member price and the red-envelope page at
+        /// the specification's price: a store member pays the member price when the page sent it.
         /// </summary>
         private static List<Order> PlaceOrders(Store store, List<(JsonNode, decimal)> entries, bool buyNow, out string reason)
         {
@@ -72,7 +82,7 @@ namespace MallServer
                     reason = "会员不存在";
                     return null;
                 }
-                Order order = RoutesOrder.MakeOrder(store, entry, account.MemLoginID, orders, wanted, buyNow && store.IsVip(account.MemLoginID), out reason);
+                Order order = RoutesOrder.MakeOrder(store, entry, account.MemLoginID, orders, wanted, buyNow && store.IsVip(account.MemLoginID) && SentMemberPrice(store, entry), out reason);
                 if (order == null)
                 {
                     return null;

@@ -208,6 +208,27 @@ namespace MallTests
         }
 
         [Fact]
+        public void BuyAtOnceFromTheDetailsTakesTheSpecificationsPriceLessTheRedEnvelope()
+        {
+            using (var app = StartLoggedIn(30, 0))
+            {
+                // A store member: this page prices the line at the specification's price (99.00, no shipping) all the same.
+                app.Server.Store.MakeAgent(Member, 1);
+                var detail = OpenFirstProduct();
+                MallApp.OnMain(() => MallApp.Find<Button>(detail, "btn_Buy").SendClicked());
+                MallApp.Tap(MallApp.Find<StackLayout>(detail, "Stack_Spec").Children.OfType<StackLayout>()
+                    .SelectMany(s => s.Children.OfType<AsNum.XFControls.Border>()).First().Content);
+                MallApp.OnMain(() => MallApp.Find<Button>(detail, "btn_Submit").SendClicked());
+                var order = (HongBaoOrderPage)MallApp.Front;
+                Assert.Equal(89m, decimal.Parse(MallApp.Find<Label>(order, "lbl_sum").Text));
+
+                MallApp.OnMain(() => MallApp.Find<Button>(order, "btn_Submit").SendClicked());
+                Assert.Equal(89m, app.Server.Store.Orders.Single().ShouldPayPrice);
+                Assert.Equal(20m, app.Server.Store.HongbaoOf(Member).Surplus);
+            }
+        }
+
+        [Fact]
         public void CartChangesACountAndDeletesALine()
         {
             using (var app = StartLoggedIn(0, 0))
