@@ -41,7 +41,7 @@ namespace Com.Tencent.MM.Sdk.Openapi
     /// <summary>
     /// What the stand-in's WeChat does with each request, and what it was asked. WeChat answers by starting the
     /// app's own &lt;package&gt;.wxapi.WXEntryActivity (sign-in, sharing) or .wxapi.WXPayEntryActivity (payment).
-    /// Sign-in and sharing are answered "user cancelled". Payment is a billing service: it answers "user cancelled"
+    /// Sharing is answered as sent; sign-in is answered "user cancelled". Payment is a billing service: it answers "user cancelled"
     /// (unpaid) unless a test's own call to <see cref="AnswerNextPay"/> says otherwise.
     /// </summary>
     public static class WXStandIn
@@ -82,7 +82,7 @@ namespace Com.Tencent.MM.Sdk.Openapi
                 {
                     return payAnswers.Dequeue();
                 }
-                return ErrCode.ErrUserCancel;
+                return req.Type == ConstantsAPI.CommandSendmessageToWx ? ErrCode.ErrOk : ErrCode.ErrUserCancel;
             }
         }
     }

@@ -25,7 +25,8 @@ namespace MallServer
                 { "Unit", p.Unit },
                 { "Weight", p.Weight },
                 { "Instruction", p.Instruction },
-                { "FavourableHongBao", ctx.RequestServices.GetRequiredService<Store>().HongbaoFor(p) }
+                // The red envelope one item may use at the product's own price (the product page's answer gives the rate).
+                { "FavourableHongBao", ctx.RequestServices.GetRequiredService<Store>().HongbaoFor(p, p.ShopPrice) }
             };
         }
 

@@ -259,18 +259,24 @@ namespace MallServer
                 return Req.Json(Catalogue.SortedPage(ctx, store, found, 10));
             });
 
-            // One product: {"ProductInfo":{...}}; "404" for an unknown guid.
-            Func<HttpContext, Store, string, IResult> detail = (ctx, store, guid) =>
+            // One product: {"ProductInfo":{...}}; "404" for an unknown guid. The product page (product0626) reads
+            // FavourableHongBao as the red-envelope rate in percent; the other pages read it as an amount per item.
+            Func<HttpContext, Store, string, bool, IResult> detail = (ctx, store, guid, rate) =>
             {
                 Product p = store.FindProduct(guid);
                 if (p == null)
                 {
                     return Return("404");
                 }
-                return Req.Json(new Dictionary<string, object> { { "return", "200" }, { "ProductInfo", ProductDetail(ctx, store, p) } });
+                Dictionary<string, object> info = ProductDetail(ctx, store, p);
+                if (rate)
+                {
+                    info["FavourableHongBao"] = store.HongbaoRate(p);
+                }
+                return Req.Json(new Dictionary<string, object> { { "return", "200" }, { "ProductInfo", info } });
             };
-            app.MapGet("/product0626/{guid}", detail);
-            app.MapGet("/product/{guid:guid}", (HttpContext ctx, Store store, Guid guid) => detail(ctx, store, guid.ToString()));
+            app.MapGet("/product0626/{guid}", (HttpContext ctx, Store store, string guid) => detail(ctx, store, guid, true));
+            app.MapGet("/product/{guid:guid}", (HttpContext ctx, Store store, Guid guid) => detail(ctx, store, guid.ToString(), false));
 
             // Whether member prices are shown: {"IsPrice":"1"} while any product has a member discount.
             app.MapGet("/IsLine", (Store store) =>

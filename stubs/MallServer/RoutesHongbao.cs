@@ -54,20 +54,21 @@ namespace MallServer
                 { "ShopMemloginid", p == null ? "" : p.ShopID },
                 { "ShopPrice", price },
                 { "BuyPrice", price },
-                { "FavourableHongBao", store.HongbaoFor(p) },
+                { "FavourableHongBao", store.HongbaoFor(p, price) },
                 { "RepertoryCount", sku == null ? 0 : sku.Stock },
                 { "BuyNumber", c.BuyNumber }
             };
         }
 
         /// <summary>
-        /// Makes the red-envelope orders (one per shop entry) with the store's prices, shipping and stock; each takes the
-        /// red envelope it asks for, at most FavourableHongBao per item, from the member's balance. Null and a reason when
-        /// a line cannot be bought or the red envelope asked for is more than the balance; then nothing is changed. Buying at
+        /// Makes the red-envelope orders (one per shop entry) with the store's prices, shipping, voucher and stock, and takes
+        /// their lines out of the cart they came from; each takes the red envelope it asks for, at most the red envelope
+        /// each item may use at its specification's price, from the member's balance. Null and a reason when a line cannot
+        /// be bought or the red envelope asked for is more than the balance; then nothing is changed. Buying at
         /// once (buyNow), the product page prices a store member's line at the member price and the red-envelope page at
         /// the specification's price: a store member pays the member price when the page sent it.
         /// </summary>
-        private static List<Order> PlaceOrders(Store store, List<(JsonNode, decimal)> entries, bool buyNow, out string reason)
+        private static List<Order> PlaceOrders(Store store, List<(JsonNode, decimal)> entries, bool buyNow, List<CartItem> cart, out string reason)
         {
             reason = "";
             List<Order> orders = new List<Order>();
@@ -87,10 +88,10 @@ namespace MallServer
                 {
                     return null;
                 }
-                decimal most = order.Lines.Sum(l => store.HongbaoFor(store.FindProduct(l.ProductGuid)) * l.BuyNumber);
+                decimal most = order.Lines.Sum(l => store.HongbaoFor(store.FindProduct(l.ProductGuid), store.FindSku(l.SkuGuid).Item2.Price) * l.BuyNumber);
                 used[order] = Math.Min(Math.Max(hongbao, 0m), most);
                 order.DownMoney = store.DownMoney(order.ShopID, order.ProductPrice);
-                order.ShouldPayPrice = Math.Max(0, order.ProductPrice + order.DispatchPrice + order.InvoiceTax - order.DownMoney - used[order]);
+                order.ShouldPayPrice = Math.Max(0, order.ProductPrice + order.DispatchPrice + order.InvoiceTax - order.VoucherMoney - order.DownMoney - used[order]);
                 orders.Add(order);
             }
             if (orders.Count == 0)
@@ -110,9 +111,9 @@ namespace MallServer
                     Product p = store.FindProduct(line.ProductGuid);
                     p.Skus.First(s => s.Guid == line.SkuGuid).Stock -= line.BuyNumber;
                     p.SaleNumber += line.BuyNumber;
-                    store.HongbaoCart.RemoveAll(c => c.MemLoginID == order.MemLoginID && c.SkuGuid == line.SkuGuid);
+                    cart.RemoveAll(c => c.MemLoginID == order.MemLoginID && c.SkuGuid == line.SkuGuid);
                 }
-                foreach (Voucher v in store.Vouchers.Where(v => v.Guid == order.FreeFreightGuid))
+                foreach (Voucher v in store.Vouchers.Where(v => v.Guid == order.VoucherGuid || v.Guid == order.FreeFreightGuid))
                 {
                     v.Used = true;
                 }
@@ -155,8 +156,9 @@ namespace MallServer
                 return Result("200", ("Data", data));
             });
 
-            // Where the member stands with withdrawing: "400" nothing left (spend it on goods), "202" a share comes
-            // before withdrawing, "500" and a Message for an unknown member.
+            // Where the member stands with withdrawing: "201" and a Message while a withdrawal is under way, "400" nothing
+            // left (spend it on goods), "202" a share comes before withdrawing, "200" shared (it can be withdrawn), "500" and
+            // a Message for an unknown member.
             app.MapGet("/GetHongBaoShareByMemloginid0511", (HttpContext ctx, Store store) =>
             {
                 HongbaoAccount account = store.HongbaoOf(ctx.Get("memloginid"));
@@ -164,7 +166,52 @@ namespace MallServer
                 {
                     return Result("500", ("Message", "请先登录"));
                 }
-                return Result(account.Surplus > 0 ? "202" : "400", ("Message", ""));
+                if (account.Withdrawing > 0)
+                {
+                    return Result("201", ("Message", "红包提现 ¥" + Req.Money(account.Withdrawing) + " 正在处理中"));
+                }
+                return Result(account.Surplus <= 0 ? "400" : account.Shared ? "200" : "202", ("Message", ""));
+            });
+
+            // ?memloginid: the share to Moments that comes before withdrawing: "200" and a Message recorded; "400" nothing to
+            // withdraw, "500" an unknown member, each with a Message.
+            app.MapGet("/AddHongBaoShare", (HttpContext ctx, Store store) =>
+            {
+                HongbaoAccount account = store.HongbaoOf(ctx.Get("memloginid"));
+                if (account == null)
+                {
+                    return Result("500", ("Message", "请先登录"));
+                }
+                if (account.Surplus <= 0)
+                {
+                    return Result("400", ("Message", "没有可提现的红包"));
+                }
+                account.Shared = true;
+                return Result("200", ("Message", "分享成功，现在可以提现了"));
+            });
+
+            // ?memloginid: withdraws the red-envelope balance: "200" and a Message naming the amount, now a withdrawal under
+            // way; "202" no share yet, "400" nothing to withdraw, "500" an unknown member, each with a Message.
+            app.MapGet("/AddHongBaoCash", (HttpContext ctx, Store store) =>
+            {
+                HongbaoAccount account = store.HongbaoOf(ctx.Get("memloginid"));
+                if (account == null)
+                {
+                    return Result("500", ("Message", "请先登录"));
+                }
+                if (account.Surplus <= 0)
+                {
+                    return Result("400", ("Message", "没有可提现的红包"));
+                }
+                if (!account.Shared)
+                {
+                    return Result("202", ("Message", "请分享到朋友圈后再提现"));
+                }
+                decimal money = account.Surplus;
+                account.Withdrawing += money;
+                account.Surplus = 0;
+                account.Shared = false;
+                return Result("200", ("Message", "已申请提现 ¥" + Req.Money(money) + "，请等待处理"));
             });
 
             // POST ProductGuid, BuyNumber, MemLoginID, SpecificationValue ("name,valueId|..."), ...: {"return":"200"} added,
@@ -232,7 +279,18 @@ namespace MallServer
                 JsonArray list = Parse(ctx.Body())?["JsonData"] as JsonArray;
                 List<(JsonNode, decimal)> entries = (list ?? new JsonArray()).Select(e => (e, Money(e, "FavourableHongBao"))).ToList();
                 string reason;
-                return PlaceOrders(store, entries, false, out reason) == null ? Result("500", ("Message", reason)) : Result("200");
+                return PlaceOrders(store, entries, false, store.HongbaoCart, out reason) == null ? Result("500", ("Message", reason)) : Result("200");
+            });
+
+            // The shopping cart's checkout in 使用红包 mode: POST {"JsonData":[one order per shop, each with its FavourableHongBao]}:
+            // {"result":"200"} made (the lines leave the shopping cart, the red envelope leaves the balance); "500" and a Message
+            // when refused.
+            app.MapPost("/AddHongBaoOrderByCart20180620", (HttpContext ctx, Store store) =>
+            {
+                JsonArray list = Parse(ctx.Body())?["JsonData"] as JsonArray;
+                List<(JsonNode, decimal)> entries = (list ?? new JsonArray()).Select(e => (e, Money(e, "FavourableHongBao"))).ToList();
+                string reason;
+                return PlaceOrders(store, entries, false, store.Cart, out reason) == null ? Result("500", ("Message", reason)) : Result("200");
             });
 
             // POST model={one order, FavourableHongBao at its top}: {"result":"200"} made; "500" and a Message when refused.
@@ -243,7 +301,7 @@ namespace MallServer
                 JsonNode model = Parse(body.StartsWith("model=") ? body.Substring(6) : body) ?? Parse(ctx.Get("model"));
                 List<(JsonNode, decimal)> entries = model == null ? new List<(JsonNode, decimal)>() : new List<(JsonNode, decimal)> { (model, Money(model, "FavourableHongBao")) };
                 string reason;
-                return PlaceOrders(store, entries, true, out reason) == null ? Result("500", ("Message", reason)) : Result("200");
+                return PlaceOrders(store, entries, true, store.HongbaoCart, out reason) == null ? Result("500", ("Message", reason)) : Result("200");
             });
         }
     }

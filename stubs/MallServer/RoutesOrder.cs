@@ -52,6 +52,8 @@ namespace MallServer
                 { "SuiFei", p == null ? "" : p.SuiFei },
                 { "MarketPrice", p == null ? 0m : p.MarketPrice },
                 { "WdgradeCashbackP1", p == null ? 0m : p.WdgradeCashbackP1 },
+                // The red envelope one item may use, which the checkout's 使用红包 hands out per line.
+                { "FavourableHongBao", sku == null ? 0m : store.HongbaoFor(p, sku.Price) },
                 { "OriginalImage", image },
                 { "OriginalImge", image },
                 { "RepertoryCount", sku == null ? 0 : sku.Stock },
@@ -194,9 +196,10 @@ namespace MallServer
         /// <summary>
         /// Makes one order for the member from an entry the app sends: its address and order number (kept when long enough
         /// and held neither by the store nor by the earlier orders) and its lines with the store's prices (the member price
-        /// where memberPrice, else the specification's) and shipping (paid by a free-freight voucher where the page chose one
-        /// and the earlier orders hold none of them), adding each line to the stock wanted. Null and a reason when the address
-        /// is incomplete or a line cannot be bought. Takes no stock.
+        /// where memberPrice, else the specification's), shipping (paid by a free-freight voucher where the page chose one
+        /// and the earlier orders hold none of them) and the voucher the page chose (where the goods reach its condition and
+        /// no earlier order holds it), adding each line to the stock wanted. Null and a reason when the address is incomplete
+        /// or a line cannot be bought. Takes no stock.
         /// </summary>
         internal static Order MakeOrder(Store store, JsonNode entry, string memLoginID, IEnumerable<Order> earlier, Dictionary<Sku, int> wanted, bool memberPrice, out string reason)
         {
@@ -261,6 +264,12 @@ namespace MallServer
                 order.FreeFreightGuid = free.Guid;
                 order.DispatchPrice = 0;
             }
+            Voucher voucher = Usable(store, memLoginID, order.ProductPrice).FirstOrDefault(v => Same(v.Guid, Text(entry, "VoucherGuid")));
+            if (voucher != null && !earlier.Any(o => o.VoucherGuid == voucher.Guid))
+            {
+                order.VoucherGuid = voucher.Guid;
+                order.VoucherMoney = voucher.ParValue;
+            }
             order.InvoiceTax = order.Lines.Sum(l => store.Tax(store.FindProduct(l.ProductGuid)) * l.BuyNumber);
             return order;
         }
@@ -289,12 +298,6 @@ namespace MallServer
                 if (order == null)
                 {
                     return null;
-                }
-                Voucher voucher = Usable(store, m.MemLoginID, order.ProductPrice).FirstOrDefault(v => Same(v.Guid, Text(entry, "VoucherGuid")));
-                if (voucher != null && !orders.Any(o => o.VoucherGuid == voucher.Guid))
-                {
-                    order.VoucherGuid = voucher.Guid;
-                    order.VoucherMoney = voucher.ParValue;
                 }
                 order.DownMoney = store.DownMoney(order.ShopID, order.ProductPrice);
                 order.ShouldPayPrice = Math.Max(0, order.ProductPrice + order.DispatchPrice + order.InvoiceTax - order.VoucherMoney - order.DownMoney);

@@ -7,7 +7,7 @@ namespace MallServer
     /// </summary>
     public partial class Store
     {
-        /// <summary>How much red envelope one item of a product may use, by product guid (seed "hongbaoProducts").</summary>
+        /// <summary>The percentage of an item's price that red envelope may pay, by product guid (seed "hongbaoProducts").</summary>
         public Dictionary<string, decimal> HongbaoProducts { get; set; } = new Dictionary<string, decimal>();
 
         public Dictionary<string, HongbaoAccount> HongbaoAccounts { get; } = new Dictionary<string, HongbaoAccount>(StringComparer.OrdinalIgnoreCase);
@@ -32,11 +32,17 @@ namespace MallServer
             return account;
         }
 
-        /// <summary>The red envelope one item of the product may use (0 for a product that takes none).</summary>
-        public decimal HongbaoFor(Product p)
+        /// <summary>The percentage of an item's price that red envelope may pay (0 for a product that takes none).</summary>
+        public decimal HongbaoRate(Product p)
         {
             decimal value;
             return p != null && HongbaoProducts.TryGetValue(p.Guid, out value) ? value : 0m;
+        }
+
+        /// <summary>The red envelope one item at this price may use: price × rate / 100, rounded to 2 places as the product page rounds it.</summary>
+        public decimal HongbaoFor(Product p, decimal price)
+        {
+            return Math.Round(price - price * (1 - HongbaoRate(p) / 100), 2);
         }
 
         /// <summary>The red envelope an order used (0 for an order paid without one).</summary>
@@ -56,5 +62,9 @@ namespace MallServer
         public decimal Cmoney { get; set; }
         /// <summary>The member's share code, carried as CommendPeople in the shared address.</summary>
         public string HongBaoPwd { get; set; }
+        /// <summary>Whether the member has shared to Moments since the last withdrawal (a share comes before withdrawing).</summary>
+        public bool Shared { get; set; }
+        /// <summary>The red envelope taken out as a withdrawal that is under way.</summary>
+        public decimal Withdrawing { get; set; }
     }
 }

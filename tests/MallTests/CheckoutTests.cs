@@ -169,6 +169,8 @@ namespace MallTests
                 member.AdvancePayment = 500;
                 GiveAddress(store, "李四");
                 var voucher = GiveVoucher(store, 50, 5);
+                var freeFreight = GiveVoucher(store, 0, 8);
+                freeFreight.FreeFreight = true;
                 // 百味坚果 25号 大包 (34.00, its product 29.00; member price 10 % off) and 清源保护壳 21号 (99.00, tax 12.00), two shops.
                 var nuts = store.Products.Single(p => p.Name == "百味坚果 25号");
                 var shell = store.Products.Single(p => p.Name == "清源保护壳 21号");
@@ -194,7 +196,7 @@ namespace MallTests
                 Assert.Equal("满" + voucher.ConditionsMoney + "减" + voucher.ParValue, MallApp.Find<Label>(order, "lbl_Favorable").Text);
                 Assert.Equal(68m + 99m + 8m - 5m + 12m, decimal.Parse(MallApp.Find<Label>(order, "lbl_sum").Text));
 
-                // 使用会员价: the nuts at 30.60.
+                // 使用会员价: the nuts at 30.60, and the free-freight voucher pays the nuts' shop's freight.
                 var panel = MallApp.Find<View>(order, "st_fenxiang");
                 MallApp.Tap(MallApp.Descendants(order).OfType<Label>().First(l => l.Text == "优惠方式"));
                 HeadlessHost.RunUntil(() => panel.IsVisible);
@@ -202,7 +204,8 @@ namespace MallTests
                 // The page prices again once its panel has slid away.
                 HeadlessHost.RunUntil(() => !panel.IsVisible);
                 HeadlessHost.RunUntilIdle();
-                decimal total = 61.20m + 99m + 8m - 5m + 12m;
+                Assert.Equal("免运费券减8.0元", MallApp.Find<Label>(order, "lbl_Yunfei").Text);
+                decimal total = 61.20m + 99m - 5m + 12m;
                 Assert.Equal(total, decimal.Parse(MallApp.Find<Label>(order, "lbl_sum").Text));
 
                 // Pay from the balance: submitting makes the orders at the page's prices and asks for the pay password.
@@ -211,6 +214,7 @@ namespace MallTests
                 Assert.Equal(2, store.Orders.Count);
                 Assert.Equal(total, store.Orders.Sum(o => o.ShouldPayPrice));
                 Assert.Equal(voucher.Guid, Assert.Single(store.Orders, o => o.VoucherGuid != null).VoucherGuid);
+                Assert.Equal(freeFreight.Guid, Assert.Single(store.Orders, o => o.FreeFreightGuid != null).FreeFreightGuid);
                 Assert.Equal(stock - 2, nuts.Skus[1].Stock);
                 Assert.Empty(store.Cart);
                 Assert.True(MallApp.Find<View>(order, "Stack_YcAlipay").IsVisible);
@@ -228,15 +232,50 @@ namespace MallTests
                 Assert.All(store.Orders, o => Assert.Equal(2, o.PaymentStatus));
                 Assert.Equal(500 - total, member.AdvancePayment);
                 Assert.IsType<AllOrderPage>(MallApp.Front);
+
+                // 使用红包 from the cart: the shell may use 10 % of its 99.00 from the red-envelope balance, and a new voucher.
+                store.HongbaoOf(Member).Surplus = 50;
+                store.HongbaoProducts[shell.Guid] = 10;
+                var second = GiveVoucher(store, 50, 5);
+                PutInCart(store, shell, 0, 1);
+                MallApp.OnMain(() => ViewHelper.AppNavigationPage.Navigation.PopToRootAsync(false));
+                MallApp.Tap(MallApp.Find<View>(MallApp.Home(), "btn_Footer_cart"));
+                cart = Assert.IsType<CartPage>(MallApp.Front);
+                list = MallApp.Find<ListView>(cart, "listView");
+                TapInRow(list, MallApp.Items<ShoppingCart>(list).Single(), "tap_Check");
+                MallApp.OnMain(() => MallApp.Find<Button>(cart, "btn_Settlement").SendClicked());
+                order = Assert.IsType<OrderCarDetailPage>(MallApp.Front);
+                panel = MallApp.Find<View>(order, "st_fenxiang");
+                MallApp.Tap(MallApp.Descendants(order).OfType<Label>().First(l => l.Text == "优惠方式"));
+                HeadlessHost.RunUntil(() => panel.IsVisible);
+                MallApp.Tap(MallApp.Find<View>(order, "Stack_Hongbao"));
+                HeadlessHost.RunUntil(() => !panel.IsVisible);
+                HeadlessHost.RunUntilIdle();
+                Assert.Equal("¥9.9", MallApp.Find<Label>(order, "lbl_HonongBao").Text);
+                decimal redTotal = 99m - 5m + 12m - 9.90m;
+                Assert.Equal(redTotal, decimal.Parse(MallApp.Find<Label>(order, "lbl_sum").Text));
+
+                MallApp.Tap(MallApp.Find<View>(order, "Stack_ye"));
+                MallApp.OnMain(() => MallApp.Find<Button>(order, "btn_Submit").SendClicked());
+                var red = Assert.Single(store.Orders.Skip(2));
+                Assert.Equal(redTotal, red.ShouldPayPrice);
+                Assert.Equal(second.Guid, red.VoucherGuid);
+                Assert.Equal(40.10m, store.HongbaoOf(Member).Surplus);
+                Assert.Empty(store.Cart);
+                MallApp.OnMain(() => MallApp.Find<Entry>(order, "ety_Pwd").Text = "654321");
+                MallApp.OnMain(() => MallApp.Descendants(MallApp.Find<View>(order, "Stack_YcAlipay")).OfType<Button>().Single().SendClicked());
+                Assert.Equal(2, red.PaymentStatus);
+                Assert.Equal(500 - total - redTotal, member.AdvancePayment);
                 Assert.Empty(HeadlessHost.Crashes);
             }
         }
 
         /// <summary>
         /// A store member (isWDStore 1) with an address and this red-envelope balance opens the home's first product (15%
-        /// member discount, this red envelope on it), 立即购买, its first specification: the order page.
+        /// member discount, red envelope on 10 % of the price), 立即购买, its first specification (at this price, where one is
+        /// given): the order page.
         /// </summary>
-        static OrderNewDetilPage BuyAtOnce(MallApp app, decimal hongbao, out MallServer.Sku sku)
+        static OrderNewDetilPage BuyAtOnce(MallApp app, decimal hongbao, out MallServer.Sku sku, decimal price = 0)
         {
             var store = app.Server.Store;
             app.AddMember(Member, Password, "13900000001");
@@ -250,8 +289,9 @@ namespace MallTests
             var tile = MallApp.Items<Product>(homeList)[0];
             var product = store.FindProduct(tile.Guid.ToString());
             sku = product.Skus[0];
+            sku.Price = price > 0 ? price : sku.Price;
             product.WdgradeCashbackP1 = 15;
-            store.HongbaoProducts[product.Guid] = hongbao;
+            store.HongbaoProducts[product.Guid] = 10;
             TapInRow(homeList, tile, "TapGestureRecognizer_r");
             var details = Assert.IsType<ProductDetailsPage>(MallApp.Front);
             MallApp.OnMain(() => MallApp.Descendants(details).OfType<Button>().First(b => b.Text == "立即购买").SendClicked());
@@ -314,22 +354,22 @@ namespace MallTests
             using (var app = MallApp.Start())
             {
                 var store = app.Server.Store;
-                // 使用红包: a store member's line stays at the member price, the red envelope comes off and a free-freight
-                // voucher pays the shipping.
+                // 使用红包: a store member's line stays at the member price, the red envelope (10 % of a specification above
+                // 100.00) comes off and a free-freight voucher pays the shipping.
                 var freeFreight = GiveVoucher(store, 0, 8);
                 freeFreight.FreeFreight = true;
-                var order = BuyAtOnce(app, 10, out var sku);
+                var order = BuyAtOnce(app, 50, out var sku, 110);
                 MallApp.Tap(MallApp.Find<View>(order, "stack_HongbaoDetil"));
                 MallApp.Tap(MallApp.Find<View>(order, "Stack_Hongbao"));
                 decimal price = Math.Round(sku.Price * 0.85m, 2, MidpointRounding.AwayFromZero);
-                decimal hongbao = Math.Min(10, Math.Round(sku.Price * 0.10m, 2, MidpointRounding.AwayFromZero));
+                decimal hongbao = Math.Round(sku.Price * 0.10m, 2);
                 decimal total = decimal.Parse(MallApp.Find<Label>(order, "lbl_sum").Text);
                 Assert.Equal(price - hongbao, total);
 
                 MallApp.OnMain(() => MallApp.Find<Button>(order, "btn_Submit").SendClicked());
                 Assert.IsType<WXPayPage>(MallApp.Front);
                 Assert.Equal(total, Assert.Single(store.Orders).ShouldPayPrice);
-                Assert.Equal(10 - hongbao, store.HongbaoOf(Member).Surplus);
+                Assert.Equal(50 - hongbao, store.HongbaoOf(Member).Surplus);
                 Assert.True(freeFreight.Used);
             }
         }

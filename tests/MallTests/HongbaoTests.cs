@@ -12,10 +12,10 @@ namespace MallTests
     public class HongbaoTests
     {
         const string Member = "zhangsan";
-        // 悦颜糖果 27号 (first in the red-envelope area; 10 of red envelope per item) and 百味餐具 15号 (59.00, 5 per item).
+        // 悦颜糖果 27号 (first in the red-envelope area, 99.00; red envelope may pay 10 % of an item) and 百味餐具 15号 (59.00, 5 %).
         const string Candy = "5eed0000-0000-4000-8000-00000000001b";
         const string Tableware = "5eed0000-0000-4000-8000-00000000000f";
-        // 百味耳机 20号 (59.00, 5 per item, shop3).
+        // 百味耳机 20号 (59.00, 5 %, shop3).
         const string Headphones = "5eed0000-0000-4000-8000-000000000014";
 
         /// <summary>A member with a red-envelope balance (and one the back office gave, to claim), a pay password, money and a default address, logged in.</summary>
@@ -110,6 +110,16 @@ namespace MallTests
             MallApp.OnMain(() => MallApp.Find<StackLayout>(order, "Stack_YcAlipay").Children.OfType<Button>().Single().SendClicked());
         }
 
+        /// <summary>提现, then the prompt's 去分享 and 朋友圈: WeChat answers the share as sent.</summary>
+        static void WithdrawThroughAShare(HongbaoCenter centre)
+        {
+            MallApp.OnMain(() => MallApp.Find<Button>(centre, "Btn_tixiang").SendClicked());
+            Assert.Equal("请分享到朋友圈后再提现", MallApp.Find<Label>(centre, "lbl_Message").Text);
+            MallApp.Tap(MallApp.Find<View>(centre, "lbl_qufenxiang"));
+            MallApp.Tap(MallApp.Find<View>(centre, "Stack_WXQ"));
+            HeadlessHost.RunUntilIdle();
+        }
+
         [Fact]
         public void CentreShowsMyBalanceAndRecordAndOffersTheShare()
         {
@@ -134,10 +144,26 @@ namespace MallTests
                 Assert.NotEmpty(moments.Message.ThumbData);
                 Assert.DoesNotContain("微信分享异常，请稍候重试", HeadlessHost.Toasts);
 
-                // Claimed: back on the personal centre, the icon opens the centre at once.
+                // Withdrawing: a share to Moments comes first.
+                var account = app.Server.Store.HongbaoOf(Member);
+                WithdrawThroughAShare(centre);
+                Assert.Equal("分享成功，现在可以提现了", MallApp.Find<Label>(centre, "lbl_Message").Text);
+                Assert.True(account.Shared);
+
+                // Claimed: back on the personal centre, the icon opens the centre at once. Shared, the next share withdraws.
                 MallApp.OnMain(() => centre.Navigation.PopAsync(false));
                 Assert.Same(personal, MallApp.Front);
-                Assert.NotSame(centre, OpenCentre());
+                centre = OpenCentre();
+                WithdrawThroughAShare(centre);
+                Assert.Equal("已申请提现 ¥50.00，请等待处理", MallApp.Find<Label>(centre, "lbl_Message").Text);
+                Assert.Equal("¥0", MallApp.Find<Label>(centre, "lbl_hongbao").Text);
+                Assert.Equal(50m, account.Withdrawing);
+
+                // The centre shows the withdrawal under way.
+                MallApp.OnMain(() => centre.Navigation.PopAsync(false));
+                centre = OpenCentre();
+                Assert.True(MallApp.Find<View>(centre, "stack_kanliucheng").IsVisible);
+                Assert.Equal("红包提现 ¥50.00 正在处理中", MallApp.Find<Label>(centre, "lbl_liuchengMessage").Text);
                 Assert.Empty(HeadlessHost.Crashes);
             }
         }
@@ -150,8 +176,8 @@ namespace MallTests
                 var area = OpenArea();
                 int products = app.Server.Store.Products.Count(p => p.WdgradeCashbackP1 > 0);
                 Assert.Equal(9, MallApp.Items<Product>(area, "list_Data").Count);
-                // Each card shows its product's red envelope (the candy's 10).
-                Assert.Equal("¥10.00", MallApp.Items<Product>(area, "list_Data")[0].Honbao);
+                // Each card shows its product's red envelope (10 % of the candy's 99.00).
+                Assert.Equal("¥9.90", MallApp.Items<Product>(area, "list_Data")[0].Honbao);
                 for (int i = 0; i < 3; i++)
                 {
                     var rows = MallApp.Items<Product>(area, "list_Data");
@@ -220,11 +246,11 @@ namespace MallTests
                     .SelectMany(s => s.Children.OfType<AsNum.XFControls.Border>()).First().Content);
                 MallApp.OnMain(() => MallApp.Find<Button>(detail, "btn_Submit").SendClicked());
                 var order = (HongBaoOrderPage)MallApp.Front;
-                Assert.Equal(89m, decimal.Parse(MallApp.Find<Label>(order, "lbl_sum").Text));
+                Assert.Equal(89.10m, decimal.Parse(MallApp.Find<Label>(order, "lbl_sum").Text));
 
                 MallApp.OnMain(() => MallApp.Find<Button>(order, "btn_Submit").SendClicked());
-                Assert.Equal(89m, app.Server.Store.Orders.Single().ShouldPayPrice);
-                Assert.Equal(20m, app.Server.Store.HongbaoOf(Member).Surplus);
+                Assert.Equal(89.10m, app.Server.Store.Orders.Single().ShouldPayPrice);
+                Assert.Equal(20.10m, app.Server.Store.HongbaoOf(Member).Surplus);
             }
         }
 
@@ -255,18 +281,18 @@ namespace MallTests
             using (var app = StartLoggedIn(30, 500))
             {
                 app.Server.Store.ShopDiscounts["shop1"] = new MallServer.ShopDiscount { Above = 150, Off = 20 };
-                // shop3: 59.00 goods, 8.00 freight (under 99.00); shop1: 198.00 goods, 20.00 off; 5.00 + 20.00 of red envelope.
+                // shop3: 59.00 goods, 8.00 freight (under 99.00); shop1: 198.00 goods, 20.00 off; 2.95 + 19.80 of red envelope.
                 var order = Settle(OpenCart(app, (Headphones, 1), (Candy, 2)));
                 Assert.Equal("张三", MallApp.Find<Label>(order, "lbl_UserName").Text);
-                Assert.Equal("¥25.0", MallApp.Find<Label>(order, "lbl_Hongbao").Text);
-                Assert.Equal(220m, decimal.Parse(MallApp.Find<Label>(order, "lbl_sum").Text));
+                Assert.Equal("¥22.75", MallApp.Find<Label>(order, "lbl_Hongbao").Text);
+                Assert.Equal(222.25m, decimal.Parse(MallApp.Find<Label>(order, "lbl_sum").Text));
 
                 PayFromBalance(order, "123456");
                 var placed = app.Server.Store.Orders;
-                Assert.Equal(new[] { 62m, 158m }, placed.Select(o => o.ShouldPayPrice).OrderBy(m => m));
+                Assert.Equal(new[] { 64.05m, 158.20m }, placed.Select(o => o.ShouldPayPrice).OrderBy(m => m));
                 Assert.All(placed, o => Assert.Equal(2, o.PaymentStatus));
-                Assert.Equal(280m, app.Server.Store.FindMember(Member).AdvancePayment);
-                Assert.Equal(5m, app.Server.Store.HongbaoOf(Member).Surplus);
+                Assert.Equal(277.75m, app.Server.Store.FindMember(Member).AdvancePayment);
+                Assert.Equal(7.25m, app.Server.Store.HongbaoOf(Member).Surplus);
                 Assert.Empty(app.Server.Store.HongbaoCart);
                 Assert.Contains("支付成功", HeadlessHost.Toasts);
 
@@ -275,7 +301,7 @@ namespace MallTests
                 {
                     MallApp.OnMain(() => MallApp.Front.Navigation.PopAsync(false));
                 }
-                Assert.Equal("¥5", MallApp.Find<Label>(MallApp.Front, "lbl_hongbao").Text);
+                Assert.Equal("¥7.25", MallApp.Find<Label>(MallApp.Front, "lbl_hongbao").Text);
             }
         }
 

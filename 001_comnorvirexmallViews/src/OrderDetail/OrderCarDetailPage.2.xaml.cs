@@ -390,19 +390,19 @@ namespace com.norvirex.mall.Views.OrderDetail
                     {
                         if (!string.IsNullOrEmpty(使用免运费的店铺))
                         {
-                            使用免运费的店铺 = 使用免运费的店铺.Substring(0, (使用免运费的店铺.Length) - 1);
+                            if (使用免运费的店铺.EndsWith(","))
+                            {
+                                使用免运费的店铺 = 使用免运费的店铺.Substring(0, (使用免运费的店铺.Length) - 1);
+                            }
                             var s = 使用免运费的店铺.Split(',');
 
+                            IsFreefreightVoucher = 0;
                             for (var i = 0; i < s.Length; i++)
                             {
                                 //店铺包含这个还要价免用券折扣
                                 if (item.Key.Equals(s[i]))
                                 {
                                     IsFreefreightVoucher = 1;
-                                }
-                                else
-                                {
-                                    IsFreefreightVoucher = 0;
                                 }
                             }
                         }
