@@ -125,6 +125,17 @@ namespace MallServer
             return orders;
         }
 
+        /// <summary>The member's account when it has red envelope to withdraw; else null and the refusal: "500" an unknown member, "400" nothing to withdraw.</summary>
+        private static IResult Withdrawable(HttpContext ctx, Store store, out HongbaoAccount account)
+        {
+            account = store.HongbaoOf(ctx.Get("memloginid"));
+            if (account == null)
+            {
+                return Result("500", ("Message", "请先登录"));
+            }
+            return account.Surplus <= 0 ? Result("400", ("Message", "没有可提现的红包")) : null;
+        }
+
         private static JsonNode Parse(string text)
         {
             try
@@ -177,14 +188,11 @@ namespace MallServer
             // withdraw, "500" an unknown member, each with a Message.
             app.MapGet("/AddHongBaoShare", (HttpContext ctx, Store store) =>
             {
-                HongbaoAccount account = store.HongbaoOf(ctx.Get("memloginid"));
-                if (account == null)
+                HongbaoAccount account;
+                IResult refused = Withdrawable(ctx, store, out account);
+                if (refused != null)
                 {
-                    return Result("500", ("Message", "请先登录"));
-                }
-                if (account.Surplus <= 0)
-                {
-                    return Result("400", ("Message", "没有可提现的红包"));
+                    return refused;
                 }
                 account.Shared = true;
                 return Result("200", ("Message", "分享成功，现在可以提现了"));
@@ -194,14 +202,11 @@ namespace MallServer
             // way; "202" no share yet, "400" nothing to withdraw, "500" an unknown member, each with a Message.
             app.MapGet("/AddHongBaoCash", (HttpContext ctx, Store store) =>
             {
-                HongbaoAccount account = store.HongbaoOf(ctx.Get("memloginid"));
-                if (account == null)
+                HongbaoAccount account;
+                IResult refused = Withdrawable(ctx, store, out account);
+                if (refused != null)
                 {
-                    return Result("500", ("Message", "请先登录"));
-                }
-                if (account.Surplus <= 0)
-                {
-                    return Result("400", ("Message", "没有可提现的红包"));
+                    return refused;
                 }
                 if (!account.Shared)
                 {

@@ -97,6 +97,17 @@ namespace MallTests
             });
         }
 
+        /// <summary>优惠方式, then one of its choices; the page prices again once its panel has slid away.</summary>
+        static void ChooseOffer(OrderCarDetailPage order, string choice)
+        {
+            var panel = MallApp.Find<View>(order, "st_fenxiang");
+            MallApp.Tap(MallApp.Descendants(order).OfType<Label>().First(l => l.Text == "优惠方式"));
+            HeadlessHost.RunUntil(() => panel.IsVisible);
+            MallApp.Tap(MallApp.Find<View>(order, choice));
+            HeadlessHost.RunUntil(() => !panel.IsVisible);
+            HeadlessHost.RunUntilIdle();
+        }
+
         /// <summary>A guest taps the footer's cart, is sent to log in, and lands on the cart.</summary>
         static CartPage OpenCartAsGuest()
         {
@@ -197,13 +208,7 @@ namespace MallTests
                 Assert.Equal(68m + 99m + 8m - 5m + 12m, decimal.Parse(MallApp.Find<Label>(order, "lbl_sum").Text));
 
                 // 使用会员价: the nuts at 30.60, and the free-freight voucher pays the nuts' shop's freight.
-                var panel = MallApp.Find<View>(order, "st_fenxiang");
-                MallApp.Tap(MallApp.Descendants(order).OfType<Label>().First(l => l.Text == "优惠方式"));
-                HeadlessHost.RunUntil(() => panel.IsVisible);
-                MallApp.Tap(MallApp.Find<View>(order, "Stack_VIP"));
-                // The page prices again once its panel has slid away.
-                HeadlessHost.RunUntil(() => !panel.IsVisible);
-                HeadlessHost.RunUntilIdle();
+                ChooseOffer(order, "Stack_VIP");
                 Assert.Equal("免运费券减8.0元", MallApp.Find<Label>(order, "lbl_Yunfei").Text);
                 decimal total = 61.20m + 99m - 5m + 12m;
                 Assert.Equal(total, decimal.Parse(MallApp.Find<Label>(order, "lbl_sum").Text));
@@ -245,12 +250,7 @@ namespace MallTests
                 TapInRow(list, MallApp.Items<ShoppingCart>(list).Single(), "tap_Check");
                 MallApp.OnMain(() => MallApp.Find<Button>(cart, "btn_Settlement").SendClicked());
                 order = Assert.IsType<OrderCarDetailPage>(MallApp.Front);
-                panel = MallApp.Find<View>(order, "st_fenxiang");
-                MallApp.Tap(MallApp.Descendants(order).OfType<Label>().First(l => l.Text == "优惠方式"));
-                HeadlessHost.RunUntil(() => panel.IsVisible);
-                MallApp.Tap(MallApp.Find<View>(order, "Stack_Hongbao"));
-                HeadlessHost.RunUntil(() => !panel.IsVisible);
-                HeadlessHost.RunUntilIdle();
+                ChooseOffer(order, "Stack_Hongbao");
                 Assert.Equal("¥9.9", MallApp.Find<Label>(order, "lbl_HonongBao").Text);
                 decimal redTotal = 99m - 5m + 12m - 9.90m;
                 Assert.Equal(redTotal, decimal.Parse(MallApp.Find<Label>(order, "lbl_sum").Text));
