@@ -76,6 +76,7 @@ namespace com.norvirex.mall.Views
             string idd = e.Url.ToString();
             if (idd.Contains("?norvirex="))
             {
+                e.Cancel = true;
                 string[] strr = idd.Split('=');
                 // A separate if, not part of the else-if chain; no later key equals "url", so only
                 // one page opens.
@@ -260,6 +261,8 @@ namespace com.norvirex.mall.Views
         /// </summary>
         private void Web_view_Navigated(object sender, WebNavigatedEventArgs e)
         {
+            if (e.Result == WebNavigationResult.Cancel)
+                return;
             try
             {
                 string idd = e.Url.ToString();
