@@ -375,6 +375,11 @@ namespace com.norvirex.mall.Views.Category
                 }
                 catch
                 {
+                    loading = false;
+                    Device.BeginInvokeOnMainThread(() =>
+                    {
+                        Stack_Loading.IsVisible = false;
+                    });
                 }
             });
             NetHelper.GetStringByUrl(url, t);
