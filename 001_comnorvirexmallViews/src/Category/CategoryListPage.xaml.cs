@@ -46,6 +46,10 @@ namespace com.norvirex.mall.Views.Category
         /// </summary>
         private bool loading;
         /// <summary>
+        /// 当前请求序号
+        /// </summary>
+        private int loadVersion;
+        /// <summary>
         /// 条件
         /// </summary>
         private string conditions = "modifytime";
@@ -326,11 +330,13 @@ namespace com.norvirex.mall.Views.Category
         /// <param name="isASC">是否ASC</param>
         private void LoadData(int pIndex, string conditions, bool sort, bool isASC)
         {
-            // Only one request runs at a time. Every completion path and the Cancel handler reset
-            // loading, so a failure does not block later loads.
-            if (loading)
+            // Only one paging request runs at a time; a new first-page load supersedes a pending
+            // one. Every completion path and the Cancel handler reset loading, so a failure does
+            // not block later loads.
+            if (loading && !isASC)
                 return;
             loading = true;
+            var version = ++loadVersion;
             var msg = new AsyncMsg();
             string url = string.Empty;
             // Title and text are reset on each load, because the vip branch overwrites the title
@@ -411,6 +417,8 @@ namespace com.norvirex.mall.Views.Category
             Device.BeginInvokeOnMainThread(() => { Stack_Loading.IsVisible = true; });
             msg.Completion += (obj, ee) =>
             {
+                if (version != loadVersion)
+                    return;
                 try
                 {
                     List<Product> prodata = new List<Product>();
@@ -561,11 +569,17 @@ namespace com.norvirex.mall.Views.Category
                     });
                     loading = false;
                 }
-                catch { loading = false; }
+                catch
+                {
+                    loading = false;
+                    Device.BeginInvokeOnMainThread(() => { Stack_Loading.IsVisible = false; });
+                }
             };
             // On cancel the list is replaced by the error view, whatever page was being loaded.
             msg.Cancel += (obj, ee) =>
             {
+                if (version != loadVersion)
+                    return;
                 Device.BeginInvokeOnMainThread(() =>
                 {
                     list_Data.IsVisible = false;
