@@ -44,6 +44,7 @@ namespace com.norvirex.mall.Views.Category
 		/// 保证只获取一次数据
 		/// </summary>
 		bool loadLocker = true;
+		int level2Request;
 
 		/// <summary>
 		/// Gates the footer tabs: a tap clears it so that repeated taps cannot open several pages,
@@ -111,12 +112,11 @@ namespace com.norvirex.mall.Views.Category
 			{
 				Stack_Content.IsVisible = true;
 				Stack_NoNetwork.IsVisible = false;
-				// The first-level categories are requested only on the first appearance with a
-				// network; later appearances reuse what is already shown.
+				// The first-level categories are requested on each appearance with a network until
+				// a load succeeds; later appearances reuse what is already shown.
 				if (loadLocker)
 				{
 					Load_LevelData();
-					loadLocker = false;
 				}
 			}
 			else
@@ -151,6 +151,7 @@ namespace com.norvirex.mall.Views.Category
 							// loaded, so the right-hand side has content before any tap.
 							list[0].bColor = Color.FromHex("#f2f2f2");
 							Level1Data = list;
+							loadLocker = false;
 
 							Load_Level2Data(list[0].ID);
 						}
@@ -173,6 +174,7 @@ namespace com.norvirex.mall.Views.Category
 		/// </summary>
 		private void Load_Level2Data(int cateID)
 		{
+			int requestId = ++level2Request;
 			Stack_contents.Children.Clear();
 			GroupedView.IsVisible = false;
 			vStack.IsVisible = true;
@@ -313,8 +315,22 @@ namespace com.norvirex.mall.Views.Category
 						}
 						Device.BeginInvokeOnMainThread(() =>
 						{
+							if (requestId != level2Request)
+							{
+								return;
+							}
 							Stack_contents.Children.Add(stackLayout);
 							Stack_Loading.IsVisible = false;
+						});
+					}
+					else
+					{
+						Device.BeginInvokeOnMainThread(() =>
+						{
+							if (requestId == level2Request)
+							{
+								Stack_Loading.IsVisible = false;
+							}
 						});
 					}
 
