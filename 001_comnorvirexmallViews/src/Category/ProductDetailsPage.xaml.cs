@@ -137,6 +137,10 @@ namespace com.norvirex.mall.Views.Category
                     Device.BeginInvokeOnMainThread(() =>
                     {
                         ihud.Show_Toast("亲，超出库存咯");
+                        if (Convert.ToInt32(count) > 0)
+                        {
+                            ety_number.Text = Convert.ToInt32(count).ToString();
+                        }
                     });
                     return;
                 }
@@ -172,7 +176,7 @@ namespace com.norvirex.mall.Views.Category
             // The detail web view slides in only when the scroll offset is 40 to 60 points from
             // the bottom (after a 20-point shift). The IsShowWeb flag stops this from firing again
             // while the offset stays in that band.
-            if (img.Length > 0 && e.ScrollY - 20 > conHeight - thisHeight - 40 && e.ScrollY - 20 < conHeight - thisHeight - 20)
+            if (img != null && img.Length > 0 && e.ScrollY - 20 > conHeight - thisHeight - 40 && e.ScrollY - 20 < conHeight - thisHeight - 20)
             {
 
                 if (!IsShowWeb)
@@ -284,7 +288,8 @@ namespace com.norvirex.mall.Views.Category
             }
             string MemLoginID = LoginClass.Login_MemLoginID;
             string Product_jia = LoginClass.Product_Qty;
-            if (Convert.ToInt32(Product_jia) > Convert.ToInt32(count))
+            int qtyValue;
+            if (!int.TryParse(Product_jia, out qtyValue) || qtyValue > Convert.ToInt32(count))
             {
                 Device.BeginInvokeOnMainThread(() =>
                 {
@@ -347,7 +352,7 @@ namespace com.norvirex.mall.Views.Category
                 });
 
             };
-            string postdata = $"MemLoginID={LoginClass.Login_MemLoginID}&ProductGuid={LoginClass.Product_Guid}&BuyNumber={LoginClass.Product_Qty}&BuyPrice={LoginClass.Product_Price}&ExtensionAttriutes=&SpecificationName={LoginClass.SpecificationName.Trim()}&SpecificationValue={LoginClass.Product_Spec.Trim()}&OriginalImge={LoginClass.Product_img}&RawPrice={ShopMoneny}";
+            string postdata = $"MemLoginID={LoginClass.Login_MemLoginID}&ProductGuid={LoginClass.Product_Guid}&BuyNumber={LoginClass.Product_Qty}&BuyPrice={LoginClass.Product_Price}&ExtensionAttriutes=&SpecificationName={Uri.EscapeDataString(LoginClass.SpecificationName.Trim())}&SpecificationValue={Uri.EscapeDataString(LoginClass.Product_Spec.Trim())}&OriginalImge={LoginClass.Product_img}&RawPrice={ShopMoneny}";
             NetHelper.Post_FormData(url, postdata, AM);
         }
 
@@ -405,8 +410,9 @@ namespace com.norvirex.mall.Views.Category
             }
             // The order page opens only for a quantity between 1 and the stock; anything else
             // returns silently, with no toast.
-            if (Convert.ToInt32(LoginClass.Product_Qty) >= 1 &&
-                Convert.ToInt32(LoginClass.Product_Qty) <= Convert.ToInt32(count))
+            int qtyValue;
+            if (int.TryParse(LoginClass.Product_Qty, out qtyValue) && qtyValue >= 1 &&
+                qtyValue <= Convert.ToInt32(count))
             {
                 Models.ShoppingCart SC = new Models.ShoppingCart();
                 SC.BuyNumber = Convert.ToInt32(LoginClass.Product_Qty);
@@ -559,11 +565,17 @@ namespace com.norvirex.mall.Views.Category
                 }
                 // Plus is greyed out when the quantity reaches stock. It only increments while the
                 // quantity is below count, which defaults to "0" when stock is unknown.
-                if (Convert.ToInt32(ety_number.Text) == Convert.ToInt32(count))
+                int boxQty;
+                if (!int.TryParse(ety_number.Text, out boxQty))
+                {
+                    ihud.Show_Toast("抱歉，我们只认识数字哦");
+                    return;
+                }
+                if (boxQty == Convert.ToInt32(count))
                 {
                     img_addnumber.TextColor = Color.FromHex("#e4e4e4");
                 }
-                if (Convert.ToInt32(ety_number.Text) < Convert.ToInt32(count))
+                if (boxQty < Convert.ToInt32(count))
                 {
                     if (string.IsNullOrEmpty(LoginClass.Product_Qty))
                     {
@@ -596,7 +608,13 @@ namespace com.norvirex.mall.Views.Category
                 {
                     count = "0";
                 }
-                if (Convert.ToInt32(ety_number.Text) > 1)
+                int boxQty;
+                if (!int.TryParse(ety_number.Text, out boxQty))
+                {
+                    ihud.Show_Toast("抱歉，我们只认识数字哦");
+                    return;
+                }
+                if (boxQty > 1)
                 {
                     if (string.IsNullOrEmpty(LoginClass.Product_Qty))
                     {
@@ -1167,13 +1185,13 @@ namespace com.norvirex.mall.Views.Category
                                                                         {
                                                                             lbl_Style.Text = lbl_Style.Text.Replace("请选择" + spec.SpecName, spec.SpecValueName);
                                                                             specname = specname.Replace("请选择" + spec.SpecName, spec.SpecValueName);
-                                                                            this.Specvalueid = this.Specvalueid.Replace(spec.SpecName, spec.SpecValueid.ToString());
+                                                                            this.Specvalueid = ReplaceListItem(this.Specvalueid, spec.SpecName, spec.SpecValueid.ToString());
                                                                         }
                                                                         else
                                                                         {
                                                                             lbl_Style.Text = lbl_Style.Text.Replace(cool.topTap, spec.SpecValueName);
-                                                                            this.Specvalueid = this.Specvalueid.Replace(cool.topSpcid, spec.SpecValueid.ToString());
-                                                                            specname = specname.Replace(cool.topTap, spec.SpecValueName);
+                                                                            this.Specvalueid = ReplaceListItem(this.Specvalueid, cool.topSpcid, spec.SpecValueid.ToString());
+                                                                            specname = ReplaceListItem(specname, cool.topTap, spec.SpecValueName);
                                                                         }
 
                                                                         if (string.IsNullOrEmpty(this.Specvalueid))
@@ -1235,8 +1253,8 @@ namespace com.norvirex.mall.Views.Category
                                                                         // back, which keeps submit disabled until the group
                                                                         // is chosen again.
                                                                         lbl_Style.Text = lbl_Style.Text.Replace(cool.topTap, "请选择" + spec.SpecName);
-                                                                        this.Specvalueid = this.Specvalueid.Replace(cool.topSpcid, spec.SpecName);
-                                                                        specname = specname.Replace(cool.topTap, "请选择" + spec.SpecName);
+                                                                        this.Specvalueid = ReplaceListItem(this.Specvalueid, cool.topSpcid, spec.SpecName);
+                                                                        specname = ReplaceListItem(specname, cool.topTap, "请选择" + spec.SpecName);
                                                                         产品规格点击规则(SpecValueid, SpecID, "", "disabled", spec.SpecName);
 
 
@@ -1318,6 +1336,11 @@ namespace com.norvirex.mall.Views.Category
         /// <summary>
         /// 查询库存及价格
         /// </summary>
+        private static string ReplaceListItem(string list, string oldItem, string newItem)
+        {
+            return ("," + list).Replace("," + oldItem + ",", "," + newItem + ",").Substring(1);
+        }
+
         private void 查询库存及价格(string specname1, string Specvalueid1)
         {
             if (lbl_Style.Text.Contains("请选择"))
@@ -1376,6 +1399,8 @@ namespace com.norvirex.mall.Views.Category
                             // amount are worked out from it.
                             if (specNew.GoodsPrice.Equals(decimal.Zero))
                             {
+                                ShopMoneny = product.ShopPrice;
+                                Vipproduct = Convert.ToDecimal(product.ShopPrice) * (1 - Convert.ToDecimal(LoginClass.WdgradeCashbackP1) / 100);
                                 lbl_Price.Text = "¥" + ShopMoneny.ToString("0.00");
                                 lbl_vipprice.Text = "会员价:¥" + (ShopMoneny * (1 - Convert.ToDecimal(LoginClass.WdgradeCashbackP1) / 100)).ToString("0.00");
                                 product.HongBaoMoneny = (Convert.ToDecimal(ShopMoneny) * (1 - Convert.ToDecimal(LoginClass.HongBaobili) / 100));
@@ -1924,7 +1949,7 @@ namespace com.norvirex.mall.Views.Category
                 Scroll_Details.IsVisible = false;
                 Web_Detil.IsVisible = true;
 
-                if (img.Length < 1)
+                if (img == null || img.Length < 1)
                 {
                     var ww = new HtmlWebViewSource()
                     {
