@@ -698,7 +698,7 @@ namespace com.norvirex.mall.Views.Category
 
                 // Example: when the first page's last row appears, QICount goes to 1 and page 2 is
                 // requested.
-                QICount += 1;
+                QICount = requestPara.PageIndex;
 				var requestmodel = new VipListModel { PageIndex = QICount + 1, PageSize = ConfigManager.PageSize};
 				requestPara = requestmodel;
 				LoadHttpData(requestmodel);
