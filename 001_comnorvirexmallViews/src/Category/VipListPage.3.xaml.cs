@@ -346,19 +346,19 @@ namespace com.norvirex.mall.Views.Category
                         UserId = System.Convert.ToString(Models.CELL.Instence.Extend.GetValue(Setting.SettingCacheKeys.UserInfo))
                     });
                     
-                    // Each row shows two products, so only a successful response whose list length
-                    // is even gets built into rows. Any other outcome, including a null response
-                    // or a status other than "true", clears the list in the else branch.
-                    if (r != null && r.stuts == "true" && r.data.List.Length % 2 == 0)
+                    // Each row shows two products; with an odd count the last row has only a left
+                    // product. A null response or a status other than "true" clears the list in
+                    // the else branch.
+                    if (r != null && r.stuts == "true")
                     {
                         List<myGoodsObj> MyShopCar = new List<myGoodsObj>();
 
-                        // Steps by two and reads List[i] and List[i + 1], so each row needs a
-                        // pair. The even-length check above keeps i + 1 inside the array: with 6
-                        // products, i takes 0, 2 and 4, giving 3 rows, and the last row reads
-                        // index 5.
+                        // Steps by two and reads List[i] and List[i + 1] when it exists: with 5
+                        // products, i takes 0, 2 and 4, giving 3 rows, and the last row's right
+                        // cell is hidden.
                         for (int i = 0; i < r.data.List.Length; i = i + 2)
                         {
+                            var right = i + 1 < r.data.List.Length ? r.data.List[i + 1] : null;
                             // One myGoodsObj is one list row. The unsuffixed properties feed the
                             // left cell and the "1" properties feed the right cell, matching the
                             // bindings set in the template.
@@ -371,12 +371,12 @@ namespace com.norvirex.mall.Views.Category
                                 vipMoneny = String.Format("会员价  {0}元",r.data.List[i].VipPrice),
                                 myproduct = r.data.List[i],
 
-                                State1 = r.data.List[i+1].proStates,
-                                Name1 = r.data.List[i + 1].ProductName,
-                                OriginalImage1 = r.data.List[i+1].ProductImg,
-                                ShopPricemoneny1 = String.Format("门店价  {0}元", r.data.List[i+1].ShopPrice),
-                                vipMoneny1 = String.Format("会员价  {0}元", r.data.List[i+1].VipPrice),
-                                myproduct1 = r.data.List[i+1]
+                                State1 = right != null ? right.proStates : bool.FalseString,
+                                Name1 = right != null ? right.ProductName : null,
+                                OriginalImage1 = right != null ? right.ProductImg : null,
+                                ShopPricemoneny1 = right != null ? String.Format("门店价  {0}元", right.ShopPrice) : null,
+                                vipMoneny1 = right != null ? String.Format("会员价  {0}元", right.VipPrice) : null,
+                                myproduct1 = right
                             });
                         }
 
