@@ -413,8 +413,10 @@ namespace com.norvirex.mall.Views.Category
                     {
                         Device.BeginInvokeOnMainThread(() =>
                         {
-                            lbl_Number.Text = "已选:" + JsonObj["BuyNumber"].ToString() + "件";
-                            if (JsonObj["BuyPrice"].ToString() != null)
+                            try
+                            {
+                            lbl_Number.Text = "已选:" + JsonObj["BuyNumber"]?.ToString() + "件";
+                            if (JsonObj["BuyPrice"] != null && JsonObj["BuyNumber"] != null)
                             {
                                 LoginClass.BuyPrice = Convert.ToDecimal(JsonObj["BuyPrice"].ToString());
                                 LoginClass.ShopNumber = Convert.ToInt32(JsonObj["BuyNumber"].ToString());
@@ -431,6 +433,8 @@ namespace com.norvirex.mall.Views.Category
                                     lbl_ShopPrice.Text = "¥0";
                                 }
                             }
+                            }
+                            catch { }
                         });
                         return;
                     }
@@ -440,9 +444,10 @@ namespace com.norvirex.mall.Views.Category
                         {
                             lbl_Number.Text = "已选:0 件";
                             lbl_ShopPrice.Text = "¥0";
-                            if (JsonObj["BuyPrice"].ToString() != null)
+                            decimal price;
+                            if (decimal.TryParse(JsonObj["BuyPrice"]?.ToString(), out price))
                             {
-                                LoginClass.BuyPrice = Convert.ToDecimal(JsonObj["BuyPrice"].ToString());
+                                LoginClass.BuyPrice = price;
                                 decimal totalprice = LoginClass.NoComfirmMoney - LoginClass.BuyPrice;
                                 if (totalprice > 0)
                                 {
@@ -462,9 +467,10 @@ namespace com.norvirex.mall.Views.Category
                         {
                             lbl_Number.Text = "已选:0 件";
                             lbl_ShopPrice.Text = "¥0";
-                            if (JsonObj["BuyPrice"].ToString() != null)
+                            decimal price;
+                            if (decimal.TryParse(JsonObj["BuyPrice"]?.ToString(), out price))
                             {
-                                LoginClass.BuyPrice = Convert.ToDecimal(JsonObj["BuyPrice"].ToString());
+                                LoginClass.BuyPrice = price;
                                 decimal totalprice = LoginClass.NoComfirmMoney - LoginClass.BuyPrice;
                                 if (totalprice > 0)
                                 {
