@@ -71,6 +71,10 @@ namespace com.norvirex.mall.Views.CommonView
                         List<CatagoryNew> dd = NetHelper.LoadTry<CatagoryNew>(senders, "productcatagory");
                         // With an empty result nothing is added, so a subcategory without children
                         // leaves no title or empty grid.
+                        if (dd.Count == 0)
+                        {
+                            ihud.Dismiss();
+                        }
                         if (dd.Count > 0)
                         {
                             Label lb = new Label { Text = Name, TextColor=Color.FromHex("#555555"), HorizontalOptions = LayoutOptions.Center, VerticalOptions = LayoutOptions.FillAndExpand,VerticalTextAlignment=TextAlignment.Center,HorizontalTextAlignment=TextAlignment.Center, FontSize = Controls.Style.TitleFontSize};
@@ -158,6 +162,7 @@ namespace com.norvirex.mall.Views.CommonView
                     }
                     catch
                     {
+                        ihud.Dismiss();
 
                     }
 
