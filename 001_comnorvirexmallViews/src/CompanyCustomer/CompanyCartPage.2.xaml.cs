@@ -71,7 +71,17 @@ using Xamarin.Forms.Xaml;
                 else
                 {
                     var jobj = Helpers.NetHelper.LoadTryTwo(Jsondata);
-                    ObservableCollection<VipCartModel> Shopp = JsonConvert.DeserializeObject<ObservableCollection<VipCartModel>>(jobj["Data"].ToString());
+                    ObservableCollection<VipCartModel> Shopp = jobj["Data"] == null ? null : JsonConvert.DeserializeObject<ObservableCollection<VipCartModel>>(jobj["Data"].ToString());
+                    if (Shopp == null)
+                    {
+                        Device.BeginInvokeOnMainThread(() =>
+                        {
+                            Stack_Loading.IsVisible = false;
+                            ihud.Show_Error("赠品袋异常,请稍候再试。。。");
+                        });
+                        isLoad = false;
+                        return;
+                    }
                     // The empty-cart view is used only for an empty first page. An empty later
                     // page falls through and changes nothing.
                     if (Shopp.Count.Equals(0) && PageIndex.Equals(1))
