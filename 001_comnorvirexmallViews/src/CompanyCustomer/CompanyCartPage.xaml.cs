@@ -294,13 +294,13 @@ namespace com.norvirex.mall.Views.CompanyCustomer
                             }
 
                         };
-                        // On cancel the button is not turned back on here; it is re-enabled only
-                        // by the final statement of the click handler.
+                        // On cancel the button is turned back on here, after the error is shown.
                         msg.Cancel += (obj, ee) =>
                         {
                             Device.BeginInvokeOnMainThread(() =>
                             {
                                 ihud.Show_Error("服务端接口访问失败，请检查网络:" + ee.ToString());
+                                btn_Settlement.IsEnabled = true;
 
                             });
                         };
@@ -398,6 +398,7 @@ namespace com.norvirex.mall.Views.CompanyCustomer
                             Device.BeginInvokeOnMainThread(() =>
                             {
                                 ihud.Show_Error("服务端接口访问失败，请检查网络:" + ee.ToString());
+                                btn_Settlement.IsEnabled = true;
                             });
                         };
 
@@ -411,6 +412,7 @@ namespace com.norvirex.mall.Views.CompanyCustomer
             }
             else
             {
+                btn_Settlement.IsEnabled = true;
                 if (intdex.Equals(1))
                 {
                     Device.BeginInvokeOnMainThread(() =>
@@ -428,9 +430,6 @@ namespace com.norvirex.mall.Views.CompanyCustomer
 
 
             }
-            // This runs as soon as the request is posted, before any reply, so the button is
-            // enabled again while a submission may still be in flight.
-            btn_Settlement.IsEnabled = true;
 
         }
         #endregion
