@@ -8,6 +8,7 @@ using com.norvirex.mall.Views.ProductViews;
 using Newtonsoft.Json;
 using System;
 using System.Collections.Generic;
+using System.Linq;
 using System.Net.Http;
 using System.Threading.Tasks;
 using Xamarin.Forms;
@@ -610,8 +611,8 @@ namespace com.norvirex.mall.Views.CompanyCustomer
 		private async void Btn_LQ_Clicked(object sender, EventArgs e)
 		{
 
-            // A member whose iscompany is "0" gets the toast and nothing else.
-            if (StaticHelpers.memberInfo.iscompany == "0")
+            // A member whose iscompany is "0" gets the toast and nothing else, unless the bag is open.
+            if (StaticHelpers.memberInfo.iscompany == "0" && st_black.IsVisible == false)
             {
                 T.ShowToast("您暂时无领取领取资格");
                 return;
@@ -629,8 +630,12 @@ namespace com.norvirex.mall.Views.CompanyCustomer
 			MyWTTService1.Instanse.VipReceivedGet(StaticHelpers.CompanyInfos.CerpCode, async (datalist) =>
 			{
 
-				// Only the first entry of datalist is shown as the recipient; an empty list would
-				// throw here.
+				// Only the first entry of datalist is shown as the recipient; an empty list shows
+				// nothing.
+				if (datalist == null || !datalist.Any())
+				{
+					return;
+				}
 				if (await AlertView.ShowAlertViewAsync("当前签收人为:" +
 					datalist[0].name+ "\r\n签收人手机号为:" +datalist[0].phone+"\r\n签收确认是否是以上签收人，提交之后一周内，厂家将会把礼品快递到签收人手上！", "下一步", true))
 				{
