@@ -379,8 +379,10 @@ namespace com.norvirex.mall.Views.CompanyCustomer
                 }
                 catch
                 {
+                    loading = false;
                     Device.BeginInvokeOnMainThread(() =>
                     {
+                        Stack_Loading.IsVisible = false;
                         ihud.Show_Toast("数据获取失败");
                     });
                 }
@@ -446,15 +448,17 @@ namespace com.norvirex.mall.Views.CompanyCustomer
                     {
                         Device.BeginInvokeOnMainThread(() =>
                         {
-                            lbl_Number.Text = "已选:" + Jsonobj["BuyNumber"].ToString() + "件";
-                            lbl_ShopPrice.Text = "¥" + Jsonobj["BuyPrice"].ToString();
-                            if(Jsonobj["BuyPrice"].ToString()!=null)
+                            lbl_Number.Text = "已选:" + Jsonobj["BuyNumber"]?.ToString() + "件";
+                            lbl_ShopPrice.Text = "¥" + Jsonobj["BuyPrice"]?.ToString();
+                            decimal price;
+                            int number;
+                            if(decimal.TryParse(Jsonobj["BuyPrice"]?.ToString(), out price) && int.TryParse(Jsonobj["BuyNumber"]?.ToString(), out number))
                             {
                                 // BuyPrice is stored here because the checkout button reads it: a
                                 // zero BuyPrice means the bag is empty and blocks going to the bag
                                 // page.
-                                LoginClass.BuyPrice =Convert.ToDecimal(Jsonobj["BuyPrice"].ToString());
-                                LoginClass.ShopNumber = Convert.ToInt32(Jsonobj["BuyNumber"].ToString());
+                                LoginClass.BuyPrice = price;
+                                LoginClass.ShopNumber = number;
                             }
                            
                             Btn_Car.IsEnabled = true;
@@ -467,9 +471,10 @@ namespace com.norvirex.mall.Views.CompanyCustomer
                         {
                             lbl_Number.Text = "已选:0 件";
                             lbl_ShopPrice.Text = "¥0";
-                            if (Jsonobj["BuyPrice"].ToString() != null)
+                            decimal price;
+                            if (decimal.TryParse(Jsonobj["BuyPrice"]?.ToString(), out price))
                             {
-                                LoginClass.BuyPrice = Convert.ToDecimal(Jsonobj["BuyPrice"].ToString());
+                                LoginClass.BuyPrice = price;
                             }
 
                             Btn_Car.IsEnabled = false;
@@ -483,9 +488,10 @@ namespace com.norvirex.mall.Views.CompanyCustomer
                             lbl_Number.Text = "已选:0 件";
                             lbl_ShopPrice.Text = "¥0";
                             Btn_Car.Text = "您已提交";
-                            if (Jsonobj["BuyPrice"].ToString() != null)
+                            decimal price;
+                            if (decimal.TryParse(Jsonobj["BuyPrice"]?.ToString(), out price))
                             {
-                                LoginClass.BuyPrice = Convert.ToDecimal(Jsonobj["BuyPrice"].ToString());
+                                LoginClass.BuyPrice = price;
                             }
                             
                             Btn_Car.IsEnabled = false;
