@@ -17,6 +17,8 @@ namespace com.norvirex.mall.Views.CompanyCustomer
 {
     public partial class CompanyShopDetil : ContentPage
     {
+        private decimal productShopPrice;
+
         // 加载商品信息
         private void LoadProduct()
         {
@@ -42,6 +44,8 @@ namespace com.norvirex.mall.Views.CompanyCustomer
                     // because the completion handler may be raised off the UI thread.
                     Device.BeginInvokeOnMainThread(() =>
                     {
+                        try
+                        {
                         var entity = Newtonsoft.Json.JsonConvert.DeserializeObject<Product>(NetHelper.LoadTryTwo(senders.ToString())["ProductInfo"].ToString());
                         //2017-12-08 对itme.MultiImages处理 
                         string topImage = entity.MultiImages;
@@ -60,6 +64,7 @@ namespace com.norvirex.mall.Views.CompanyCustomer
                         Orimg = entity.SmallImage.ToString();
                         //2017-12-7 修改获取商品价格
                         ShopMoneny = entity.ShopPrice;
+                        productShopPrice = ShopMoneny;
                         // This handler is attached before LoadFilpData is called, since
                         // LoadFilpData raises OnCompletion directly and an event raised with no
                         // handler attached would be missed.
@@ -172,7 +177,11 @@ namespace com.norvirex.mall.Views.CompanyCustomer
                         }
 
                         Web_Detil.Source = Common.wfxDomain + "appProductDetailNew.aspx?id=" + ProductGuid;
-
+                        }
+                        catch
+                        {
+                            ihud.Show_Toast("数据获取失败");
+                        }
                     });
                     // This runs as soon as the UI callback is queued, not after it has run, so the
                     // specification request may go out before the product fields are filled.
@@ -282,9 +291,10 @@ namespace com.norvirex.mall.Views.CompanyCustomer
                         {
                             count = specNew.GoodsStock.ToString();
                             // A price of 0 for a specification means "use the product price", and
-                            // ShopMoneny is left unchanged in that case.
+                            // ShopMoneny goes back to the product price in that case.
                             if (specNew.GoodsPrice.Equals(0))
                             {
+                                ShopMoneny = productShopPrice;
                                 lbl_Price.Text = "¥" + ShopMoneny.ToString("0.00");
                             }
                             else
@@ -309,6 +319,7 @@ namespace com.norvirex.mall.Views.CompanyCustomer
                             else
                             {
                                 btn_FreeGifts.IsEnabled = true;
+                                btn_FreeGifts.Text = "加入赠品袋";
                                 btn_FreeGifts.TextColor = Color.White;
                                 LoginClass.Product_Qty = "1";
                             }
@@ -658,7 +669,7 @@ namespace com.norvirex.mall.Views.CompanyCustomer
                     return;
                 }
                 //输入数值是否正确
-                if (!Regex.IsMatch(ety_number.Text + "", @"^-?[1-9]\d*$|^0$"))
+                if (!Regex.IsMatch(ety_number.Text + "", @"^-?[1-9]\d*$|^0$") || !int.TryParse(ety_number.Text, out _))
                 {
                     Device.BeginInvokeOnMainThread(() => { ihud.Show_Toast("请输入正确数值"); });
                     return;
@@ -793,9 +804,9 @@ namespace com.norvirex.mall.Views.CompanyCustomer
                         ihud.Show_Toast("网络连接失败。");
                     });
                 };
-                // The form body is built by joining plain strings, so a value containing '&' or
-                // '=' would split into extra fields.
-                var Postdata = "MemLoginID=" + LoginClass.Login_MemLoginID + "&ProductGuid=" + LoginClass.Product_Guid + "&BuyNumber=" + LoginClass.Product_Qty + "&ShopPrice=" + LoginClass.Product_Price + "&ExtensionAttriutes=&SpecificationName=" + LoginClass.SpecificationName.Trim() + "&SpecificationValue=" + LoginClass.Product_Spec.Trim() + "&OriginalImge=" + LoginClass.Product_img + "&Name=" + LoginClass.Product_Name;
+                // The form body is built by joining strings; the specification and name values
+                // are escaped so each stays a single field.
+                var Postdata = "MemLoginID=" + LoginClass.Login_MemLoginID + "&ProductGuid=" + LoginClass.Product_Guid + "&BuyNumber=" + LoginClass.Product_Qty + "&ShopPrice=" + LoginClass.Product_Price + "&ExtensionAttriutes=&SpecificationName=" + Uri.EscapeDataString(LoginClass.SpecificationName.Trim()) + "&SpecificationValue=" + Uri.EscapeDataString(LoginClass.Product_Spec.Trim()) + "&OriginalImge=" + LoginClass.Product_img + "&Name=" + Uri.EscapeDataString(LoginClass.Product_Name ?? "");
 
                 NetHelper.Post_FormData(UPloadURl, Postdata, am);
 
