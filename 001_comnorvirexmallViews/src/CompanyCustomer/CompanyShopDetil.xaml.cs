@@ -125,6 +125,10 @@ namespace com.norvirex.mall.Views.CompanyCustomer
                     Device.BeginInvokeOnMainThread(() =>
                     {
                         ihud.Show_Toast("亲，超出库存咯");
+                        if (Convert.ToInt32(count) > 0)
+                        {
+                            ety_number.Text = Convert.ToInt32(count).ToString();
+                        }
                     });
                 }
                 else if (Convert.ToInt32(ety_number.Text.ToString()) < 1)
@@ -263,7 +267,13 @@ namespace com.norvirex.mall.Views.CompanyCustomer
                 // Adding is allowed only while the box is below stock, so the quantity tops out at
                 // count; with count 5 and the box at 4, one tap gives 5 and the next tap shows the
                 // stock toast.
-                if (Convert.ToInt32(ety_number.Text) < Convert.ToInt32(count))
+                int boxQty;
+                if (!int.TryParse(ety_number.Text, out boxQty))
+                {
+                    ihud.Show_Toast("请认真输入");
+                    return;
+                }
+                if (boxQty < Convert.ToInt32(count))
                 {
                     if (string.IsNullOrEmpty(LoginClass.Product_Qty))
                     {
@@ -297,7 +307,13 @@ namespace com.norvirex.mall.Views.CompanyCustomer
                 }
                 // The box never goes below 1 by this button; at 2 a tap gives 1, at 1 it shows the
                 // toast instead.
-                if (Convert.ToInt32(ety_number.Text) > 1)
+                int boxQty;
+                if (!int.TryParse(ety_number.Text, out boxQty))
+                {
+                    ihud.Show_Toast("请认真输入");
+                    return;
+                }
+                if (boxQty > 1)
                 {
                     if (string.IsNullOrEmpty(LoginClass.Product_Qty))
                     {
