@@ -19,6 +19,7 @@ namespace com.norvirex.mall.Views
 		private int pageIndex = 1;
 		private bool State = true;
 		private DateTime start_time = DateTime.Now;
+		private int countDownGeneration = 0;
 		private iHUD ihud = DependencyService.Get<iHUD>(DependencyFetchTarget.GlobalInstance);
 
 		public FreeNaPage()
@@ -45,9 +46,9 @@ namespace com.norvirex.mall.Views
 
         private void List_Data_ItemAppearing(object sender, ItemVisibilityEventArgs e)
 		{
-			// Paging only continues while the list holds exactly 20 items, so only the second page
-			// is ever requested; the request fires when the second-to-last item scrolls into view.
-			if (ShopData.Count == 20 && e.Item as FreeNaProduct == ShopData[ShopData.Count - 2])
+			// Paging continues while every loaded page was full (20 items each); the request fires
+			// when the second-to-last item scrolls into view.
+			if (ShopData.Count > 0 && ShopData.Count == (pageIndex - 1) * 20 && e.Item as FreeNaProduct == ShopData[ShopData.Count - 2])
 			{
                 LoadFreeData();
 			}
@@ -203,13 +204,21 @@ namespace com.norvirex.mall.Views
                     }
                     ShopData.Add(item);
                 }
-                // The list is bound once on the first page; later pages add to the same List,
-                // which does not raise change notifications.
+                // The list is bound on the first page; a List does not raise change notifications,
+                // so later pages rebind a copy of it.
                 if (pageIndex.Equals(1))
                 {
                     Device.BeginInvokeOnMainThread(() =>
                     {
                         list_Data.ItemsSource = ShopData;
+                    });
+                }
+                else
+                {
+                    var snapshot = new List<FreeNaProduct>(ShopData);
+                    Device.BeginInvokeOnMainThread(() =>
+                    {
+                        list_Data.ItemsSource = snapshot;
                     });
                 }
                 pageIndex++;
@@ -227,20 +236,21 @@ namespace com.norvirex.mall.Views
         /// </summary>
 		private void CountDown()
 		{
+            int generation = ++countDownGeneration;
+            start_time = DateTime.Now;
             try
             {
                 foreach (var product in ShopData)
                 {
-                    // Remaining time is measured from when the page was created, not from now, so
-                    // later page loads start their countdown from an already stale value.
+                    // Remaining time is measured from this call, so a later page load does not
+                    // start its countdown from a stale value.
                     var t = product.EndTime.Subtract(start_time);
                     var totalseconds = Convert.ToInt32(t.TotalSeconds);
-                    // One timer is started per product on every page load, so products from
-                    // earlier pages get a second timer that also decrements the shared
-                    // totalseconds, making their countdown run faster.
+                    // One timer is started per product on every page load; timers from an earlier
+                    // call stop on their next tick because the generation has moved on.
                     Device.StartTimer(TimeSpan.FromSeconds(1),() =>
                     {
-                        if (State)
+                        if (State && generation == countDownGeneration)
                         {
                             int D, H, M, S;
                             // Worked example: 90061 seconds gives D=1, H=1, M=1, S=1, shown as
