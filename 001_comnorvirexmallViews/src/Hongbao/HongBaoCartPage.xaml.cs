@@ -101,6 +101,7 @@ namespace com.norvirex.mall.Views.Hongbao
                 //设置全部选中
                 foreach (var model in Shopping)
                 {
+                    if (model.RepertoryCount.Equals(0)) continue;
                     model.CheckBoxImg = Color.FromHex("#e94e46");
                     model.CheckBoxFlag = true;
                 }
@@ -338,6 +339,15 @@ namespace com.norvirex.mall.Views.Hongbao
                 }
 
                 JObject jobj = NetHelper.LoadTryTwo(json);
+                if (!(jobj["HongBaoCart"] is JArray))
+                {
+                    Device.BeginInvokeOnMainThread(() =>
+                    {
+                        Stack_Loading.IsVisible = false;
+                    });
+                    isLoad = false;
+                    return;
+                }
 
                 ObservableCollection<HongBaoCart> Shopp = JsonConvert.DeserializeObject<ObservableCollection<HongBaoCart>>(jobj["HongBaoCart"].ToString());
                 // An empty first page means an empty cart. An empty later page just ends paging
@@ -349,6 +359,7 @@ namespace com.norvirex.mall.Views.Hongbao
                         stackNoResult.IsVisible = true; //空白
                         Stack_List.IsVisible = false;  //列表
                         Stack_Pay.IsVisible = false;    //结算
+                        Stack_Loading.IsVisible = false;
 
                         // Cleared inside the main-thread callback here, but directly on the worker
                         // side in the other paths.
@@ -607,9 +618,9 @@ namespace com.norvirex.mall.Views.Hongbao
                 return;
             }
 
-            // The request is sent only when the new quantity stays strictly below RepertoryCount.
-            // With stock 5, the largest quantity reachable is 4.
-            if ((Number + 1) < SiteNumber)
+            // The request is sent only when the new quantity does not exceed RepertoryCount.
+            // With stock 5, the largest quantity reachable is 5.
+            if ((Number + 1) <= SiteNumber)
             {
                 修改商品数量(GUID.ToString(), Number + 1);
             }
