@@ -341,11 +341,12 @@ namespace com.norvirex.mall.Views.Hongbao
                 LoginClass.Product_img = string.Empty;
                 try
                 {
-                    // All parsing runs in the main-thread callback, so a parse error there is
-                    // outside the try around it and does not show the failure toast.
+                    // All parsing runs in the main-thread callback, which has its own try so a
+                    // parse error there shows the failure toast.
                     Device.BeginInvokeOnMainThread(() =>
                     {
-
+                      try
+                      {
                         JObject jobj = NetHelper.LoadTryTwo(senders.ToString());
                         Product JsonProduct = JsonConvert.DeserializeObject<Product>(jobj["ProductInfo"].ToString());
                         string GuideImg = JsonProduct.MultiImages;
@@ -378,8 +379,8 @@ namespace com.norvirex.mall.Views.Hongbao
 
                         LoadFilpData(GuideAsy, GuideImg);
                         // These tests only look at the ToString() of each value, so a null
-                        // ShopInfoModel throws before any test is made and the outer catch is not
-                        // reached, since this runs inside the posted lambda.
+                        // ShopInfoModel throws before any test is made and the catch inside this
+                        // lambda shows the failure toast.
                         if (!string.IsNullOrEmpty(JsonProduct.IsSell.ToString()))
                         {
                             if (!string.IsNullOrEmpty(JsonProduct.ShopInfoModel.IsClose.ToString()))
@@ -425,16 +426,15 @@ namespace com.norvirex.mall.Views.Hongbao
                             }
                         }
                         img_ProductImg.Source = JsonProduct.OriginalImage.ToString();
-                        // ToString("0.0") + "0" shows two decimals only when the value has at most
-                        // one fraction digit; 12.5 shows "¥12.50", but 12.56 rounds to "12.6" and
-                        // shows "¥12.60".
-                        lbl_Price.Text = "¥" + JsonProduct.ShopPrice.ToString("0.0") + "0";
+                        // Prices are shown with two decimals; 12.5 shows "¥12.50" and 12.56 shows
+                        // "¥12.56".
+                        lbl_Price.Text = "¥" + JsonProduct.ShopPrice.ToString("0.00");
                         lbl_Stock.Text = "库存" + JsonProduct.RepertoryCount.ToString() + "件";
                         lbl_hongBao.Text = "¥" + JsonProduct.FavourableHongBao.ToString();
                         count = JsonProduct.RepertoryCount.ToString();
                         lbl_ProductName.Text = JsonProduct.Name;
-                        lbl_ShopPrice.Text = "¥" + JsonProduct.ShopPrice.ToString("0.0") + "0";
-                        lbl_ShopMarketPrice.Text = "¥" + JsonProduct.MarketPrice.ToString("0.0") + "0";
+                        lbl_ShopPrice.Text = "¥" + JsonProduct.ShopPrice.ToString("0.00");
+                        lbl_ShopMarketPrice.Text = "¥" + JsonProduct.MarketPrice.ToString("0.00");
                         lbl_ShopBuyCount.Text = "售出:" + JsonProduct.BuyCount.ToString();
                         lbl_ShopFeeType.Text = "快递:" + JsonProduct.FeeDesc.ToString();
                         // When the description HTML has no image URLs, a static placeholder is
@@ -455,6 +455,11 @@ namespace com.norvirex.mall.Views.Hongbao
                             Web_Detil.Source = Common.wfxDomain + "appProductDetailNew.aspx?id=" + ProductGuid;
                         }
                         LoadSpecificationList();
+                      }
+                      catch
+                      {
+                        ihud.Show_Toast("数据获取失败");
+                      }
                     });
                 }
                 catch
@@ -544,11 +549,11 @@ namespace com.norvirex.mall.Views.Hongbao
                             // for later displays.
                             if (specNew.GoodsPrice.Equals(decimal.Zero))
                             {
-                                lbl_Price.Text = "¥" + ShopMoneny.ToString("0.0") + "0";
+                                lbl_Price.Text = "¥" + ShopMoneny.ToString("0.00");
                             }
                             else
                             {
-                                lbl_Price.Text = "¥" + specNew.GoodsPrice.ToString("0.0") + "0";
+                                lbl_Price.Text = "¥" + specNew.GoodsPrice.ToString("0.00");
                                 ShopMoneny = specNew.GoodsPrice;
                             }
                             lbl_Stock.Text = "库存" + specNew.GoodsStock.ToString() + "件";
@@ -567,6 +572,7 @@ namespace com.norvirex.mall.Views.Hongbao
                                 // A new spec resets the quantity to 1, because its stock may be
                                 // lower than the count chosen before.
                                 LoginClass.Product_Qty = "1";
+                                ety_number.Text = LoginClass.Product_Qty;
                                 if (立即购买)
                                 {
                                     btn_Submit.Text = "立即购买";
