@@ -325,10 +325,8 @@ namespace com.norvirex.mall.Views.Hongbao
             // The quantity and price are written to the shared LoginClass before validation, so a
             // rejected attempt still leaves these values there.
             LoginClass.Product_Qty = ety_number.Text;
-            // The price string is built from one decimal place plus a literal "0", so 12.34 rounds
-            // to "12.3" and is sent as "12.30"; any second decimal digit is lost before it reaches
-            // the server.
-            LoginClass.Product_Price = ShopMoneny.ToString("0.0") + "0";
+            // The price string is built with two decimal places, so 12.34 is sent as "12.34".
+            LoginClass.Product_Price = ShopMoneny.ToString("0.00");
             // The spec label still holds its prompt text while a specification is unchosen.
             if (lbl_Style.Text.ToString().Contains("请选择"))
             {
@@ -449,18 +447,18 @@ namespace com.norvirex.mall.Views.Hongbao
                 });
             };
           
-            // The form body is joined by plain concatenation with no encoding, so a name or spec
-            // value holding "&" or "=" changes the fields the server receives. SpecificationName
+            // The form body is joined by plain concatenation; the name and spec values are
+            // escaped so each stays a single field. SpecificationName
             // and Product_Spec are trimmed here and must not be null, or the call throws before
             // posting.
             string par = "ProductGuid=" +LoginClass.Product_Guid +
-                         "&Name="+LoginClass.Product_Name+
+                         "&Name="+Uri.EscapeDataString(LoginClass.Product_Name ?? "")+
                          "&ShopPrice=" + LoginClass.Product_Price +
                          "&FavourableHongBao=" + LoginClass.FavourableHongBao +
                          "&BuyNumber=" + LoginClass.Product_Qty +
                          "&MemLoginID=" + LoginClass.Login_MemLoginID +
-                         "&SpecificationName=" + LoginClass.SpecificationName.Trim() +
-                         "&SpecificationValue=" + LoginClass.Product_Spec.Trim() +
+                         "&SpecificationName=" + Uri.EscapeDataString(LoginClass.SpecificationName.Trim()) +
+                         "&SpecificationValue=" + Uri.EscapeDataString(LoginClass.Product_Spec.Trim()) +
                          "&OriginalImage=" + LoginClass.Product_img;
             NetHelper.Post_FormData(url, par, ordermsg);
         }
@@ -494,8 +492,8 @@ namespace com.norvirex.mall.Views.Hongbao
                 return;
             }
 
-            // Same price formatting as the bag path: one decimal digit plus a trailing "0".
-            LoginClass.Product_Price = ShopMoneny.ToString("0.0") + "0";
+            // Same price formatting as the bag path: two decimal places.
+            LoginClass.Product_Price = ShopMoneny.ToString("0.00");
             if (lbl_Style.Text.ToString().Contains("请选择"))
             {
                 Device.BeginInvokeOnMainThread(() =>
