@@ -72,10 +72,10 @@ namespace com.norvirex.mall.Views.Hongbao
                         var lowMoney = soDownMoney.FirstOrDefault();
                         decimal? full = lowMoney;
                       
-                        // The page-level totalExpress is added to every shop's amount, not split
-                        // between shops. For example, 40 - 5 + 8 gives 43. If any operand is null,
+                        // The shop's own shipping fee is added to that shop's amount. For example,
+                        // 40 - 5 + 8 gives 43. If any operand is null,
                         // hl is null and is written as an empty string.
-                        decimal? hl = item.BuyAmount - item.hongbao + totalExpress;
+                        decimal? hl = item.BuyAmount - item.hongbao + ff;
                         string productArrary = "";
                         string BatchNumber = "";
                         foreach (var f in aList)
