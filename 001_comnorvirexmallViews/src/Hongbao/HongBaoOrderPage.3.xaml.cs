@@ -413,6 +413,7 @@ namespace com.norvirex.mall.Views.Hongbao
                                     {
                                         product.SuiFei = "0";
                                     }
+                                    SuiFei = Convert.ToDecimal(product.SuiFei) * s;
                                     // The per-unit red packet comes from
                                     // LoginClass.FavourableHongBao, read when the page loaded. The
                                     // first display above used product.FavourableHongBao instead.
