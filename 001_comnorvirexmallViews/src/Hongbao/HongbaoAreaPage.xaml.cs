@@ -193,8 +193,8 @@ namespace com.norvirex.mall.Views.Hongbao
         void LoadData()
         {
             // The loading flag keeps the scroll trigger from starting a second request for the
-            // same page while one is still running. It is reset only inside the callback, so a
-            // response that throws before the reset leaves it set and stops further loads.
+            // same page while one is still running. It is reset inside the callback, including
+            // when handling the response throws.
             if (loading) { return; }
             loading = true;
             AsyncMsg msg = new AsyncMsg();
@@ -229,11 +229,11 @@ namespace com.norvirex.mall.Views.Hongbao
                             {
                                 list[i].WdgradeCashbackP1 = 0;
                             }
-                            // Both prices are formatted with one decimal and then get a literal
-                            // "0" appended, so 12.5 becomes "¥12.50" and 3 becomes "¥3.00"; the
-                            // string always shows two decimals.
-                            list[i].Honbao = "¥" + list[i].FavourableHongBao.ToString("0.0") + "0";
-                            list[i].ShopPricemoneny = "¥" + list[i].ShopPrice.ToString("0.0") + "0";
+                            // Both prices are formatted with two decimals, so 12.5 becomes
+                            // "¥12.50" and 3 becomes "¥3.00"; the string always shows two
+                            // decimals.
+                            list[i].Honbao = "¥" + list[i].FavourableHongBao.ToString("0.00");
+                            list[i].ShopPricemoneny = "¥" + list[i].ShopPrice.ToString("0.00");
                             // Each cell is half the screen width minus 30 for margins and the gap,
                             // e.g. a 390-wide screen gives (390 - 30) / 2 = 180.
                             list[i].imageH = (App.ScreenWidth - 30) / 2;
@@ -327,6 +327,8 @@ namespace com.norvirex.mall.Views.Hongbao
                 }
                 catch
                 {
+                    loading = false;
+                    Device.BeginInvokeOnMainThread(() => { Stack_Loading.IsVisible = false; });
                 }
             };
             NetHelper.GetStringByUrl(url, msg);
