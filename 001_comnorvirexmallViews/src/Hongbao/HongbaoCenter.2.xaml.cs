@@ -199,6 +199,14 @@ namespace com.norvirex.mall.Views.Hongbao
                     });
                 }
             };
+            wc.Cancel += (jsonError, jsonMessage) =>
+            {
+                Device.BeginInvokeOnMainThread(() =>
+                {
+                    tixiang = true;
+                    Btn_tixiang.IsEnabled = true;
+                });
+            };
             NetHelper.GetStringByUrl(jsonUrl, wc);
         }
 
