@@ -392,10 +392,9 @@ namespace com.norvirex.mall.Views.Hongbao
                         {
                             products[i].WdgradeCashbackP1 = 0;
                         }
-                        // One decimal is kept and a literal "0" is appended, so 12.34 is shown as
-                        // "¥12.30".
-                        products[i].Honbao = "¥" + products[i].FavourableHongBao.ToString("0.0") + "0";
-                        products[i].ShopPricemoneny = "¥" + products[i].ShopPrice.ToString("0.0") + "0";
+                        // Two decimals are kept, so 12.34 is shown as "¥12.34".
+                        products[i].Honbao = "¥" + products[i].FavourableHongBao.ToString("0.00");
+                        products[i].ShopPricemoneny = "¥" + products[i].ShopPrice.ToString("0.00");
                         // Half the screen width minus a 30 margin, so a width of 375 gives an
                         // image height of 172.5.
                         products[i].imageH = (App.ScreenWidth - 30) / 2;
@@ -410,7 +409,7 @@ namespace com.norvirex.mall.Views.Hongbao
                             {
                                 // An odd item with an empty name leaves the right slot of its row
                                 // marked empty through State1.
-                                if (!string.IsNullOrEmpty(products[i].Name.ToString()))
+                                if (!string.IsNullOrEmpty(products[i].Name))
                                 {
                                     sRelease[i / 2].vipMoneny1 = products[i].vipMoneny;
                                     sRelease[i / 2].Name1 = products[i].Name;
@@ -490,7 +489,13 @@ namespace com.norvirex.mall.Views.Hongbao
                 }
                 catch
                 {
-                    lbl_gengduo.IsVisible = false;
+                    Device.BeginInvokeOnMainThread(() =>
+                    {
+                        lbl_gengduo.IsVisible = false;
+                        Stack_Loading.IsVisible = false;
+                        DisplayAlert("提示", "服务端数据错误~", "知道了");
+                    });
+                    loading = false;
                 }
 
             };
