@@ -150,6 +150,7 @@ namespace com.norvirex.mall.Views.ImagePage
             }
             if (sender.Equals(img_fengxian))
             {
+                st_fenxiang.TranslationY = 0;
                 st_black.IsVisible = true;
                 st_fenxiang.IsVisible = true;
             }
