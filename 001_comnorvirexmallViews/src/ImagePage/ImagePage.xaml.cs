@@ -291,7 +291,11 @@ namespace com.norvirex.mall.Views.ImagePage
                 }
                 catch
                 {
-
+                    Device.BeginInvokeOnMainThread(() =>
+                    {
+                        Stack_Loading.IsVisible = false;
+                        Stype = true;
+                    });
                 }
             };
             NetHelper.GetStringByUrl(url, am);
