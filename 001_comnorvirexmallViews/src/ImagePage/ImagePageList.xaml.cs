@@ -387,6 +387,8 @@ namespace com.norvirex.mall.Views.ImagePage
                     }
                     catch
                     {
+                        Stack_Loading.IsVisible = false;
+                        Stype = true;
                     }
                 });
             };
