@@ -199,18 +199,16 @@ namespace com.norvirex.mall.Views
 
                 string uri = Common.appDomain + "account/login/";
 
-                // Account and password are joined into the form body as they are, with no URL
-                // encoding. A value that contains '&' or '=' changes the fields the server
-                // receives.
-                string body = "MemLoginID=" + loginAccount + "&Pwd=" + loginPassword;
+                // Account and password are URL-encoded before they are joined into the form body.
+                string body = "MemLoginID=" + Uri.EscapeDataString(loginAccount) + "&Pwd=" + Uri.EscapeDataString(loginPassword);
                 // The continuation runs on a thread-pool thread, so any control access inside it
                 // goes through Device.BeginInvokeOnMainThread. SaveUserInfo and
                 // iStatistical.Statisticalin are called directly from this thread.
                 NetHelper.Post_FormData(uri, body ?? "").ContinueWith(t =>
                 {
                     // A faulted task still has its Exception read here. The RanToCompletion check
-                    // below means a cancelled task shows no message at all and isLogin keeps the
-                    // value set at line 282.
+                    // below means a cancelled task shows no message at all. The next continuation
+                    // resets isLogin once this one has finished.
                     if (t.Exception != null)
                     {
                         Device.BeginInvokeOnMainThread(() =>
@@ -301,7 +299,7 @@ namespace com.norvirex.mall.Views
                             });
                         }
                     }
-                });
+                }).ContinueWith(t => isLogin = true);
             }
             else
             {
@@ -311,10 +309,6 @@ namespace com.norvirex.mall.Views
                     isLogin = true;
                 });
             }
-            // Runs as soon as the request starts, not when it ends, so the isLogin guard above
-            // only blocks a second tap made during this synchronous part. While the server call is
-            // still in flight, a second tap can send another login request.
-            isLogin = true;
         }
         protected override void OnAppearing()
         {
@@ -589,19 +583,21 @@ namespace com.norvirex.mall.Views
                         });
                         return;
                     }
-                    // Unlike its sibling branches, this one runs on the current thread with no
-                    // main-thread dispatch and no return.
                     if (JumpType == "PintuanList")
                     {
-                        if (Device.RuntimePlatform.ToString() == Device.iOS)
+                        Device.BeginInvokeOnMainThread(() =>
                         {
-                            ViewHelper.RemovePage(this);
-                        }
-                        else
-                        {
-                            ((PinTuanListPage)JumpPage).查看我参加的团();
-                            ViewHelper.RemovePage(this);
-                        }
+                            if (Device.RuntimePlatform.ToString() == Device.iOS)
+                            {
+                                ViewHelper.RemovePage(this);
+                            }
+                            else
+                            {
+                                ((PinTuanListPage)JumpPage).查看我参加的团();
+                                ViewHelper.RemovePage(this);
+                            }
+                        });
+                        return;
                     }
                 }
                 else if (JumpPage.GetType().FullName == typeof(PinTuanLiji).FullName)
@@ -790,9 +786,8 @@ namespace com.norvirex.mall.Views
                 try
                 {
                     JObject jsondata_work = NetHelper.LoadTryTwo(objectData.ToString());
-                    // With &&, this branch needs an empty JSON text and then reads "result" as
-                    // well, so in practice the code request is treated as sent.
-                    if (string.IsNullOrEmpty(jsondata_work.ToString()) && jsondata_work["result"].ToString() != "0")
+                    // An empty JSON text or a non-zero "result" is treated as a failed send.
+                    if (string.IsNullOrEmpty(jsondata_work.ToString()) || jsondata_work["result"].ToString() != "0")
                     {
                         Device.BeginInvokeOnMainThread(() =>
                         {
