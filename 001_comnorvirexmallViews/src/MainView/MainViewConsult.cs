@@ -107,6 +107,7 @@ namespace com.norvirex.mall.Views.MainView
                         string url = e.Url.ToString();
             if (url.Contains("?norvirex="))
             {
+                e.Cancel = true;
                 string[] norvirex = url.Split('=');
                 if (norvirex[1].Equals("url"))
                 {
@@ -236,11 +237,13 @@ namespace com.norvirex.mall.Views.MainView
         }
 
         /// <summary>
-        /// Handles the same link scheme as Web_top_Navigating. Because of this, a link seen by both
-        /// events can open its page twice.
+        /// Handles the same link scheme as Web_top_Navigating. Links that Web_top_Navigating has
+        /// cancelled are skipped here.
         /// </summary>
         private void Web_top_Navigated(object sender, WebNavigatedEventArgs e)
         {
+            if (e.Result == WebNavigationResult.Cancel)
+                return;
           
             string url = e.Url.ToString();
             if (url.Contains("?norvirex="))
@@ -404,8 +407,8 @@ namespace com.norvirex.mall.Views.MainView
             string bewrite = Product.bewrite;
             string IsAcgive = Product.Active;
             // bewrite may hold "title;subtitle"; only the part before the first ';' is passed on
-            // as the store title. A null bewrite throws here.
-            if (Product.bewrite.Contains(";"))
+            // as the store title.
+            if (bewrite != null && bewrite.Contains(";"))
             {
                  bewrite = Product.bewrite.Split(';')[0];
             }
@@ -1174,8 +1177,7 @@ namespace com.norvirex.mall.Views.MainView
                 return;
             }
             // The loading flag keeps only one request in flight; it is cleared on the error,
-            // empty, success and Cancel paths, but an exception inside the Completion handler
-            // leaves it set and blocks all later pages.
+            // empty, success, exception and Cancel paths.
             if (loading)
                 return;
             loading = true;
@@ -1309,7 +1311,15 @@ namespace com.norvirex.mall.Views.MainView
 
                     });
                 }
-                catch { }
+                catch
+                {
+                    Device.BeginInvokeOnMainThread(() => {
+
+                        Stack_Loading.IsVisible = false;
+
+                    });
+                    loading = false;
+                }
             };
             // A cancelled request hides the spinner and releases the loading flag so the next
             // scroll can try again.
@@ -1354,7 +1364,7 @@ namespace com.norvirex.mall.Views.MainView
 
             string productguid = Product.productguid;
             string bewrite = Product.bewrite;
-            if (Product.bewrite.Contains(";"))
+            if (bewrite != null && bewrite.Contains(";"))
             {
                 bewrite = Product.bewrite.Split(';')[0];
             }
