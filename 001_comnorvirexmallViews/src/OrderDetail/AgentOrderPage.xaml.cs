@@ -77,6 +77,7 @@ namespace com.norvirex.mall.Views.OrderDetail
                 Stack_VipOrder.BackgroundColor = Color.White;
                 Span_Money.Text = "¥" + HHRShopprict + "开通合伙人";
                 ety_daijin.Text = "";
+                是否用代金 = false;
                 isHHR = true;
             }
             else if (sender.Equals(Stack_VipOrder1))
@@ -88,6 +89,7 @@ namespace com.norvirex.mall.Views.OrderDetail
                 Span_Money.Text = "¥" + VipShopprict + "开通VIP";
                 lbl_ShopPrice1.Text = "¥" + HHRShopprict;
                 ety_daijin.Text = "";
+                是否用代金 = false;
                 isHHR = false;
             }
             else if (sender.Equals(Grid_Submit))
@@ -134,7 +136,7 @@ namespace com.norvirex.mall.Views.OrderDetail
                         try
                         {
                             JObject jObj = NetHelper.LoadTryTwo(tage.ToString());
-                            if (!string.IsNullOrEmpty(jObj.ToString()) && jObj.ToString().Contains("200"))
+                            if (!string.IsNullOrEmpty(jObj.ToString()) && jObj["return"]?.ToString() == "200")
                             {
                                 Device.BeginInvokeOnMainThread(() =>
                                 {
@@ -189,7 +191,7 @@ namespace com.norvirex.mall.Views.OrderDetail
                         try
                         {
                             JObject jObj = NetHelper.LoadTryTwo(tage.ToString());
-                            if (!string.IsNullOrEmpty(jObj.ToString()) && jObj.ToString().Contains("200"))
+                            if (!string.IsNullOrEmpty(jObj.ToString()) && jObj["return"]?.ToString() == "200")
                             {
                                 Device.BeginInvokeOnMainThread(() =>
                                 {
@@ -325,7 +327,16 @@ namespace com.norvirex.mall.Views.OrderDetail
                 else if (t.Status == TaskStatus.RanToCompletion)
                 {
                     XDocument doc = XDocument.Parse(t.Result);
-                    string prepayId = doc.Element("xml").Element("prepay_id").Value;
+                    XElement prepayElement = doc.Element("xml").Element("prepay_id");
+                    if (prepayElement == null)
+                    {
+                        Device.BeginInvokeOnMainThread(() =>
+                        {
+                            HUDDependency.Show_Error("统一下单失败");
+                        });
+                        return;
+                    }
+                    string prepayId = prepayElement.Value;
                     string noncestr = doc.Element("xml").Element("nonce_str").Value;
                     string timestamp = Common.getTimestamp();
                     Dictionary<string, string> parameters = new Dictionary<string, string>();
@@ -549,6 +560,7 @@ namespace com.norvirex.mall.Views.OrderDetail
 
         private void ety_daijin_TextChanged(object sender, TextChangedEventArgs e)
         {
+            是否用代金 = false;
             if (e.NewTextValue.Trim().Length > 1)
             {
                 if (e.NewTextValue.Length > 5)
