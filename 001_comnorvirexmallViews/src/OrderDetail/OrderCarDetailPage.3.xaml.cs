@@ -22,11 +22,11 @@ namespace com.norvirex.mall.Views.OrderDetail
                 YucunkuangState = false;
                 string orderNumber = ety_Pwd.ClassId;
 
-                string remark = ety_Pwd.Text.ToString();
+                string remark = ety_Pwd.Text?.ToString();
                 if (!string.IsNullOrWhiteSpace(remark))
                 {
                     AsyncMsg msg = new AsyncMsg();
-                    string url = Common.appDomain + @"order/BuyAdvancePayment/" + LoginClass.Login_MemLoginID + @"?OrderNumber=" + orderNumber + "&PayPwd=" + remark;
+                    string url = Common.appDomain + @"order/BuyAdvancePayment/" + LoginClass.Login_MemLoginID + @"?OrderNumber=" + orderNumber + "&PayPwd=" + Uri.EscapeDataString(remark);
                     msg.Completion += (tage, ee) =>
                     {
                         try
@@ -79,7 +79,11 @@ namespace com.norvirex.mall.Views.OrderDetail
                         }
                         catch
                         {
-
+                            Device.BeginInvokeOnMainThread(() =>
+                            {
+                                ihud.Show_Toast("支付接口异常");
+                            });
+                            YucunkuangState = true;
                         }
                     };
                     msg.Cancel += (ErrorData, Error) =>
