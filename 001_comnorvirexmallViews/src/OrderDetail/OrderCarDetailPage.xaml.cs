@@ -37,11 +37,12 @@ namespace com.norvirex.mall.Views.OrderDetail
                     {
                     try
                     {
-                        // The parsing runs inside the main-thread lambda, so the surrounding
-                        // try/catch does not catch exceptions thrown from parsing.
+                        // The parsing runs inside the main-thread lambda, so it has its own
+                        // try/catch there.
                         Device.BeginInvokeOnMainThread(() =>
                         {
-
+                        try
+                        {
 
                             var dataval = NetHelper.LoadTryTwo(result.ToString());
                             List<ShopVoucher> data = JsonConvert.DeserializeObject<List<ShopVoucher>>(dataval["DATA"].ToString());
@@ -77,9 +78,11 @@ namespace com.norvirex.mall.Views.OrderDetail
 
                             }
                             优惠券是否加载 = true;
-                        
+                        }
+                        catch
+                        {
 
-
+                        }
                         });
                     }
                     catch
@@ -190,6 +193,8 @@ namespace com.norvirex.mall.Views.OrderDetail
 
                     Device.BeginInvokeOnMainThread(() =>
                     {
+                    try
+                    {
                         var dataval = NetHelper.LoadTryTwo(senders.ToString());
                         cList = JsonConvert.DeserializeObject<List<cSet>>(dataval["Data"].ToString());
                         decimal totalExpss = 0, totalD = 0;
@@ -251,6 +256,11 @@ namespace com.norvirex.mall.Views.OrderDetail
                         }
                   
                         邮费是否加载 = true;
+                    }
+                    catch
+                    {
+
+                    }
                     });
             }
             catch
