@@ -30,7 +30,7 @@ namespace com.norvirex.mall.Views.OrderDetail
 					{
 						// Tax is the per-unit tax times the quantity. For example, "2.5" × 3 =
 						// 7.5.
-						_suiFei = Convert.ToDecimal(item.SuiFei) * item.BuyNumber;
+						_suiFei += Convert.ToDecimal(item.SuiFei) * item.BuyNumber;
 					}
 					catch 
 					{
@@ -218,6 +218,11 @@ namespace com.norvirex.mall.Views.OrderDetail
 					}
 					catch
 					{
+						Device.BeginInvokeOnMainThread(() =>
+						{
+							ihud.Show_Error("绑定异常");
+							btn_Submit.IsEnabled = true;
+						});
 					}
 				};
 				NetHelper.GetStringByUrl(_url, _p);
