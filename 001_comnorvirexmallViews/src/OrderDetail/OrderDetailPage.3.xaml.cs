@@ -23,9 +23,9 @@ namespace com.norvirex.mall.Views.OrderDetail
                     btn_Submit.IsEnabled = true;
                     return;
                 }
-                // Submission is blocked only when none of shipping, coupon and tax has finished
+                // Submission is blocked while any of shipping, coupon and tax has not finished
                 // loading.
-                if (!邮费是否加载 && !优惠券是否加载 && !税费是否加载)
+                if (!邮费是否加载 || !优惠券是否加载 || !税费是否加载)
                 {
                     ihud.Show_Toast("您的速度太快咯，请稍等");
                     btn_Submit.IsEnabled = true;
