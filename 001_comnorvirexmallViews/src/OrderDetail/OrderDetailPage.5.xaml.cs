@@ -172,7 +172,7 @@ namespace com.norvirex.mall.Views.OrderDetail
             if (!string.IsNullOrWhiteSpace(Pwd))
             {
                 AsyncMsg hh = new AsyncMsg();
-                string ur3 = Common.appDomain + "order/BuyAdvancePayment/" + LoginClass.Login_MemLoginID + "?OrderNumber=" + id + "&PayPwd=" + Pwd;
+                string ur3 = Common.appDomain + "order/BuyAdvancePayment/" + LoginClass.Login_MemLoginID + "?OrderNumber=" + id + "&PayPwd=" + Uri.EscapeDataString(Pwd);
                 hh.Completion += (tage, ee) =>
                 {
                 try
@@ -224,6 +224,11 @@ namespace com.norvirex.mall.Views.OrderDetail
                 }
                 catch 
                 {          
+                    Device.BeginInvokeOnMainThread(() =>
+                    {
+                        ihud.Show_Toast("支付接口异常");
+                    });
+                    YucunkuangState = true;
                 }
             };
                 hh.Cancel += (ErrorData, Error) =>
@@ -341,6 +346,8 @@ namespace com.norvirex.mall.Views.OrderDetail
 
                         Device.BeginInvokeOnMainThread(() =>
                         {
+                            try
+                            {
                             JObject JobjTwo = NetHelper.LoadTryTwo(result.ToString());
                             //Json字符串
                             string PageOne = JobjTwo["DATA"].ToString();
@@ -377,6 +384,10 @@ namespace com.norvirex.mall.Views.OrderDetail
 
 
                             优惠券是否加载 = true;
+                            }
+                            catch
+                            {
+                            }
                         });
                     }
                     catch
