@@ -51,10 +51,34 @@ namespace com.norvirex.mall.Views.OrderDetail
 
                     async2.Completion += (senderss, ees) =>
                     {
-                        JObject jobjs = NetHelper.LoadTryTwo(senderss.ToString());
-                        oExpress = Convert.ToDecimal(jobjs["Express"].ToString());
+                        try
+                        {
+                            JObject jobjs = NetHelper.LoadTryTwo(senderss.ToString());
+                            oExpress = Convert.ToDecimal(jobjs["Express"].ToString());
 
-                        oDownMoney = Convert.ToDecimal(jobjs["DownMoney"].ToString());
+                            oDownMoney = Convert.ToDecimal(jobjs["DownMoney"].ToString());
+                        }
+                        catch
+                        {
+                            Device.BeginInvokeOnMainThread(() =>
+                            {
+                                if (isuehongbao == 2)
+                                {
+                                    this.stack_Favorable.IsVisible = true;
+
+                                    GetVoucher();
+                                }
+                                else
+                                {
+                                    this.Vouchermoeny = 0;
+                                    this.VoucherGuid = String.Empty;
+                                    this.oAmount = oamounta + oExpress - oDownMoney - Vouchermoeny + SuiFei - 免运费 - Hongbao;
+                                    this.lbl_sum.Text = oAmount.ToString();
+                                    this.stack_Favorable.IsVisible = false;
+                                }
+                            });
+                            return;
+                        }
 
                         Device.BeginInvokeOnMainThread(() =>
                         {
@@ -310,7 +334,14 @@ namespace com.norvirex.mall.Views.OrderDetail
                                 });
                             }
                         }
-                        catch { }
+                        catch
+                        {
+                            Device.BeginInvokeOnMainThread(() =>
+                            {
+                                ihud.Show_Error("绑定异常");
+                                btn_Submit.IsEnabled = true;
+                            });
+                        }
                     };
                     NetHelper.GetStringByUrl(getUrl, async);
                     #endregion
