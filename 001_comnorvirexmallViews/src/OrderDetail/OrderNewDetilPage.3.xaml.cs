@@ -81,7 +81,7 @@ namespace com.norvirex.mall.Views.OrderDetail
                     try
                     {
                         // Tag "202" is tested before "200", and both are substring matches. If
-                        // neither matches, the button stays disabled and nothing is shown.
+                        // neither matches, an error is shown and the button is re-enabled.
                         if (tage.ToString().Contains("202"))
                         {
                             Device.BeginInvokeOnMainThread(new Action(() =>
@@ -136,6 +136,14 @@ namespace com.norvirex.mall.Views.OrderDetail
 
                                 }));
                             }
+                        }
+                        else
+                        {
+                            Device.BeginInvokeOnMainThread(new Action(() =>
+                            {
+                                ihud.Show_Error("创建订单失败！");
+                                btn_Submit.IsEnabled = true;
+                            }));
                         }
                     }
                     catch
