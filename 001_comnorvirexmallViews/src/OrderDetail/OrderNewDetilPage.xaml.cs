@@ -210,7 +210,7 @@ namespace com.norvirex.mall.Views.OrderDetail
             {
                 YucunkuangState = false;
                 string OrderNumber = ety_Pwd.ClassId;
-                var PayPwd = ety_Pwd.Text.ToString();
+                var PayPwd = ety_Pwd.Text?.ToString();
                 if (!string.IsNullOrWhiteSpace(PayPwd))
                 {
                     AsyncMsg asyncMsg = new AsyncMsg();
@@ -267,9 +267,22 @@ namespace com.norvirex.mall.Views.OrderDetail
                                 });
                                 YucunkuangState = true;
                             }
+                            else
+                            {
+                                Device.BeginInvokeOnMainThread(() =>
+                                {
+                                    ihud.Show_Toast("支付失败");
+                                });
+                                YucunkuangState = true;
+                            }
                         }
                         catch
                         {
+                            Device.BeginInvokeOnMainThread(() =>
+                            {
+                                ihud.Show_Toast("支付异常");
+                            });
+                            YucunkuangState = true;
                         }
                     };
 
@@ -289,7 +302,7 @@ namespace com.norvirex.mall.Views.OrderDetail
                     {
                         ihud.Show_Toast("支付密码不能为空。");
                     });
-
+                    YucunkuangState = true;
                 }
             }
             else
