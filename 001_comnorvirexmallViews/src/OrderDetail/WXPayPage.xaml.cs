@@ -76,7 +76,15 @@ namespace com.norvirex.mall.Views.OrderDetail
                     if (t.Status == TaskStatus.RanToCompletion)
                     {
                         XDocument xdoc = XDocument.Parse(t.Result);
-                        string prepay_id = xdoc.Element("xml").Element("prepay_id").Value;
+                        XElement prepayElement = xdoc.Element("xml").Element("prepay_id");
+                        if (prepayElement == null)
+                        {
+                            Device.BeginInvokeOnMainThread(new Action(() => {
+                                HUDDependency.Show_Error("统一下单失败");
+                            }));
+                            return;
+                        }
+                        string prepay_id = prepayElement.Value;
                         string nonce_str = xdoc.Element("xml").Element("nonce_str").Value;
                         string timestamp = Common.getTimestamp();
 
