@@ -196,7 +196,16 @@ namespace com.norvirex.mall.Views.Pay
         {
           //解析下单结果
           System.Xml.Linq.XDocument resultdocument = System.Xml.Linq.XDocument.Parse(t.Result);
-          string prepay_id = resultdocument.Element("xml").Element("prepay_id").Value;
+          System.Xml.Linq.XElement prepayElement = resultdocument.Element("xml").Element("prepay_id");
+          if (prepayElement == null)
+          {
+            Device.BeginInvokeOnMainThread(() =>
+            {
+              ihud.Show_Error("统一下单失败");
+            });
+            return;
+          }
+          string prepay_id = prepayElement.Value;
           //再次签名
           nonceStr = resultdocument.Element("xml").Element("nonce_str").Value;
           string pkg = "Sign=WXPay";
@@ -242,7 +251,7 @@ namespace com.norvirex.mall.Views.Pay
                 ihud.Show_Toast("支付失败");
               });
             }
-            if (Convert.ToInt32(jobj["result"].ToString()) >= 1)
+            if (Convert.ToInt32(jobj["result"].ToString()) >= 1 && !jobj["result"].ToString().Equals("400"))
             {
               await Common.SaveUserInfo(LoginClass.Login_MemLoginID);
               Device.BeginInvokeOnMainThread(() =>
@@ -285,7 +294,7 @@ namespace com.norvirex.mall.Views.Pay
           {
           }
         };
-        var Values = LoginClass.Login_MemLoginID + "?PayPwd=" + tbPayPwd + "&OrderNumber=" + TradeID;
+        var Values = LoginClass.Login_MemLoginID + "?PayPwd=" + Uri.EscapeDataString(tbPayPwd) + "&OrderNumber=" + TradeID;
         NetHelper.GetStringByUrl(path + Values, empl);
       }
       else
