@@ -434,7 +434,7 @@ namespace com.norvirex.mall.Views.PersonalCenter.AddressManage
                 string MemLoginID = LoginClass.Login_MemLoginID;
                 string AreaValue = lbl_Area.Text.Trim() + "|" + AreaCode;
 
-                string msg = Common.appDomain + "addressnew/?id=" + list[0].Guid + "&NAME=" + Uri.EscapeDataString(Name) + "&Address=" + Uri.EscapeDataString(Address) + "&Mobile=" + Uri.EscapeDataString(Phone) + "&MemLoginID=" +
+                string msg = Common.appDomain + "addressnew/?id=" + (addresstype.Equals("Default") ? Convert.ToString(AddresDefault) : list[0].Guid) + "&NAME=" + Uri.EscapeDataString(Name) + "&Address=" + Uri.EscapeDataString(Address) + "&Mobile=" + Uri.EscapeDataString(Phone) + "&MemLoginID=" +
                         MemLoginID + "&AddressCode=" + Uri.EscapeDataString(AreaCode) + "&AddressValue=" + Uri.EscapeDataString(lbl_Area.Text.Trim())
                         + "&IsDefault=" + id;
                 am.Completion += (sender, e) =>
@@ -442,7 +442,7 @@ namespace com.norvirex.mall.Views.PersonalCenter.AddressManage
                     JObject result = NetHelper.LoadTryTwo(sender.ToString());
                     if (!string.IsNullOrEmpty(result.ToString()))
                     {
-                        if (result["return"].ToString() == "200")
+                        if (result["return"].ToString() == "200" || result["return"].ToString() == "201")
                         {
                             Device.BeginInvokeOnMainThread(async () =>
                             {
