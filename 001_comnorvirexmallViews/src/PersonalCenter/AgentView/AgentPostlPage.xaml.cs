@@ -99,11 +99,10 @@ namespace com.norvirex.mall.Views.PersonalCenter.AgentView
                         var resultone = Convert.ToDouble(number);
                         var resulttwo = Convert.ToDouble(lbl_sum.Text);
                         // Only inputs that are not plain integers (for example "12.5") reach the
-                        // inner check; Convert.ToInt32 on such text throws rather than rounding,
-                        // so the "<= 0" test applies only to values it can parse.
+                        // inner check, which tests the already parsed double value.
                         if (!System.Text.RegularExpressions.Regex.IsMatch(number, @"^-?[1-9]\d*$|^0$"))
                         {
-                            if (Convert.ToInt32(ety_Number.Text) <= 0)
+                            if (resultone <= 0)
                             {
                                 Device.BeginInvokeOnMainThread(() =>
                                 {
@@ -113,10 +112,9 @@ namespace com.norvirex.mall.Views.PersonalCenter.AgentView
                                 return;
                             }
                         }
-                        // Compares against the balance shown in lbl_sum; the balance is converted
-                        // with Convert.ToInt32, which rounds to nearest even, so a balance of 10.5
-                        // compares as 10 and 11.5 as 12.
-                        if (Convert.ToInt32(ety_Number.Text) > Convert.ToInt32(resulttwo))
+                        // Compares against the balance shown in lbl_sum using the parsed double
+                        // values, so fractional amounts and balances are not rounded.
+                        if (resultone > resulttwo)
                         {
                             Device.BeginInvokeOnMainThread(() =>
                             {
@@ -394,9 +392,9 @@ namespace com.norvirex.mall.Views.PersonalCenter.AgentView
             msg2.Completion += (Result, E) =>
             {
                 JObject jObj = NetHelper.LoadTryTwo(Result.ToString());
-                // Both conditions must hold to show the error; otherwise the Data fields are read
-                // directly and a response missing them would throw on the main thread.
-                if (string.IsNullOrEmpty(jObj.ToString()) && Result.ToString().Contains("error"))
+                // The error is shown for an empty error response or one without a Data object;
+                // otherwise the Data fields are read directly.
+                if ((string.IsNullOrEmpty(jObj.ToString()) && Result.ToString().Contains("error")) || jObj["Data"] == null || !jObj["Data"].HasValues)
                 {
                     Device.BeginInvokeOnMainThread(() =>
                     {
