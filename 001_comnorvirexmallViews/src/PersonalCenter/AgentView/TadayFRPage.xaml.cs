@@ -96,8 +96,14 @@ namespace com.norvirex.mall.Views.PersonalCenter.AgentView
         /// Starts at 1 and advances only after a page returns at least one order.
         /// </summary>
         int PageIndex = 1;
+        bool isLoading = false;
         void LoadMyOrder()
         {
+            if (isLoading)
+            {
+                return;
+            }
+            isLoading = true;
             Device.BeginInvokeOnMainThread(() =>
             {
                 ihud.Show_Toast("加载中，请稍候...");
@@ -106,6 +112,8 @@ namespace com.norvirex.mall.Views.PersonalCenter.AgentView
             string url = Common.appDomain + "daili/tadayorder/?memloginid=" + LoginClass.Login_MemLoginID + "&pageIndex=" + PageIndex + "&pageCount=20";
             am.Completion += (Result, ee) =>
             {
+                try
+                {
                 JObject jObj = NetHelper.LoadTryTwo(Result.ToString());
                 List<DaiLiOrder> lst = NetHelper.LoadTry<DaiLiOrder>(Result, "Data");
                 if (lst.Count > 0)
@@ -197,6 +205,15 @@ namespace com.norvirex.mall.Views.PersonalCenter.AgentView
                         });
                     }
                 }
+                }
+                finally
+                {
+                    isLoading = false;
+                }
+            };
+            am.Cancel += (ErrorData, Error) =>
+            {
+                isLoading = false;
             };
             NetHelper.GetStringByUrl(url, am);
         }
