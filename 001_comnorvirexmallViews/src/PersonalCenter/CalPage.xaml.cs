@@ -103,7 +103,7 @@ namespace com.norvirex.mall.Views.PersonalCenter
 				{
 					// The six fields are checked in order. The first empty one shows a toast and
 					// stops, so no label is updated.
-					if (String.IsNullOrEmpty(jsonToken["Data"]["gouwu"].ToString()))
+					if (!(jsonToken["Data"] is JObject) || String.IsNullOrEmpty(jsonToken["Data"]["gouwu"].ToString()))
 					{
 						// The completion callback may run off the UI thread, so the toast is
 						// posted to the main thread.
