@@ -56,6 +56,7 @@ namespace com.norvirex.mall.Views.PersonalCenter
         }
 
         bool State = true;//倒计時
+        int countDownGeneration = 0;
         DateTime start_time = DateTime.Now;//开始时间
 
         iHUD ihud = DependencyService.Get<iHUD>();
@@ -85,7 +86,7 @@ namespace com.norvirex.mall.Views.PersonalCenter
         private void List_Data_ItemAppearing(object sender, ItemVisibilityEventArgs e)
         {
             //如果数据个数小于10就没必要加载
-            if (ShopData.Count == 10 && e.Item as FreeNaProduct == ShopData[ShopData.Count - 2])
+            if (ShopData.Count >= 10 && ShopData.Count % 10 == 0 && e.Item as FreeNaProduct == ShopData[ShopData.Count - 2])
             {
                 LoadFreeData();
             }
@@ -94,7 +95,7 @@ namespace com.norvirex.mall.Views.PersonalCenter
         private void ListView_Vip_ItemAppearing(object sender, ItemVisibilityEventArgs e)
         {
             //如果数据个数小于10就没必要加载
-            if (NaProductMember.Count == 10 && e.Item as FreeNaProductMember == NaProductMember[NaProductMember.Count - 2])
+            if (NaProductMember.Count >= 10 && NaProductMember.Count % 10 == 0 && e.Item as FreeNaProductMember == NaProductMember[NaProductMember.Count - 2])
             {
                 LoadFreeNumber();
             }
@@ -351,17 +352,19 @@ namespace com.norvirex.mall.Views.PersonalCenter
                         item.color = Color.FromHex("#018004");
                         item.UserType = "成功助力";
                     }
-                    // Items are added to the bound collection from the callback thread, not inside
-                    // the main thread block below.
-                    NaProductMember.Add(item);
+                    // Items are added to the bound collection inside the main thread block below.
 
                 }
                 Device.BeginInvokeOnMainThread(() => {
+                    foreach (FreeNaProductMember item in NaProductMembers)
+                    {
+                        NaProductMember.Add(item);
+                    }
                     listView_Vip.IsVisible = true;
                     list_Data.IsVisible = false;
                     lbl_NoData.IsVisible = false;
+                    listView_Vip.ItemsSource = NaProductMember;
                 });
-                listView_Vip.ItemsSource = NaProductMember;
                 freeNumberd++;
             };
             NetHelper.GetStringByUrl(url, msg);
@@ -377,24 +380,26 @@ namespace com.norvirex.mall.Views.PersonalCenter
         /// </summary>  
         void CountDown()
         {
+            int generation = ++countDownGeneration;
+            start_time = DateTime.Now;
             try
             {
                 foreach (FreeNaProduct item in ShopData)
                 {
-                    // start_time is fixed when the page object is created, not when the list
-                    // loads, so the remaining time is measured from construction. Example: EndTime
-                    // two hours after construction gives totalseconds 7200.
+                    // start_time is set each time CountDown runs, so the remaining time is
+                    // measured from the current load. Example: EndTime two hours after that
+                    // gives totalseconds 7200.
                     var betweenTime = (item.EndTime.Subtract(this.start_time));
                     int totalseconds = Convert.ToInt32(betweenTime.TotalSeconds);
                     // One timer is started per product on every call, and CountDown runs after
-                    // each page load over all of ShopData, so items already shown get a second
-                    // timer that decrements its own captured total independently.
+                    // each page load over all of ShopData; timers from an earlier call stop on
+                    // their next tick because the generation has moved on.
                     Xamarin.Forms.Device.StartTimer(TimeSpan.FromSeconds(1), () =>
                     {
-                        // State is the only shared stop signal; it is set true in OnAppearing and
-                        // false only when the close image is tapped, so timers keep running while
-                        // the page is covered by other screens.
-                        if (!State)
+                        // State and the generation are the stop signals; State is set true in
+                        // OnAppearing and false only when the close image is tapped, so timers
+                        // keep running while the page is covered by other screens.
+                        if (!State || generation != countDownGeneration)
                         {
                             return false;
                         }
