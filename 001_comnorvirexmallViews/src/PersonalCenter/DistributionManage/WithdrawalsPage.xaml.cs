@@ -143,7 +143,7 @@ namespace com.norvirex.mall.Views.PersonalCenter.DistributionManage
                             // and TrueName, all others unchecked.
                             foreach (MemberBank Mdata in QueryData)
                             {
-                                if (Img_Choice.Source == Mdata.source)
+                                if (Mdata == Img_Choice.BindingContext)
                                 {
                                     Mdata.source = "Radio_Checked.png";
                                     this.BankName = Mdata.BankName;
@@ -206,9 +206,9 @@ namespace com.norvirex.mall.Views.PersonalCenter.DistributionManage
         /// </summary>
         private async void Btn_confirm_clicked(Object senders, EventArgs e) {
            string memid= LoginClass.Login_MemLoginID;
-          double money= Convert.ToDouble(En_ketixin.Text);
+          double money;
         
-           if (Convert.ToDouble(En_ketixin.Text)==0) {
+           if (!double.TryParse(En_ketixin.Text, out money) || money<=0) {
                Device.BeginInvokeOnMainThread(() =>
                {
                    ihud.Show_Error("提现金额不能为0");
