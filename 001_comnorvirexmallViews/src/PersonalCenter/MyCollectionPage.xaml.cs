@@ -384,10 +384,14 @@ namespace com.norvirex.mall.Views.PersonalCenter
                     {
                         ihud.Show_Toast("取消收藏成功");
                     });
-                    // After a successful removal, paging is reset to 1 and LoadData is called
-                    // again.
-                    PageIndex = 1;
-                    LoadData();
+                    // After a successful removal, paging is reset to 1, the shop list is cleared
+                    // and Collcory is called again.
+                    Device.BeginInvokeOnMainThread(() =>
+                    {
+                        PageIndex = 1;
+                        shopcollect = new ObservableCollection<ShopCollect>();
+                        Collcory();
+                    });
                     return;
                 }
                 Device.BeginInvokeOnMainThread(() =>
