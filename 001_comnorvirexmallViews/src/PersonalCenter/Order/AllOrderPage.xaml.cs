@@ -95,6 +95,7 @@ namespace com.norvirex.mall.Views.PersonalCenter.Order
                 this.BindingContext = x;
                 searchList.Children.Clear();
                 PageIndex = 1;
+                scrollLocker = false;
                 LoadData();
             }
         }
@@ -118,6 +119,7 @@ namespace com.norvirex.mall.Views.PersonalCenter.Order
                         HasData = true;
                         foreach (Models.Order item in OrderList)
                         {
+                            Type = string.Empty;
                             if (item.RefundStatus != null)
                             {
                                 switch (item.RefundStatus)
@@ -317,7 +319,10 @@ namespace com.norvirex.mall.Views.PersonalCenter.Order
             ReountGooodStatePage rgsp = new ReountGooodStatePage();
             rgsp.OrderList = StackOrderList;
             decimal s = Convert.ToDecimal(sucStr[0]) - Convert.ToDecimal(sucStr[1]);
-            rgsp.OrderList.EMSMemony = ((StackOrderList.BuyPrice * StackOrderList.BuyNumber / s) * Convert.ToDecimal(sucStr[1])).ToString();
+            if (s != 0)
+            {
+                rgsp.OrderList.EMSMemony = ((StackOrderList.BuyPrice * StackOrderList.BuyNumber / s) * Convert.ToDecimal(sucStr[1])).ToString();
+            }
             ViewHelper.OpenPage(rgsp);
         }
 
