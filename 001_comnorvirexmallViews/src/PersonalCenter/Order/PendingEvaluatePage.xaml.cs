@@ -125,6 +125,7 @@ namespace com.norvirex.mall.Views.PersonalCenter.Order
                 btn_HaveEvaluation.Text = "已评价（" + YPJ + "）";
                 PageIndex = 1;
                 searchList.Children.Clear();
+                scrollLocker = false;
                 // The first load always shows the awaiting-review tab ("4"), whatever tab was
                 // selected before.
                 LoadData("4");
@@ -174,9 +175,9 @@ namespace com.norvirex.mall.Views.PersonalCenter.Order
                         stackNoResult.IsVisible = false;
                         foreach (var item in OrderList)
                         {
-                            // Type is a field, so it is reused from order to order. An order with
-                            // a null RefundStatus is shown with the Type left from the order
-                            // before it.
+                            // Type is a field, so it is reset for each order; an order with a
+                            // null RefundStatus shows no label or action buttons.
+                            Type = string.Empty;
                             if (item.RefundStatus != null)
                             {
                                 // RefundStatus 0 means no refund, so the label comes from
@@ -537,7 +538,7 @@ namespace com.norvirex.mall.Views.PersonalCenter.Order
             ShopCommentPage psc = new ShopCommentPage();
             var linkbtn = sender as Button;
             var t = linkbtn.BindingContext as Models.Order;
-            psc.OrderList = Order.Where(p => p.OrderNumber == t.OrderNumber).ToList();
+            psc.OrderList = new List<Models.Order> { t };
             ViewHelper.OpenPage(psc, false, false);
             // This page is removed from the stack after the review page opens, so coming back
             // creates a new list instead of showing the old one.
@@ -572,7 +573,7 @@ namespace com.norvirex.mall.Views.PersonalCenter.Order
             // Apportions the order's voucher to this product line by its share of the price: with
             // ShouldPayPrice 100, VoucherMoney 20 and BuyPrice*BuyNumber 40, evaluat is 80 and the
             // result is 40 / 80 * 20 = 10.
-            groodPage.OrderList.EMSMemony =((decimal)( item.BuyPrice*item.BuyNumber) / evaluat * Convert.ToDecimal(price[1])).ToString();
+            groodPage.OrderList.EMSMemony =(evaluat == 0 ? 0m : (decimal)( item.BuyPrice*item.BuyNumber) / evaluat * Convert.ToDecimal(price[1])).ToString();
             ViewHelper.OpenPage(groodPage, false, false);
         }
         #endregion
