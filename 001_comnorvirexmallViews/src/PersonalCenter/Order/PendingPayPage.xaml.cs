@@ -91,6 +91,7 @@ namespace com.norvirex.mall.Views.PersonalCenter.Order
                 label.RotationX = App.ScreenWidth * 0.694;
                 label.RotationY = App.ScreenHeight * 0.344;
                 this.BindingContext = label;
+                scrollLocker = false;
                 this.LoadData();
                 this.loadLocker = true;
             }
@@ -117,6 +118,7 @@ namespace com.norvirex.mall.Views.PersonalCenter.Order
                         HasData = true;
                         foreach (var item in OrderList)
                         {
+                            Type = string.Empty;
                             if (item.RefundStatus != null)
                             {
                                 switch (item.RefundStatus)
@@ -473,7 +475,10 @@ namespace com.norvirex.mall.Views.PersonalCenter.Order
                 OrderList = Model
             };
             var integral = Convert.ToDecimal(ShouldPayPriceAry[0]) - Convert.ToDecimal(ShouldPayPriceAry[1]);
-            RGSP.OrderList.EMSMemony = (((Model.BuyPrice) * Model.BuyNumber / integral) * Convert.ToDecimal(ShouldPayPriceAry[1])).ToString();
+            if (integral != 0)
+            {
+                RGSP.OrderList.EMSMemony = (((Model.BuyPrice) * Model.BuyNumber / integral) * Convert.ToDecimal(ShouldPayPriceAry[1])).ToString();
+            }
 
             ViewHelper.OpenPage(RGSP, false, false);
         }
