@@ -68,6 +68,7 @@ namespace com.norvirex.mall.Views.PersonalCenter.Order
 			PageIndex = 1;
 			if (loadLocker)
 			{
+				scrollLocker = false;
 				LoadData();
 				loadLocker = true;
 			}
@@ -115,6 +116,7 @@ namespace com.norvirex.mall.Views.PersonalCenter.Order
 							//列表
 							//添加列表
 							#region 界面
+                            Type = string.Empty;
                             if(item.RefundStatus!=null)
                             {
                                 switch(item.RefundStatus)
@@ -133,7 +135,7 @@ namespace com.norvirex.mall.Views.PersonalCenter.Order
                                                 break;
                                             case 3:
                                                 // IsBuyComment values other than 0 or 1 leave Type
-                                                // unchanged from the previous order.
+                                                // empty.
                                                 if(item.IsBuyComment == 0)
                                                 {
                                                     Type = "待评价";
@@ -481,9 +483,12 @@ namespace com.norvirex.mall.Views.PersonalCenter.Order
             // Spreads the voucher over the order in proportion to this product's share of
             // ShouldPayPrice minus VoucherMoney. For example, with a price of 50 and a quantity of
             // 2 (100), ShouldPayPrice 300 and VoucherMoney 30, the value is 100 / 270 * 30 ≈
-            // 11.11. Convert.ToDecimal throws DivideByZeroException when ShouldPayPrice equals
-            // VoucherMoney, so such an order cannot open the return page.
-            GooodStatePage.OrderList.EMSMemony = (((or.BuyPrice) * or.BuyNumber) / (resultMemory) * Convert.ToDecimal(classId[1])).ToString();
+            // 11.11. When ShouldPayPrice equals VoucherMoney the share is not computed and
+            // EMSMemony keeps its current value.
+            if (resultMemory != 0)
+            {
+                GooodStatePage.OrderList.EMSMemony = (((or.BuyPrice) * or.BuyNumber) / (resultMemory) * Convert.ToDecimal(classId[1])).ToString();
+            }
             ViewHelper.OpenPage(GooodStatePage);
         }
 
