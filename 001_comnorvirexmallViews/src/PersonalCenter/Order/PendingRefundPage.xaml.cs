@@ -79,6 +79,7 @@ namespace com.norvirex.mall.Views.PersonalCenter.Order
             PageIndex = 1;
             if (loadLocker)
             {
+                scrollLocker = false;
                 LoadData();
                 loadLocker = true;
             }
@@ -126,6 +127,7 @@ namespace com.norvirex.mall.Views.PersonalCenter.Order
 
                         foreach (var item in OrderList)
                         {
+                            Type = string.Empty;
                             if (item.RefundStatus != null)
                             {
                                 //订单状态 0待付款 1待发货 2待收货 3完成  4关闭
@@ -372,7 +374,7 @@ namespace com.norvirex.mall.Views.PersonalCenter.Order
             // example, BuyPrice 50 and BuyNumber 2 with ShouldPayPrice 120 and VoucherMoney 20
             // gives alPrice 100, so 50 * 2 / 100 * 20 = 20. alPrice must not be zero, because
             // decimal division by zero throws.
-            ReountGooodStatePage.OrderList.EMSMemony = (orderList.BuyPrice * (decimal)orderList.BuyNumber / alPrice * Convert.ToDecimal(t[1])).ToString();
+            ReountGooodStatePage.OrderList.EMSMemony = (alPrice == 0 ? orderList.BuyPrice * (decimal)orderList.BuyNumber : orderList.BuyPrice * (decimal)orderList.BuyNumber / alPrice * Convert.ToDecimal(t[1])).ToString();
             ViewHelper.OpenPage(ReountGooodStatePage);
         }
         /// <summary>
