@@ -82,6 +82,7 @@ namespace com.norvirex.mall.Views.PersonalCenter.Order
             // loadLocker is set to true at every point shown, so this branch always runs.
             if (loadLocker)
             {
+                scrollLocker = false;
                 LoadData();
                 loadLocker = true;
             }
@@ -132,9 +133,9 @@ namespace com.norvirex.mall.Views.PersonalCenter.Order
 
                         foreach (var item in OrderList)
                         {//待付款 待发货 待收货
-                            // When RefundStatus is null, Type keeps the value from the previous
-                            // order or the previous load, because the field is shared and not
-                            // reset for each order.
+                            // Type is a shared field, so it is reset for each order; when
+                            // RefundStatus is null no label or action buttons are shown.
+                            Type = string.Empty;
                             if (item.RefundStatus != null)
                             {
                                 switch (item.RefundStatus)
@@ -455,8 +456,11 @@ namespace com.norvirex.mall.Views.PersonalCenter.Order
             // The refund share is this product's line total divided by (ShouldPayPrice minus
             // VoucherMoney), times VoucherMoney. Example: price 20 x 2 = 40, ShouldPayPrice 100,
             // VoucherMoney 10, so 40 / 90 * 10 ≈ 4.44. When ShouldPayPrice equals VoucherMoney the
-            // divisor is zero and decimal division throws.
-            formPage.OrderList.EMSMemony = (dataList.BuyPrice * dataList.BuyNumber / (ZKQHB) * Convert.ToDecimal(FavourHongBa[1])).ToString();
+            // share is not computed.
+            if (ZKQHB != 0)
+            {
+                formPage.OrderList.EMSMemony = (dataList.BuyPrice * dataList.BuyNumber / (ZKQHB) * Convert.ToDecimal(FavourHongBa[1])).ToString();
+            }
          
             ViewHelper.OpenPage(formPage);
         }
