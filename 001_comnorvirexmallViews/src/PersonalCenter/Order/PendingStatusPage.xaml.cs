@@ -548,8 +548,9 @@ namespace com.norvirex.mall.Views.PersonalCenter.Order
             // Shipping share for this product is its price times quantity, divided by the amount
             // paid, times the shipping fee. For example, 50 x 2 = 100 out of 200 paid with 10
             // shipping gives 100 / 200 x 10 = 5. Both labels must hold decimals, and a paid amount
-            // of 0 throws DivideByZeroException.
-            BtnRountPage.OrderList.EMSMemony = (BtnRountPage.OrderList.ShopPrice * BtnRountPage.OrderList.BuyNumber / Convert.ToDecimal(lbl_ShopPrice.Text) * Convert.ToDecimal(lbl_EmsPrice.Text)).ToString();
+            // of 0 gives a shipping share of 0.
+            decimal paidAmount = Convert.ToDecimal(lbl_ShopPrice.Text);
+            BtnRountPage.OrderList.EMSMemony = (paidAmount == 0m ? 0m : BtnRountPage.OrderList.ShopPrice * BtnRountPage.OrderList.BuyNumber / paidAmount * Convert.ToDecimal(lbl_EmsPrice.Text)).ToString();
             ViewHelper.OpenPage(BtnRountPage);
         }
 
