@@ -338,9 +338,10 @@ namespace com.norvirex.mall.Views.PersonalCenter.Order.ReountGoods
             // toast.
             if (!State.Equals(-1) && !string.IsNullOrEmpty(RefundReason))
             {
-                // The amount field must hold a decimal, because Convert.ToDecimal throws on empty
-                // or non-numeric text.
-                if (Convert.ToDecimal(ety_number.Text) <= Sum)
+                // Empty or non-numeric text in the amount field is treated like an amount above
+                // the maximum.
+                decimal amount;
+                if (decimal.TryParse(ety_number.Text, out amount) && amount <= Sum)
                 {
                     // Uploaded paths are joined with commas in slot order, e.g. only img1 and
                     // img21 give "a,b".
@@ -360,7 +361,7 @@ namespace com.norvirex.mall.Views.PersonalCenter.Order.ReountGoods
 
                     AsyncMsg Am = new AsyncMsg();
                     string Url = Common.appDomain + "newreturnofgoods0522/?";
-                    Url = Url + "OrderID=" + Order.OrderInfoGuid + "&Productguid=" + Order.ProductGuid + "&RefundType=" + State + "&RefundMoney=" + ety_number.Text + "&RefundReason=" + RefundReason + "&RefundContent=" + ety_counet.Text + "&RefundImg=" + img + "&MemloginId=" + LoginClass.Login_MemLoginID + "&shopid=" + Order.ShopID + "&OrderProductGuid=" + Order.Guid;
+                    Url = Url + "OrderID=" + Order.OrderInfoGuid + "&Productguid=" + Order.ProductGuid + "&RefundType=" + State + "&RefundMoney=" + Uri.EscapeDataString(ety_number.Text) + "&RefundReason=" + Uri.EscapeDataString(RefundReason) + "&RefundContent=" + Uri.EscapeDataString(ety_counet.Text ?? string.Empty) + "&RefundImg=" + img + "&MemloginId=" + LoginClass.Login_MemLoginID + "&shopid=" + Order.ShopID + "&OrderProductGuid=" + Order.Guid;
                     Am.Completion += (Object Result, String ee) =>
                    {
                        // Checked in this order, so a reply containing both "true" and "false"
