@@ -52,7 +52,15 @@ namespace com.norvirex.mall.Views.PersonalCenter.Order
 					JObject str = NetHelper.LoadTryTwo(jo["Data"].ToString());
 					// System.Version needs a dotted numeric string such as "2.1.0" and compares
 					// part by part, so "2.10" is newer than "2.9".
-					System.Version ver1 = new System.Version(str["Revision"].ToString());
+					System.Version ver1;
+					if (!System.Version.TryParse(str["Revision"].ToString(), out ver1))
+					{
+						Device.BeginInvokeOnMainThread(delegate
+						{
+							ihud.Show_Toast("对不起，查询有误，请稍后重试");
+						});
+						return;
+					}
 					// version is filled only in OnAppearing, from the same source as the version
 					// label.
 					System.Version versionData = new System.Version(version);
