@@ -391,7 +391,7 @@ namespace com.norvirex.mall.Views.PersonalCenter
         Device.BeginInvokeOnMainThread(() => {
           JObject data = NetHelper.LoadTryTwo(oere.ToString());
 
-          if (!string.IsNullOrEmpty(data.ToString()) && data.ToString().Length > 0)
+          if (new[] { "daifukuan", "daifahuo", "daishouhuo", "daituikuan", "daipingjia", "yipingjia" }.All(k => data[k] != null))
           {
             if (data["daifukuan"].ToString().Equals("0"))
             {
@@ -475,7 +475,7 @@ namespace com.norvirex.mall.Views.PersonalCenter
 
         if (obj.ToString().Length > 0)
         {
-          if (string.IsNullOrEmpty(obj["Data"]["gouwu"].ToString()))
+          if (!(obj["Data"] is JObject) || string.IsNullOrEmpty(obj["Data"]["gouwu"].ToString()))
           {
             Device.BeginInvokeOnMainThread(() => {
               ihud.Show_Toast("数据错误");
@@ -520,6 +520,8 @@ namespace com.norvirex.mall.Views.PersonalCenter
           try
           {
             Device.BeginInvokeOnMainThread(() => {
+              try
+              {
               this.lbl_gouwu.Text = "¥" + obj["Data"]["gouwu"].ToString();
               decimal Sum = Convert.ToDecimal(obj["Data"]["gouwu"].ToString());
               this.lbl_tuijian.Text = "¥" + obj["Data"]["tuijian"].ToString();
@@ -532,6 +534,11 @@ namespace com.norvirex.mall.Views.PersonalCenter
               Sum += Convert.ToDecimal(obj["Data"]["dingzhi"].ToString());
               this.lbl_Sum.Text = "¥" + Sum.ToString();
               this.lbl_sumd.Text = "¥" + Sum.ToString();
+              }
+              catch
+              {
+                ihud.Show_Toast("价格错误");
+              }
             });
           }
           catch
