@@ -238,8 +238,18 @@ namespace com.norvirex.mall.Views.PersonalCenter
                     //构造XDocument
                     System.Xml.Linq.XDocument xd = System.Xml.Linq.XDocument.Parse(t.Result);
                     //读取字段
-                    string prepay_id = xd.Element("xml").Element("prepay_id").Value;
-                    string nonce_str = xd.Element("xml").Element("nonce_str").Value;
+                    System.Xml.Linq.XElement prepayElement = xd.Element("xml")?.Element("prepay_id");
+                    System.Xml.Linq.XElement nonceElement = xd.Element("xml")?.Element("nonce_str");
+                    if (prepayElement == null || nonceElement == null)
+                    {
+                        Device.BeginInvokeOnMainThread(() =>
+                        {
+                            HUDDependency.Show_Error("统一下单失败:" + xd.Element("xml")?.Element("return_msg")?.Value);
+                        });
+                        return;
+                    }
+                    string prepay_id = prepayElement.Value;
+                    string nonce_str = nonceElement.Value;
                     string timestamp = Helpers.Common.getTimestamp();
                     Dictionary<string, string> secondParams = new Dictionary<string, string>();
                     secondParams.Add("appid", "YOUR_WX_APPID");
