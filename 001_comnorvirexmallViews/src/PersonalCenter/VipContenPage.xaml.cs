@@ -16,6 +16,14 @@ namespace com.norvirex.mall.Views.PersonalCenter
 	public partial class VipContenPage : ContentPage
 	{
 
+        private int marqueeTimerId;
+
+        protected override void OnDisappearing()
+        {
+            base.OnDisappearing();
+            marqueeTimerId++;
+        }
+
         /// <summary>
         /// Shared tap handler for the page; the sender is matched by reference against named
         /// controls, so a control wired here but matched by no branch falls through to the final
@@ -382,19 +390,21 @@ namespace com.norvirex.mall.Views.PersonalCenter
                     lbl_banmoneny.Text = LoginClass.Money1.ToString("0.0") + "元商品";
                     lbl_banmoneny1.Text = LoginClass.Money1.ToString("0.0") + "元商品";
                 }
-                // isload makes the product list load and the marquee timer start only once per
-                // page instance. The timer returns true, so it keeps polling every 4 seconds for
-                // as long as the app runs, even after the page is closed.
+                // isload makes the product list load only once per page instance. The marquee
+                // timer polls every 4 seconds while the page is shown and stops once the page
+                // disappears or a newer timer is started.
                 if (isload)
                 {
                     会员中心商品();//会员专享的商品列表
                     isload = false;
-                    Device.StartTimer(TimeSpan.FromSeconds(4), () =>
-                    {
-                        赚钱人数();
-                        return true;
-                    });
                 }
+                int timerId = ++marqueeTimerId;
+                Device.StartTimer(TimeSpan.FromSeconds(4), () =>
+                {
+                    if (timerId != marqueeTimerId) return false;
+                    赚钱人数();
+                    return true;
+                });
             }
             else
             {
@@ -429,7 +439,7 @@ namespace com.norvirex.mall.Views.PersonalCenter
                     // Any of the six Data fields being empty aborts with a toast before any label
                     // changes, so labels are never partly filled from one response. tuijianCount
                     // is checked but not displayed.
-                    if (string.IsNullOrEmpty(obj["Data"]["gouwu"].ToString()))
+                    if (!(obj["Data"] is JObject) || string.IsNullOrEmpty(obj["Data"]["gouwu"].ToString()))
                     {
                         Device.BeginInvokeOnMainThread(() => { ihud.Show_Toast("数据错误"); });
                         return;
@@ -459,12 +469,11 @@ namespace com.norvirex.mall.Views.PersonalCenter
                         Device.BeginInvokeOnMainThread(() => { ihud.Show_Toast("数据错误"); });
                         return;
                     }
-                    // The try only covers queueing the callback; a Convert.ToDecimal failure
-                    // inside the main-thread lambda is raised there, so the "价格错误" toast does not
-                    // catch it.
-                    try
+                    // The try sits inside the main-thread lambda, so a Convert.ToDecimal failure
+                    // there shows the "价格错误" toast.
+                    Device.BeginInvokeOnMainThread(() =>
                     {
-                        Device.BeginInvokeOnMainThread(() =>
+                        try
                         {
                             lbl_gouwu.Text = "¥"+obj["Data"]["gouwu"].ToString();
                             // The total adds gouwu, tuijian, youhui, yunfei and dingzhi as
@@ -482,15 +491,12 @@ namespace com.norvirex.mall.Views.PersonalCenter
                             lbl_Sum.Text = "¥" + sum.ToString();
                             lbl_sumd.Text = "¥" + sum.ToString();
                             lbl_momeny.Text = "¥" + sum.ToString();
-                        });
-                    }
-                    catch
-                    {
-                        Device.BeginInvokeOnMainThread(() =>
+                        }
+                        catch
                         {
                             ihud.Show_Toast("价格错误");
-                        });
-                    }
+                        }
+                    });
                 }
                 return;
             };
@@ -513,9 +519,9 @@ namespace com.norvirex.mall.Views.PersonalCenter
             AsyncMsg asy = new AsyncMsg();
             asy.Completion += (JsonData, Json) =>
             {
-                try
+                Device.BeginInvokeOnMainThread(() =>
                 {
-                    Device.BeginInvokeOnMainThread(() =>
+                    try
                     {
                         var obj = NetHelper.LoadTryTwo(JsonData.ToString());
                         // The photo and the text line update independently, so an empty name keeps
@@ -528,13 +534,13 @@ namespace com.norvirex.mall.Views.PersonalCenter
                         {
                             lbl_Name.Text = obj["name"].ToString() + "刚刚赚了¥" + obj["money"].ToString();
                         }
-                    });
-                }
-                catch
-                {
-                    return;
+                    }
+                    catch
+                    {
+                        return;
 
-                }
+                    }
+                });
             };
             asy.Cancel += (ErrorData, Error) =>
             {
@@ -560,11 +566,11 @@ namespace com.norvirex.mall.Views.PersonalCenter
                 }
                 else if (!string.IsNullOrEmpty(obj.ToString()))
                 {
-                    // As in LoadCalData, the catch cannot see errors such as a missing key,
-                    // because those are raised inside the main-thread lambda.
-                    try
+                    // As in LoadCalData, the catch sits inside the main-thread lambda, so errors
+                    // such as a missing key show a toast.
+                    Device.BeginInvokeOnMainThread(() =>
                     {
-                        Device.BeginInvokeOnMainThread(() =>
+                        try
                         {
                             if (!string.IsNullOrEmpty(obj["CommendPeopleCount"].ToString()))
                             {
@@ -581,12 +587,12 @@ namespace com.norvirex.mall.Views.PersonalCenter
                                 lbl_yunfeishu.Text = "注:您本月还有" + obj["FreefreightVouchercount"].ToString() + "张免运费券";
                                 lbl_yunfeishu.IsVisible = true;
                             }
-                        });
-                    }
-                    catch
-                    {
-                        Device.BeginInvokeOnMainThread(() => { ihud.Show_Toast("数据放回错误"); });
-                    }
+                        }
+                        catch
+                        {
+                            ihud.Show_Toast("数据放回错误");
+                        }
+                    });
                 }
                 return;
             };
