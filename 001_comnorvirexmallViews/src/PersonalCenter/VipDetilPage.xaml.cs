@@ -44,6 +44,7 @@ namespace com.norvirex.mall.Views.PersonalCenter
         string Orimg { get; set; }
         decimal Vipproduct { get; set; }
         decimal ShopMoneny { get; set; }
+        decimal ProductPrice { get; set; }
         string orderSpecnam = string.Empty;
         string orderSpecvalueData = string.Empty;
         /// <summary>
@@ -132,6 +133,10 @@ namespace com.norvirex.mall.Views.PersonalCenter
                     Device.BeginInvokeOnMainThread(() =>
                     {
                         ihud.Show_Toast("亲，超出库存咯");
+                        if (Convert.ToInt32(count) > 0)
+                        {
+                            ety_number.Text = Convert.ToInt32(count).ToString();
+                        }
                     });
                     return;
                 }
@@ -246,7 +251,13 @@ namespace com.norvirex.mall.Views.PersonalCenter
                 {
                     count = "0";
                 }
-                if (Convert.ToInt32(ety_number.Text) < Convert.ToInt32(count))
+                int boxQty;
+                if (!int.TryParse(ety_number.Text, out boxQty))
+                {
+                    ihud.Show_Toast("请认真输入");
+                    return;
+                }
+                if (boxQty < Convert.ToInt32(count))
                 {
                     if (string.IsNullOrEmpty(LoginClass.Product_Qty))
                     {
@@ -281,7 +292,13 @@ namespace com.norvirex.mall.Views.PersonalCenter
                 }
 
                 // Minus stops at 1. Below that it greys the button and shows a toast.
-                if (Convert.ToInt32(ety_number.Text) > 1)
+                int boxQty;
+                if (!int.TryParse(ety_number.Text, out boxQty))
+                {
+                    ihud.Show_Toast("请认真输入");
+                    return;
+                }
+                if (boxQty > 1)
                 {
                     if (string.IsNullOrEmpty(LoginClass.Product_Qty))
                     {
@@ -471,9 +488,11 @@ namespace com.norvirex.mall.Views.PersonalCenter
 
                     #region 商品详情
                     // Parsing and control updates happen on the main thread. An exception inside
-                    // this block is raised there, not in the surrounding try.
+                    // this block is raised there and caught by the block's own try.
                     Device.BeginInvokeOnMainThread(() =>
                     {
+                        try
+                        {
                         JObject jo = NetHelper.LoadTryTwo(senders.ToString());
                         Product pr_tab = JsonConvert.DeserializeObject<Product>(jo["ProductInfo"].ToString());
                         string Multimages = pr_tab.MultiImages;
@@ -491,6 +510,7 @@ namespace com.norvirex.mall.Views.PersonalCenter
                         // ShopMoneny is the unit price used for the bag total. A specification
                         // price can replace it later.
                         ShopMoneny = pr_tab.ShopPrice;
+                        ProductPrice = pr_tab.ShopPrice;
                         amData.Completion += (tag, e) =>
                         {
                             Device.BeginInvokeOnMainThread(() =>
@@ -582,7 +602,11 @@ namespace com.norvirex.mall.Views.PersonalCenter
                                    </body></html>";
                             Web_Detil.Source = Htmls_Nodown;
                         }
-
+                        }
+                        catch
+                        {
+                            ihud.Show_Toast("数据获取失败");
+                        }
                     });
                     #endregion
                     //商品详情加载后，调用规格方法实现规格加载
@@ -810,17 +834,17 @@ namespace com.norvirex.mall.Views.PersonalCenter
                                                                     // pick, topTap and topSpcid hold the previous
                                                                     // choice's text and id, and those are replaced
                                                                     // instead.
-                                                                    if (lbl_Style.Text.Contains("请选择" + item1.SpecName))
+                                                                    if (specname.Split(',')[QueryData.IndexOf(specProduct)] == "请选择" + item1.SpecName)
                                                                     {
-                                                                        lbl_Style.Text = lbl_Style.Text.Replace("请选择" + item1.SpecName, item1.SpecValueName);
-                                                                        specname = specname.Replace("请选择" + item1.SpecName, item1.SpecValueName);
-                                                                        Specvalueid = Specvalueid.Replace(item1.SpecName, item1.SpecValueid.ToString());
+                                                                        lbl_Style.Text = ReplaceGroupPart(lbl_Style.Text, specProduct, "请选择" + item1.SpecName, item1.SpecValueName);
+                                                                        specname = ReplaceGroupPart(specname, specProduct, "请选择" + item1.SpecName, item1.SpecValueName);
+                                                                        Specvalueid = ReplaceGroupPart(Specvalueid, specProduct, item1.SpecName, item1.SpecValueid.ToString());
                                                                     }
                                                                     else
                                                                     {
-                                                                        lbl_Style.Text = lbl_Style.Text.Replace(specProduct.topTap, item1.SpecValueName);
-                                                                        Specvalueid = Specvalueid.Replace(specProduct.topSpcid, item1.SpecValueid.ToString());
-                                                                        specname = specname.Replace(specProduct.topTap, item1.SpecValueName);
+                                                                        lbl_Style.Text = ReplaceGroupPart(lbl_Style.Text, specProduct, specProduct.topTap, item1.SpecValueName);
+                                                                        Specvalueid = ReplaceGroupPart(Specvalueid, specProduct, specProduct.topSpcid, item1.SpecValueid.ToString());
+                                                                        specname = ReplaceGroupPart(specname, specProduct, specProduct.topTap, item1.SpecValueName);
                                                                     }
                                                                     if (string.IsNullOrEmpty(Specvalueid))
                                                                     {
@@ -887,9 +911,9 @@ namespace com.norvirex.mall.Views.PersonalCenter
                                                                     // The deselected group's text goes back to its
                                                                     // placeholder in all three strings, so the
                                                                     // all-chosen check fails again.
-                                                                    lbl_Style.Text = lbl_Style.Text.Replace(specProduct.topTap, "请选择" + item1.SpecName);
-                                                                    Specvalueid = Specvalueid.Replace(specProduct.topSpcid, item1.SpecName);
-                                                                    specname = specname.Replace(specProduct.topTap, "请选择" + item1.SpecName);
+                                                                    lbl_Style.Text = ReplaceGroupPart(lbl_Style.Text, specProduct, specProduct.topTap, "请选择" + item1.SpecName);
+                                                                    Specvalueid = ReplaceGroupPart(Specvalueid, specProduct, specProduct.topSpcid, item1.SpecName);
+                                                                    specname = ReplaceGroupPart(specname, specProduct, specProduct.topTap, "请选择" + item1.SpecName);
                                                                     产品规格点击规则(SpecValueid, Specid, "", "disabled", item1.SpecName);
                                                                 }
                                                             });
@@ -1002,11 +1026,12 @@ namespace com.norvirex.mall.Views.PersonalCenter
                             // product total.
                             count = specNew.GoodsStock.ToString();
                             // A spec price of 0 means the spec has no price of its own, so the
-                            // product price in ShopMoneny is shown. Otherwise the spec price
-                            // becomes the unit price used for the bag total.
+                            // product price is shown and used again as the unit price. Otherwise
+                            // the spec price becomes the unit price used for the bag total.
                             if (specNew.GoodsPrice.Equals(0))
                             {
-                                lbl_Price.Text = "¥" + ShopMoneny.ToString("0.00");
+                                lbl_Price.Text = "¥" + ProductPrice.ToString("0.00");
+                                ShopMoneny = ProductPrice;
                             }
                             else
                             {
@@ -1280,6 +1305,19 @@ namespace com.norvirex.mall.Views.PersonalCenter
 
 
         #endregion
+        /// <summary>
+        /// Replaces the value in the comma-separated part that belongs to the given group.
+        /// </summary>
+        private string ReplaceGroupPart(string source, SpecificationProudct group, string oldValue, string newValue)
+        {
+            string[] parts = source.Split(',');
+            int i = parts.Length - 1 - QueryData.Count + QueryData.IndexOf(group);
+            if (i >= 0 && i < parts.Length && parts[i].EndsWith(oldValue, StringComparison.Ordinal))
+            {
+                parts[i] = parts[i].Substring(0, parts[i].Length - oldValue.Length) + newValue;
+            }
+            return string.Join(",", parts);
+        }
         /// <summary>
         /// This splits the comma-separated image list into carousel items and hands the list to
         /// am's completion as its tag. The LoadProduct callback casts the tag back to
@@ -1589,9 +1627,9 @@ namespace com.norvirex.mall.Views.PersonalCenter
                 });
 
             };
-            // The body is form-encoded by plain concatenation, and the values are inserted without
-            // escaping.
-            string P_Body = "MemLoginID=" + LoginClass.Login_MemLoginID + "&ProductGuid=" + LoginClass.Product_Guid + "&BuyNumber=" + LoginClass.Product_Qty + "&ShopPrice=" + LoginClass.Product_Price + "&ExtensionAttriutes=&SpecificationName=" + LoginClass.SpecificationName.Trim() + "&SpecificationValue=" + LoginClass.Product_Spec.Trim() + "&OriginalImge=" + LoginClass.Product_img + "&Name=" + LoginClass.Product_Name;
+            // The body is form-encoded by plain concatenation; the specification and name values
+            // are escaped so each stays a single field.
+            string P_Body = "MemLoginID=" + LoginClass.Login_MemLoginID + "&ProductGuid=" + LoginClass.Product_Guid + "&BuyNumber=" + LoginClass.Product_Qty + "&ShopPrice=" + LoginClass.Product_Price + "&ExtensionAttriutes=&SpecificationName=" + Uri.EscapeDataString(LoginClass.SpecificationName.Trim()) + "&SpecificationValue=" + Uri.EscapeDataString(LoginClass.Product_Spec.Trim()) + "&OriginalImge=" + LoginClass.Product_img + "&Name=" + Uri.EscapeDataString(LoginClass.Product_Name ?? "");
             NetHelper.Post_FormData(url, P_Body, am);
         }
         #endregion
@@ -1701,9 +1739,9 @@ namespace com.norvirex.mall.Views.PersonalCenter
                 await lbl_ShopLine.TranslateTo(60, 0, 300);
                 Scroll_Details.IsVisible = false;
                 Web_Detil.IsVisible = true;
-                // img is assigned in LoadProduct's callback. Tapping this before the product has
-                // loaded would read an unassigned array.
-                if (img.Length < 1)
+                // img is assigned in LoadProduct's callback. Before the product has loaded, the
+                // web source set in OnAppearing is kept.
+                if (img != null && img.Length < 1)
                 {
                     HtmlWebViewSource Htmls_Nodown = new HtmlWebViewSource();
                     Htmls_Nodown.Html = @"<html><body>
