@@ -212,6 +212,7 @@ namespace com.norvirex.mall.Views.PersonalCenter
                     Device.BeginInvokeOnMainThread(() =>
                     {
                         ihud.Show_Error("服务端接口访问失败，请检查网络:" + ee.ToString());
+                        btn_Settlement.IsEnabled = true;
                     });
                 };
 
@@ -298,6 +299,7 @@ namespace com.norvirex.mall.Views.PersonalCenter
                     Device.BeginInvokeOnMainThread(() =>
                     {
                         ihud.Show_Error("服务端接口访问失败，请检查网络:" + ee.ToString());
+                        btn_Settlement.IsEnabled = true;
                     });
                 };
 
@@ -446,7 +448,7 @@ namespace com.norvirex.mall.Views.PersonalCenter
                 });
 
             }
-            btn_Settlement.IsEnabled = true;
+            if (ProductMoney.Count == 0) btn_Settlement.IsEnabled = true;
         }
 
         private void Btn_Delete_Clicked(object sender, EventArgs e)
@@ -701,6 +703,14 @@ namespace com.norvirex.mall.Views.PersonalCenter
 				}
 
 				JObject jobj = NetHelper.LoadTryTwo(jsonRes);
+				if (!(jobj["Data"] is JArray))
+				{
+					Device.BeginInvokeOnMainThread(() => {
+						Stack_Loading.IsVisible = false;
+					});
+					isLoad = false;
+					return;
+				}
                 ObservableCollection<VipCartModel> Shopp = JsonConvert.DeserializeObject<ObservableCollection<VipCartModel>>(jobj["Data"].ToString());
 				// The empty view is shown only for the first page, which is why callers reset
 				// PageIndex to 1 before reloading.
@@ -1086,8 +1096,8 @@ namespace com.norvirex.mall.Views.PersonalCenter
                 return;
             }
 
-            var urlString = Common.appDomain + "UpdateVipAddress/?memloginid=" + LoginClass.Login_MemLoginID + "&name=" + this.ety_Name.Text +
-                "&mobile=" + this.ety_Iphone.Text + "&address=" + this.ety_Address.Text;
+            var urlString = Common.appDomain + "UpdateVipAddress/?memloginid=" + LoginClass.Login_MemLoginID + "&name=" + Uri.EscapeDataString(this.ety_Name.Text ?? "") +
+                "&mobile=" + Uri.EscapeDataString(this.ety_Iphone.Text ?? "") + "&address=" + Uri.EscapeDataString(this.ety_Address.Text ?? "");
 
             //异步，有返回结果处理
             AsyncMsg asyncMsg = new AsyncMsg();
