@@ -16,6 +16,14 @@ namespace com.norvirex.mall.Views.PersonalCenter
     public partial class WeChatGroupPage : ContentPage
     {
         TapGestureRecognizer tap = new TapGestureRecognizer();
+        View loadedView;
+        private void ShowContent(View view)
+        {
+            if (loadedView != null)
+                Stack_WeChat.Children.Remove(loadedView);
+            loadedView = view;
+            Stack_WeChat.Children.Add(view);
+        }
         public WeChatGroupPage()
         {
             InitializeComponent();
@@ -41,8 +49,7 @@ namespace com.norvirex.mall.Views.PersonalCenter
         protected override void OnAppearing()
         {
             base.OnAppearing();
-            // Runs on every appearance, and nothing clears Stack_WeChat first, so returning to
-            // this page adds another grid or notice below the earlier one.
+            // Runs on every appearance; the previously loaded grid or notice is replaced.
             LoadData();
         }
         void LoadData()
@@ -84,7 +91,7 @@ namespace com.norvirex.mall.Views.PersonalCenter
                     Device.BeginInvokeOnMainThread(() =>
                     {
 
-                        Stack_WeChat.Children.Add(grid);
+                        ShowContent(grid);
                     });
                   
                 }
@@ -97,7 +104,7 @@ namespace com.norvirex.mall.Views.PersonalCenter
                     lbl.VerticalOptions = LayoutOptions.CenterAndExpand;
                     Device.BeginInvokeOnMainThread(() =>
                     {
-                        Stack_WeChat.Children.Add(lbl);
+                        ShowContent(lbl);
                     });
                 }
             };
