@@ -36,8 +36,7 @@ namespace com.norvirex.mall.Views.PinTuan
             // The tap recognizer is only attached to img_Close, so this branch is always taken.
             if (sender.Equals(img_Close))
             {
-                // With no order id, tapping close does nothing at all; the page closes only
-                // through the else branch for other senders.
+                // With no order id, tapping close simply closes the page.
                 if (!string.IsNullOrEmpty(OrderID))
                 {
                     if (防止多次点击==false)
@@ -136,6 +135,10 @@ namespace com.norvirex.mall.Views.PinTuan
                             }));
                         };
                     NetHelper.GetStringByUrl(get, ayncs);
+                }
+                else
+                {
+                    ViewHelper.ClosePage();
                 }
             }
             else
