@@ -6,6 +6,7 @@ using com.norvirex.mall.Models;
 using Newtonsoft.Json;
 using System;
 using System.Linq;
+using System.Text.RegularExpressions;
 using Xamarin.Forms;
 using Xamarin.Forms.Xaml;
 
@@ -63,7 +64,7 @@ namespace com.norvirex.mall.Views.PinTuan
                                     else
                                     {
                                         lbl_Style.Text = lbl_Style.Text.Replace(ls.topTap, li.SpecValueName);
-                                        Specvalueid = Specvalueid.Replace(ls.topSpcid, li.SpecValueid.ToString());
+                                        Specvalueid = ReplaceWholeId(Specvalueid, ls.topSpcid, li.SpecValueid.ToString());
                                         specname = specname.Replace(ls.topTap, li.SpecValueName);
                                     }
                                     // Price and stock are only queried when both selection strings
@@ -120,7 +121,7 @@ namespace com.norvirex.mall.Views.PinTuan
                                     // Put the placeholder back in all three strings, so a later
                                     // pick in this group takes the first branch above.
                                     lbl_Style.Text = lbl_Style.Text.Replace(ls.topTap, "请选择" + li.SpecName);
-                                    Specvalueid = Specvalueid.Replace(ls.topSpcid, li.SpecName);
+                                    Specvalueid = ReplaceWholeId(Specvalueid, ls.topSpcid, li.SpecName);
                                     specname = specname.Replace(ls.topTap, "请选择" + li.SpecName);
                                     产品规格点击规则(SpecValueid, Specid, "", "disabled", li.SpecName);
                                 }
@@ -148,6 +149,15 @@ namespace com.norvirex.mall.Views.PinTuan
                     lo.Proint = 0;
                 }
             }
+        }
+
+        /// <summary>
+        /// Replaces an option id only where it stands as a whole number, not inside a longer id.
+        /// </summary>
+        private static string ReplaceWholeId(string source, string oldId, string newValue)
+        {
+            if (string.IsNullOrEmpty(oldId)) return source.Replace(oldId, newValue);
+            return Regex.Replace(source, "(?<!\\d)" + Regex.Escape(oldId) + "(?!\\d)", m => newValue);
         }
 
         private void Btn_NoShop_Clicked()
