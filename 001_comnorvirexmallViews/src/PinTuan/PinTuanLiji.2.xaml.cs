@@ -121,6 +121,7 @@ namespace com.norvirex.mall.Views.PinTuan
                 Device.BeginInvokeOnMainThread(() =>
                 {
                     Stack_Loading.IsVisible = false;
+                    productGrid.Children.Clear();
                     productGrid.Children.Add(grid);
                 });
             };
@@ -604,8 +605,13 @@ namespace com.norvirex.mall.Views.PinTuan
                                         specificationProudct.SpecName = item3[i];
                                         specificationProudct.SpecValueid = item2[i];
                                         // FirstOrDefault returns null when no group has this
-                                        // SpecValueName, and the next line would then throw.
+                                        // SpecValueName, and a new group is then added for it.
                                         proProduct = QueryData.Where(a => a.SpecValueName == item3[i]).FirstOrDefault();
+                                        if (proProduct == null)
+                                        {
+                                            proProduct = new SpecificationProudct { SpecValueName = item3[i] };
+                                            QueryData.Add(proProduct);
+                                        }
                                         proProduct.Specification.Add(specificationProudct);
                                     }
                                     break;
@@ -614,9 +620,8 @@ namespace com.norvirex.mall.Views.PinTuan
                     }
                 }
                 // Groups without a SpecValueName are removed after the options are attached.
-                // Equals(null) is called on the value itself, so it throws if SpecValueName is
-                // null.
-                var _Temp_QData = QueryData.Where(a => a.SpecValueName.Equals(null)).ToList();
+                // A group counts as having no SpecValueName when that value is null.
+                var _Temp_QData = QueryData.Where(a => a.SpecValueName == null).ToList();
                 foreach (var item in _Temp_QData)
                 {
                     QueryData.Remove(item);
@@ -701,6 +706,7 @@ namespace com.norvirex.mall.Views.PinTuan
             };
             NetHelper.GetStringByUrl(url, asyncMsg);
         }
+        int countDownVersion = 0;
         /// <summary>
         /// 倒计时
         /// </summary>
@@ -709,6 +715,8 @@ namespace com.norvirex.mall.Views.PinTuan
             try
             {
                 TimeSpan sp2;
+                StateTime = DateTime.Now;
+                int version = ++countDownVersion;
                 // StateTime is taken as the reference "now", so the countdown is only as accurate
                 // as that value at the moment this runs.
                 sp2 = Endtime.Subtract(StateTime);
@@ -717,7 +725,7 @@ namespace com.norvirex.mall.Views.PinTuan
                 var totalDay = Convert.ToInt32(sp2.TotalSeconds);
                 Device.StartTimer(new TimeSpan(0, 0, 1), () =>
                 {
-                    if (IsCountDown == false)
+                    if (IsCountDown == false || version != countDownVersion)
                     {
                         return false;
                     }
