@@ -205,7 +205,7 @@ namespace com.norvirex.mall.Views.PinTuan
                                                                 else
                                                                 {
                                                                     this.lbl_Style.Text = this.lbl_Style.Text.Replace(lm.topTap, item1.SpecValueName);
-                                                                    this.Specvalueid = this.Specvalueid.Replace(lm.topSpcid, item1.SpecValueid.ToString());
+                                                                    this.Specvalueid = ReplaceSlot(this.Specvalueid, lm.topSpcid, item1.SpecValueid.ToString());
                                                                     this.specname = this.specname.Replace(lm.topTap, item1.SpecValueName);
                                                                 }
                                                                 // If either string is empty, the handler stops here.
@@ -276,7 +276,7 @@ namespace com.norvirex.mall.Views.PinTuan
                                                                 // last choice, so a later select takes the "请选择"
                                                                 // branch again.
                                                                 this.lbl_Style.Text = this.lbl_Style.Text.Replace(lm.topTap, "请选择" + item1.SpecName);
-                                                                this.Specvalueid = this.Specvalueid.Replace(lm.topSpcid, item1.SpecName);
+                                                                this.Specvalueid = ReplaceSlot(this.Specvalueid, lm.topSpcid, item1.SpecName);
                                                                 this.specname = this.specname.Replace(lm.topTap, "请选择" + item1.SpecName);
                                                                 // "disabled" with an empty value name tells the rule
                                                                 // method this was a deselect and passes the
@@ -376,7 +376,7 @@ namespace com.norvirex.mall.Views.PinTuan
                                     else
                                     {
                                         this.lbl_Style.Text = this.lbl_Style.Text.Replace(lm.topTap, item1.SpecValueName);
-                                        this.Specvalueid = this.Specvalueid.Replace(lm.topSpcid, item1.SpecValueid.ToString());
+                                        this.Specvalueid = ReplaceSlot(this.Specvalueid, lm.topSpcid, item1.SpecValueid.ToString());
                                         this.specname = this.specname.Replace(lm.topTap, item1.SpecValueName);
                                     }
                                     // Stops before the query, the rule call and the topTap update
@@ -434,7 +434,7 @@ namespace com.norvirex.mall.Views.PinTuan
                                     // Restores this group's placeholder so the next selection in
                                     // it takes the first branch.
                                     this.lbl_Style.Text = this.lbl_Style.Text.Replace(lm.topTap, "请选择" + item1.SpecName);
-                                    this.Specvalueid = this.Specvalueid.Replace(lm.topSpcid, item1.SpecName);
+                                    this.Specvalueid = ReplaceSlot(this.Specvalueid, lm.topSpcid, item1.SpecName);
                                     this.specname = this.specname.Replace(lm.topTap, "请选择" + item1.SpecName);
                                     this.产品规格点击规则(SpecValueid, Specid, "", "disabled", item1.SpecName);
                                 }
@@ -459,6 +459,14 @@ namespace com.norvirex.mall.Views.PinTuan
                     on.Proint = 0;
                 }
             }
+        }
+        /// <summary>
+        /// Replaces a whole comma-terminated slot in a comma-separated list, never part of one.
+        /// </summary>
+        private static string ReplaceSlot(string list, string oldValue, string newValue)
+        {
+            string wrapped = ("," + list).Replace("," + oldValue + ",", "," + newValue + ",");
+            return wrapped.Substring(1);
         }
         /// <summary>
         /// Same button state that a deselect sets in the tap handlers.
