@@ -2,6 +2,7 @@ using com.norvirex.mall.Models;
 using Newtonsoft.Json;
 using System;
 using System.Linq;
+using System.Text.RegularExpressions;
 using Xamarin.Forms;
 using Xamarin.Forms.Xaml;
 
@@ -44,7 +45,7 @@ namespace com.norvirex.mall.Views.PinTuan
                         // topTap/topSpcid. Swapping that value keeps each spec at a single entry
                         // in the label and key strings.
                         page.lbl_Style.Text = page.lbl_Style.Text.Replace(product.topTap, item1.SpecValueName);
-                        page.Specvalueid = page.Specvalueid.Replace(product.topSpcid, item1.SpecValueid.ToString());
+                        page.Specvalueid = ReplaceId(page.Specvalueid, product.topSpcid, item1.SpecValueid.ToString());
                         page.specname = page.specname.Replace(product.topTap, item1.SpecValueName);
                     }
 
@@ -107,10 +108,15 @@ namespace com.norvirex.mall.Views.PinTuan
                     });
 
                     page.lbl_Style.Text = page.lbl_Style.Text.Replace(product.topTap, placeholder);
-                    page.Specvalueid = page.Specvalueid.Replace(product.topSpcid, item1.SpecName);
+                    page.Specvalueid = ReplaceId(page.Specvalueid, product.topSpcid, item1.SpecName);
                     page.specname = page.specname.Replace(product.topTap, placeholder);
                     page.产品规格点击规则(selection.SpecValueid, selection.Specid, "", "disabled", item1.SpecName);
                 }
+            }
+
+            private static string ReplaceId(string source, string oldId, string newValue)
+            {
+                return Regex.Replace(source, @"(?<!\d)" + Regex.Escape(oldId) + @"(?!\d)", m => newValue);
             }
 
             internal void ResetSpecValue()
