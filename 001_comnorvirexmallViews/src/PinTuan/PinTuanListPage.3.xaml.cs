@@ -400,11 +400,9 @@ namespace com.norvirex.mall.Views.PinTuan
 
             if (likeData.Count > 9 || MypintuanData.Count > 9 || Canjiapintuan.Count > 9)
             {
-                // The trigger is a 20-unit band that sits 20 to 40 units above the maximum scroll
-                // offset. For example, with content 2000 and viewport 800, ScrollY must lie
-                // strictly between 1180 and 1200. A fast scroll can jump past this band without
-                // loading.
-                if (e.ScrollY - 20 > a - b - 40 && e.ScrollY - 20 < a - b - 20)
+                // The trigger is any offset within 20 units of the maximum scroll offset. For
+                // example, with content 2000 and viewport 800, ScrollY must be greater than 1180.
+                if (e.ScrollY - 20 > a - b - 40)
                 {
                     // Only the first visible section loads, in the order all deals, my deals, then
                     // joined deals.
