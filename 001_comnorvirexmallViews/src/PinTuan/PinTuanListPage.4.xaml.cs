@@ -838,6 +838,7 @@ namespace com.norvirex.mall.Views.PinTuan
                     if (results.Count < 1)
                     {
                         Show_Noshop("暂时没有内容呢。");
+                        return;
                     }
                     else
                     {
@@ -984,6 +985,8 @@ namespace com.norvirex.mall.Views.PinTuan
             Global.SearchPinTuanList(1, 0, CurPageIndex_PinTuan.ToString(), (responseMsg) =>
             {
 
+                runningLock = false;
+
                 var result =
                 Loading.ShowErrorWithConnectToNetWork(this.Navigation, responseMsg);
                 if (result == Loading.ERROR)
@@ -1019,9 +1022,8 @@ namespace com.norvirex.mall.Views.PinTuan
                     Hide_Loading();
 
 
-                    // The lock is released only once the new rows are added. On error or an empty
-                    // page the method returns or skips this line, so the lock stays as the scroll
-                    // handler left it.
+                    // The lock is released again once the new rows are added. It is also released
+                    // when the response arrives, so an error or an empty page does not leave it set.
                     runningLock = false;
                 }
             });
@@ -1036,6 +1038,8 @@ namespace com.norvirex.mall.Views.PinTuan
 
             Global.SearchMyPinTuanList(1, 0, CurPageIndex_MyPinTuan.ToString(), (responseMsg) =>
             {
+
+                runningLock = false;
 
                 var result =
                 Loading.ShowErrorWithConnectToNetWork(this.Navigation, responseMsg);
@@ -1085,6 +1089,8 @@ namespace com.norvirex.mall.Views.PinTuan
 
             Global.SearchMyPinTuanList(0, 0, CurPageIndex_CanJiaPinTuan.ToString(), (responseMsg) =>
             {
+
+                runningLock = false;
 
                 var result =
                 Loading.ShowErrorWithConnectToNetWork(this.Navigation, responseMsg);
@@ -1157,21 +1163,21 @@ namespace com.norvirex.mall.Views.PinTuan
         /// </summary>
         void Show_Loading()
         {
-            // The two tab headers other than the current tab's are hidden. The current tab's
+            // The two tab headers other than the current tab's are shown. The current tab's
             // header visibility is left unchanged.
             switch (PageFlag)
             {
                 case 0:
-                    Stack_MyPintuan.IsVisible = false;
-                    Stack_Canjiapintuan.IsVisible = false;
+                    Stack_MyPintuan.IsVisible = true;
+                    Stack_Canjiapintuan.IsVisible = true;
                     break;
                 case 1:
-                    Stack_Pintuanlist.IsVisible = false;
-                    Stack_Canjiapintuan.IsVisible = false;
+                    Stack_Pintuanlist.IsVisible = true;
+                    Stack_Canjiapintuan.IsVisible = true;
                     break;
                 case 2:
-                    Stack_Pintuanlist.IsVisible = false;
-                    Stack_MyPintuan.IsVisible = false;
+                    Stack_Pintuanlist.IsVisible = true;
+                    Stack_MyPintuan.IsVisible = true;
                     break;
                 default:
                     break;
@@ -1189,16 +1195,16 @@ namespace com.norvirex.mall.Views.PinTuan
             switch (PageFlag)
             {
                 case 0:
-                    Stack_MyPintuan.IsVisible = false;
-                    Stack_Canjiapintuan.IsVisible = false;
+                    Stack_MyPintuan.IsVisible = true;
+                    Stack_Canjiapintuan.IsVisible = true;
                     break;
                 case 1:
-                    Stack_Pintuanlist.IsVisible = false;
-                    Stack_Canjiapintuan.IsVisible = false;
+                    Stack_Pintuanlist.IsVisible = true;
+                    Stack_Canjiapintuan.IsVisible = true;
                     break;
                 case 2:
-                    Stack_Pintuanlist.IsVisible = false;
-                    Stack_MyPintuan.IsVisible = false;
+                    Stack_Pintuanlist.IsVisible = true;
+                    Stack_MyPintuan.IsVisible = true;
                     break;
                 default:
                     break;
@@ -1216,16 +1222,16 @@ namespace com.norvirex.mall.Views.PinTuan
             switch (PageFlag)
             {
                 case 0:
-                    Stack_MyPintuan.IsVisible = false;
-                    Stack_Canjiapintuan.IsVisible = false;
+                    Stack_MyPintuan.IsVisible = true;
+                    Stack_Canjiapintuan.IsVisible = true;
                     break;
                 case 1:
-                    Stack_Pintuanlist.IsVisible = false;
-                    Stack_Canjiapintuan.IsVisible = false;
+                    Stack_Pintuanlist.IsVisible = true;
+                    Stack_Canjiapintuan.IsVisible = true;
                     break;
                 case 2:
-                    Stack_Pintuanlist.IsVisible = false;
-                    Stack_MyPintuan.IsVisible = false;
+                    Stack_Pintuanlist.IsVisible = true;
+                    Stack_MyPintuan.IsVisible = true;
                     break;
                 default:
                     break;
@@ -1293,6 +1299,7 @@ namespace com.norvirex.mall.Views.PinTuan
             // 1, Frame1 is shown again. For tab 2, the share panel is made visible again.
             Frame1.IsVisible = false;
             st_fenxiang.IsVisible = false;
+            st_black.IsVisible = false;
 
             if (PageFlag == 0)
             {
@@ -1337,6 +1344,7 @@ namespace com.norvirex.mall.Views.PinTuan
 
             Frame1.IsVisible = false;
             st_fenxiang.IsVisible = false;
+            st_black.IsVisible = false;
 
             if (PageFlag == 0)
             {
@@ -1409,6 +1417,7 @@ namespace com.norvirex.mall.Views.PinTuan
 
             Frame1.IsVisible = false;
             st_fenxiang.IsVisible = false;
+            st_black.IsVisible = false;
 
 
             // 取消tabbar
@@ -1453,10 +1462,8 @@ namespace com.norvirex.mall.Views.PinTuan
             {
                 runningLock = true;
                 LoadPinTuanListData();
-                // Here runningLock is cleared 100 ms after the request starts, whether or not its
-                // response has arrived. The load-more callbacks also clear it when they finish.
+                // The load-more callbacks clear runningLock when their response arrives.
                 await Task.Delay(100);
-                runningLock = false;
             }
             flag = false;
         }
