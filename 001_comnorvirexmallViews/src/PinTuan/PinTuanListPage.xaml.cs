@@ -290,10 +290,12 @@ namespace com.norvirex.mall.Views.PinTuan
                 {
                     Device.BeginInvokeOnMainThread(() =>
                     {
+                        try
+                        {
                         // The parse runs inside the main-thread callback, so the surrounding
                         // try/catch only covers scheduling; a parse failure or a missing
-                        // "myteamcount"/"otherteamcount" key throws on the UI thread, outside that
-                        // catch.
+                        // "myteamcount"/"otherteamcount" key is caught by the inner try/catch on
+                        // the UI thread.
                         var Result = NetHelper.LoadTryTwo(JsonData.ToString());
                         if (Result != null)
                         {
@@ -326,6 +328,10 @@ namespace com.norvirex.mall.Views.PinTuan
                                 });
                             }
 
+                        }
+                        }
+                        catch
+                        {
                         }
                     });
                 }
