@@ -165,12 +165,14 @@ namespace com.norvirex.mall.Views.PinTuan
                         }
                         else
                         {
+                            App.AddressId = 0;
                             Stack_Address.IsVisible = false;
                             Stack_NoAddress.IsVisible = true;
                         }
                     }
                     else
                     {
+                        App.AddressId = 0;
                         Stack_Address.IsVisible = false;
                         Stack_NoAddress.IsVisible = true;
                     }
