@@ -376,7 +376,16 @@ namespace com.norvirex.mall.Views.PinTuan
                 else if (t.Status == TaskStatus.RanToCompletion)
                 {
                     XDocument xxx = XDocument.Parse(t.Result);
-                    string prepay_id = xxx.Element("xml").Element("prepay_id").Value;
+                    XElement prepayElement = xxx.Element("xml")?.Element("prepay_id");
+                    if (prepayElement == null)
+                    {
+                        Device.BeginInvokeOnMainThread(() =>
+                        {
+                            HUDDependency.Show_Error("统一下单失败");
+                        });
+                        return;
+                    }
+                    string prepay_id = prepayElement.Value;
                     string nonce_str = xxx.Element("xml").Element("nonce_str").Value;
                     string timestamp = Common.getTimestamp();
 
