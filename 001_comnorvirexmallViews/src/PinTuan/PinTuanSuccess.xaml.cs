@@ -27,6 +27,7 @@ namespace com.norvirex.mall.Views.PinTuan
         Services.iWX iwx = DependencyService.Get<Services.iWX>();
         Services.iQQ iqq = DependencyService.Get<Services.iQQ>();
         bool QQState = true;
+        bool dataLoaded = false;
         public PinTuanSuccess()
         {
             NavigationPage.SetHasNavigationBar(this, false);
@@ -165,8 +166,8 @@ namespace com.norvirex.mall.Views.PinTuan
                 });
             }
 
-            // OnAppearing runs every time the page is shown. The status layout is reapplied and
-            // both requests below are sent again on each appearance.
+            // OnAppearing runs every time the page is shown. The status layout is reapplied on
+            // each appearance, while the two requests below are sent only on the first one.
             if (IsSuccess.Equals("成功"))
             {
                 //拼团成功
@@ -214,8 +215,12 @@ namespace com.norvirex.mall.Views.PinTuan
             // The shortcut grid height is 20% of the screen width, for example 75 on a 375-wide
             // screen.
             grid_vipData.HeightRequest = App.ScreenWidth * 0.2;
-            LoDataNavigation();
-            GuessLikeData();
+            if (!dataLoaded)
+            {
+                dataLoaded = true;
+                LoDataNavigation();
+                GuessLikeData();
+            }
         }
         /// <summary>
         /// 倒计时
