@@ -21,6 +21,7 @@ namespace com.norvirex.mall.Views.PinTuan
         iQQ iqq = DependencyService.Get<iQQ>();
         DateTime Statetime = DateTime.Now;
         bool QQState = true;
+        int appearVersion = 0;
 
         string tid = String.Empty;
         string Fximg = string.Empty;
@@ -149,6 +150,7 @@ namespace com.norvirex.mall.Views.PinTuan
             Fximg = LoginClass.Fximg;
             查询拼团号码();
 
+            int version = ++appearVersion;
             this.CountDown();//倒计时
             // On iOS both QQ targets are hidden. QQState is also cleared, so a tap that still
             // reaches them only shows a toast.
@@ -165,16 +167,22 @@ namespace com.norvirex.mall.Views.PinTuan
             lbl_Number.Text = (LoginClass.Number - 1).ToString();
 
             // Runs every second to pulse the WeChat friends icon and draw attention to it.
-            // Returning true keeps the timer running.
+            // The timer keeps running while this appearance of the page lasts.
             Device.StartTimer(TimeSpan.FromSeconds(1), () =>
             {
                 Stack_WXP.ScaleTo(1, 1000);
                 Stack_WXP.ScaleTo(2, 1000);
                 Task.Delay(2000);
                 Stack_WXP.ScaleTo(1, 1000);
-                return true;
+                return version == appearVersion;
             });
 
+        }
+
+        protected override void OnDisappearing()
+        {
+            base.OnDisappearing();
+            appearVersion++;
         }
 
         /// <summary>
@@ -185,11 +193,17 @@ namespace com.norvirex.mall.Views.PinTuan
             try
             {
                 //计算时间差
+                Statetime = DateTime.Now;
+                int version = appearVersion;
                 int totalseconds = Convert.ToInt32(LoginClass.EndTime.Subtract(Statetime).TotalSeconds);
-                // The count starts from Statetime, which is set when the page object is built, not
-                // when it appears. The first tick subtracts one second before anything is shown.
+                // The count starts from Statetime, which is set each time the page appears.
+                // The first tick subtracts one second before anything is shown.
                 Device.StartTimer(TimeSpan.FromSeconds(1), () =>
                 {
+                    if (version != appearVersion)
+                    {
+                        return false;
+                    }
                     totalseconds--;
                     // Integer division splits the remaining seconds into parts. For example, 90061
                     // seconds gives 1 day with 3661 left over, which is 1 hour, 1 minute and 1
@@ -243,6 +257,7 @@ namespace com.norvirex.mall.Views.PinTuan
 
             asyncMsg.Cancel += (object ErrorData, string Error) =>
             {
+                ihud.Show_Toast("对不起查询订单失败");
             };
             NetHelper.GetStringByUrl(WebUrl, asyncMsg);
         }
