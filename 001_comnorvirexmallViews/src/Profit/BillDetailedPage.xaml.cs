@@ -88,8 +88,10 @@ namespace com.norvirex.mall.Views.Profit
             base.OnAppearing();
             Date = DateTime.Now.ToString("yyyy-MM");
             this.lbl_Date.Text = Date;
-            LoadBill();
             pageIndex = 1;
+            Bill = null;
+            list_Data.ItemsSource = null;
+            LoadBill();
             d1.ItemsSource = this.yester;
             d2.ItemsSource = this.monther;
         }
@@ -159,8 +161,10 @@ namespace com.norvirex.mall.Views.Profit
 
         void LoadBill()
         {
-            // A second call while a request is pending is dropped rather than queued.
-            if (!防止多次加载) return;
+            // A second call while a request is pending is dropped rather than queued, unless the
+            // list was reset; the reset makes the pending response stale.
+            if (!防止多次加载 && _Bill != null) return;
+            var 当前列表 = Bill;
             this.Stack_Loading.IsVisible = true;
             防止多次加载 = false;
             // The page size of 20 here must match the threshold in List_Data_ItemAppearing. Date
@@ -170,6 +174,7 @@ namespace com.norvirex.mall.Views.Profit
 
             AsyncMsg.Completion += (sender, e) =>
             {
+                if (当前列表 != _Bill) return;
                 var list = NetHelper.LoadTry<BillClass>(sender, "Data");
                 // A null result on the first page shows the empty-state message. On a later page
                 // the list stays visible and the end-of-list image in the footer is shown instead.
@@ -235,13 +240,16 @@ namespace com.norvirex.mall.Views.Profit
                     this.stackNoResult.IsVisible = false;
                     this.list_Data.IsVisible = true;
                 });
+                Device.BeginInvokeOnMainThread(() =>
+                {
                 foreach (var item in list)
                 {
                     // Builds the amount text bound by the list cell, e.g. OperateMoney 12.5 gives
                     // "12.5元".
                     item.moneny = item.OperateMoney + "元";
-                    Bill.Add(item);
+                    当前列表.Add(item);
                 }
+                });
                 // Only the first page binds the collection to the list. Later pages add to the
                 // collection that is already bound, so the list updates in place.
                 if (pageIndex == 1)
@@ -267,8 +275,10 @@ namespace com.norvirex.mall.Views.Profit
             };
             AsyncMsg.Cancel += (ErrorData, Error) =>
             {
+                if (当前列表 != _Bill) return;
                 Device.BeginInvokeOnMainThread(() =>
                 {
+                    this.Stack_Loading.IsVisible = false;
                     ihud.Show_Toast("获取数据失败");
                 });
                 // Clearing the guard after a failure lets the next scroll or tab change try again.
@@ -302,6 +312,7 @@ namespace com.norvirex.mall.Views.Profit
             this.st_fenxiang.IsVisible = false;
             var t1= this.d1.SelectedItem as 年;
             var t2 = this.d2.SelectedItem as 月;
+            if (t1 == null || t2 == null) return;
             // If the picked year and month match the date already shown, the list is kept and
             // nothing is reloaded.
             if ((t1.Yers+"-"+t2.Montherk).Equals(this.lbl_Date.Text))
