@@ -153,10 +153,12 @@ namespace com.norvirex.mall.Views.Profit
                         });
                         return;
                     }
+                    string data = jobj["Data"].ToString();
+                    string pwd = jobj["daijinpwd"].ToString().Trim();
                     Device.BeginInvokeOnMainThread(() =>
                     {
-                        img_vip4.Source = jobj["Data"].ToString();
-                        daijinmima = jobj["daijinpwd"].ToString().Trim();
+                        img_vip4.Source = data;
+                        daijinmima = pwd;
                     });
                 }
                 catch
