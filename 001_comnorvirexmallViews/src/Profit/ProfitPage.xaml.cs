@@ -187,6 +187,13 @@ namespace com.norvirex.mall.Views.Profit
                     {
                         YesTodayKaiTongNum = jobj["YesTodayKaiTongNum"].ToString() + "人";
                     }
+                    if (!isyesterday)
+                    {
+                        Span_Money.Text = YesTodayMoney;
+                        Span_KaiTongNum.Text = YesTodayKaiTongNum;
+                        Span_ShouYi.Text = YesTodayShouYi;
+                        Span_TuiGuangNum.Text = YesTodayTuiGuangNum;
+                    }
                 }
                 catch{}
                 });
