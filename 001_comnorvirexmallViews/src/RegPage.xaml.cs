@@ -314,9 +314,9 @@ namespace com.norvirex.mall.Views
                 try
                 {
                     JObject CheckmobileData = NetHelper.LoadTryTwo(objectData.ToString());
-                    // Both conditions must hold, so a response with content never takes this
-                    // branch. The countdown then starts whatever the "result" value is.
-                    if (string.IsNullOrEmpty(CheckmobileData.ToString()) && CheckmobileData["result"].ToString() != "0")
+                    // An empty response or a non-zero "result" takes this branch. Otherwise the
+                    // countdown starts.
+                    if (string.IsNullOrEmpty(CheckmobileData.ToString()) || CheckmobileData["result"].ToString() != "0")
                     {
                         Device.BeginInvokeOnMainThread(() =>
                         {
@@ -567,11 +567,12 @@ namespace com.norvirex.mall.Views
             };
             AsyncMsg.Cancel += (object errorData, string error) =>
             {
-                // This failure path does not reset RegState, so after a network error the submit
-                // button shows "正在注册中" until the page is reopened.
+                // This failure path resets RegState, so the submit button works again after a
+                // network error.
                 Device.BeginInvokeOnMainThread(() =>
                 {
                     ihud.Show_Toast("系统繁忙，请稍后重试");
+                    RegState = true;
                 });
                 return;
             };
