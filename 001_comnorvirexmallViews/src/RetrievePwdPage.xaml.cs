@@ -58,6 +58,7 @@ namespace com.norvirex.mall.Views
                 {
                     ihud.Show_Toast("请稍后，正在验证你的账号");
                 });
+                return;
             }
             isReg = false;
             if (!string.IsNullOrWhiteSpace(ety_Account.Text))
@@ -96,7 +97,7 @@ namespace com.norvirex.mall.Views
                                                     Device.BeginInvokeOnMainThread(() =>
                                                     {
                                                         JObject JOs2 = NetHelper.LoadTryTwo(temp.ToString());
-                                                        if (!string.IsNullOrEmpty(JOs2.ToString()) && JOs2["result"].ToString() == "0")
+                                                        if (JOs2 != null && !string.IsNullOrEmpty(JOs2.ToString()) && JOs2["result"]?.ToString() == "0")
                                                         {
                                                             var rpvp = new RetrievePwdVerifyPage()
                                                             {
@@ -107,10 +108,14 @@ namespace com.norvirex.mall.Views
                                                         }
                                                         else
                                                         {
-                                                            ihud.Show_Error(JOs2["detail"].ToString());
+                                                            ihud.Show_Error(JOs2?["detail"]?.ToString() ?? "");
                                                             isReg = true;
                                                         }
                                                     });
+                                                };
+                                                re2.Cancel += delegate (object errorData, string error)
+                                                {
+                                                    Device.BeginInvokeOnMainThread(() => isReg = true);
                                                 };
                                                 NetHelper.GetStringByUrl(URL2, re2);
                                             }
@@ -125,9 +130,13 @@ namespace com.norvirex.mall.Views
                                         }
                                         catch (Exception e)
                                         {
-
+                                            isReg = true;
                                         }
                                     });
+                                };
+                                re1.Cancel += delegate (object errorData, string error)
+                                {
+                                    Device.BeginInvokeOnMainThread(() => isReg = true);
                                 };
                                 NetHelper.GetStringByUrl(URL1, re1);
                             }
@@ -145,12 +154,16 @@ namespace com.norvirex.mall.Views
                         }
                         catch (Exception e)
                         {
-
+                            isReg = true;
                         }
                         
 
                     });
 
+                };
+                re.Cancel += delegate (object errorData, string error)
+                {
+                    Device.BeginInvokeOnMainThread(() => isReg = true);
                 };
                 NetHelper.GetStringByUrl(strAccountURL, re);
             }
