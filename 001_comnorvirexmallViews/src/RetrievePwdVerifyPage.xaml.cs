@@ -200,6 +200,7 @@ namespace com.norvirex.mall.Views
                 {
                     ihud.Show_Toast("正在修改请稍后");
                 });
+                return;
             }
             isReg = false;
             if (!string.IsNullOrWhiteSpace(ety_VerifyCode.Text) && !string.IsNullOrWhiteSpace(ety_PassWord.Text) && !string.IsNullOrWhiteSpace(ety_PassWords.Text))
@@ -272,8 +273,12 @@ namespace com.norvirex.mall.Views
                                 }
                                 catch (Exception ex)
                                 {
-                                    
+                                    isReg = true;
                                 }
+                            };
+                            re1.Cancel += delegate (object errorData, string error)
+                            {
+                                Device.BeginInvokeOnMainThread(() => isReg = true);
                             };
                             NetHelper.GetStringByUrl(URL1, re1);
                         }
@@ -289,8 +294,12 @@ namespace com.norvirex.mall.Views
                     }
                     catch (Exception ex)
                     {
-
+                        isReg = true;
                     }
+                };
+                re.Cancel += delegate (object errorData, string error)
+                {
+                    Device.BeginInvokeOnMainThread(() => isReg = true);
                 };
                 NetHelper.GetStringByUrl(URL, re);
             }
