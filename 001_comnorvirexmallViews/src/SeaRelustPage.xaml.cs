@@ -31,6 +31,7 @@ namespace com.norvirex.mall.Views
             NavigationPage.SetHasNavigationBar(this, false);
         }
         bool loading = false;
+        int loadVersion;
         public string SearchName { get; set; }
         List<HistoryClass> list { get; set; }
         /// <summary>
@@ -221,9 +222,9 @@ namespace com.norvirex.mall.Views
                             // The flag tells sear_TextChanged to skip the suggestion lookup that
                             // setting sear.Text below triggers.
                             isTapHistory = true;
-                            // The label text still carries the padding spaces and any ".." cut,
-                            // and this is what gets searched.
-                            SearchName = (sender as Label).Text;
+                            // The stored term is searched, not the label text with its padding
+                            // spaces and any ".." cut.
+                            SearchName = ((HistoryClass)(sender as Label).BindingContext).SeaName;
                             sear.Text = SearchName;
                             sear.BatchCommit();
                             // Setting null makes the ShopData getter hand out a fresh empty
@@ -355,10 +356,12 @@ namespace com.norvirex.mall.Views
             listView.IsVisible = false;
             Stack_History.IsVisible = false;
             Stack_Content.IsVisible = true;
-            // Only one page request runs at a time; loading is cleared in each reply path.
-            if (loading)
+            // Only one paging request runs at a time; a new first-page load supersedes a pending
+            // one. Loading is cleared in each reply path.
+            if (loading && !isASC)
                 return;
             loading = true;
+            var version = ++loadVersion;
             AsyncMsg msg = new AsyncMsg();
             string url = string.Empty;
             title = "乐购会员制电商创导者";
@@ -374,6 +377,8 @@ namespace com.norvirex.mall.Views
             Shareurl = Common.wfxDomain + "ProductListBig.aspx?name=" + SearchName + "&CommendPeople="+LoginClass.Login_MemLoginID;
             msg.Completion += new AsyncMsg.AsyncMsgEventHandler(delegate (object obj, string ee)
             {
+                if (version != loadVersion)
+                    return;
                 try
                 {
                     List<Product> oData = new List<Product>();
@@ -504,10 +509,19 @@ namespace com.norvirex.mall.Views
                     });
                     loading = false;
                 }
-                catch { }
+                catch
+                {
+                    Device.BeginInvokeOnMainThread(() =>
+                    {
+                        Stack_Loading.IsVisible = false;
+                    });
+                    loading = false;
+                }
             });
             msg.Cancel += new AsyncMsg.AsyncMsgEventHandler(delegate (object obj, string ee)
             {
+                if (version != loadVersion)
+                    return;
                 Device.BeginInvokeOnMainThread(() =>
                 {
                     list_Data.IsVisible = false;
