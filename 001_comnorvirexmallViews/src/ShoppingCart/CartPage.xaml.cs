@@ -947,7 +947,7 @@ namespace com.norvirex.mall.Views.ShoppingCart
             }
             string Guids = string.Empty;
             Guids = deldata.Remove(deldata.Length - 1, 1);
-            Guids = "loginId=" + LoginClass.Login_MemLoginID + "&carId=" + deldata ;
+            Guids = "loginId=" + LoginClass.Login_MemLoginID + "&carId=" + Guids ;
             string url = Common.appDomain + "shoppingcart/deleteAll/";
             string strResult = string.Empty;
             AsyncMsg asyncMsg = new AsyncMsg();
