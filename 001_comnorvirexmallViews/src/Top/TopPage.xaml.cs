@@ -29,8 +29,8 @@ namespace com.norvirex.mall.Views.Top
         void Close(object sender, System.EventArgs e) { ViewHelper.ClosePage(); }
 
         /// <summary>
-        /// LoadData appends without clearing Stack_Content, so every appearance adds another banner
-        /// and another copy of the product list below the previous ones.
+        /// LoadData clears Stack_Content before adding the banner and the product list, so every
+        /// appearance rebuilds the content instead of appending below the previous one.
         /// </summary>
         protected override void OnAppearing()
         {
@@ -49,6 +49,7 @@ namespace com.norvirex.mall.Views.Top
                 HeightRequest = App.ScreenWidth * .5
             };
 
+            Stack_Content.Children.Clear();
             Stack_Content.Children.Add(img_Active);
 
             var msg = Common.appDomain + "product/JianHuoProduct";
