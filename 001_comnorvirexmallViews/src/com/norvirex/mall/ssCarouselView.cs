@@ -201,9 +201,11 @@ namespace com.norvirex.mall
             // width.
             v2.Layout(new Rectangle(cv_Center.Width, cv_Center.Y, cv_Center.Width, cv_Center.Height));
             v2.LayoutTo(new Rectangle(0, cv_Center.Y, cv_Center.Width, cv_Center.Height), 250);
-            // Flips which ContentView is v1 only after the 250 ms slide, so the incoming view
+            // Flips which ContentView is v1 at once, before the 250 ms slide, so the incoming view
             // becomes the centre one for the next move.
-            v1.LayoutTo(new Rectangle(NewX, cv_Center.Y, cv_Center.Width, cv_Center.Height), 250).ContinueWith((t) => { vBool = !vBool; });
+            ContentView vOld = v1;
+            vBool = !vBool;
+            vOld.LayoutTo(new Rectangle(NewX, cv_Center.Y, cv_Center.Width, cv_Center.Height), 250);
         }
 
         public void Carousel_Right()
@@ -220,7 +222,9 @@ namespace com.norvirex.mall
             // The incoming view starts one width to the left, then both views slide right.
             v2.Layout(new Rectangle((-1 * cv_Center.Width), cv_Center.Y, cv_Center.Width, cv_Center.Height));
             v2.LayoutTo(new Rectangle(0, cv_Center.Y, cv_Center.Width, cv_Center.Height), 250);
-            v1.LayoutTo(new Rectangle(NewX, cv_Center.Y, cv_Center.Width, cv_Center.Height), 250).ContinueWith((t) => { vBool = !vBool; });
+            ContentView vOld = v1;
+            vBool = !vBool;
+            vOld.LayoutTo(new Rectangle(NewX, cv_Center.Y, cv_Center.Width, cv_Center.Height), 250);
         }
         #endregion
 
