@@ -24,7 +24,7 @@ namespace com.norvirex.mall
             this.rl_Root = new RelativeLayout { HorizontalOptions = LayoutOptions.FillAndExpand, VerticalOptions = LayoutOptions.FillAndExpand, Padding = new Thickness(0, 0, 0, 0), BackgroundColor = Color.Transparent };
             this.img_Ico = new Image { Aspect = Aspect.AspectFit };
             this.lbl_Text = new Label { HorizontalTextAlignment = TextAlignment.Center, VerticalTextAlignment = TextAlignment.Center };
-            this.img_HasNew = new Image { Aspect = Aspect.AspectFit, Source = "ctrl_HasNew.png" };
+            this.img_HasNew = new Image { Aspect = Aspect.AspectFit, Source = "ctrl_HasNew.png", IsVisible = false };
             this.box_Line = new BoxView { IsVisible = false };
             this.Content = rl_Root;
         }
