@@ -27,9 +27,9 @@ namespace norvirex.CommonControls.iOS.Renderers
                 this.NavigationDelegate = new NavigationDelegateEx();
                 var element = this.Element as norvirex.CommonControls.WebView;
                 var source = element.Source;
-                if (source != null)
+                if (source is Xamarin.Forms.UrlWebViewSource)
                 {
-                    // A non-null Source must be a UrlWebViewSource, otherwise this cast throws.
+                    // Only a UrlWebViewSource reaches this cast.
                     var urlwebsource = ((Xamarin.Forms.UrlWebViewSource)element.Source).Url;
                     if (string.IsNullOrWhiteSpace(urlwebsource))
                     {
