@@ -145,9 +145,9 @@ namespace com.norvirex.mall.Droid
                     int Codes = sex == "男" ? 0 : 1;
 
                     NetHelper.Post_FormData(Common.appDomain + "account/QQRegist",
-                        "QQ=" + openid +
-                        "&RealName=" + nickname +
-                        "&Photo=" + figureurl_qq_2 +
+                        "QQ=" + System.Net.WebUtility.UrlEncode(openid) +
+                        "&RealName=" + System.Net.WebUtility.UrlEncode(nickname) +
+                        "&Photo=" + System.Net.WebUtility.UrlEncode(figureurl_qq_2) +
                         "&Sex=" + Codes).ContinueWith(t =>
                         {
                             if (t.Exception != null)
@@ -185,7 +185,7 @@ namespace com.norvirex.mall.Droid
                                         }
                                         else if (string.IsNullOrEmpty(Login_Obj["Fatherid"].ToString()))
                                         {
-                                            SaveUserInfo(Login_Obj["MemLoginID"].ToString());
+                                            SaveUserInfo(Login_Obj["Memloginid"].ToString());
 
                                             //友盟统计登录
                                             MobclickAgent.OnProfileSignIn("QQ", Login_Obj["Memloginid"].ToString());
@@ -200,13 +200,20 @@ namespace com.norvirex.mall.Droid
                                     }
                                     else
                                     {
-                                        Toast.MakeText(thisActivity, "登录失败", ToastLength.Long).Show();
-                                        thisActivity.Finish();
+                                        Device.BeginInvokeOnMainThread(() =>
+                                        {
+                                            Toast.MakeText(thisActivity, "登录失败", ToastLength.Long).Show();
+                                            thisActivity.Finish();
+                                        });
                                     }
                                 }
                                 else
                                 {
-                                    Toast.MakeText(thisActivity, "登录错误", ToastLength.Long).Show();
+                                    Device.BeginInvokeOnMainThread(() =>
+                                    {
+                                        Toast.MakeText(thisActivity, "登录错误", ToastLength.Long).Show();
+                                        thisActivity.Finish();
+                                    });
                                 }
                             }
                         });
@@ -228,6 +235,8 @@ namespace com.norvirex.mall.Droid
             {
                 NetHelper.GetStringByUrl(Common.appDomain + "account/" + text).ContinueWith(t =>
                 {
+                    try
+                    {
                     JObject User_Obj = NetHelper.LoadTryTwo(t.Result);
                     if (!string.IsNullOrEmpty(User_Obj.ToString()))
                     {
@@ -495,6 +504,15 @@ namespace com.norvirex.mall.Droid
                             });
                         }
 
+                    }
+                    }
+                    catch (Exception e)
+                    {
+                        Device.BeginInvokeOnMainThread(() =>
+                        {
+                            Toast.MakeText(thisActivity, "登录错误" + e.Message, ToastLength.Long).Show();
+                            thisActivity.Finish();
+                        });
                     }
                 });
             }
