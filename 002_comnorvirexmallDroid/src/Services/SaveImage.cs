@@ -48,6 +48,11 @@ namespace com.norvirex.mall.Droid.Services
                 {
                     Device.BeginInvokeOnMainThread(() =>
                     {
+                        if (e.Error != null || e.Cancelled)
+                        {
+                            iHUD.Show_Toast("图片加载失败，请稍后重试");
+                            return;
+                        }
                         byte[] bytes2 = e.Result;
                         string filePath = Android.OS.Environment.GetExternalStoragePublicDirectory(Android.OS.Environment.DirectoryDcim).AbsolutePath;
 
