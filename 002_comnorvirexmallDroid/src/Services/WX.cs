@@ -29,8 +29,8 @@ namespace com.norvirex.mall.Droid.Services
         public static string APP_ID = "YOUR_WECHAT_APP_ID";
 
         /// <summary>
-        /// Shared by every call in this class and replaced by each of them. Visible reads it
-        /// without ever creating it.
+        /// Shared by every call in this class and replaced by each of them. Visible creates it
+        /// only when no earlier call has.
         /// </summary>
         public static IWXAPI WXapi;
 
@@ -238,10 +238,14 @@ namespace com.norvirex.mall.Droid.Services
         }
 
         /// <summary>
-        /// Reads whichever instance the last login or share call assigned.
+        /// Reads whichever instance the last login or share call assigned, creating one if none was.
         /// </summary>
         public bool Visible()
         {
+            if (WXapi == null)
+            {
+                WXapi = MainActivity.wxApi ?? WXAPIFactory.CreateWXAPI(Forms.Context, APP_ID, true);
+            }
             return WXapi.IsWXAppInstalled;
         }
     }
