@@ -100,6 +100,7 @@ namespace com.norvirex.mall.wxapi
                         Finish();
                         break;
                     default:
+                        Finish();
                         break;
                 }
                 return;
@@ -109,12 +110,14 @@ namespace com.norvirex.mall.wxapi
             {
                 case BaseResp.ErrOk:
                     string code = ((Com.Tencent.MM.Sdk.Modelmsg.SendAuth.Resp)resp).Code;
+                    Task.Run(() =>
+                    {
                     string access_token=GetToken(code);
                  
                     JObject getTokenResult = NetHelper.LoadTryTwo(access_token);
                     if(!string.IsNullOrEmpty(getTokenResult.ToString())&& access_token.Contains("errcode"))
                         {
-                            Android.Widget.Toast.MakeText(Xamarin.Forms.Forms.Context, "登录错误:" + getTokenResult["errmsg"].ToString(), ToastLength.Short).Show();
+                            Device.BeginInvokeOnMainThread(() => Android.Widget.Toast.MakeText(Xamarin.Forms.Forms.Context, "登录错误:" + getTokenResult["errmsg"].ToString(), ToastLength.Short).Show());
                             Finish();
                             return;
                         }
@@ -125,13 +128,13 @@ namespace com.norvirex.mall.wxapi
                     JObject UserInfoResult = NetHelper.LoadTryTwo(UserInfo);
                     if(string.IsNullOrEmpty(UserInfoResult.ToString()))
                     {
-                        Android.Widget.Toast.MakeText(Xamarin.Forms.Forms.Context, "登录出错:" + UserInfoResult["errmsg"].ToString(), ToastLength.Short).Show();
+                        Device.BeginInvokeOnMainThread(() => Android.Widget.Toast.MakeText(Xamarin.Forms.Forms.Context, "登录出错:" + UserInfoResult["errmsg"].ToString(), ToastLength.Short).Show());
                         Finish();
                         return;
                     }
                     if(UserInfo.Contains("errcode"))
                         {
-                            Android.Widget.Toast.MakeText(Xamarin.Forms.Forms.Context, "登录错误:" + UserInfoResult["errmsg"].ToString(), ToastLength.Short).Show();
+                            Device.BeginInvokeOnMainThread(() => Android.Widget.Toast.MakeText(Xamarin.Forms.Forms.Context, "登录错误:" + UserInfoResult["errmsg"].ToString(), ToastLength.Short).Show());
                             Finish();
                             return;
                         }
@@ -143,7 +146,7 @@ namespace com.norvirex.mall.wxapi
                     string Photo = UserInfoResult["headimgurl"].ToString();
                     string Sex = UserInfoResult["sex"].ToString();
 
-                    NetHelper.Post_FormData(url, "WeiXin=" + openID + "&RealName=" + RealName + "&Photo=" + Photo + "&Sex=" + Sex).ContinueWith(t =>
+                    NetHelper.Post_FormData(url, "WeiXin=" + WebUtility.UrlEncode(openID) + "&RealName=" + WebUtility.UrlEncode(RealName) + "&Photo=" + WebUtility.UrlEncode(Photo) + "&Sex=" + WebUtility.UrlEncode(Sex)).ContinueWith(t =>
                     {
                         if (t.Exception != null)
                         {
@@ -235,6 +238,17 @@ namespace com.norvirex.mall.wxapi
                             }
                         }
                     });
+                    }).ContinueWith(t =>
+                    {
+                        if (t.Exception != null)
+                        {
+                            Device.BeginInvokeOnMainThread(() =>
+                            {
+                                Android.Widget.Toast.MakeText(Xamarin.Forms.Forms.Context, "登录错误:" + t.Exception.Message, ToastLength.Short).Show();
+                                Finish();
+                            });
+                        }
+                    });
                     break;
                 case BaseResp.ErrUserCancel:
                     Finish();
@@ -243,6 +257,7 @@ namespace com.norvirex.mall.wxapi
                     Finish();
                     break;
                 default:
+                    Finish();
                     break;
 
             }
@@ -443,6 +458,8 @@ namespace com.norvirex.mall.wxapi
             string url = Common.appDomain + "account/" + text;
             NetHelper.GetStringByUrl(url).ContinueWith(t =>
             {
+                try
+                {
                 JObject jsonObj = NetHelper.LoadTryTwo(t.Result);
 
                 LoginClass.Login_Guid = jsonObj["AccoutInfo"]["Guid"].ToString();
@@ -686,6 +703,15 @@ namespace com.norvirex.mall.wxapi
                         page.取消退货();
                         LoginClass.Login_State = true;
                         ViewHelper.RemovePage(LoginClass.JumpRemvPage);
+                        Finish();
+                    });
+                }
+                }
+                catch (Exception ex)
+                {
+                    Device.BeginInvokeOnMainThread(() =>
+                    {
+                        Android.Widget.Toast.MakeText(Xamarin.Forms.Forms.Context, "登录错误:" + ex.Message, ToastLength.Short).Show();
                         Finish();
                     });
                 }
