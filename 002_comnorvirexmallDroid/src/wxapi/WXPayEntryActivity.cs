@@ -137,6 +137,7 @@ namespace com.norvirex.mall.Droid.wxapi
                     Finish();
                     break;
                 default:
+                    Finish();
                     break;
             }
         }
