@@ -71,7 +71,7 @@ namespace com.norvirex.mall.Views
             {
                 return;
             }
-            NetHelper.Post_FormData(Common.appDomain + "account/login/", "MemLoginID=" + account + "&Pwd=" + password).ContinueWith(async t =>
+            NetHelper.Post_FormData(Common.appDomain + "account/login/", "MemLoginID=" + Uri.EscapeDataString(account) + "&Pwd=" + Uri.EscapeDataString(password)).ContinueWith(async t =>
             {
                 if (t.Status != TaskStatus.RanToCompletion)
                 {
