@@ -91,17 +91,18 @@ namespace com.norvirex.mall.Views.Hongbao
             }
             YucunkuangState = false;
             string oCode = ety_Pwd.ClassId;
-            string pwd = ety_Pwd.Text.ToString();
+            string pwd = ety_Pwd.Text?.ToString();
             if(string.IsNullOrWhiteSpace(pwd))
             {
                 Device.BeginInvokeOnMainThread(() =>
                 {
                     ihud.Show_Toast("支付密码不能为空。");
                 });
+                YucunkuangState = true;
                 return;
             }
             AsyncMsg asyncMsg1 = new AsyncMsg();
-            string payurl = Common.appDomain + "order/BuyAdvancePayment/" + LoginClass.Login_MemLoginID + "?OrderNumber=" + oCode + "&PayPwd=" + pwd;
+            string payurl = Common.appDomain + "order/BuyAdvancePayment/" + LoginClass.Login_MemLoginID + "?OrderNumber=" + oCode + "&PayPwd=" + Uri.EscapeDataString(pwd);
             asyncMsg1.Completion += new AsyncMsg.AsyncMsgEventHandler((tage, ee) =>
             {
                 try
@@ -153,6 +154,11 @@ namespace com.norvirex.mall.Views.Hongbao
                 }
                 catch
                 {
+                    Device.BeginInvokeOnMainThread(() =>
+                    {
+                        ihud.Show_Toast("支付接口异常");
+                    });
+                    YucunkuangState = true;
                 }
             });
             asyncMsg1.Cancel += new AsyncMsg.AsyncMsgEventHandler((ErrorData, Error) =>
@@ -311,6 +317,8 @@ namespace com.norvirex.mall.Views.Hongbao
                 {
                     Device.BeginInvokeOnMainThread(() =>
                     {
+                        try
+                        {
                         JObject jo = NetHelper.LoadTryTwo(senders.ToString());
                         cList = JsonConvert.DeserializeObject<List<cSet>>(jo["Data"].ToString());
                         decimal totalDown = 0;
@@ -331,6 +339,9 @@ namespace com.norvirex.mall.Views.Hongbao
                             stack_active.IsVisible = false;
                         }
                         是否加载邮费 = true;
+                        }
+                        catch
+                        { }
                     });
                 }
                 catch
