@@ -58,8 +58,10 @@ namespace com.norvirex.mall.Views.OrderDetail
                     {
                         Device.BeginInvokeOnMainThread(() =>
                         {
-                            // Parsing runs inside the main-thread callback, so a bad response
-                            // throws there, outside the surrounding try.
+                            // Parsing runs inside the main-thread callback, outside the surrounding
+                            // try, so it has its own try/catch there.
+                            try
+                            {
                             var e = NetHelper.LoadTryTwo(senders.ToString());
                             cList = JsonConvert.DeserializeObject<List<cSet>>(e["Data"].ToString());
                             decimal tm = 0, te = 0;
@@ -102,6 +104,10 @@ namespace com.norvirex.mall.Views.OrderDetail
                             // Set in both branches so other code waiting on it knows the fee
                             // lookup has finished, even when nothing came back.
                             邮费是否加载 = true;
+                            }
+                            catch
+                            {
+                            }
                         });
                     }
                     catch { }
