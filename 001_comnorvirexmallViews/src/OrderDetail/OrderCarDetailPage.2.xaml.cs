@@ -340,7 +340,11 @@ namespace com.norvirex.mall.Views.OrderDetail
                         }
                         catch
                         {
-
+                            Device.BeginInvokeOnMainThread(() =>
+                            {
+                                ihud.Show_Error("绑定异常");
+                                btn_Submit.IsEnabled = true;
+                            });
                         }
                     };
                     NetHelper.GetStringByUrl(URL, am);
