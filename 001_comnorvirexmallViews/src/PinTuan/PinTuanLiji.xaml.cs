@@ -477,6 +477,7 @@ namespace com.norvirex.mall.Views.PinTuan
 
                         LoginClass.Number = Number - UserData.Count;
 
+                        Grid_Navigation.Children.Clear();
                         int rows = 0;
                         int columns = 0;
 
