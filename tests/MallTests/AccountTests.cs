@@ -134,8 +134,8 @@ namespace MallTests
         {
             using (var app = MallApp.Start())
             {
-                app.AddMember("zhangsan", "abc12345", "13800000001");
-                MallApp.LogIn("zhangsan", "abc12345");
+                app.AddMember("zhangsan", "abc+12&3", "13800000001");
+                MallApp.LogIn("zhangsan", "abc+12&3");
                 Assert.True(LoginClass.IsLogin);
                 Assert.Equal("zhangsan", LoginClass.Login_MemLoginID);
                 Assert.True(Toasted("登录成功"));

@@ -213,6 +213,10 @@ namespace MallTests
                 Assert.Equal("库存" + sku.Stock + "件", MallApp.Find<Label>(page, "lbl_Stock").Text);
                 Assert.Equal("¥" + sku.Price.ToString("0.00"), MallApp.Find<Label>(page, "lbl_Price").Text);
 
+                MallApp.OnMain(() => MallApp.Find<Entry>(page, "ety_number").Text = "99999999999");
+                MallApp.OnMain(() => MallApp.Find<Button>(page, "btn_Submit").SendClicked());
+                Assert.Equal("亲，超出库存咯", MallApp.LastToast());
+                MallApp.OnMain(() => MallApp.Find<Entry>(page, "ety_number").Text = "1");
                 MallApp.Tap(MallApp.Find<View>(page, "img_addnumber"));
                 Assert.Equal("2", MallApp.Find<Entry>(page, "ety_number").Text);
                 MallApp.OnMain(() => MallApp.Find<Button>(page, "btn_Submit").SendClicked());

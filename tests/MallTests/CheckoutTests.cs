@@ -226,6 +226,8 @@ namespace MallTests
 
                 var pwd = MallApp.Find<Entry>(order, "ety_Pwd");
                 var pay = MallApp.Descendants(MallApp.Find<View>(order, "Stack_YcAlipay")).OfType<Button>().Single();
+                MallApp.OnMain(() => pay.SendClicked());
+                Assert.Equal("支付密码不能为空。", MallApp.LastToast());
                 MallApp.OnMain(() => pwd.Text = "111111");
                 MallApp.OnMain(() => pay.SendClicked());
                 Assert.Equal("密码错误", MallApp.LastToast());

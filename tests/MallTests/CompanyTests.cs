@@ -75,6 +75,9 @@ namespace MallTests
                 MallApp.Tap(SpecTag(page, "大包"));
                 Assert.Equal("大包,", MallApp.Find<Label>(page, "lbl_Style").Text);
                 Assert.Equal("库存20件", MallApp.Find<Label>(page, "lbl_Stock").Text);
+                MallApp.OnMain(() => MallApp.Find<Entry>(page, "ety_number").Text = "abc");
+                MallApp.Tap(MallApp.Find<View>(page, "img_addnumber"));
+                Assert.Empty(HeadlessHost.Crashes);
                 MallApp.OnMain(() => MallApp.Find<Entry>(page, "ety_number").Text = "2");
                 MallApp.OnMain(MallApp.Find<Button>(page, "btn_FreeGifts").SendClicked);
 

@@ -253,6 +253,18 @@ namespace MallTests
                 MallApp.Type(buy, "ety_daijin", RoutesDistribution.DaiJinCode(dave));
                 Assert.Equal("¥2999.00开通合伙人", MallApp.Find<Span>(buy, "Span_Money").Text);
 
+                // Switching plans drops the code: Alipay is asked for the partner's full price, as the order stores.
+                MallApp.Tap(MallApp.Find<View>(buy, "Stack_VipOrder1"));
+                MallApp.Tap(MallApp.Find<View>(buy, "Stack_HHROrder1"));
+                MallApp.Tap(MallApp.Find<View>(buy, "Grid_Submit"));
+                var alipay = Assert.IsType<com.norvirex.mall.Views.Pay.PayPage>(MallApp.Front);
+                Assert.EndsWith("&total_fee=3999", alipay.url);
+                Assert.Equal(3999m, Assert.Single(app.Server.Store.AgentOrders).Price);
+                MallApp.OnMain(ViewHelper.ClosePage);
+                MallApp.Tap(MallApp.Find<View>(ViewHelper.CenterPage, "XF_UpData"));
+                buy = (com.norvirex.mall.Views.OrderDetail.AgentOrderPage)MallApp.Front;
+                MallApp.Type(buy, "ety_daijin", RoutesDistribution.DaiJinCode(dave));
+
                 MallApp.Tap(MallApp.Find<View>(buy, "Stack_Ycalipy"));
                 MallApp.Tap(MallApp.Find<View>(buy, "Grid_Submit"));
                 Assert.True(MallApp.Find<View>(buy, "Stack_YcAlipay").IsVisible);
