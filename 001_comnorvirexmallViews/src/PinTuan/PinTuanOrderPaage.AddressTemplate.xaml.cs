@@ -1,4 +1,4 @@
-// CreateAddressTemplate, which part 1's constructor calls: lines 27-89 of PinTuanOrderPaage.3.xaml.cs, a part left out of the build.
+// CreateAddressTemplate, which the main part's constructor calls: lines 27-89 of PinTuanOrderPaage.AddressAndPayment.xaml.cs, a part left out of the build.
 using Xamarin.Forms;
 
 namespace com.norvirex.mall.Views.PinTuan

@@ -1,4 +1,4 @@
-// The row builder that part 2 calls: CreateItemCell builds in code the row of VipTaskPage.xaml, which is not compiled.
+// The row builder that VipTaskPage.Layout calls: CreateItemCell builds in code the row of VipTaskPage.xaml, which is not compiled.
 using Xamarin.Forms;
 using com.norvirex.mall.Controls;
 

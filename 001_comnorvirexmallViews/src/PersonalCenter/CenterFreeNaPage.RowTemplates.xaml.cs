@@ -1,4 +1,4 @@
-// The row builders that part 2 calls: CreateVipItemCell is LoadItemTemplate of CenterFreeNaPage.4.xaml.cs (lines 130-211), a part left out
+// The row builders that CenterFreeNaPage.Layout calls: CreateVipItemCell is LoadItemTemplate of CenterFreeNaPage.MenuAndMemberRow.xaml.cs (lines 130-211), a part left out
 // of the build; CreateDataItemCell builds in code the row of CenterFreeNaPage.xaml, which is not compiled.
 using com.norvirex.mall.Controls;
 using Xamarin.Forms;
