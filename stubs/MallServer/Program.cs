@@ -1,4 +1,4 @@
-// The mall server's stand-in (see PLAN.md and README.md beside this file).
+// The mall server's stand-in (see README.md beside this file).
 // Start: dotnet run --project stubs/MallServer [--urls http://127.0.0.1:5080]
 // Served, by route file (paths, methods and answers in README.md):
 //   RoutesHome:         adverts (ShopGGlist), home strips, placeholder pictures

@@ -51,7 +51,7 @@ namespace MallTests
 
         static ServerCartItem PutInCart(MallServer.Store store, ServerProduct p, int sku, int number)
         {
-            // Test setup: the product page's "add to cart" is the catalogue issue's job.
+            // Test setup: the product page's "add to cart" has its own test in CatalogueTests.
             var line = new ServerCartItem
             {
                 Guid = Guid.NewGuid().ToString(),
