@@ -13,10 +13,10 @@ namespace com.norvirex.mall.Views.CompanyCustomer
 {
     public partial class CompanyShopDetil : ContentPage
     {
-        private sealed partial class ua
+        private sealed partial class SpecValueTap
         {
             public Specification item1;
-            public ub eni;
+            public SpecGroup Group;
 
             //点击产品规格
             internal void SelectSpecification()
@@ -30,40 +30,40 @@ namespace com.norvirex.mall.Views.CompanyCustomer
                     item1.bColor = Color.FromHex("#f60");
                     // The first pick in a group replaces its "请选择"+SpecName placeholder; later
                     // picks in the same group replace the value remembered in topTap/topSpcid.
-                    if (eni.Scope.Page.lbl_Style.Text.Contains("请选择" + item1.SpecName))
+                    if (Group.Scope.Page.lbl_Style.Text.Contains("请选择" + item1.SpecName))
                     {
-                        eni.Scope.Page.lbl_Style.Text = eni.Scope.Page.lbl_Style.Text.Replace("请选择" + item1.SpecName, item1.SpecValueName);
-                        eni.Scope.Page.specname = eni.Scope.Page.specname.Replace("请选择" + item1.SpecName, item1.SpecValueName);
+                        Group.Scope.Page.lbl_Style.Text = Group.Scope.Page.lbl_Style.Text.Replace("请选择" + item1.SpecName, item1.SpecValueName);
+                        Group.Scope.Page.specname = Group.Scope.Page.specname.Replace("请选择" + item1.SpecName, item1.SpecValueName);
                         // Specvalueid carries SpecName as the placeholder for a group with no
                         // pick, so the name is swapped for the id here and swapped back when
                         // cleared.
-                        eni.Scope.Page.Specvalueid = eni.Scope.Page.Specvalueid.Replace(item1.SpecName, item1.SpecValueid.ToString());
+                        Group.Scope.Page.Specvalueid = Group.Scope.Page.Specvalueid.Replace(item1.SpecName, item1.SpecValueid.ToString());
                     }
                     else
                     {
-                        eni.Scope.Page.lbl_Style.Text = eni.Scope.Page.lbl_Style.Text.Replace(eni.item.topTap, item1.SpecValueName);
-                        eni.Scope.Page.Specvalueid = eni.Scope.Page.Specvalueid.Replace(eni.item.topSpcid, item1.SpecValueid.ToString());
-                        eni.Scope.Page.specname = eni.Scope.Page.specname.Replace(eni.item.topTap, item1.SpecValueName);
+                        Group.Scope.Page.lbl_Style.Text = Group.Scope.Page.lbl_Style.Text.Replace(Group.item.topTap, item1.SpecValueName);
+                        Group.Scope.Page.Specvalueid = Group.Scope.Page.Specvalueid.Replace(Group.item.topSpcid, item1.SpecValueid.ToString());
+                        Group.Scope.Page.specname = Group.Scope.Page.specname.Replace(Group.item.topTap, item1.SpecValueName);
                     }
                     // Stock and price are queried, and topTap/topSpcid updated, only when both
                     // strings are non-empty; otherwise the page keeps its previous state.
-                    if (string.IsNullOrEmpty(eni.Scope.Page.Specvalueid))
+                    if (string.IsNullOrEmpty(Group.Scope.Page.Specvalueid))
                     {
                         return;
                     }
-                    if (string.IsNullOrEmpty(eni.Scope.Page.specname))
+                    if (string.IsNullOrEmpty(Group.Scope.Page.specname))
                     {
                         return;
                     }
-                    eni.Scope.Page.查询库存及价格(eni.Scope.Page.specname, eni.Scope.Page.Specvalueid);
+                    Group.Scope.Page.查询库存及价格(Group.Scope.Page.specname, Group.Scope.Page.Specvalueid);
                     // Remembered after the query so the next pick in this group knows which text
                     // and id to replace.
-                    eni.item.topTap = item1.SpecValueName;
-                    eni.item.topSpcid = item1.SpecValueid.ToString();
-                    eni.Scope.Page.产品规格点击规则(item1.SpecValueid.ToString(), item1.Specid.ToString(), item1.SpecValueName, "", item1.SpecName);
+                    Group.item.topTap = item1.SpecValueName;
+                    Group.item.topSpcid = item1.SpecValueid.ToString();
+                    Group.Scope.Page.产品规格点击规则(item1.SpecValueid.ToString(), item1.Specid.ToString(), item1.SpecValueName, "", item1.SpecName);
                     if (!string.IsNullOrEmpty(item1.Imagepath))
                     {
-                        eni.Scope.Page.img_ProductImg.Source = item1.Imagepath;
+                        Group.Scope.Page.img_ProductImg.Source = item1.Imagepath;
                         // Also stored in LoginClass.Product_img, so the last picked option image
                         // outlives this page.
                         LoginClass.Product_img = item1.Imagepath;
@@ -75,39 +75,39 @@ namespace com.norvirex.mall.Views.CompanyCustomer
                     item1.bColor = Color.FromHex("#f7f7f7");
                     // Collects every value still picked across all groups, as comma lists, to
                     // recompute which options stay available without this one.
-                    foreach (SpecificationProudct product in eni.Scope.Page.QueryData)
+                    foreach (SpecificationProudct product in Group.Scope.Page.QueryData)
                     {
                         foreach (Specification spec in product.Specification)
                         {
                             if (spec.bColor == Color.FromHex("#f60"))
                             {
-                                eni.Scope.SpecValueid = eni.Scope.SpecValueid + spec.SpecValueid.ToString() + ",";
-                                eni.Scope.Specid = eni.Scope.Specid + spec.Specid.ToString() + ",";
+                                Group.Scope.SpecValueid = Group.Scope.SpecValueid + spec.SpecValueid.ToString() + ",";
+                                Group.Scope.Specid = Group.Scope.Specid + spec.Specid.ToString() + ",";
                             }
                         }
                     }
                     // Drops the trailing comma; e.g. "12,34," becomes "12,34". Left empty when
                     // nothing is picked.
-                    if (!string.IsNullOrEmpty(eni.Scope.SpecValueid))
+                    if (!string.IsNullOrEmpty(Group.Scope.SpecValueid))
                     {
-                        eni.Scope.SpecValueid = eni.Scope.SpecValueid.Substring(0, eni.Scope.SpecValueid.Length - 1);
+                        Group.Scope.SpecValueid = Group.Scope.SpecValueid.Substring(0, Group.Scope.SpecValueid.Length - 1);
                     }
-                    if (!string.IsNullOrEmpty(eni.Scope.Specid))
+                    if (!string.IsNullOrEmpty(Group.Scope.Specid))
                     {
-                        eni.Scope.Specid = eni.Scope.Specid.Substring(0, eni.Scope.Specid.Length - 1);
+                        Group.Scope.Specid = Group.Scope.Specid.Substring(0, Group.Scope.Specid.Length - 1);
                     }
                     // The button change is posted to the main thread, so it may run after the text
                     // updates below.
                     Xamarin.Forms.Device.BeginInvokeOnMainThread(() =>
                     {
-                        eni.Scope.Page.btn_FreeGifts.IsEnabled = false;
-                        eni.Scope.Page.btn_FreeGifts.TextColor = Color.Black;
+                        Group.Scope.Page.btn_FreeGifts.IsEnabled = false;
+                        Group.Scope.Page.btn_FreeGifts.TextColor = Color.Black;
                     });
                     // Puts the placeholder back in place of the last value picked in this group.
-                    eni.Scope.Page.lbl_Style.Text = eni.Scope.Page.lbl_Style.Text.Replace(eni.item.topTap, "请选择" + item1.SpecName);
-                    eni.Scope.Page.Specvalueid = eni.Scope.Page.Specvalueid.Replace(eni.item.topSpcid, item1.SpecName);
-                    eni.Scope.Page.specname = eni.Scope.Page.specname.Replace(eni.item.topTap, "请选择" + item1.SpecName);
-                    eni.Scope.Page.产品规格点击规则(eni.Scope.SpecValueid, eni.Scope.Specid, "", "disabled", item1.SpecName);
+                    Group.Scope.Page.lbl_Style.Text = Group.Scope.Page.lbl_Style.Text.Replace(Group.item.topTap, "请选择" + item1.SpecName);
+                    Group.Scope.Page.Specvalueid = Group.Scope.Page.Specvalueid.Replace(Group.item.topSpcid, item1.SpecName);
+                    Group.Scope.Page.specname = Group.Scope.Page.specname.Replace(Group.item.topTap, "请选择" + item1.SpecName);
+                    Group.Scope.Page.产品规格点击规则(Group.Scope.SpecValueid, Group.Scope.Specid, "", "disabled", item1.SpecName);
                 }
             }
 
@@ -122,13 +122,13 @@ namespace com.norvirex.mall.Views.CompanyCustomer
             }
         }
 
-        private sealed class ub
+        private sealed class SpecGroup
         {
             public SpecificationProudct item;
-            public uc Scope;
+            public SpecSelection Scope;
         }
 
-        private sealed class uc
+        private sealed class SpecSelection
         {
             public string SpecValueid;
             public string Specid;

@@ -8,7 +8,7 @@ using Plugin.Media;
 using Plugin.Media.Abstractions;
 using com.norvirex.mall.Controls;
 public partial class HongbaoAreaPage : ContentPage {
-private sealed partial class qt {
+private sealed partial class ProductRowTemplate {
 public HongbaoAreaPage root;
 /// <summary>
 /// Builds one list row that shows two products side by side. Each row object holds both: the left

@@ -49,8 +49,8 @@ namespace com.norvirex.mall.Views.Hongbao
         public HongbaoAreaPage()
         {
             InitializeComponent();
-            // The rows (two products each) are built by the qt part of this page.
-            list_Data.ItemTemplate = new DataTemplate(new qt { root = this }.LoadDataTemplate);
+            // The rows (two products each) are built by the ProductRowTemplate part of this page.
+            list_Data.ItemTemplate = new DataTemplate(new ProductRowTemplate { root = this }.LoadDataTemplate);
             NavigationPage.SetHasNavigationBar(this, false);
 
             if (Common.IsIphoneX())

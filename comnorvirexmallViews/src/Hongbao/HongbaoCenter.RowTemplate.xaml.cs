@@ -6,7 +6,7 @@ namespace com.norvirex.mall.Views.Hongbao
 {
     public partial class HongbaoCenter : ContentPage
     {
-        private sealed partial class rk
+        private sealed partial class ProductRowTemplate
         {
             public HongbaoCenter root;
 

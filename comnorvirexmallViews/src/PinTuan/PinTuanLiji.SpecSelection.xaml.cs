@@ -10,16 +10,16 @@ namespace com.norvirex.mall.Views.PinTuan
 {
     public partial class PinTuanLiji : ContentPage
     {
-        private sealed partial class ff
+        private sealed partial class SpecValueTap
         {
-            public fg bek;
+            public SpecGroup Group;
             public Specification item1;
 
             internal void SelectSpecValue()
             {
-                SpecSelection selection = bek.Selection;
+                SpecSelection selection = Group.Selection;
                 PinTuanLiji page = selection.Page;
-                SpecificationProudct product = bek.Product;
+                SpecificationProudct product = Group.Product;
                 string placeholder = "请选择" + item1.SpecName;
 
                 // A stored option counts as selected only when its background is #f60, so these
@@ -131,7 +131,7 @@ namespace com.norvirex.mall.Views.PinTuan
             }
         }
 
-        private sealed class fg
+        private sealed class SpecGroup
         {
             public SpecificationProudct Product;
             public SpecSelection Selection;
