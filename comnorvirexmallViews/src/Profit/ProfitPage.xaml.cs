@@ -437,7 +437,7 @@ namespace com.norvirex.mall.Views.Profit
                         }
                         // The date is formatted here once so the list cell can bind to a plain
                         // string.
-                        i.TimeString = i.RegeDate.ToString("yyyy/MM/dd").ToString();
+                        i.TimeString = i.RegeDate.ToString("yyyy/MM/dd");
                         NaProductMember.Add(i);
                     }
                     index++;
