@@ -1185,13 +1185,13 @@ namespace com.norvirex.mall.Views.Category
                                                                         {
                                                                             lbl_Style.Text = lbl_Style.Text.Replace("请选择" + spec.SpecName, spec.SpecValueName);
                                                                             specname = specname.Replace("请选择" + spec.SpecName, spec.SpecValueName);
-                                                                            this.Specvalueid = ReplaceListItem(this.Specvalueid, spec.SpecName, spec.SpecValueid.ToString());
+                                                                            this.Specvalueid = Common.ReplaceListItem(this.Specvalueid, spec.SpecName, spec.SpecValueid.ToString());
                                                                         }
                                                                         else
                                                                         {
                                                                             lbl_Style.Text = lbl_Style.Text.Replace(cool.topTap, spec.SpecValueName);
-                                                                            this.Specvalueid = ReplaceListItem(this.Specvalueid, cool.topSpcid, spec.SpecValueid.ToString());
-                                                                            specname = ReplaceListItem(specname, cool.topTap, spec.SpecValueName);
+                                                                            this.Specvalueid = Common.ReplaceListItem(this.Specvalueid, cool.topSpcid, spec.SpecValueid.ToString());
+                                                                            specname = Common.ReplaceListItem(specname, cool.topTap, spec.SpecValueName);
                                                                         }
 
                                                                         if (string.IsNullOrEmpty(this.Specvalueid))
@@ -1253,8 +1253,8 @@ namespace com.norvirex.mall.Views.Category
                                                                         // back, which keeps submit disabled until the group
                                                                         // is chosen again.
                                                                         lbl_Style.Text = lbl_Style.Text.Replace(cool.topTap, "请选择" + spec.SpecName);
-                                                                        this.Specvalueid = ReplaceListItem(this.Specvalueid, cool.topSpcid, spec.SpecName);
-                                                                        specname = ReplaceListItem(specname, cool.topTap, "请选择" + spec.SpecName);
+                                                                        this.Specvalueid = Common.ReplaceListItem(this.Specvalueid, cool.topSpcid, spec.SpecName);
+                                                                        specname = Common.ReplaceListItem(specname, cool.topTap, "请选择" + spec.SpecName);
                                                                         产品规格点击规则(SpecValueid, SpecID, "", "disabled", spec.SpecName);
 
 
@@ -1336,11 +1336,6 @@ namespace com.norvirex.mall.Views.Category
         /// <summary>
         /// 查询库存及价格
         /// </summary>
-        private static string ReplaceListItem(string list, string oldItem, string newItem)
-        {
-            return ("," + list).Replace("," + oldItem + ",", "," + newItem + ",").Substring(1);
-        }
-
         private void 查询库存及价格(string specname1, string Specvalueid1)
         {
             if (lbl_Style.Text.Contains("请选择"))

@@ -211,13 +211,13 @@ namespace com.norvirex.mall.Views.CompanyCustomer
                                                                 {
                                                                     this.lbl_Style.Text = this.lbl_Style.Text.Replace("请选择" + item2.SpecName, item2.SpecValueName);
                                                                     this.specname = this.specname.Replace("请选择" + item2.SpecName, item2.SpecValueName);
-                                                                    this.Specvalueid = ReplaceListItem(this.Specvalueid, item2.SpecName, item2.SpecValueid.ToString());
+                                                                    this.Specvalueid = Common.ReplaceListItem(this.Specvalueid, item2.SpecName, item2.SpecValueid.ToString());
                                                                 }
                                                                 else
                                                                 {
                                                                     this.lbl_Style.Text = this.lbl_Style.Text.Replace(product.topTap, item2.SpecValueName);
-                                                                    this.Specvalueid = ReplaceListItem(this.Specvalueid, product.topSpcid, item2.SpecValueid.ToString());
-                                                                    this.specname = ReplaceListItem(this.specname, product.topTap, item2.SpecValueName);
+                                                                    this.Specvalueid = Common.ReplaceListItem(this.Specvalueid, product.topSpcid, item2.SpecValueid.ToString());
+                                                                    this.specname = Common.ReplaceListItem(this.specname, product.topTap, item2.SpecValueName);
                                                                 }
 
                                                                 // Stock and price are not queried when either
@@ -283,8 +283,8 @@ namespace com.norvirex.mall.Views.CompanyCustomer
                                                                 // deselected value, and the group name back in place
                                                                 // of its id.
                                                                 this.lbl_Style.Text = this.lbl_Style.Text.Replace(product.topTap, "请选择" + item2.SpecName);
-                                                                this.Specvalueid = ReplaceListItem(this.Specvalueid, product.topSpcid, item2.SpecName);
-                                                                this.specname = ReplaceListItem(this.specname, product.topTap, "请选择" + item2.SpecName);
+                                                                this.Specvalueid = Common.ReplaceListItem(this.Specvalueid, product.topSpcid, item2.SpecName);
+                                                                this.specname = Common.ReplaceListItem(this.specname, product.topTap, "请选择" + item2.SpecName);
                                                                 this.产品规格点击规则(SpecValueid, Specid, "", "disabled", item2.SpecName);
                                                             }
 
@@ -342,14 +342,6 @@ namespace com.norvirex.mall.Views.CompanyCustomer
             });
 
 
-        }
-        /// <summary>
-        /// Replaces one whole item of a comma list that ends with a comma ("a,b,"), so an item that
-        /// only contains the old one is left alone.
-        /// </summary>
-        private static string ReplaceListItem(string list, string oldItem, string newItem)
-        {
-            return ("," + list).Replace("," + oldItem + ",", "," + newItem + ",").Substring(1);
         }
         /// <summary>
         /// Tap handler for a spec tag whose sender is a Label bound to a Specification. It applies

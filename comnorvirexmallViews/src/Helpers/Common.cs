@@ -117,6 +117,23 @@ namespace com.norvirex.mall.Helpers
             return !string.IsNullOrEmpty(text) && Regex.IsMatch(text, @"^[A-Za-z0-9]{6,16}$");
         }
 
+        /// <summary>
+        /// Replaces each whole item of a comma list ("12,15,") that equals oldItem, so an item that only
+        /// contains it ("13" for "3") is left alone.
+        /// </summary>
+        public static string ReplaceListItem(string list, string oldItem, string newItem)
+        {
+            string[] items = list.Split(',');
+            for (int i = 0; i < items.Length; i++)
+            {
+                if (items[i] == oldItem)
+                {
+                    items[i] = newItem;
+                }
+            }
+            return string.Join(",", items);
+        }
+
         public static bool IsNumber(string text)
         {
             return !string.IsNullOrEmpty(text) && Regex.IsMatch(text, @"^\d+$");

@@ -204,7 +204,7 @@ namespace com.norvirex.mall.Views.Hongbao
                                                                         // lookup do.
                                                                         lbl_Style.Text = lbl_Style.Text.Replace(item3.topTap, item4.SpecValueName);
 
-                                                                        Specvalueid = ReplaceIdToken(Specvalueid, item3.topSpcid, item4.SpecValueid.ToString());
+                                                                        Specvalueid = Common.ReplaceListItem(Specvalueid, item3.topSpcid, item4.SpecValueid.ToString());
                                                                         specname = specname.Replace(item3.topTap, item4.SpecValueName);
                                                                     }
                                                                     if (string.IsNullOrEmpty(Specvalueid))
@@ -276,7 +276,7 @@ namespace com.norvirex.mall.Views.Hongbao
                                                                     // not reset here, so they still hold the value that
                                                                     // was just removed.
                                                                     lbl_Style.Text = lbl_Style.Text.Replace(item3.topTap, "请选择" + item4.SpecName);
-                                                                    Specvalueid = ReplaceIdToken(Specvalueid, item3.topSpcid, item4.SpecName);
+                                                                    Specvalueid = Common.ReplaceListItem(Specvalueid, item3.topSpcid, item4.SpecName);
                                                                     specname = specname.Replace(item3.topTap, "请选择"+ item4.SpecName);
                                                                     产品规格点击规则(SpecValueid, Specid, "", "disabled", item4.SpecName);
                                                                 }
@@ -395,7 +395,7 @@ namespace com.norvirex.mall.Views.Hongbao
                                     {
                                         lbl_Style.Text = lbl_Style.Text.Replace(item3.topTap, item4.SpecValueName);
 
-                                        Specvalueid = ReplaceIdToken(Specvalueid, item3.topSpcid, item4.SpecValueid.ToString());
+                                        Specvalueid = Common.ReplaceListItem(Specvalueid, item3.topSpcid, item4.SpecValueid.ToString());
                                         specname = specname.Replace(item3.topTap, item4.SpecValueName);
                                     }
                                     if (string.IsNullOrEmpty(Specvalueid))
@@ -451,7 +451,7 @@ namespace com.norvirex.mall.Views.Hongbao
                                         btn_Submit.TextColor = Color.Black;
                                     });
                                     lbl_Style.Text = lbl_Style.Text.Replace(item3.topTap, "请选择" + item4.SpecName);
-                                    Specvalueid = ReplaceIdToken(Specvalueid, item3.topSpcid, item4.SpecName);
+                                    Specvalueid = Common.ReplaceListItem(Specvalueid, item3.topSpcid, item4.SpecName);
                                     specname = specname.Replace(item3.topTap, "请选择" + item4.SpecName);
                                     产品规格点击规则(SpecValueid, Specid, "", "disabled", item4.SpecName);
                                 }

@@ -1,5 +1,6 @@
 namespace com.norvirex.mall.Views.Hongbao
 {
+    using com.norvirex.mall.Helpers;
     using com.norvirex.mall.Models;
     using com.norvirex.mall.ViewModels;
     using CarouselView.FormsPlugin.Abstractions;
@@ -39,7 +40,7 @@ namespace com.norvirex.mall.Views.Hongbao
                 else
                 {
                     lbl_Style.Text = lbl_Style.Text.Replace(item.topTap, item1.SpecValueName);
-                    Specvalueid = ReplaceIdToken(Specvalueid, item.topSpcid, item1.SpecValueid.ToString());
+                    Specvalueid = Common.ReplaceListItem(Specvalueid, item.topSpcid, item1.SpecValueid.ToString());
                     specname = specname.Replace(item.topTap, item1.SpecValueName);
                 }
                 // Stock and price are only queried once both the id list and the name list are
@@ -100,23 +101,10 @@ namespace com.norvirex.mall.Views.Hongbao
                 // Puts the "请选择" placeholder back for this group, so a later pick takes the
                 // placeholder branch again.
                 lbl_Style.Text = lbl_Style.Text.Replace(item.topTap, "请选择" + item1.SpecName);
-                Specvalueid = ReplaceIdToken(Specvalueid, item.topSpcid, item1.SpecName);
+                Specvalueid = Common.ReplaceListItem(Specvalueid, item.topSpcid, item1.SpecName);
                 specname = specname.Replace(item.topTap, "请选择" + item1.SpecName);
                 产品规格点击规则(SpecValueid, Specid, "", "disabled", item1.SpecName);
             }
-        }
-
-        private static string ReplaceIdToken(string list, string oldValue, string newValue)
-        {
-            string[] parts = list.Split(',');
-            for (int i = 0; i < parts.Length; i++)
-            {
-                if (parts[i] == oldValue)
-                {
-                    parts[i] = newValue;
-                }
-            }
-            return string.Join(",", parts);
         }
 
         private void ResetSpecificationColor(Specification item1)

@@ -223,7 +223,7 @@ namespace com.norvirex.mall.Views.PinTuan
                                                                 else
                                                                 {
                                                                     lbl_Style.Text = lbl_Style.Text.Replace(item.topTap, item2.SpecValueName);
-                                                                    Specvalueid = ReplaceListItem(Specvalueid, item.topSpcid, item2.SpecValueid.ToString());
+                                                                    Specvalueid = Common.ReplaceListItem(Specvalueid, item.topSpcid, item2.SpecValueid.ToString());
                                                                     specname = specname.Replace(item.topTap, item2.SpecValueName);
                                                                 }
 
@@ -304,7 +304,7 @@ namespace com.norvirex.mall.Views.PinTuan
                                                             // Puts the group's placeholder back in place of the
                                                             // deselected choice in all three strings.
                                                             lbl_Style.Text = lbl_Style.Text.Replace(item.topTap, "请选择" + item2.SpecName);
-                                                            Specvalueid = ReplaceListItem(Specvalueid, item.topSpcid, item2.SpecName);
+                                                            Specvalueid = Common.ReplaceListItem(Specvalueid, item.topSpcid, item2.SpecName);
                                                             specname = specname.Replace(item.topTap, "请选择" + item2.SpecName);
                                                             产品规格点击规则(SpecValueid, Specid, "", "disabled", item2.SpecName);
                                                         }
@@ -365,13 +365,6 @@ namespace com.norvirex.mall.Views.PinTuan
                     btn_Submit.TextColor = Color.White;
                 }
             }
-        }
-
-        // Swaps one whole entry of a comma-terminated list such as "12,15,".
-        private static string ReplaceListItem(string list, string oldItem, string newItem)
-        {
-            string wrapped = ("," + list).Replace("," + oldItem + ",", "," + newItem + ",");
-            return wrapped.Substring(1);
         }
 
         //图片列表项模板
