@@ -344,10 +344,11 @@ namespace MallTests
                 MallApp.Type(email, "ety_Email", "not-an-address");
                 Click(email, "btn_Submit");
                 Assert.True(Toasted("请填写正确的邮箱地址！"));
-                MallApp.Type(email, "ety_Email", "zhangsan@example.com");
+                // A '+' in the address reaches the server as typed.
+                MallApp.Type(email, "ety_Email", "zhang+san@example.com");
                 Click(email, "btn_Submit");
                 Assert.True(Toasted("邮箱绑定成功！"));
-                Assert.Equal("zhangsan@example.com", app.Server.Store.FindMember("zhangsan").Email);
+                Assert.Equal("zhang+san@example.com", app.Server.Store.FindMember("zhangsan").Email);
                 Assert.Same(manage, MallApp.Front);
                 Assert.Empty(HeadlessHost.Crashes);
             }

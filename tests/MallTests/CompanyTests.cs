@@ -148,13 +148,16 @@ namespace MallTests
             {
                 VipWithAllowance(app, 300m);
                 var nuts = BagLine(app, "5eed0000-0000-4000-8000-000000000001", "小包", 1);
-                var juice = BagLine(app, "5eed0000-0000-4000-8000-000000000006", "小包", 1);
+                var juice = BagLine(app, "5eed0000-0000-4000-8000-000000000006", "小包", 44);
                 var page = MallApp.Open(new CompanyCartPage());
                 Assert.True(MallApp.Find<StackLayout>(page, "Stack_NoAddress").IsVisible);
 
                 // Count: the row's plus icon.
                 MallApp.Tap(Descendants<FontIcon>(CartRow(page, nuts.Guid)).Single(i => i.Text == "\uE6D9"));
                 Assert.Equal(2, nuts.BuyNumber);
+                // One below the stock of 45, the plus icon takes the last one.
+                MallApp.Tap(Descendants<FontIcon>(CartRow(page, juice.Guid)).Single(i => i.Text == "\uE6D9"));
+                Assert.Equal(45, juice.BuyNumber);
 
                 // Delete: tick the juice, edit, delete, confirm.
                 MallApp.Tap(Descendants<FontIcon>(CartRow(page, juice.Guid)).First());

@@ -12,10 +12,9 @@ namespace com.norvirex.mall.Droid.Renders
     public class ExtendedWebViewRenderer: WebViewRenderer
     {
         /// <summary>
-        /// Static, so the shared client resizes whichever ExtendedWebView was attached most
-        /// recently.
+        /// This renderer's own view, which its client resizes.
         /// </summary>
-        static ExtendedWebView _xwebView;
+        ExtendedWebView _xwebView;
         Android.Webkit.WebView _webView;
         protected override void OnElementChanged(ElementChangedEventArgs<Xamarin.Forms.WebView> e)
         {
@@ -25,20 +24,22 @@ namespace com.norvirex.mall.Droid.Renders
 
             // The client is attached only on the first element.
             if (e.OldElement == null)
-                _webView.SetWebViewClient(new ExtendedWebViewClient());
+                _webView.SetWebViewClient(new ExtendedWebViewClient { Renderer = this });
         }
 
         class ExtendedWebViewClient: WebViewClient
         {
+            public ExtendedWebViewRenderer Renderer;
+
             public async override void OnPageFinished(Android.Webkit.WebView view, string url)
             {
-                if (_xwebView != null)
+                if (Renderer._xwebView != null)
                 {
                     // Polls up to 10 times at 100 ms (about one second) for a nonzero content
                     // height. If the height is still zero, HeightRequest becomes 0.
                     var i = 10;
                     while (view.ContentHeight == 0 && i-- > 0) await Task.Delay(100);
-                    _xwebView.HeightRequest = view.ContentHeight; // This is what makes it fill
+                    Renderer._xwebView.HeightRequest = view.ContentHeight; // This is what makes it fill
                 }
 
                 base.OnPageFinished(view, url);

@@ -358,10 +358,9 @@ using Xamarin.Forms.Xaml;
                 });
                 return;
             }
-            // The new quantity must stay strictly below RepertoryCount. With a stock of 5 and 3 in
-            // the cart, 4 is sent; with 4 in the cart the toast is shown instead, so the quantity
-            // can never reach the full stock.
-            if (BuyNumber + 1 < RepertoryCount)
+            // The new quantity may reach RepertoryCount but not pass it. With a stock of 5 and 4 in
+            // the cart, 5 is sent; with 5 in the cart the toast is shown instead.
+            if (BuyNumber + 1 <= RepertoryCount)
             {
                 修改商品数量(guid.ToString(), BuyNumber + 1);
             }

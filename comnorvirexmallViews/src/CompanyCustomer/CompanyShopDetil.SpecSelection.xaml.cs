@@ -2,6 +2,7 @@ using System;
 using System.Linq;
 using Xamarin.Forms;
 using Xamarin.Forms.Internals;
+using com.norvirex.mall.Helpers;
 using com.norvirex.mall.Models;
 using Newtonsoft.Json;
 using AsNum.XFControls;
@@ -37,13 +38,13 @@ namespace com.norvirex.mall.Views.CompanyCustomer
                         // Specvalueid carries SpecName as the placeholder for a group with no
                         // pick, so the name is swapped for the id here and swapped back when
                         // cleared.
-                        Group.Scope.Page.Specvalueid = Group.Scope.Page.Specvalueid.Replace(item1.SpecName, item1.SpecValueid.ToString());
+                        Group.Scope.Page.Specvalueid = Common.ReplaceListItem(Group.Scope.Page.Specvalueid, item1.SpecName, item1.SpecValueid.ToString());
                     }
                     else
                     {
                         Group.Scope.Page.lbl_Style.Text = Group.Scope.Page.lbl_Style.Text.Replace(Group.item.topTap, item1.SpecValueName);
-                        Group.Scope.Page.Specvalueid = Group.Scope.Page.Specvalueid.Replace(Group.item.topSpcid, item1.SpecValueid.ToString());
-                        Group.Scope.Page.specname = Group.Scope.Page.specname.Replace(Group.item.topTap, item1.SpecValueName);
+                        Group.Scope.Page.Specvalueid = Common.ReplaceListItem(Group.Scope.Page.Specvalueid, Group.item.topSpcid, item1.SpecValueid.ToString());
+                        Group.Scope.Page.specname = Common.ReplaceListItem(Group.Scope.Page.specname, Group.item.topTap, item1.SpecValueName);
                     }
                     // Stock and price are queried, and topTap/topSpcid updated, only when both
                     // strings are non-empty; otherwise the page keeps its previous state.
@@ -105,8 +106,8 @@ namespace com.norvirex.mall.Views.CompanyCustomer
                     });
                     // Puts the placeholder back in place of the last value picked in this group.
                     Group.Scope.Page.lbl_Style.Text = Group.Scope.Page.lbl_Style.Text.Replace(Group.item.topTap, "请选择" + item1.SpecName);
-                    Group.Scope.Page.Specvalueid = Group.Scope.Page.Specvalueid.Replace(Group.item.topSpcid, item1.SpecName);
-                    Group.Scope.Page.specname = Group.Scope.Page.specname.Replace(Group.item.topTap, "请选择" + item1.SpecName);
+                    Group.Scope.Page.Specvalueid = Common.ReplaceListItem(Group.Scope.Page.Specvalueid, Group.item.topSpcid, item1.SpecName);
+                    Group.Scope.Page.specname = Common.ReplaceListItem(Group.Scope.Page.specname, Group.item.topTap, "请选择" + item1.SpecName);
                     Group.Scope.Page.产品规格点击规则(Group.Scope.SpecValueid, Group.Scope.Specid, "", "disabled", item1.SpecName);
                 }
             }

@@ -36,10 +36,9 @@ namespace com.norvirex.mall.Views.CompanyCustomer
                         {
                             // Each group adds a "请选择<group>," placeholder to both lbl_Style and
                             // specname, and a bare "<group>," to Specvalueid. A tap later swaps
-                            // these by plain string Replace. For groups 颜色 and 尺码, Specvalueid
-                            // starts as "颜色,尺码,". Picking value id 12 under 颜色 turns it into
-                            // "12,尺码,". Group names must therefore not occur inside one another or
-                            // inside value names and ids, or Replace hits the wrong part.
+                            // whole items of Specvalueid and specname, and text of lbl_Style by plain
+                            // string Replace. For groups 颜色 and 尺码, Specvalueid starts as
+                            // "颜色,尺码,". Picking value id 12 under 颜色 turns it into "12,尺码,".
                             this.lbl_Style.Text += "请选择" + item.SpecValueName + ",";
                             this.Specvalueid += item.SpecValueName + ",";
                             this.specname += "请选择" + item.SpecValueName + ",";
@@ -380,13 +379,13 @@ namespace com.norvirex.mall.Views.CompanyCustomer
                                     {
                                         this.lbl_Style.Text = this.lbl_Style.Text.Replace("请选择" + item1.SpecName, item1.SpecValueName);
                                         this.specname = this.specname.Replace("请选择" + item1.SpecName, item1.SpecValueName);
-                                        this.Specvalueid = this.Specvalueid.Replace(item1.SpecName, item1.SpecValueid.ToString());
+                                        this.Specvalueid = Common.ReplaceListItem(this.Specvalueid, item1.SpecName, item1.SpecValueid.ToString());
                                     }
                                     else
                                     {
                                         this.lbl_Style.Text = this.lbl_Style.Text.Replace(item.topTap, item1.SpecValueName);
-                                        this.Specvalueid = this.Specvalueid.Replace(item.topSpcid, item1.SpecValueid.ToString());
-                                        this.specname = this.specname.Replace(item.topTap, item1.SpecValueName);
+                                        this.Specvalueid = Common.ReplaceListItem(this.Specvalueid, item.topSpcid, item1.SpecValueid.ToString());
+                                        this.specname = Common.ReplaceListItem(this.specname, item.topTap, item1.SpecValueName);
                                     }
 
                                     // Stock and price are not queried when either summary string
@@ -441,8 +440,8 @@ namespace com.norvirex.mall.Views.CompanyCustomer
                                     // Restores the group's placeholder and the group name in place
                                     // of the removed value and id.
                                     this.lbl_Style.Text = this.lbl_Style.Text.Replace(item.topTap, "请选择" + item1.SpecName);
-                                    this.Specvalueid = this.Specvalueid.Replace(item.topSpcid, item1.SpecName);
-                                    this.specname = this.specname.Replace(item.topTap, "请选择" + item1.SpecName);
+                                    this.Specvalueid = Common.ReplaceListItem(this.Specvalueid, item.topSpcid, item1.SpecName);
+                                    this.specname = Common.ReplaceListItem(this.specname, item.topTap, "请选择" + item1.SpecName);
                                     this.产品规格点击规则(SpecValueid, Specid, "", "disabled", item1.SpecName);
                                 }
                             });

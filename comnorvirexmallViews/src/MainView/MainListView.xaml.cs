@@ -239,6 +239,7 @@ namespace com.norvirex.mall.Views.MainView
 
                 catch
                 {
+                    loading = false;
                 }
 
             };

@@ -284,10 +284,7 @@ namespace com.norvirex.mall.Views.OrderDetail
             // When no ID card is needed, the ID number is cleared so IDCard is sent empty.
             if (!St_IDCard.IsVisible)
             {
-                Device.BeginInvokeOnMainThread(() =>
-                {
-                    lbl_IDCard.Text = string.Empty;
-                });
+                lbl_IDCard.Text = string.Empty;
                 SubmitOrder();
                 return;
             }

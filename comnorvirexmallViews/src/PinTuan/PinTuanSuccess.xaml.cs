@@ -229,7 +229,7 @@ namespace com.norvirex.mall.Views.PinTuan
         {
             try
             {
-                DateTime StopTime = DateTime.Parse("2017-12-16,00:00:00");
+                DateTime StopTime = Models.LoginClass.EndTime;
                 TimeSpan ts = StopTime.Subtract(Statr_Date);
                 // TotalSeconds is rounded to an int. A span too large for Int32 makes Convert
                 // throw, and the catch below swallows it, leaving the label unchanged.

@@ -94,9 +94,9 @@ namespace com.norvirex.mall.Views.PersonalCenter.AccountManage
                         }
                     };
 
-                    // The email is sent as entered, apart from trimming, and is not URL-encoded. A
-                    // value containing '&' or '=' would break the form body.
-                    NetHelper.Post_FormData(serviceUrl, $"memloginid={_memloginid}&email={email}", am);
+                    // The email is sent as entered, apart from trimming, URL-encoded so that a '+',
+                    // '&' or '=' in it reaches the server as typed.
+                    NetHelper.Post_FormData(serviceUrl, $"memloginid={_memloginid}&email={Uri.EscapeDataString(email)}", am);
                 }
                 else
                 {
