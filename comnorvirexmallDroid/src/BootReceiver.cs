@@ -13,15 +13,14 @@ namespace com.norvirex.mall.Droid
     public class BootReceiver : BroadcastReceiver         
     {
         /// <summary>
-        /// Shows a toast, then passes the app's launch intent to StartService; nothing else runs on
-        /// boot.
+        /// Shows a toast, then starts the app with its launch intent; nothing else runs on boot.
         /// </summary>
         public override void OnReceive(Context context, Intent intent)
         {
             Toast.MakeText(context, "接收到开机广播", ToastLength.Long).Show();
             Intent nextRun = context.PackageManager.GetLaunchIntentForPackage("com.norvirex.mall");
             
-            context.StartService(nextRun);
+            context.StartActivity(nextRun);
         }
     }
 }

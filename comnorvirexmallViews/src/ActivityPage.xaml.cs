@@ -256,8 +256,8 @@ namespace com.norvirex.mall.Views
         }
 
         /// <summary>
-        /// Same key table as Web_view_Navigating, except WH opens a CategoryListPage and the url
-        /// and vip keys are not handled. The catch swallows errors such as a missing '&amp;'.
+        /// Same key table as Web_view_Navigating, except the url and vip keys are not handled. The
+        /// catch swallows errors such as a missing '&amp;'.
         /// </summary>
         private void Web_view_Navigated(object sender, WebNavigatedEventArgs e)
         {
@@ -284,7 +284,7 @@ namespace com.norvirex.mall.Views
                     else if (strr[1].Equals("WH"))
                     {
                         var cxint = strr[2].Split('&');
-                        ViewHelper.OpenPage(new CategoryListPage()
+                        ViewHelper.OpenPage(new AgentListPage()
                         {
                             LevelCode = cxint[0],
                             PageSource = "WH",

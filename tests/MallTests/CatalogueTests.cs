@@ -490,10 +490,13 @@ namespace MallTests
         {
             using (var app = MallApp.Start())
             {
-                // The system's broadcast once the phone has started.
+                // The system's broadcast once the phone has started: the app starts again from its launcher.
+                var running = HeadlessHost.TopActivity;
                 MallApp.OnMain(() => HeadlessHost.Application.SendBroadcast(new Android.Content.Intent(Android.Content.Intent.ActionBootCompleted)));
                 Assert.Equal("接收到开机广播", MallApp.LastToast());
-                Assert.Equal(HeadlessHost.LauncherActivity.FullName, HeadlessHost.Services.Last().Component.ClassName);
+                Assert.NotSame(running, HeadlessHost.TopActivity);
+                Assert.IsType<com.norvirex.mall.Droid.MainActivity>(HeadlessHost.TopActivity);
+                Assert.Empty(HeadlessHost.Crashes);
             }
         }
 

@@ -268,6 +268,19 @@ namespace MallTests
                 MallApp.OnMain(() => MallApp.Descendants(MallApp.Find<View>(order, "Stack_YcAlipay")).OfType<Button>().Single().SendClicked());
                 Assert.Equal(2, red.PaymentStatus);
                 Assert.Equal(500 - total - redTotal, member.AdvancePayment);
+
+                // The network gone while the order goes out: the page says so, and 提交订单 can be tapped again.
+                PutInCart(store, shell, 0, 1);
+                MallApp.OnMain(() => ViewHelper.AppNavigationPage.Navigation.PopToRootAsync(false));
+                MallApp.Tap(MallApp.Find<View>(MallApp.Home(), "btn_Footer_cart"));
+                list = MallApp.Find<ListView>(Assert.IsType<CartPage>(MallApp.Front), "listView");
+                TapInRow(list, MallApp.Items<ShoppingCart>(list).Single(), "tap_Check");
+                MallApp.OnMain(() => MallApp.Find<Button>((Page)MallApp.Front, "btn_Settlement").SendClicked());
+                var submit = MallApp.Find<Button>(Assert.IsType<OrderCarDetailPage>(MallApp.Front), "btn_Submit");
+                app.Server.StopAsync().GetAwaiter().GetResult();
+                MallApp.OnMain(() => submit.SendClicked());
+                Assert.Equal("订单提交失败！", MallApp.LastToast());
+                Assert.True(submit.IsEnabled);
                 Assert.Empty(HeadlessHost.Crashes);
             }
         }

@@ -61,6 +61,15 @@ namespace MallTests
             MallApp.Tap(((StackLayout)row.Children.Last()).Children.Last());
         }
 
+        /// <summary>The first row's first small picture, tapped, shows in the row's large picture.</summary>
+        static void TapSmallPicture(StackLayout rows)
+        {
+            var row = (StackLayout)rows.Children[0];
+            var small = MallApp.Descendants(row).OfType<AsNum.XFControls.CircleBox>().First();
+            MallApp.Tap(small);
+            Assert.Equal(small.ClassId, ((UriImageSource)MallApp.Descendants(row).OfType<Image>().First().Source).Uri.ToString());
+        }
+
         /// <summary>A named element of the page in front (PinTuanOrderPaage builds itself in code: its fields).</summary>
         static T Named<T>(string name) where T : class
         {
@@ -128,6 +137,7 @@ namespace MallTests
                 MallApp.OnMain(() => scroll.SetScrolledPosition(0, scroll.ContentSize.Height - scroll.Height - 10));
                 Assert.Equal(12, rows.Children.Count);
                 Assert.True(MallApp.Find<StackLayout>(list, "img_Noshop").IsVisible);
+                TapSmallPicture(rows);
 
                 TapRow(rows, 0);
                 Assert.IsType<PinTuanDetailPage>(MallApp.Front);
@@ -164,6 +174,7 @@ namespace MallTests
                 var list = OpenList();
                 Assert.Equal("1", MallApp.Find<Label>(list, "lbl_Mypintuannumber").Text);
                 MallApp.Tap(MallApp.Find<View>(list, "Stack_MyPintuan"));
+                TapSmallPicture(MallApp.Find<StackLayout>(list, "Stack_MypintaunData"));
                 TapRow(MallApp.Find<StackLayout>(list, "Stack_MypintaunData"), 0);
                 Assert.IsType<PinTuanLiji>(MallApp.Front);
                 Assert.Equal("1", Named<Span>("lbl_Number").Text);
@@ -214,6 +225,12 @@ namespace MallTests
                 Assert.True(MallApp.Find<View>(success, "Font_Success").IsVisible);
                 Assert.False(MallApp.Find<View>(success, "lbl_weipincheng").IsVisible);
                 Assert.Equal(2, MallApp.Find<Grid>(success, "Grid_Navigation").Children.Count);
+
+                // The result page (which nothing opens) offers the shortcut icons: "拼团" opens the group-buy list.
+                var result = MallApp.Open(new PinTuanSuccess { IsSuccess = "成功" });
+                var grid = (Grid)typeof(PinTuanSuccess).GetField("Grid_Navigation", System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.NonPublic).GetValue(result);
+                MallApp.Tap(grid.Children.OfType<StackLayout>().Single(s => ((ADimg)s.BindingContext).Active == "拼团"));
+                Assert.IsType<PinTuanListPage>(MallApp.Front);
             }
         }
 

@@ -370,6 +370,8 @@ namespace com.norvirex.mall.Views.Category
                                 ShopPricemoneny = String.Format("门店价  {0}元", r.data.List[i].ShopPrice),
                                 vipMoneny = String.Format("会员价  {0}元",r.data.List[i].VipPrice),
                                 myproduct = r.data.List[i],
+                                // Both pictures of the row are squares half the screen wide, less the margins.
+                                imageH = (App.ScreenWidth - 30) / 2,
 
                                 State1 = right != null ? right.proStates : bool.FalseString,
                                 Name1 = right != null ? right.ProductName : null,

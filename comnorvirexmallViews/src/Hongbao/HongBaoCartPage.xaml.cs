@@ -378,8 +378,9 @@ namespace com.norvirex.mall.Views.Hongbao
                     stackNoResult.IsVisible = false; //空白
                     foreach (var item in Shopp)
                     {
-                        // Line total from unit price, e.g. ShopPrice 12.5 × BuyNumber 2 = 25.
-                        item.BuySum = item.ShopPrice * item.BuyNumber;
+                        // Line total from the price the order is made at, e.g. BuyPrice 12.5 ×
+                        // BuyNumber 2 = 25.
+                        item.BuySum = item.BuyPrice * item.BuyNumber;
 
                         // Image side is a quarter of the screen width; the template binds both
                         // height and width to this value.
@@ -560,8 +561,7 @@ namespace com.norvirex.mall.Views.Hongbao
                             if (model.Guid.ToString() == guid)
                             {
                                 model.BuyNumber = Number; //商品数量
-                                // This uses BuyPrice, while the initial load computes BuySum from
-                                // ShopPrice.
+                                // BuyPrice, as at the initial load and on the order page.
                                 model.BuySum = model.BuyPrice * Number;
 
                                 model.maxUseHonghao = model.FavourableHongBao * Number;

@@ -183,10 +183,11 @@ namespace com.norvirex.mall.Views.Hongbao
                         }
 
                     };
-                    // This path only shows an error and leaves the submit button disabled.
+                    // A failed post shows an error and lets the buyer submit again.
                     aMsg.Cancel += delegate(object tagess, string ee)
                     {
                         ihud.Show_Error("订单提交失败！");
+                        btn_Submit.IsEnabled = true;
                     };
                     // Cart orders are posted as a JSON body holding an array of per-shop orders.
                     NetHelper.Post_Data(url, "{\"JsonData\":[" + cartStr + "]}", aMsg);

@@ -57,8 +57,8 @@ namespace com.norvirex.mall.Views.MainView
         {
             StackLayout bt = (StackLayout)senders;
             Product product = (Product)bt.BindingContext;
-            // The right half opens the product stored in the secondary fields (Guid1). The left
-            // half opens the primary Guid.
+            // The left half is wired here and opens the primary Guid, as the other list pages'
+            // rows do. The right half, wired to TapGestureRecognizer_l, opens Guid1.
             ViewHelper.OpenPage((new ProductDetailsPage { ProductGuid = product.Guid.ToString() }), false, false);
         }
 
@@ -257,8 +257,9 @@ namespace com.norvirex.mall.Views.MainView
 
         void TapGestureRecognizer_Tapped(object sender, EventArgs e)
         {
-            // This needs at least one row. On an empty list, ShopData[0] throws.
-            list_Data.ScrollTo(ShopData[0], ScrollToPosition.Start, true);
+            // Scrolling needs at least one row; an empty list is left unchanged.
+            if (ShopData.Count > 0)
+                list_Data.ScrollTo(ShopData[0], ScrollToPosition.Start, true);
         }
 
 

@@ -1339,9 +1339,10 @@ namespace com.norvirex.mall.Views.MainView
 
         /// <summary>
         /// Shared tap handler for navigation, promotion and image tiles. It works like Tgr_Tapped,
-        /// but adds a Country target checked before oid and a luxury Active value.
+        /// but adds a Country target checked before oid and a luxury Active value. The group-buy
+        /// result page's shortcut icons open their links through it too.
         /// </summary>
-        void OnTapGestureRecognizerTapped(object sender, EventArgs e)
+        internal void OnTapGestureRecognizerTapped(object sender, EventArgs e)
         {
             ADimg Product;
             if (!(sender is Image))

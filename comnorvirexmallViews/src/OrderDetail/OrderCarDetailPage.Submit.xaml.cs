@@ -363,9 +363,9 @@ namespace com.norvirex.mall.Views.OrderDetail
                     return;
                 }
 
-                // Submission is blocked only while none of postage, coupon or tax has finished
+                // Submission is blocked while any of postage, coupon and tax has not finished
                 // loading.
-                if (!邮费是否加载 && !优惠券是否加载 && !税费是否加载)
+                if (!邮费是否加载 || !优惠券是否加载 || !税费是否加载)
                 {
                     ihud.Show_Toast("您的速度太快咯，请稍等");
                     btn_Submit.IsEnabled = true;
@@ -415,14 +415,16 @@ namespace com.norvirex.mall.Views.OrderDetail
                         decimal? totalExpress = tips.FirstOrDefault();
                         decimal? totalDownMoney = DownMoney.FirstOrDefault();
                         // Per-shop amount chain: goods plus express, minus the full-reduction
-                        // money, plus tax, minus the free-freight amount, minus the shop's red
-                        // packets. For example, 100 + 10 - 5 + 3 - 2 - 1 = 105, which is sent as
-                        // both ShouldPayPrice and OrderPrice.
+                        // money, plus the shop's own tax, minus its express where a free-freight
+                        // voucher waives it, minus the shop's red packets. For example,
+                        // 100 + 10 - 5 + 3 - 10 - 1 = 97, which is sent as both ShouldPayPrice and
+                        // OrderPrice.
                         decimal TotalPrice = (decimal)(item.公平价 + totalExpress);
                         var FullReceiveMoney = totalDownMoney;
                         var BalanceAmount = TotalPrice - FullReceiveMoney;
-                        var Balance = BalanceAmount + SuiFei;
-                        var Balances = Balance - 免运费;
+                        var shopSuiFei = newData.Sum(t => Convert.ToDecimal(t.SuiFei) * t.BuyNumber);
+                        var Balance = BalanceAmount + shopSuiFei;
+                        var Balances = Balance - (IsFreefreightVoucher == 1 ? totalExpress : 0);
                         var ShouldPayPrice = Balances - item.hongbao;
 
                         var msg = string.Empty;
@@ -442,7 +444,7 @@ namespace com.norvirex.mall.Views.OrderDetail
                             msg = msg + "{\"BuyPrice\":" + ss.BuyPrice + ",\"BuyNumber\":" + ss.BuyNumber + ",\"Attributes\":\"\",\"MarketPrice\":" + ss.MarketPrice + ",\"SpecificationValue\":\"" + JsonText(ss.SpecificationValue) + "\",\"ExtensionAttriutes\":\"\",\"ShopName\":\"" + JsonText(ss.ShopName) + "\",\"ChildSelected\":true,\"RepertoryNumber\":\"\",\"IsJoinActivity\":0,\"ProductName\":\"" + JsonText(ss.Name) + "\",\"ProductImg\":\"" + JsonText(ss.OriginalImge) + "\",\"Guid\":\"" + Guid.NewGuid() + "\",\"RepertoryCount\":\"399\",\"ShopID\":\"" + JsonText(ss.ShopID) + "\",\"ProductGuid\":\"" + JsonText(ss.ProductGuid) + "\",\"CreateTime\":\"" + DateTime.Now + "\",\"MemLoginID\":\"" + JsonText(LoginClass.Login_MemLoginID) + "\",\"SpecificationName\":\"" + JsonText(ss.SpecificationName) + "\"},";
 
                         }
-                        sb.Append("{\"ShouldPayPrice\":\"" + ShouldPayPrice + "\",\"FavourableHongBao\":\"" + item.hongbao + "\",\"InvoiceTax\":\"" + SuiFei + "\",\"Shopid\":\"" + JsonText(item.Key) + "\",\"IsMemberPrice\":\"" + IsMemberPrice + "\",\"IsFreefreightVoucher\":\"" + IsFreefreightVoucher + "\",\"ClientToSellerMsg\":\"" + JsonText(allmsg) + "\",\"ProductPrice\":\"" + item.公平价 + "\",\"Name\":\"" + JsonText(lbl_UserName.Text) + "\",\"OutOfStockOperate\":\"\",\"Email\":\"\",\"DispatchPrice\":\"" + totalExpress + "\",\"OrderNumber\":\"2017\",\"TradeID\":\"" + TradeID + "\",\"IDCard\":\"" + JsonText(lbl_IDCard.Text.ToString()) + "\",\"VoucherGuid\":\"" + JsonText(VoucherGuid) + "\",\"VoucherMoney\":\"" + Vouchermoeny + "\",\"FullReceiveMoney\":\"" + FullReceiveMoney + "\",\"Address\":\"" + JsonText(lbl_UserAddress.Text) + "\",\"Mobile\":\"" + JsonText(lbl_UserPhone.Text) + "\",\"MemLoginID\":\"" + JsonText(LoginClass.Login_MemLoginID) + "\",\"Postalcode\":\"\",\"OrderPrice\":\"" + ShouldPayPrice + "\",\"Tel\":\"\",\"RegionCode\":\"\",\"PostType\":\"2\",\"ProductList\":[");
+                        sb.Append("{\"ShouldPayPrice\":\"" + ShouldPayPrice + "\",\"FavourableHongBao\":\"" + item.hongbao + "\",\"InvoiceTax\":\"" + shopSuiFei + "\",\"Shopid\":\"" + JsonText(item.Key) + "\",\"IsMemberPrice\":\"" + IsMemberPrice + "\",\"IsFreefreightVoucher\":\"" + IsFreefreightVoucher + "\",\"ClientToSellerMsg\":\"" + JsonText(allmsg) + "\",\"ProductPrice\":\"" + item.公平价 + "\",\"Name\":\"" + JsonText(lbl_UserName.Text) + "\",\"OutOfStockOperate\":\"\",\"Email\":\"\",\"DispatchPrice\":\"" + totalExpress + "\",\"OrderNumber\":\"2017\",\"TradeID\":\"" + TradeID + "\",\"IDCard\":\"" + JsonText(lbl_IDCard.Text.ToString()) + "\",\"VoucherGuid\":\"" + JsonText(VoucherGuid) + "\",\"VoucherMoney\":\"" + Vouchermoeny + "\",\"FullReceiveMoney\":\"" + FullReceiveMoney + "\",\"Address\":\"" + JsonText(lbl_UserAddress.Text) + "\",\"Mobile\":\"" + JsonText(lbl_UserPhone.Text) + "\",\"MemLoginID\":\"" + JsonText(LoginClass.Login_MemLoginID) + "\",\"Postalcode\":\"\",\"OrderPrice\":\"" + ShouldPayPrice + "\",\"Tel\":\"\",\"RegionCode\":\"\",\"PostType\":\"2\",\"ProductList\":[");
 
                         sb.Append(msg);
                         // Drops the trailing comma after the last product object so the
@@ -548,6 +550,7 @@ namespace com.norvirex.mall.Views.OrderDetail
                     am.Cancel += (tagess, ee) =>
                     {
                         ihud.Show_Error("订单提交失败！");
+                        btn_Submit.IsEnabled = true;
                     };
 
                     NetHelper.Post_Data(tatilURL, "{\"JsonData\":[" + data + "]}", am);

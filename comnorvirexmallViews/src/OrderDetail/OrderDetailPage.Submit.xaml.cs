@@ -87,9 +87,12 @@ namespace com.norvirex.mall.Views.OrderDetail
                         var dow = dib.FirstOrDefault();
                         var amou = item.BuyAmount + exp;
                         var cAmount = amou - dow;
-                        // Shop payable amount. With goods 100, shipping 10, discount 5, tax 3 and
-                        // free shipping 0, this gives 100 + 10 − 5 + 3 − 0 = 108.
-                        var pp = cAmount + SuiFei - 免运费;
+                        // Shop payable amount: the shop's own tax is added, and its shipping is
+                        // taken off again where a free-shipping voucher covers this shop. With
+                        // goods 100, shipping 10, discount 5, tax 3 and no free shipping, this
+                        // gives 100 + 10 − 5 + 3 − 0 = 108.
+                        var shopSuiFei = dhz.Sum(x => Convert.ToDecimal(x.SuiFei) * x.BuyNumber);
+                        var pp = cAmount + shopSuiFei - (IsFreefreightVoucher == 1 ? exp : 0);
                         var leirongStr = string.Empty;
                         string detail = string.Empty;
                         foreach (var m in dhz)
@@ -116,7 +119,7 @@ namespace com.norvirex.mall.Views.OrderDetail
                                      "\"},";
 
                         }
-                        sb2.Append("{\"ShouldPayPrice\":\"" + pp + "\",\"InvoiceTax\":\"" + SuiFei +
+                        sb2.Append("{\"ShouldPayPrice\":\"" + pp + "\",\"InvoiceTax\":\"" + shopSuiFei +
                                         "\",\"Shopid\":\"" + item.Key +
                                         "\",\"IsMemberPrice\":\"" + IsMemberPrice +
                                         "\",\"IsFreefreightVoucher\":\"" + IsFreefreightVoucher +
@@ -239,6 +242,7 @@ namespace com.norvirex.mall.Views.OrderDetail
                     msg.Cancel += (tagess, ee) =>
                     {
                         ihud.Show_Error("订单提交失败！");
+                        btn_Submit.IsEnabled = true;
                     };
 
                     // The multi-shop path posts a JSON body, while the single-product path posts

@@ -130,10 +130,10 @@ namespace com.norvirex.mall.Views.PinTuan
                             WidthRequest = item.img1Size,
                             Aspect = Aspect.Fill
                         };
-                        // The binding names img1, and Source is also set directly so the first
-                        // picture shows without a binding context.
+                        // The binding names img1 on the item, so a tapped thumbnail that becomes
+                        // the item's img1 shows in the large slot.
                         img1.SetBinding(Image.SourceProperty, "img1");
-                        img1.Source = item.img1;
+                        img1.BindingContext = item;
                         // One recognizer is shared by img2 and img3. The handler tells them apart
                         // through sender.
                         var tapGestureRecognizerImg = new TapGestureRecognizer();
@@ -450,7 +450,7 @@ namespace com.norvirex.mall.Views.PinTuan
                             Aspect =  Aspect.Fill
                         };
                         img1.SetBinding(Image.SourceProperty, "img1");
-                        img1.Source = item.img1;
+                        img1.BindingContext = item;
                         var tapGestureRecognizerImg = new TapGestureRecognizer();
 
                         // As in the offer list, AutomationId holds the product guid and ClassId
@@ -494,7 +494,7 @@ namespace com.norvirex.mall.Views.PinTuan
                                 var images = (AsNum.XFControls.CircleBox)sender;
                                 if (!string.IsNullOrEmpty(images.ClassId))
                                 {
-                                    foreach (var liked in likeData)
+                                    foreach (var liked in MypintuanData)
                                     {
                                         if (liked.Productguid.Equals((images.AutomationId)))
                                         {

@@ -9,7 +9,8 @@ namespace com.norvirex.mall.Views.PinTuan
     {
         /// <summary>
         /// One recognizer is shared by every tappable view on the page, including the shortcut
-        /// icons built at runtime. Tap_Tapped tells them apart only by comparing the sender.
+        /// icons built at runtime. Tap_Tapped tells the views apart by comparing the sender, and
+        /// the icons by the ADimg they carry.
         /// </summary>
         TapGestureRecognizer tap = new TapGestureRecognizer();
         /// <summary>
@@ -147,6 +148,11 @@ namespace com.norvirex.mall.Views.PinTuan
                 st_black.IsVisible = true;
                 await st_fenxiang.TranslateTo(0, 0, 250);
                 st_fenxiang.IsVisible = true;
+            }
+            else if (sender is StackLayout && ((StackLayout)sender).BindingContext is Models.ADimg)
+            {
+                // A shortcut icon opens its link as the home's shortcut icons do.
+                Helpers.ViewHelper.mainview.OnTapGestureRecognizerTapped(sender, e);
             }
 
         }

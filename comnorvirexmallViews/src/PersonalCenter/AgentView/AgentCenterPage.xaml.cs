@@ -677,7 +677,10 @@ namespace com.norvirex.mall.Views.PersonalCenter.AgentView
                            {
                                dt.LVimage = "icon_lv2.png";
                            }
-                           DaiLiTeam.Add(dt);
+                           Device.BeginInvokeOnMainThread(() =>
+                           {
+                               DaiLiTeam.Add(dt);
+                           });
                        }
                        // ItemsSource is bound only for the first page. Later pages show up through
                        // the collection's change notifications.

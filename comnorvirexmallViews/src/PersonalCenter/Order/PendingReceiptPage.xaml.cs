@@ -257,6 +257,7 @@ namespace com.norvirex.mall.Views.PersonalCenter.Order
                                     TextColor = Color.FromHex("#363636"),
                                     BackgroundColor = Color.FromHex("#e4e4e4"),
                                     BindingContext = pp,
+                                    ClassId = item.ShipmentNumber + "@" + item.LogisticsCompanyCode,
                                 };
                                 btnEms.Clicked += Btn_Ems_Clicked;
                                 btnTuiHuo.Clicked += Btn_Tuihuo_Clicked;
@@ -502,19 +503,19 @@ namespace com.norvirex.mall.Views.PersonalCenter.Order
             Button btn = sender as Button;
             OrderProduct or = btn.BindingContext as OrderProduct;
             EmsDatePage EmsPage = new EmsDatePage();
-            // When the product has no return shipment number, the shipment number is read from the
-            // button's ClassId. That property is never assigned on btnEms when it is created in
-            // LoadData.
+            // When the product has no return shipment number, the order's own shipment number and
+            // carrier code are read from the button's ClassId, joined by '@' when btnEms is built.
             if (string.IsNullOrEmpty(or.PShipmentNumber))//原来的物流信息
             {
-                EmsPage.ShipmentNumber = btn.ClassId;
+                EmsPage.ShipmentNumber = btn.ClassId.Split('@')[0];
+                EmsPage.LogisticsCompanyCode = btn.ClassId.Split('@')[1];
             }
             else//退货后的物流信息
             {
                 EmsPage.ShipmentNumber = or.PShipmentNumber;
+                //物流公司代码
+                EmsPage.LogisticsCompanyCode = or.PShipmentType;
             }
-            //物流公司代码
-            EmsPage.LogisticsCompanyCode = or.PShipmentType;
             EmsPage.PShipmentTypeName = or.PShipmentTypeName;
             ViewHelper.OpenPage(EmsPage);
         }

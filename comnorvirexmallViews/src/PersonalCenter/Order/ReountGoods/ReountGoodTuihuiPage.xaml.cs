@@ -468,7 +468,7 @@ namespace com.norvirex.mall.Views.PersonalCenter.Order.ReountGoods
                       var bArray1 = StreamToBytes(stream);
                       var newBArray = ReduceImage.ResizeImage(bArray1, 400, 600);
                       var b64 = ByteToBase64String(newBArray);
-                      Postimg(b64);
+                      Postimg(b64, stact);
                   });
             });
 
@@ -531,7 +531,7 @@ namespace com.norvirex.mall.Views.PersonalCenter.Order.ReountGoods
                     var bArray1 = StreamToBytes(stream2);
                     var newBArray = ReduceImage.ResizeImage(bArray1, 400, 600);
                     var b64 = ByteToBase64String(newBArray);
-                    Postimg(b64);
+                    Postimg(b64, img);
                 });
             });
         }
@@ -558,10 +558,10 @@ namespace com.norvirex.mall.Views.PersonalCenter.Order.ReountGoods
         string img21 = string.Empty;
         string img31 = string.Empty;
         /// <summary>
-        /// Paths fill img1, img21 and img31 in the order uploads complete, not by which slot was
-        /// tapped.
+        /// The uploaded path goes to the slot whose picture it is: img1, img21 or img31 for
+        /// img_Camera1, 2 or 3.
         /// </summary>
-        private void Postimg(string img)
+        private void Postimg(string img, Image slot)
         {
             AsyncMsg Am = new AsyncMsg();
             string Url = Common.appDomain + "ProductComment/RefundImgSave/";
@@ -578,24 +578,20 @@ namespace com.norvirex.mall.Views.PersonalCenter.Order.ReountGoods
                 {
                     var ii = NetHelper.LoadTryTwo(Result.ToString());
                     var imgspath = ii["ImgPath"].ToString();
-                    // Fills the first empty slot. Once all three hold paths, further uploads are
-                    // dropped.
-                    if (string.IsNullOrEmpty(img1))
+                    // A new picture in a slot replaces that slot's path.
+                    if (slot == img_Camera1)
                     {
                         img1 = imgspath;
                     }
                     else
                     {
-                        if (string.IsNullOrEmpty(img21))
+                        if (slot == img_Camera2)
                         {
                             img21 = imgspath;
                         }
                         else
                         {
-                            if (string.IsNullOrEmpty(img31))
-                            {
-                                img31 = imgspath;
-                            }
+                            img31 = imgspath;
                         }
                     }
                 }
