@@ -298,6 +298,13 @@ namespace MallTests
             store.HongbaoOf(Member).Surplus = hongbao;
             GiveAddress(store, "李四");
             MallApp.LogIn(Member, Password);
+            return OrderAtOnce(app, out sku, price);
+        }
+
+        /// <summary>From the home: its first product, 立即购买, its first specification: the order page.</summary>
+        static OrderNewDetilPage OrderAtOnce(MallApp app, out MallServer.Sku sku, decimal price = 0)
+        {
+            var store = app.Server.Store;
             MallApp.Tap(MallApp.Find<View>(MallApp.Front, "btn_Footer_home"));
 
             var homeList = MallApp.Find<ListView>(ViewHelper.mainview, "list_Data");
@@ -386,6 +393,14 @@ namespace MallTests
                 Assert.Equal(total, Assert.Single(store.Orders).ShouldPayPrice);
                 Assert.Equal(50 - hongbao, store.HongbaoOf(Member).Surplus);
                 Assert.True(freeFreight.Used);
+
+                // The network gone while the next order goes out: the page says so, and 提交订单 can be tapped again.
+                MallApp.OnMain(() => ViewHelper.AppNavigationPage.Navigation.PopToRootAsync(false));
+                var submit = MallApp.Find<Button>(OrderAtOnce(app, out sku), "btn_Submit");
+                app.Server.StopAsync().GetAwaiter().GetResult();
+                MallApp.OnMain(() => submit.SendClicked());
+                Assert.Equal("订单提交失败！", MallApp.LastToast());
+                Assert.True(submit.IsEnabled);
             }
         }
 

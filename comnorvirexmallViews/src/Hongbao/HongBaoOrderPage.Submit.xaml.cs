@@ -315,6 +315,11 @@ namespace com.norvirex.mall.Views.Hongbao
                         }
 
                     };
+                    aMsg.Cancel += delegate(object tagess, string ee)
+                    {
+                        ihud.Show_Error("订单提交失败！");
+                        btn_Submit.IsEnabled = true;
+                    };
                     // Direct purchase is posted as form data with the JSON in the "model" field,
                     // unlike the cart request.
                     NetHelper.Post_FormData(url, "model=" + sesrtparms, aMsg);

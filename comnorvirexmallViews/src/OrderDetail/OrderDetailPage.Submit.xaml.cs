@@ -352,6 +352,11 @@ namespace com.norvirex.mall.Views.OrderDetail
                         {
                         }
                     };
+                    msg1.Cancel += (tagess, ee) =>
+                    {
+                        ihud.Show_Error("订单提交失败！");
+                        btn_Submit.IsEnabled = true;
+                    };
                     // The JSON is sent as the form field "model", without URL encoding.
                     Helpers.NetHelper.Post_FormData(url2, "model=" + orderpd, msg1);
                 }

@@ -150,6 +150,11 @@ namespace com.norvirex.mall.Views.OrderDetail
                     {
                     }
                 };
+                httpResult.Cancel += (tagess, ee) =>
+                {
+                    ihud.Show_Error("订单提交失败！");
+                    btn_Submit.IsEnabled = true;
+                };
                 // The whole JSON text is sent as the model form field. The reply is handled in
                 // Completion above.
                 NetHelper.Post_FormData(url, "model=" + Media, httpResult);//正式创建生成订单地方
